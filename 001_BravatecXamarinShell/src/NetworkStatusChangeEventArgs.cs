@@ -1,0 +1,16 @@
+namespace Bravatec.Xamarin.Shell
+{
+    using System;
+    using Xamarin.Forms;
+    using Bravatec.Xamarin.Forms;
+    using Bravatec.Xamarin.Forms.Service;
+
+    /// <summary>
+    /// Carries the previous and new network status for a status-change event.
+    /// </summary>
+    public class NetworkStatusChangeEventArgs : EventArgs
+    {
+        public string OldStatus { get; set; }
+        public string NewStatus { get; set; }
+    }
+}

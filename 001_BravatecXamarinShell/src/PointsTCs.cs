@@ -1,0 +1,50 @@
+using Bravatec.Xamarin.Forms;
+using Bravatec.Xamarin.Forms.Menu;
+using Xamarin.Forms;
+using Xamarin.Forms.Maps;
+
+namespace Bravatec.Xamarin.Shell
+{
+    public class PointsTCs : MenuContainerPage
+    {
+        DataManager dataManager;
+        Options Options;
+
+        public PointsTCs(DataManager dm, Options options)
+            : base(false)
+        {
+            dataManager = dm;
+            this.Options = options;
+
+            this.Title = "T&Cs";
+
+            Grid g_Outer = new Grid { Padding = 50 };
+            Grid g_Content = g_Outer;
+            g_Content.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+            g_Content.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+
+            StackLayout sl_TC = new StackLayout
+            {
+                Orientation = StackOrientation.Vertical,
+                Spacing = 25
+            };
+
+            Label l_TCHeading = new Label
+            {
+                Text = "Terms & Conditions"
+            };
+
+            Label l_TCContent = new Label
+            {
+                Text = "Lorem ipsum dolor sit amet, consectetur adipiscing elit. Maecenas mollis odio ac facilisis pellentesque. Duis sed dolor urna. Aenean aliquam egestas ligula, sit amet pellentesque dui elementum sed. Integer sed lobortis dui, sed semper tellus. Fusce ut venenatis justo, id mattis tortor. Nam nec dui lectus. Phasellus placerat ante id volutpat blandit. Donec vel sapien et lectus tincidunt interdum vel id est.Integer pretium justo quis sapien semper, nec rutrum magna mattis.Quisque tincidunt sollicitudin ultricies.Aenean semper accumsan nunc,"
+            };
+
+            sl_TC.Children.Add(l_TCHeading);
+            sl_TC.Children.Add(l_TCContent);
+
+            g_Content.Children.Add(sl_TC, 0, 0);
+
+            this.Content = g_Outer;
+        }
+    }
+}
