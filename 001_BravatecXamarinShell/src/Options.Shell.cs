@@ -38,7 +38,7 @@ public partial class Options : Bravatec.Xamarin.Forms.Options {
     /// <summary>
     /// Sets the defaults.
     /// </summary>
-    void SetDefaults () {
+    protected override void SetDefaults () {
       // Replaces any list already assigned, rather than adding to it. Pages stay in the order
       // listed here. Each header image and tile icon is loaded from an embedded resource, so its
       // name must match the resource path in this assembly exactly.
@@ -216,7 +216,7 @@ public partial class Options : Bravatec.Xamarin.Forms.Options {
     public Color LandingDetailsBackgroundColor { get { return c_LandingDetailsBackgroundColor; } set { c_LandingDetailsBackgroundColor = value; } }
     Color c_LandingPageBackgroundColor;
     public Color LandingPageBackgroundColor { get { return c_LandingPageBackgroundColor; } set { c_LandingPageBackgroundColor = value; } }
-    RowDefinitionCollection _landingPageRows;
+    RowDefinitionCollection _landingPageRows = new RowDefinitionCollection { new RowDefinition { Height = new GridLength(84, GridUnitType.Absolute) }, new RowDefinition { Height = new GridLength(1, GridUnitType.Star) }, new RowDefinition { Height = new GridLength(68, GridUnitType.Absolute) }, new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) } };
     public RowDefinitionCollection LandingPageRows { get { return _landingPageRows; } set { _landingPageRows = value; } }
     ImageSource _landingPageHeaderImage;
     public ImageSource LandingPageHeaderImage { get { return _landingPageHeaderImage; } set { _landingPageHeaderImage = value; } }
@@ -727,7 +727,7 @@ public partial class Options : Bravatec.Xamarin.Forms.Options {
     public string EventsManagerSignOffText { get { return _eventsManagerSignOffText; } set { _eventsManagerSignOffText = value; } }
     public bool ShowSocialLearningDeleteButtonForReviewers { get; set; }
     public bool ShowMessagesArchiveButton { get; set; }
-    List<KeyValuePair<ImageSource, KeyValuePair<string, string>>> _kvp_LandingPageItems;
+    List<KeyValuePair<ImageSource, KeyValuePair<string, string>>> _kvp_LandingPageItems = new List<KeyValuePair<ImageSource, KeyValuePair<string, string>>>();
     public List<KeyValuePair<ImageSource, KeyValuePair<string, string>>> kvp_LandingPageItems { get { return _kvp_LandingPageItems; } set { _kvp_LandingPageItems = value; } }
     string _LandingPageVersion;
     public string LandingPageVersion { get { return _LandingPageVersion; } set { _LandingPageVersion = value; } }
@@ -942,9 +942,9 @@ public partial class Options : Bravatec.Xamarin.Forms.Options {
     }
 
     /// <summary>
-    /// Starts null; nothing in this class fills it.
+    /// Starts empty; the brand settings fill it.
     /// </summary>
-    Dictionary<string, Type> _dic_SettingsFile;
+    Dictionary<string, Type> _dic_SettingsFile = new Dictionary<string, Type>();
     public Dictionary<string, Type> dic_SettingsFile {
       get {
         return _dic_SettingsFile;
