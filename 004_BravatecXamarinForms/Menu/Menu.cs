@@ -27,7 +27,7 @@ namespace Bravatec.Xamarin.Forms.Menu
         public static DataManager DataManager { get; set; }
 
         /// <summary>
-        /// The app's main menu: the last menu built from the session options' menu data.
+        /// The app's main menu: the first menu opened for the current session.
         /// </summary>
         public static Menu Instance { get; private set; }
 
@@ -63,12 +63,13 @@ namespace Bravatec.Xamarin.Forms.Menu
         /// </summary>
         public Menu(MenuData menuData, DataManager dataManager) : base(false)
         {
-            MenuData = menuData;
-            if (dataManager._options != null && dataManager._options.MenuData == menuData)
+            if (DataManager != dataManager)
             {
                 Instance = this;
             }
-            SetupPage(this, dataManager._options, menuData, dataManager);
+            DataManager = dataManager;
+            MenuData = menuData;
+            ShowPageSettings();
             menuData.ResetTilesToRender();
 
             RunHandlers(menuData.PreRenderEventHandlers);
@@ -81,6 +82,33 @@ namespace Bravatec.Xamarin.Forms.Menu
         #endregion
 
         #region Rendering
+
+        /// <summary>
+        /// Takes the page's title, navigation bar, background and sidebar entries (as toolbar
+        /// items) from the menu data.
+        /// </summary>
+        internal void ShowPageSettings()
+        {
+            Title = MenuData.HideNavigationTitles ? "" : MenuData.Title;
+            NavigationPage.SetHasNavigationBar(this, MenuData.HasNavigationBar);
+            BackgroundColor = MenuData.BackgroundColor;
+            BackgroundImageSource = MenuData.BackgroundImage;
+
+            ToolbarItems.Clear();
+            if (MenuData.SidebarData != null && MenuData.SidebarData.Items != null)
+            {
+                foreach (var msi_Item in MenuData.SidebarData.Items)
+                {
+                    ToolbarItems.Add(new ToolbarItem(msi_Item.Title, null, () =>
+                    {
+                        foreach (EventHandler eh_Click in msi_Item.ButtonClickEvents)
+                        {
+                            eh_Click(msi_Item, EventArgs.Empty);
+                        }
+                    }, ToolbarItemOrder.Secondary));
+                }
+            }
+        }
 
         /// <summary>
         /// Lays the menu out as the page's content, then runs the render-complete handlers.

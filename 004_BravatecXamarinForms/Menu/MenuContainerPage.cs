@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 
@@ -49,34 +48,14 @@ namespace Bravatec.Xamarin.Forms.Menu
         }
 
         /// <summary>
-        /// Sets a menu page up from its data: the session, title, navigation bar, background and
-        /// the sidebar entries (as toolbar items). The look comes from the data, not from the
-        /// options.
+        /// Sets a menu page up for the session from its data: title, navigation bar, background
+        /// and sidebar entries. The look comes from the data, not from the options.
         /// </summary>
         public static void SetupPage(Menu menu, Options options, object menuData, DataManager dataManager)
         {
             Menu.DataManager = dataManager;
-            var md_Data = (MenuData)menuData;
-
-            menu.Title = md_Data.HideNavigationTitles ? "" : md_Data.Title;
-            NavigationPage.SetHasNavigationBar(menu, md_Data.HasNavigationBar);
-            menu.BackgroundColor = md_Data.BackgroundColor;
-            menu.BackgroundImageSource = md_Data.BackgroundImage;
-
-            menu.ToolbarItems.Clear();
-            if (md_Data.SidebarData != null && md_Data.SidebarData.Items != null)
-            {
-                foreach (var msi_Item in md_Data.SidebarData.Items)
-                {
-                    menu.ToolbarItems.Add(new ToolbarItem(msi_Item.Title, null, () =>
-                    {
-                        foreach (EventHandler eh_Click in msi_Item.ButtonClickEvents)
-                        {
-                            eh_Click(msi_Item, EventArgs.Empty);
-                        }
-                    }, ToolbarItemOrder.Secondary));
-                }
-            }
+            menu.MenuData = (MenuData)menuData;
+            menu.ShowPageSettings();
         }
 
         #endregion

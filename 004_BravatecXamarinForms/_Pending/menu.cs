@@ -6,12 +6,10 @@ namespace Bravatec.Xamarin.Forms
 {
     public class Options
     {
-        public Menu.MenuData MenuData { get; set; }
     }
 
     public class DataManager
     {
-        public Options _options { get; set; }
         public MultiUserExtended MultiUser { get; set; }
     }
 
