@@ -95,7 +95,7 @@ namespace Bravatec.Xamarin.Forms.Menu
             BackgroundImageSource = MenuData.BackgroundImage;
 
             ToolbarItems.Clear();
-            if (MenuData.SidebarData != null && MenuData.SidebarData.Items != null)
+            if (MenuData.SidebarData != null)
             {
                 foreach (var msi_Item in MenuData.SidebarData.Items)
                 {
