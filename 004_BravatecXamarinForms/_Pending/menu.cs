@@ -4,10 +4,6 @@ using System.Collections.Generic;
 
 namespace Bravatec.Xamarin.Forms
 {
-    public class Options
-    {
-    }
-
     public class DataManager
     {
         public MultiUserExtended MultiUser { get; set; }
