@@ -1,0 +1,148 @@
+// Stand-in for the maker's web service: the one table of rules. Each procedure, data method or
+// GET path the app calls maps to a table and an action; adding a call is adding one line here.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace BravatecService
+{
+    /// <summary>
+    /// What a rule does with its table.
+    /// </summary>
+    public enum Act
+    {
+        /// <summary>Sign in: the Users row with the given Username and Password starts a session
+        /// (a row in "Sessions"); returns {Value: session id}, or an empty Value when none matches.</summary>
+        SignIn,
+        /// <summary>Who the session is: {MultiUserId, SingleId} of its Sessions row.</summary>
+        Session,
+        /// <summary>The rows whose columns equal the given parameters.</summary>
+        Read,
+        /// <summary>Insert a row from the parameters, or update the row whose id column equals the
+        /// id parameter; returns the row with NewId and Value set to its id.</summary>
+        Save,
+        /// <summary>Set the rule's columns on the rows that match the parameters; returns
+        /// {Value: how many}.</summary>
+        Mark,
+        /// <summary>Single sign-on: a new token, remembered with the session in the table;
+        /// returns {Value: token}.</summary>
+        Sso,
+        /// <summary>Write a chunk (BytesBase64String, ChunkNo) of the file Id.Extension in the
+        /// upload folder's Container; returns {Value: "Success"}.</summary>
+        Upload,
+        /// <summary>The address the stand-in serves ContainerName/FileName of its upload folder at;
+        /// returns {Value: url}.</summary>
+        FileUrl
+    }
+
+    /// <summary>
+    /// One rule: a call name, the action and its table, and how parameters map to columns.
+    /// </summary>
+    public class Rule
+    {
+        #region Fields
+        private readonly Dictionary<string, string> d_Columns = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        #endregion
+
+        #region Properties
+        /// <summary>The procedure, data method or GET path the rule answers.</summary>
+        public string Name { get; }
+
+        /// <summary>What the rule does.</summary>
+        public Act Action { get; }
+
+        /// <summary>The table it works on.</summary>
+        public string Table { get; }
+
+        /// <summary>The id column of Save (default "Id").</summary>
+        public string IdColumn { get; private set; } = "Id";
+
+        /// <summary>The columns and values that Mark sets (and Save also stores).</summary>
+        public Dictionary<string, JToken> Sets { get; } = new Dictionary<string, JToken>(StringComparer.OrdinalIgnoreCase);
+        #endregion
+
+        #region Building
+        /// <summary>
+        /// A rule for the call name: action on table.
+        /// </summary>
+        public Rule(string name, Act action, string table)
+        {
+            Name = name;
+            Action = action;
+            Table = table;
+        }
+
+        /// <summary>Reads or stores the parameter under another column name.</summary>
+        public Rule Map(string param, string column)
+        {
+            d_Columns[param] = column;
+            return this;
+        }
+
+        /// <summary>Names the id column of Save.</summary>
+        public Rule Id(string column)
+        {
+            IdColumn = column;
+            return this;
+        }
+
+        /// <summary>A column that Mark sets (and Save stores) to a fixed value.</summary>
+        public Rule Set(string column, object value)
+        {
+            Sets[column] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
+            return this;
+        }
+
+        /// <summary>The column a parameter stands for (its own name unless mapped).</summary>
+        public string ColumnOf(string param)
+        {
+            string s_Column;
+            return d_Columns.TryGetValue(param, out s_Column) ? s_Column : param;
+        }
+        #endregion
+    }
+
+    /// <summary>
+    /// The rules the stand-in answers, one line each.
+    /// </summary>
+    public static class Rules
+    {
+        /// <summary>
+        /// Every rule, by call name.
+        /// </summary>
+        public static readonly List<Rule> All = new List<Rule>
+        {
+            // Sign-in chain (Login.cs)
+            new Rule("Authenticate", Act.SignIn, "Users"),
+            new Rule("GetUserSession", Act.Session, "Sessions"),
+            new Rule("GetMultiUser", Act.Read, "MultiUser"),
+            new Rule("GetSingleUser", Act.Read, "Single"),
+            new Rule("GetPosition", Act.Read, "Position"),
+            new Rule("GetDirectDescendants", Act.Read, "Hierarchy").Map("MultiUserId", "ParentMultiUserId"),
+            new Rule("GetGenericConfig", Act.Read, "Generic_Configuration").Map("Table_Id", "Generic_Configuration_Table_Id").Map("Key_Id", "Generic_Configuration_Key_Id"),
+            new Rule("MultiUserHasSiteDescendants", Act.Read, "SiteDescendants"),
+            new Rule("Get_Multi", Act.Read, "Multi"),
+            new Rule("Get_EventTrainer", Act.Read, "EventTrainer"),
+            new Rule("CheckMultiUserFeatures", Act.Read, "Features"),
+            new Rule("Get_MultiUser_Notification_Bubble_Counts", Act.Read, "NotificationBubble"),
+            new Rule("Get_Generic_Configuration", Act.Read, "Generic_Configuration"),
+
+            // Session-wide calls (DataManager)
+            new Rule("RecordActivity", Act.Save, "ActivityLog"),
+            new Rule("GetSSO", Act.Sso, "SsoTokens"),
+
+            // Uploads and stored files
+            new Rule("UploadFilePart", Act.Upload, null),
+            new Rule("GetAzureStorageUrl", Act.FileUrl, null),
+        };
+
+        /// <summary>
+        /// The rule for a call name (any case), or null.
+        /// </summary>
+        public static Rule Find(string name)
+        {
+            return All.FirstOrDefault(r => string.Equals(r.Name, name, StringComparison.OrdinalIgnoreCase));
+        }
+    }
+}
