@@ -115,7 +115,7 @@ namespace Bravatec.Xamarin.Forms
 
         /// <summary>
         /// Sends the request; when the reply (or a failure) is in, the callback runs on a
-        /// background thread with the result.
+        /// background thread with the result (an exception the callback lets out is dropped).
         /// </summary>
         private static IAsyncResult Send(HttpRequestMessage request, AsyncCallback callback)
         {
