@@ -27,7 +27,7 @@ using Newtonsoft.Json;
 
 namespace Bravatec.Xamarin.Shell
 {
-    public class PathwayAction : MenuContainerPage
+    public partial class PathwayAction : MenuContainerPage
     {
         DataManager DataManager;
         object p_ParentPage;

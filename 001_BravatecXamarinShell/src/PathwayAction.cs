@@ -9,6 +9,274 @@ using FFImageLoading.Forms;
 namespace Bravatec.Xamarin.Shell
 {
 	public partial class PathwayAction:Bravatec.Xamarin.Forms.Menu.MenuContainerPage { 
+		#region Fields
+
+		/// <summary>
+		/// The products of the pathway, as DrawElearning last gathered them.
+		/// </summary>
+		List<ValidProduct> products;
+
+		/// <summary>
+		/// Every item of the group that the carousel shows; CongratsPage checks that all of them
+		/// are complete.
+		/// </summary>
+		List<PathwayItem> l_ItemsComplete = new List<PathwayItem>();
+
+		/// <summary>
+		/// The course names the user may book, looked up when an event row is tapped.
+		/// </summary>
+		List<EventCourseNames> l_EventCourseNames = new List<EventCourseNames>();
+
+		/// <summary>
+		/// The user's event bookings; EventDates reads them to show each date's status.
+		/// </summary>
+		internal List<EventBooking> l_CurrentEventBooking = new List<EventBooking>();
+
+		/// <summary>
+		/// Set while the products used are being fetched, so a second tap does not fetch them again.
+		/// </summary>
+		bool b_GettingProds;
+
+		Label lbl_NA, lbl_Authorise, lbl_NoAuthorisationsMsg;
+
+		#endregion
+
+		#region Constructor
+
+		/// <summary>
+		/// One page of a pathway carousel: the items of one action of the group (courses,
+		/// resources, events, authorisations, appraisals, surveys, links …) under the carousel's
+		/// tabs. The first page the carousel adds is the one it scrolls the tabs of.
+		/// </summary>
+		public PathwayAction(DataManager dataManager, object ParentPage, string Action, PathwayGroup pg, List<PathwayItem> l_AllItemsInGroup, bool b_FirstPage, int PathwayCategoryId, bool CategoriseItems) : base(false)
+		{
+			DataManager = dataManager;
+			p_ParentPage = ParentPage;
+			pg_PathwayGroup = pg;
+			i_PathwayCategoryId = PathwayCategoryId;
+			l_ItemsComplete = l_AllItemsInGroup;
+			// The tabs mark the page whose ClassId is their action, so it is set before they are
+			// built.
+			ClassId = Action;
+
+			BackgroundColor = DataManager.Options.PageBackground;
+			Padding = 0;
+			NavigationPage.SetHasBackButton(this, DataManager.Options.ShowNavbarButtons);
+			NavigationPage.SetHasNavigationBar(this, DataManager.Options.ShowNavBarMenu);
+
+			Grid g_Main = new Grid
+			{
+				RowSpacing = 0,
+				ColumnSpacing = 0,
+				Padding = 0
+			};
+			g_Main.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
+			g_Main.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+
+			if (p_ParentPage is PathwayCarousel)
+			{
+				PathwayCarousel pc = (PathwayCarousel)p_ParentPage;
+				// One tab per page, grouped the way the carousel groups the items into pages.
+				List<PathwayItem> l_Tabs = CategoriseItems
+					? l_AllItemsInGroup.GroupBy(g => g.CategoryAction).Select(s => s.First()).ToList()
+					: l_AllItemsInGroup.GroupBy(g => g.AlternativeAction).Select(s => s.First()).ToList();
+				// The tabs stay Children[0] of the grid, where ScrollNavButtonIntoView looks for
+				// them.
+				g_Main.Children.Add(new PathwayTerms(DataManager, l_Tabs, pc, this, pc.s_ActionType), 0, 0);
+				if (b_FirstPage)
+				{
+					pc.p_ActionType = this;
+				}
+			}
+
+			sl_List = new StackLayout
+			{
+				Orientation = StackOrientation.Vertical,
+				Spacing = 0
+			};
+			g_Main.Children.Add(new ScrollView { Content = sl_List, Orientation = ScrollOrientation.Vertical }, 0, 1);
+
+			ai_Loading = new ActivityIndicator
+			{
+				IsVisible = true,
+				IsRunning = true,
+				WidthRequest = 30,
+				HeightRequest = 30,
+				HorizontalOptions = LayoutOptions.Center,
+				VerticalOptions = LayoutOptions.Center
+			};
+			g_Main.Children.Add(ai_Loading, 0, 1);
+
+			Content = g_Main;
+
+			DrawAction(Action, l_AllItemsInGroup.Where(w => w.AlternativeAction == Action).ToList());
+		}
+
+		#endregion
+
+		#region Page
+
+		/// <summary>
+		/// Draws the list of the page's action. Appraisals, surveys and events are fetched first
+		/// and drawn when they arrive; any action without a list of its own gets the generic list.
+		/// </summary>
+		void DrawAction(string s_Action, List<PathwayItem> l_PageItems)
+		{
+			// Appraisal and survey items hold the appraisal or survey id in Action_Data.
+			List<string> l_Ids = l_PageItems.Select(s => s.Action_Data).ToList();
+
+			switch (s_Action)
+			{
+				case "Elearning":
+					// The rows are built from the products used, which are fetched once.
+					if (DataManager.l_ProductsUsed.Count == 0 && !b_GettingProds)
+					{
+						b_GettingProds = true;
+						DataManager.DataAccess.GetData("GetProductsUsed", new List<Param> { new Param("Session", DataManager.SessionId) },
+							ar =>
+							{
+								try
+								{
+									DataManager.l_ProductsUsed = DataManager.DataAccess.GetList<ProductsUsed>(ar);
+									Device.BeginInvokeOnMainThread(() =>
+									{
+										b_GettingProds = false;
+										DrawElearning();
+									});
+								}
+								catch (Exception ex)
+								{
+									b_GettingProds = false;
+									DataManager.GenericFaultHandling(ex);
+								}
+							});
+					}
+					else
+					{
+						DrawElearning();
+					}
+					break;
+				case "Resource":
+					DrawBookshelf(false, false);
+					break;
+				case "Resource Category":
+					DrawBookshelf(true, false);
+					break;
+				case "Event":
+					DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetEventBookings", new List<Param> { new Param("MultiUserId", DataManager.MultiUser.MultiUserId) },
+						GetEventBookingsCompleted);
+					break;
+				case "Authorisations":
+					DrawAuthorisations();
+					break;
+				case "Appraisals":
+					DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetAppraisalAssignView", new List<Param>
+						{
+							new Param("MultiUserId", DataManager.MultiUser.MultiUserId),
+							new Param("HtmlIntro", 1)
+						},
+						result =>
+						{
+							try
+							{
+								DataManager.l_UserAppraisalAssigns = DataManager.DataAccess.GetList<AppraisalAssignView>(result);
+								DrawUserAppraisals(DataManager.l_UserAppraisalAssigns.Where(w => l_Ids.Contains(w.AppraisalId.ToString())).ToList());
+							}
+							catch (Exception ex)
+							{
+								DataManager.GenericFaultHandling(ex);
+							}
+						});
+					break;
+				case "Survey":
+					DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_Generic_SurveyStatus", new List<Param>
+						{
+							new Param("SurveyId", null),
+							new Param("MultiUserId", DataManager.MultiUser.MultiUserId)
+						},
+						result =>
+						{
+							try
+							{
+								DataManager.l_CurrentSurveys = DataManager.DataAccess.GetList<SurveyList>(result);
+								DrawSurveyList(DataManager.l_CurrentSurveys.Where(w => l_Ids.Contains(w.SurveyId.ToString())).ToList());
+							}
+							catch (Exception ex)
+							{
+								DataManager.GenericFaultHandling(ex);
+							}
+						});
+					break;
+				case "External Links":
+					DrawEvidence(s_Action);
+					break;
+				default:
+					DrawGenericList(l_PageItems);
+					break;
+			}
+		}
+
+		/// <summary>
+		/// The bookings are kept for EventDates; the course names the user may book come next.
+		/// </summary>
+		void GetEventBookingsCompleted(IAsyncResult result)
+		{
+			try
+			{
+				l_CurrentEventBooking = DataManager.DataAccess.GetList<EventBooking>(result);
+
+				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetEventCourseNames", new List<Param>
+					{
+						new Param("MultiUserId", DataManager.MultiUser.MultiUserId),
+						new Param("FutureOnly", 1)
+					},
+					GetEventCourseNamesCompleted);
+			}
+			catch (Exception ex)
+			{
+				DataManager.GenericFaultHandling(ex);
+			}
+		}
+
+		void GetEventCourseNamesCompleted(IAsyncResult result)
+		{
+			try
+			{
+				l_EventCourseNames = DataManager.DataAccess.GetList<EventCourseNames>(result);
+
+				Device.BeginInvokeOnMainThread(DrawEventList);
+			}
+			catch (Exception ex)
+			{
+				DataManager.GenericFaultHandling(ex);
+			}
+		}
+
+		/// <summary>
+		/// Each time a drawn page shows again (back from a course, resource or event), the group
+		/// is checked for completion.
+		/// </summary>
+		protected override void OnAppearing()
+		{
+			base.OnAppearing();
+
+			if (Pageloaded)
+			{
+				CongratsPage();
+			}
+		}
+
+		internal void ScrollNavButtonIntoView(double deviceWidth)
+		{
+			// Only a page of a carousel has the tabs as the grid's first child.
+			if (((Grid)Content).Children[0] is PathwayTerms)
+			{
+				((PathwayTerms)((Grid)Content).Children[0]).DelayedScrollIntoView(deviceWidth);
+			}
+		}
+
+		#endregion
+
 		void DrawElearning()
 		{
 			sl_List.Children.Clear();

@@ -522,7 +522,7 @@ namespace Bravatec.Xamarin.Shell
                         // exist.
                         var ec = l_EventCourseNames.FirstOrDefault(f => f.EventCourseNamesId.ToString() == gd.ClassId);
                         if (ec != null)
-                            Navigation.PushAsync(new EventDates(this.DataManager, null, ec, null));
+                            Navigation.PushAsync(new EventDates(this.DataManager, this, ec, null));
                         else
                             DisplayAlert("Not Available", "No future events have been scheduled for this course at present", "OK");
                     }),
