@@ -10,26 +10,8 @@ using Xamarin.Forms;
 
 namespace Bravatec.Xamarin.Shell
 {
-    public class AppraisalsContent : MenuContainerPage
+    public partial class AppraisalsContent : MenuContainerPage
     {
-        List<AppraisalQuestions> l_AppraisalQuestions = new List<AppraisalQuestions>();
-        List<AppraisalAnswers> l_AppraisalAnswers = new List<AppraisalAnswers>();
-        internal AppraisalAssignView aav_Assign;
-        bool b_EmployeeEdit = false;
-        bool b_ManagerEdit = false;
-        StackLayout sl;
-        StackLayout sp_EmpNumberAvgContainer;
-        StackLayout sp_ManNumberAvgContainer;
-        StackLayout sp_EmpNumbersAvg;
-        StackLayout sp_ManNumbersAvg;
-        Label lbl_EmpNumberDesc;
-        Label lbl_ManNumberDesc;
-        Label lbl_EmpNumberRating;
-        Label lbl_ManNumberRating;
-        Grid g_EmployeeNumberRatingAvg;
-        Grid g_ManagerNumberRatingAvg;
-        List<AppraisalAnswers> l_UpdatedAppraisalAnswers = new List<AppraisalAnswers>();
-
         private void UpdateNumberRatingAverage(AppraisalQuestions aq, AppraisalAnswers aa_EmpRating, AppraisalAnswers aa_ManRating)
             {
                 var s_AdjustedParameters = aq.QuestionParameters;
@@ -40,12 +22,12 @@ namespace Bravatec.Xamarin.Shell
                 }
 
                 string[] sa_Parameters;
-                sa_Parameters = s_AdjustedParameters.Split(Convert.ToChar(";"),StringSplitOptions.RemoveEmptyEntries);
+                sa_Parameters = s_AdjustedParameters.Split(new char[] { Convert.ToChar(";") },StringSplitOptions.RemoveEmptyEntries);
                 string[] sa_NumberRatings;
                 // The last ';' segment holds the comma-separated question ids that feed this
                 // rating, plus any "StartingNo" entry. For example, "StartingNo=1,101,102" gives
                 // two source questions, 101 and 102.
-                sa_NumberRatings = sa_Parameters.Last().Split(Convert.ToChar(","), StringSplitOptions.RemoveEmptyEntries);
+                sa_NumberRatings = sa_Parameters.Last().Split(new char[] { Convert.ToChar(",") }, StringSplitOptions.RemoveEmptyEntries);
                 List<int> li_EmpAnswers = new List<int>();
                 List<int> li_ManAnswers = new List<int>();
                 int i_Options = 0;
@@ -106,7 +88,7 @@ namespace Bravatec.Xamarin.Shell
                             // questions. The buttons are then built from this question's own first
                             // i_Options parameter segments, so this question needs at least that
                             // many segments.
-                            l_TempComplexOptions = aq_NR.QuestionParameters.Split(Convert.ToChar(";"), StringSplitOptions.RemoveEmptyEntries).Where(w => w.StartsWith("Option")).ToList();
+                            l_TempComplexOptions = aq_NR.QuestionParameters.Split(new char[] { Convert.ToChar(";") }, StringSplitOptions.RemoveEmptyEntries).Where(w => w.StartsWith("Option")).ToList();
                             var i_OptionsCheck = l_TempComplexOptions.Count();
 
                             if (i_OptionsCheck > i_Options)
@@ -142,7 +124,7 @@ namespace Bravatec.Xamarin.Shell
                         string options = "";
                         string NumberBg = "";
                         string NumberDescription = "";
-                        string[] sa_AdditionalOptionParams = sa_Parameters[i].Split(Convert.ToChar(","), StringSplitOptions.RemoveEmptyEntries);
+                        string[] sa_AdditionalOptionParams = sa_Parameters[i].Split(new char[] { Convert.ToChar(",") }, StringSplitOptions.RemoveEmptyEntries);
                         foreach (string a_param in sa_AdditionalOptionParams)
                         {
                             // The value is everything after the first '=', so "Desc=a=b" gives

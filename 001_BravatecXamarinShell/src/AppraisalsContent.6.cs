@@ -210,7 +210,7 @@ namespace Bravatec.Xamarin.Shell
                 {
                     Image img_EmpAvg = new Image() { ClassId = "imgEmpStarAvg" + aq.AppraisalQuestionId + "_" + (i + 1), Source = ImageSource.FromResource(starPic1) };
                     // Narrow screens and Windows get a fixed 35 height so the star row fits.
-                    if (sv_AppraialsScroller.Width < 325 || Device.RuntimePlatform == Device.Windows)
+                    if (sv_AppraialsScroller.Width < 325 || Device.RuntimePlatform == Device.UWP)
                     {
                         img_EmpAvg.HeightRequest = 35;
                     }
@@ -232,7 +232,7 @@ namespace Bravatec.Xamarin.Shell
                     sp_EmpStarsAvg.Children.Add(img_EmpAvg);
 
                     Image img_ManAvg = new Image() { ClassId = "imgManStarAvg" + aq.AppraisalQuestionId + "_" + (i + 1), Source = ImageSource.FromResource(starPic1) };
-                    if (sv_AppraialsScroller.Width < 325 || Device.RuntimePlatform == Device.Windows)
+                    if (sv_AppraialsScroller.Width < 325 || Device.RuntimePlatform == Device.UWP)
                     {
                         img_ManAvg.HeightRequest = 35;
                     }

@@ -158,7 +158,7 @@ namespace Bravatec.Xamarin.Shell
                     // after the first '_', so the prefix and the integer id must not contain '_'.
                     Image img_Emp = new Image { ClassId = "imgEmpStar" + aq.AppraisalQuestionId + "_" + (l + 1), Source = ImageSource.FromResource(starPic1, null) };
 
-                    if (sv_AppraialsScroller.Width < 325 || global::Xamarin.Forms.Device.RuntimePlatform == global::Xamarin.Forms.Device.Windows)
+                    if (sv_AppraialsScroller.Width < 325 || global::Xamarin.Forms.Device.RuntimePlatform == global::Xamarin.Forms.Device.UWP)
                         img_Emp.HeightRequest = 35;
                     img_Emp.GestureRecognizers.Add(new global::Xamarin.Forms.TapGestureRecognizer
                     {
@@ -200,7 +200,7 @@ namespace Bravatec.Xamarin.Shell
 
                     Image img_Man = new Image { ClassId = "imgManStar" + aq.AppraisalQuestionId + "_" + (l + 1), Source = ImageSource.FromResource(starPic1, null) };
 
-                    if (sv_AppraialsScroller.Width < 325 || global::Xamarin.Forms.Device.RuntimePlatform == global::Xamarin.Forms.Device.Windows)
+                    if (sv_AppraialsScroller.Width < 325 || global::Xamarin.Forms.Device.RuntimePlatform == global::Xamarin.Forms.Device.UWP)
                         img_Man.HeightRequest = 35;
                     img_Man.GestureRecognizers.Add(new global::Xamarin.Forms.TapGestureRecognizer
                     {

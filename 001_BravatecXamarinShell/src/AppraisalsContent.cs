@@ -514,8 +514,8 @@ namespace Bravatec.Xamarin.Shell
                 
             }
 
-            btn_Submit.Clicked += Btn_SubmitMain_Clicked;
-            btn_Complete.Clicked += btn_Complete_Clicked;
+            btn_Submit.Clicked += Btn_Submit_Clicked;
+            btn_Complete.Clicked += Btn_Complete_Clicked;
 
             // An employee gets Submit only, spanning both columns. A row definition is added
             // before g_Actions is placed in row 4.
@@ -604,5 +604,104 @@ namespace Bravatec.Xamarin.Shell
             }
         }
 
+        #region Question in hand
+
+        /// <summary>
+        /// The question, its answers and its controls that the sign-off, date and completion type
+        /// handlers work on.
+        /// </summary>
+        AppraisalQuestions aq;
+        AppraisalAnswers aa_Employee, aa_Manager;
+        AppraisalObjectives ao;
+        DatePicker dp_Employee, dp_Manager;
+        Switch sw;
+        /// <summary>
+        /// The question's parameters split on ';'; the second is the sign-off prompt.
+        /// </summary>
+        string[] sa_Parameters;
+
+        #endregion
+
+        #region Loading and handlers
+
+        /// <summary>
+        /// The first time the page shows, the appraisal's sections are requested; the questions,
+        /// answers and objectives follow from GetAppraisalSectionsCompleted.
+        /// </summary>
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            if (l_AppraisalSections == null)
+            {
+                DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetAppraisalSections", new List<Param>()
+                {
+                    new Param("AppraisalId", aav_Assign.AppraisalId),
+                    new Param("HtmlIntro", 1)
+                }, GetAppraisalSectionsCompleted);
+            }
+        }
+
+        /// <summary>
+        /// Opens the document or resource that a tapped question description links to. On Android
+        /// the description is shown as html text in a Label, where its links cannot be tapped.
+        /// </summary>
+        private void DescriptionAndroid_Tapped2(object sender, EventArgs e)
+        {
+            string s_Description = ((Label)sender).Text;
+
+            if (!String.IsNullOrEmpty(s_Description) && (s_Description.ToLower().Contains("/xconsole/documents/") || s_Description.Contains("resources/")))
+            {
+                OpenBRAVATECLink(s_Description);
+            }
+        }
+
+        /// <summary>
+        /// Lights the box of the talent rating grid that the answers to the X and Y questions
+        /// point to, and dims the others: the X answer picks the column and the Y answer the row,
+        /// so X 3 and Y 1 light "bv_0_2". The answers are those of the side being edited, an
+        /// answer changed in this session winning over the loaded one.
+        /// </summary>
+        void UpdateTalentRating(AppraisalQuestions aq_TalentRating, int i_XQuestion, int i_YQuestion)
+        {
+            int i_X = 0;
+            int i_Y = 0;
+
+            Func<AppraisalAnswers, int, bool> f_Answer = (f, i_QuestionId) => f.AppraisalQuestionId == i_QuestionId
+                && (b_EmployeeEdit ? f.MultiUserId == aav_Assign.EmployeeMultiUserId : f.MultiUserId == aav_Assign.ManagerAnswerMuid);
+
+            AppraisalAnswers aa_X = l_UpdatedAppraisalAnswers.FirstOrDefault(f => f_Answer(f, i_XQuestion)) ?? l_AppraisalAnswers.FirstOrDefault(f => f_Answer(f, i_XQuestion));
+            AppraisalAnswers aa_Y = l_UpdatedAppraisalAnswers.FirstOrDefault(f => f_Answer(f, i_YQuestion)) ?? l_AppraisalAnswers.FirstOrDefault(f => f_Answer(f, i_YQuestion));
+
+            if (aa_X != null)
+            {
+                int.TryParse(aa_X.AnswerValue, out i_X);
+            }
+            if (aa_Y != null)
+            {
+                int.TryParse(aa_Y.AnswerValue, out i_Y);
+            }
+
+            // Until both questions are answered there is no box to light.
+            if (i_X == 0 || i_Y == 0)
+            {
+                return;
+            }
+
+            // The grid sits in the question's frame, whose ClassId carries the question id from
+            // character 9 on, as the Spirit talent grids do.
+            foreach (Grid frame_Question in sl.Children.Where(w => w.ClassId != null && w.ClassId.Contains("Question")))
+            {
+                if (frame_Question.ClassId.Length > 8 && frame_Question.ClassId.Substring(9) == aq_TalentRating.AppraisalQuestionId.ToString())
+                {
+                    foreach (BoxView bv_Box in frame_Question.Children.OfType<Grid>().SelectMany(s => s.Children).Concat(frame_Question.Children).OfType<BoxView>().Where(w => w.ClassId != null && w.ClassId.StartsWith("bv")))
+                    {
+                        bv_Box.Opacity = bv_Box.ClassId == "bv_" + (i_Y - 1) + "_" + (i_X - 1) ? 1 : 0.2;
+                    }
+                }
+            }
+        }
+
+        #endregion
     }
 }
