@@ -1,8 +1,6 @@
 using Bravatec.Xamarin.Forms.Controls;
 using Bravatec.Xamarin.Forms.Menu;
 using Bravatec.Xamarin.Forms.Menu.Enums;
-using Bravatec.Xamarin.Shell.Helpers.SlideOver;
-using ShellApp;
 using Xamarin.Forms;
 
 namespace Bravatec.Xamarin.Shell

@@ -477,5 +477,554 @@ namespace Bravatec.Xamarin.Shell
 
 
         #endregion Methods
+
+        #region Form
+
+        /// <summary>
+        /// The form can be sent once a type of incident is chosen; with ShowMessages the user is
+        /// told so and taken to the General tab.
+        /// </summary>
+        private bool FormIsValid(bool ShowMessages)
+        {
+            if (cbo_TypeOfIncident.SelectedIndex < 1)
+            {
+                if (ShowMessages)
+                {
+                    t_Tabs.SelectTab("General");
+                    DisplayAlert("Required Field", "Please select 'Type of Incident'", "OK");
+                }
+                return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Builds the incident from the form. An incident being edited keeps its id, site and the
+        /// columns the form doesn't show; a new one is made for the site. Pickers give their text
+        /// (the Other box's text for "Other (please specify)"), yes/no pickers 1, 0 or null.
+        /// </summary>
+        private Incidents GetIncidentViewFromForm()
+        {
+            Incidents i = i_Incident ?? new Incidents() { IncidentId = 0, MultiUserId = s_Site.SiteMultiUserId };
+
+            // General
+            i.Telephone = txt_Telephone.Text;
+            i.IncidentDate = dtp_IncidentDate.Date;
+            i.IncidentTime = cbo_IncidentTime.Time.ToString(@"hh\:mm");
+            i.TypeOfIncident = PickerValue(cbo_TypeOfIncident, txt_TypeOfIncidentOther);
+
+            // Description
+            i.IncidentType = PickerValue(cbo_IncidentType, txt_IncidentTypeOther);
+            i.IncidentLocation = PickerValue(cbo_Location, txt_LocationOther);
+            i.KindOfAccident = PickerValue(cbo_KindOfAccident, txt_KindOfAccidentOther);
+            i.IncidentDescription = txt_AccidentDescription.Text;
+            i.Injured = YesNoValue(rb_InjurySustained);
+
+            // Injured party
+            i.InjuredPartyName = txt_IPName.Text;
+            i.InjuredPartyAddress = txt_IPAddress.Text;
+            i.InjuredPartyGender = PickerValue(rb_IPSex, null);
+            i.InjuredPartyAge = EntryNumber(txt_IPAge);
+            i.InjuredPartyRelationship = PickerValue(cbo_IPRelationship, txt_IPRelationshipOther);
+            i.InjuredPartyJobTitle = txt_IPJobTitle.Text;
+            i.InjuredPartyOffWork = YesNoValue(rb_IPOffWork);
+
+            // Offending party
+            i.OffendingPartyName = txt_OPName.Text;
+            i.OffendingPartyAddress = txt_OPAddress.Text;
+            i.OffendingPartyGender = PickerValue(rb_OPSex, null);
+            i.OffendingPartyAge = EntryNumber(txt_OPAge);
+            i.OffendingPartyRelationship = PickerValue(cbo_OPRelationship, txt_OPRelationshipOther);
+            i.OffendingPartyJobTitle = txt_OPJobTitle.Text;
+            i.OffendingPartyOffWork = YesNoValue(rb_OPOffWork);
+
+            // Injuries
+            i.Injury = PickerValue(cbo_InjuryOccurred, txt_InjuryOccurredOther);
+            i.BodyPartInjured = PickerValue(acb_BodyPartInjured, txt_BodyPartInjuredOther);
+            i.TreatmentGiven = PickerValue(cbo_TreatmentGiven, null);
+            i.TreatmentDetails = txt_TreatmentDetails.Text;
+            i.Unconscious = YesNoValue(rb_IPUnconscious);
+            i.Rescuscitation = YesNoValue(rb_IPResuscitation);
+            i.HospitalOver24H = YesNoValue(rb_IPHospital24);
+
+            // Witnesses and other
+            i.Witnesses = YesNoValue(rb_Witnesses);
+            i.WitnessDetails = txt_WitnessDetails.Text;
+            i.OtherComments = txt_OtherInformation.Text;
+
+            if (b_LoungersIncident)
+            {
+                // Details
+                i.ReasonForClosure = PickerValue(cbo_ClosureReason, null);
+                i.ClosureDuration = EntryNumber(txt_ExpectedClosure);
+                i.Improvements = txt_PreventAgain.Text;
+                i.FireCause = PickerValue(cbo_FireCause, txt_IncidentFireCauseOther);
+                i.FireBrigade = YesNoValue(rb_FireBrigade);
+                i.PubClosure = YesNoValue(rb_PubClosed);
+                i.Police = YesNoValue(rb_Police);
+                i.CrimeReference = txt_CrimeRef.Text;
+
+                // Visit details
+                i.EOName = txt_VisitorName.Text;
+                i.EOTelephone = txt_VisitorTelephone.Text;
+                i.EOEmail = txt_VisitorEmail.Text;
+                i.EOIssuesRaised = txt_VisitorIssues.Text;
+                i.EOReportIssued = YesNoValue(rb_Issues);
+                i.EORatingScore = YesNoValue(rb_HygieneScore);
+                i.EORatingGiven = PickerValue(cbo_HygieneRating, null);
+
+                // Complaint details
+                i.ProductQualityIssue = PickerValue(cbo_NatureIssues, txt_NatureIssuesOther);
+                i.FoodSubstance = PickerValue(cbo_ForeignBodyType, txt_ForeignBodyOther);
+
+                // Guest
+                i.ProductReachGuest = YesNoValue(rb_ReachGuest);
+                i.GoodwillGesture = PickerValue(rb_Goodwill, null);
+                i.InjuredPartyTitle = PickerValue(rb_GuestTitle, null);
+                i.InjuredPartyTelephone = txt_GuestTelephone.Text;
+                i.InjuredPartyEmail = txt_GuestEmail.Text;
+                i.GuestContacted = YesNoValue(rb_GuestContacted);
+                i.PartyAdults = EntryNumber(txt_GuestPartyAdult);
+                i.PartyChildren = EntryNumber(txt_GuestPartyChild);
+                i.IllAdults = EntryNumber(txt_GuestIllAdult);
+                i.IllChildren = EntryNumber(txt_GuestIllChild);
+                i.Symptoms = txt_GuestSymptoms.Text;
+                i.GP = YesNoValue(rb_GuestVisitGP);
+                i.GPSample = YesNoValue(rb_GPSample);
+
+                // Pub
+                i.PubTeamIllness = YesNoValue(rb_Illness);
+                i.PubTeamIllnessDesc = txt_Illness.Text;
+                i.MealsSold = EntryNumber(txt_SimilarMeals);
+                i.EHInvolvement = YesNoValue(rb_EHO);
+                i.EHInvolvementDesc = txt_EHO.Text;
+
+                // The follow-up tab answers the witness question for this form.
+                FollowUpTabFromForm(i);
+                FoodProductTabFromForm(i);
+                if (i.TypeOfIncident == "Food Poisoning/Allergy")
+                {
+                    LoungersFoodPoisoningDetailsFromForm(i);
+                }
+            }
+
+            return i;
+        }
+
+        /// <summary>
+        /// Fills the form from the incident being edited, then its extra answers (Loungers) and
+        /// its documents, and lets it be saved.
+        /// </summary>
+        private void LoadIncident(Incidents i)
+        {
+            ResetAddEditIncidentForm();
+
+            // General; the type of incident is chosen first, as it fills the incident types.
+            txt_Telephone.Text = i.Telephone;
+            if (i.IncidentDate.HasValue)
+            {
+                dtp_IncidentDate.Date = i.IncidentDate.Value;
+            }
+            TimeSpan ts_Time;
+            if (TimeSpan.TryParse(i.IncidentTime, out ts_Time))
+            {
+                cbo_IncidentTime.Time = ts_Time;
+            }
+            SelectPickerValue(cbo_TypeOfIncident, txt_TypeOfIncidentOther, i.TypeOfIncident);
+
+            // Description
+            SelectPickerValue(cbo_IncidentType, txt_IncidentTypeOther, i.IncidentType);
+            SelectPickerValue(cbo_Location, txt_LocationOther, i.IncidentLocation);
+            SelectPickerValue(cbo_KindOfAccident, txt_KindOfAccidentOther, i.KindOfAccident);
+            txt_AccidentDescription.Text = i.IncidentDescription;
+            SelectYesNo(rb_InjurySustained, i.Injured);
+
+            // Injured party
+            txt_IPName.Text = i.InjuredPartyName;
+            txt_IPAddress.Text = i.InjuredPartyAddress;
+            SelectPickerValue(rb_IPSex, null, i.InjuredPartyGender);
+            txt_IPAge.Text = i.InjuredPartyAge.HasValue ? i.InjuredPartyAge.Value.ToString() : "";
+            SelectPickerValue(cbo_IPRelationship, txt_IPRelationshipOther, i.InjuredPartyRelationship);
+            txt_IPJobTitle.Text = i.InjuredPartyJobTitle;
+            SelectYesNo(rb_IPOffWork, i.InjuredPartyOffWork);
+
+            // Offending party
+            txt_OPName.Text = i.OffendingPartyName;
+            txt_OPAddress.Text = i.OffendingPartyAddress;
+            SelectPickerValue(rb_OPSex, null, i.OffendingPartyGender);
+            txt_OPAge.Text = i.OffendingPartyAge.HasValue ? i.OffendingPartyAge.Value.ToString() : "";
+            SelectPickerValue(cbo_OPRelationship, txt_OPRelationshipOther, i.OffendingPartyRelationship);
+            txt_OPJobTitle.Text = i.OffendingPartyJobTitle;
+            SelectYesNo(rb_OPOffWork, i.OffendingPartyOffWork);
+
+            // Injuries
+            SelectPickerValue(cbo_InjuryOccurred, txt_InjuryOccurredOther, i.Injury);
+            SelectPickerValue(acb_BodyPartInjured, txt_BodyPartInjuredOther, i.BodyPartInjured);
+            SelectPickerValue(cbo_TreatmentGiven, null, i.TreatmentGiven);
+            txt_TreatmentDetails.Text = i.TreatmentDetails;
+            SelectYesNo(rb_IPUnconscious, i.Unconscious);
+            SelectYesNo(rb_IPResuscitation, i.Rescuscitation);
+            SelectYesNo(rb_IPHospital24, i.HospitalOver24H);
+
+            // Witnesses and other
+            SelectYesNo(rb_Witnesses, i.Witnesses);
+            txt_WitnessDetails.Text = i.WitnessDetails;
+            txt_OtherInformation.Text = i.OtherComments;
+
+            if (b_LoungersIncident)
+            {
+                // Details
+                SelectPickerValue(cbo_ClosureReason, null, i.ReasonForClosure);
+                txt_ExpectedClosure.Text = i.ClosureDuration.HasValue ? i.ClosureDuration.Value.ToString() : "";
+                txt_PreventAgain.Text = i.Improvements;
+                SelectPickerValue(cbo_FireCause, txt_IncidentFireCauseOther, i.FireCause);
+                SelectYesNo(rb_FireBrigade, i.FireBrigade);
+                SelectYesNo(rb_PubClosed, i.PubClosure);
+                SelectYesNo(rb_Police, i.Police);
+                txt_CrimeRef.Text = i.CrimeReference;
+
+                // Visit details
+                txt_VisitorName.Text = i.EOName;
+                txt_VisitorTelephone.Text = i.EOTelephone;
+                txt_VisitorEmail.Text = i.EOEmail;
+                txt_VisitorIssues.Text = i.EOIssuesRaised;
+                SelectYesNo(rb_Issues, i.EOReportIssued);
+                SelectYesNo(rb_HygieneScore, i.EORatingScore);
+                SelectPickerValue(cbo_HygieneRating, null, i.EORatingGiven);
+
+                // Complaint details
+                SelectPickerValue(cbo_NatureIssues, txt_NatureIssuesOther, i.ProductQualityIssue);
+                SelectPickerValue(cbo_ForeignBodyType, txt_ForeignBodyOther, i.FoodSubstance);
+                txt_FoodDrinkName.Text = i.ProductName;
+                txt_FoodDrinkCode.Text = i.ProductCode;
+                txt_BatchCodeUseBy.Text = i.ProductBatchCode;
+                txt_FoodDrinkQuantity.Text = i.ProductQuantityAffected;
+                SelectPickerValue(cbo_SupplierOptions, null, i.ProductDistributor);
+                txt_SupplierDistributor.Text = i.ProductDistributor;
+                if (i.ProductUseByDate.HasValue)
+                {
+                    dtp_BatchCodeUseBy.Date = i.ProductUseByDate.Value;
+                }
+                if (i.ProductDeliveryDate.HasValue)
+                {
+                    dtp_FoodDrinkDelivery.Date = i.ProductDeliveryDate.Value;
+                }
+
+                // Guest
+                SelectYesNo(rb_ReachGuest, i.ProductReachGuest);
+                SelectPickerValue(rb_Goodwill, null, i.GoodwillGesture);
+                SelectPickerValue(rb_GuestTitle, null, i.InjuredPartyTitle);
+                txt_GuestTelephone.Text = i.InjuredPartyTelephone;
+                txt_GuestEmail.Text = i.InjuredPartyEmail;
+                SelectYesNo(rb_GuestContacted, i.GuestContacted);
+                txt_GuestPartyAdult.Text = i.PartyAdults.HasValue ? i.PartyAdults.Value.ToString() : "";
+                txt_GuestPartyChild.Text = i.PartyChildren.HasValue ? i.PartyChildren.Value.ToString() : "";
+                txt_GuestIllAdult.Text = i.IllAdults.HasValue ? i.IllAdults.Value.ToString() : "";
+                txt_GuestIllChild.Text = i.IllChildren.HasValue ? i.IllChildren.Value.ToString() : "";
+                txt_GuestSymptoms.Text = i.Symptoms;
+                SelectYesNo(rb_GuestVisitGP, i.GP);
+                SelectYesNo(rb_GPSample, i.GPSample);
+
+                // Pub
+                SelectYesNo(rb_Illness, i.PubTeamIllness);
+                txt_Illness.Text = i.PubTeamIllnessDesc;
+                txt_SimilarMeals.Text = i.MealsSold.HasValue ? i.MealsSold.Value.ToString() : "";
+                SelectYesNo(rb_EHO, i.EHInvolvement);
+                txt_EHO.Text = i.EHInvolvementDesc;
+
+                // Follow-up
+                SelectYesNo(rb_IncidentCaptured, i.CCTVRetained);
+                SelectYesNo(rb_SkyGuard, i.AlarmActivated);
+                SelectYesNo(rb_Photographs, i.PhotoProof);
+                SelectYesNo(rb_WitnessStatement, i.Witnesses);
+                SelectYesNo(rb_RiskAssessment, i.RiskAssessment);
+                txt_FollowUpDescription.Text = i.FuturePrevention;
+
+                LoadIncidentExtraFields();
+            }
+
+            GetDocs();
+
+            btn_Save.IsEnabled = true;
+        }
+
+        /// <summary>
+        /// Ties the first uploaded document that waits in l_NewUploadedDocIds to the incident and
+        /// makes it active; UpdateDocumentCompleted takes it off the list and calls back here, so
+        /// documents are tied one at a time until the list is empty.
+        /// </summary>
+        private void SaveNextIncidentDocument()
+        {
+            if (l_NewUploadedDocIds.Count > 0)
+            {
+                DataManager.DataAccess.CallProcedure(DataManager.SessionId, "UpdateDocument", new List<Param>()
+                {
+                    new Param("DocumentId", l_NewUploadedDocIds[0]),
+                    new Param("ItemId", i_Incident.IncidentId),
+                    new Param("Active", 1)
+                }, UpdateDocumentCompleted);
+            }
+        }
+
+        /// <summary>
+        /// The chain moves on only when exactly one row comes back, as for the extra answers.
+        /// </summary>
+        private void UpdateDocumentCompleted(IAsyncResult result)
+        {
+            try
+            {
+                var returnList = DataManager.DataAccess.GetList<IdObj>(result);
+                if (returnList.Count == 1)
+                {
+                    Documents d_Tied = l_Docs.FirstOrDefault(f => f.DocumentId == l_NewUploadedDocIds[0]);
+                    if (d_Tied != null)
+                    {
+                        d_Tied.ItemId = i_Incident.IncidentId;
+                    }
+                    l_NewUploadedDocIds.RemoveAt(0);
+                    SaveNextIncidentDocument();
+                }
+            }
+            catch (Exception ex)
+            {
+                DataManager.GenericFaultHandling(ex);
+            }
+        }
+
+        #endregion
+
+        #region Tabs
+
+        /// <summary>
+        /// The upload button, the photo strip and the list of the other documents; DrawDocs fills
+        /// the strip and the list.
+        /// </summary>
+        private void BuildDocumentsTab()
+        {
+            sl_Documents.Children.Clear();
+
+            btn_Upload = new BackgroundButton()
+            {
+                FontFamily = DataManager.Options.TextFamily,
+                FontSize = DataManager.Options.LargeTextSize,
+                Text = "Upload Image",
+                BackgroundColor = DataManager.Options.ButtonBackground,
+                TextColor = DataManager.Options.ButtonText,
+                FontAttributes = FontAttributes.Bold,
+                BorderRadius = DataManager.Options.MainButtonBorders
+            };
+            btn_Upload.Clicked += Image_Upload_Button_Clicked;
+            sl_Documents.Children.Add(btn_Upload);
+
+            AddSpacer(sl_Documents);
+
+            // Shown while an image uploads.
+            ai_Uploading = new ActivityIndicator()
+            {
+                IsVisible = false,
+                IsRunning = false,
+                WidthRequest = 30,
+                HeightRequest = 30,
+                HorizontalOptions = LayoutOptions.Center,
+                VerticalOptions = LayoutOptions.Center
+            };
+            f_Uploading = new Frame()
+            {
+                IsVisible = false,
+                HasShadow = false,
+                BackgroundColor = DataManager.Options.Transparent,
+                Padding = 0,
+                Content = ai_Uploading
+            };
+            sl_Documents.Children.Add(f_Uploading);
+
+            sl_DocImages = new StackLayout()
+            {
+                Orientation = StackOrientation.Vertical,
+                Spacing = 5
+            };
+            sl_Documents.Children.Add(sl_DocImages);
+
+            lv_DocList = new ListView()
+            {
+                BackgroundColor = DataManager.Options.PageBackground,
+                RowHeight = 40,
+                SeparatorVisibility = SeparatorVisibility.None,
+                ItemTemplate = new DataTemplate(typeof(ListViewRow))
+            };
+            sl_Documents.Children.Add(lv_DocList);
+        }
+
+        private void BuildOtherTab()
+        {
+            sl_Other.Children.Clear();
+
+            sl_Other.Children.Add(new Label() { Text = "Other information:", FontSize = DataManager.Options.SmallTextSize, TextColor = DataManager.Options.DarkText });
+            txt_OtherInformation = new EditorAutoHeight() { FontSize = 16, BackgroundColor = DataManager.Options.InputBackgroundColor, TextColor = DataManager.Options.InputTextColor, Keyboard = Keyboard.Create(KeyboardFlags.CapitalizeSentence) };
+            sl_Other.Children.Add(txt_OtherInformation);
+        }
+
+        /// <summary>
+        /// Shows the Other box for "Other (please specify)", and lists the incident types once a
+        /// type of incident is chosen (the incident type picker stays disabled until then). For a
+        /// chosen type the description, details and complaint fields are set for it.
+        /// </summary>
+        void cbo_TypeOfIncident_SelectionChanged(object sender, EventArgs e)
+        {
+            if (cbo_TypeOfIncident.SelectedIndex != -1)
+            {
+                string s_option = cbo_TypeOfIncident.Items[cbo_TypeOfIncident.SelectedIndex];
+
+                if (txt_TypeOfIncidentOther != null)
+                {
+                    txt_TypeOfIncidentOther.IsVisible = s_option == "Other (please specify)";
+                }
+
+                // The Description tab is built after the General tab, so the first selection,
+                // made while General is built, finds no incident type picker yet.
+                if (cbo_IncidentType != null)
+                {
+                    cbo_IncidentType.Items.Clear();
+                    cbo_IncidentType.Items.Add("-- Please Select --");
+                    if (cbo_TypeOfIncident.SelectedIndex > 0)
+                    {
+                        cbo_IncidentType.Items.Add("Accident/Incident");
+                        cbo_IncidentType.Items.Add("Near Miss");
+                        cbo_IncidentType.Items.Add("Fell from height (specify height)");
+                        cbo_IncidentType.Items.Add("Other (please specify)");
+                    }
+                    cbo_IncidentType.SelectedIndex = 0;
+                    cbo_IncidentType.IsEnabled = cbo_TypeOfIncident.SelectedIndex > 0;
+                }
+
+                if (cbo_TypeOfIncident.SelectedIndex > 0)
+                {
+                    string s_IncidentType = "";
+                    if (s_option.Contains("Accident"))
+                    {
+                        s_IncidentType = "Accident";
+                    }
+                    else if (s_option.StartsWith("Fire"))
+                    {
+                        s_IncidentType = "Fire";
+                    }
+                    else if (s_option.Contains("Security") || s_option.Contains("Crime"))
+                    {
+                        s_IncidentType = "Security";
+                    }
+                    else if (s_option.Contains("Closure"))
+                    {
+                        s_IncidentType = "Closure";
+                    }
+                    else if (s_option.Contains("Supplier"))
+                    {
+                        s_IncidentType = "Supplier";
+                    }
+                    else if (s_option.Contains("Foreign Body"))
+                    {
+                        s_IncidentType = "Foreign Body";
+                    }
+                    else if (s_option.Contains("Food Poisoning"))
+                    {
+                        s_IncidentType = "Food Poisoning";
+                    }
+
+                    TurnOnDescriptionFields(s_IncidentType);
+                    TurnOnDetailsFields(s_IncidentType);
+                    TurnOnComplaintDetails(s_IncidentType);
+                }
+            }
+        }
+
+        #endregion
+
+        #region Form helpers
+
+        /// <summary>
+        /// The picker's text, or the Other box's text when "Other (please specify)" is chosen and
+        /// filled in; null while nothing is chosen.
+        /// </summary>
+        private string PickerValue(Picker p_Picker, Entry txt_Other)
+        {
+            if (p_Picker.SelectedIndex < 1)
+            {
+                return null;
+            }
+
+            string s_Value = p_Picker.Items[p_Picker.SelectedIndex];
+            if (s_Value == "Other (please specify)" && txt_Other != null && !String.IsNullOrWhiteSpace(txt_Other.Text))
+            {
+                return txt_Other.Text;
+            }
+
+            return s_Value;
+        }
+
+        /// <summary>
+        /// Selects the item holding the value; a value the list doesn't hold is put in the Other
+        /// box, with "Other (please specify)" chosen.
+        /// </summary>
+        private void SelectPickerValue(Picker p_Picker, Entry txt_Other, string s_Value)
+        {
+            if (String.IsNullOrWhiteSpace(s_Value))
+            {
+                return;
+            }
+
+            if (p_Picker.Items.Contains(s_Value))
+            {
+                p_Picker.SelectedIndex = p_Picker.Items.IndexOf(s_Value);
+            }
+            else if (txt_Other != null && p_Picker.Items.Contains("Other (please specify)"))
+            {
+                p_Picker.SelectedIndex = p_Picker.Items.IndexOf("Other (please specify)");
+                txt_Other.Text = s_Value;
+            }
+        }
+
+        /// <summary>
+        /// Yes/no pickers hold "Yes" at index 1 and "No" at index 2: 1, 0, or null when
+        /// unanswered.
+        /// </summary>
+        private int? YesNoValue(Picker p_Picker)
+        {
+            if (p_Picker.SelectedIndex == 1)
+            {
+                return 1;
+            }
+            if (p_Picker.SelectedIndex == 2)
+            {
+                return 0;
+            }
+            return null;
+        }
+
+        private void SelectYesNo(Picker p_Picker, int? i_Value)
+        {
+            if (i_Value == 1)
+            {
+                p_Picker.SelectedIndex = 1;
+            }
+            else if (i_Value == 0)
+            {
+                p_Picker.SelectedIndex = 2;
+            }
+        }
+
+        /// <summary>
+        /// A whole number typed into the entry, or null when it holds none.
+        /// </summary>
+        private int? EntryNumber(Entry txt_Entry)
+        {
+            int i_Value;
+            if (int.TryParse(txt_Entry.Text, out i_Value))
+            {
+                return i_Value;
+            }
+            return null;
+        }
+
+        #endregion
     }
 }
