@@ -1,0 +1,43 @@
+using System;
+
+namespace Bravatec.Xamarin.Forms
+{
+    /// <summary>
+    /// An appraisal assigned to an employee, with its manager and status.
+    /// </summary>
+    public class AppraisalAssignView
+    {
+        /// <summary>Appraisal assign id.</summary>
+        public int AppraisalAssignId { get; set; }
+
+        /// <summary>Appraisal id.</summary>
+        public int AppraisalId { get; set; }
+
+        /// <summary>Title.</summary>
+        public string Title { get; set; }
+
+        /// <summary>Appraisal term.</summary>
+        public string AppraisalTerm { get; set; }
+
+        /// <summary>Appraisal status.</summary>
+        public string AppraisalStatus { get; set; }
+
+        /// <summary>Assign date.</summary>
+        public DateTime? AssignDate { get; set; }
+
+        /// <summary>Complete date.</summary>
+        public DateTime? CompleteDate { get; set; }
+
+        /// <summary>Employee multi user id.</summary>
+        public int EmployeeMultiUserId { get; set; }
+
+        /// <summary>Employee's name.</summary>
+        public string Employee { get; set; }
+
+        /// <summary>Manager multi user id.</summary>
+        public int ManagerMultiUserId { get; set; }
+
+        /// <summary>Manager's name.</summary>
+        public string Manager { get; set; }
+    }
+}

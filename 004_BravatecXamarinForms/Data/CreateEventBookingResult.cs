@@ -1,0 +1,9 @@
+namespace Bravatec.Xamarin.Forms
+{
+    /// <summary>
+    /// Answer of the event booking procedures.
+    /// </summary>
+    public class CreateEventBookingResult
+    {
+    }
+}

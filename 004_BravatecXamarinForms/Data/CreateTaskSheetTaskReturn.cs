@@ -1,0 +1,9 @@
+namespace Bravatec.Xamarin.Forms
+{
+    /// <summary>
+    /// Answer of the task sheet task create procedure.
+    /// </summary>
+    public class CreateTaskSheetTaskReturn
+    {
+    }
+}

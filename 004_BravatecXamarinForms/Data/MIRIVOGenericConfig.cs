@@ -1,0 +1,9 @@
+namespace Bravatec.Xamarin.Forms
+{
+    /// <summary>
+    /// A configuration value of the stats service.
+    /// </summary>
+    public class MIRIVOGenericConfig
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace Bravatec.Xamarin.Forms
+{
+    /// <summary>
+    /// A role.
+    /// </summary>
+    public class Roles
+    {
+        /// <summary>Description.</summary>
+        public string Description { get; set; }
+    }
+}
