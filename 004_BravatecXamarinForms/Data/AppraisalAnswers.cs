@@ -15,13 +15,16 @@ namespace Bravatec.Xamarin.Forms
         public int AppraisalQuestionId { get; set; }
 
         /// <summary>The user who gave the answer.</summary>
-        public int MultiUserId { get; set; }
+        public long MultiUserId { get; set; }
 
         /// <summary>Answer value.</summary>
         public string AnswerValue { get; set; }
 
         /// <summary>Comments.</summary>
         public string Comments { get; set; }
+
+        /// <summary>Type of the question answered.</summary>
+        public string QuestionType { get; set; }
 
         /// <summary>Set when the answer was overridden.</summary>
         public int? AnswerOveridden { get; set; }

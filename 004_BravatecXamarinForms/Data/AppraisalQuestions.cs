@@ -17,6 +17,9 @@ namespace Bravatec.Xamarin.Forms
         /// <summary>Title.</summary>
         public string Title { get; set; }
 
+        /// <summary>Label of the result set the question belongs to.</summary>
+        public string ResultSetLabel { get; set; }
+
         /// <summary>Name of the question type, e.g. "Objectives" or "AppraiserPicker".</summary>
         public string QuestionType { get; set; }
 

@@ -63,7 +63,7 @@ namespace Bravatec.Xamarin.Forms
         public string EmployeeComments { get; set; }
 
         /// <summary>1 when the authorisation does not apply.</summary>
-        public int NA { get; set; }
+        public int? NA { get; set; }
 
         /// <summary>Uploaded evidence document.</summary>
         public int? Doc_Upload_Id { get; set; }

@@ -6,12 +6,12 @@ namespace Bravatec.Xamarin.Forms
     public class Generic_Dependency
     {
         /// <summary>Object id.</summary>
-        public int? Object_Id { get; set; }
+        public int Object_Id { get; set; }
 
         /// <summary>Dependency generic configuration table id.</summary>
         public int Dependency_Generic_Configuration_Table_Id { get; set; }
 
         /// <summary>Dependency value.</summary>
-        public int? Dependency_Value { get; set; }
+        public int Dependency_Value { get; set; }
     }
 }
