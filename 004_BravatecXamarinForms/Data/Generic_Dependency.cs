@@ -13,5 +13,11 @@ namespace Bravatec.Xamarin.Forms
 
         /// <summary>Dependency value.</summary>
         public int Dependency_Value { get; set; }
+
+        /// <summary>Kind of the dependent item, e.g. "PathwayItem".</summary>
+        public string Item_Type { get; set; }
+
+        /// <summary>The dependent item.</summary>
+        public int Item_Id { get; set; }
     }
 }
