@@ -33,7 +33,7 @@ namespace Bravatec.Xamarin.Forms
         /// <summary>Gender.</summary>
         public string Gender { get; set; }
 
-        /// <summary>Dateof birth.</summary>
+        /// <summary>Date of birth.</summary>
         public DateTime? DateofBirth { get; set; }
 
         /// <summary>NI number.</summary>
