@@ -1,7 +1,7 @@
 namespace Bravatec.Xamarin.Shell
 {
     using System;
-    using Xamarin.Forms;
+    using global::Xamarin.Forms;
     using Bravatec.Xamarin.Forms;
     using Bravatec.Xamarin.Forms.Service;
 

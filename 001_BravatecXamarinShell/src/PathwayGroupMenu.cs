@@ -39,7 +39,7 @@ namespace Bravatec.Xamarin.Shell
 			}
 		}
 		public DataManager dm;
-		Menu _currentMenu;
+		Bravatec.Xamarin.Forms.Menu.Menu _currentMenu;
 		GetPathwayResult gpr_Current;
 		public List<string> l_ActionTypes;
 		ActivityIndicator ai_Loader;

@@ -8,7 +8,7 @@ namespace Bravatec.Xamarin.Shell
     using Bravatec.Xamarin.Forms.Menu;
     using FFImageLoading.Forms;
     using ModernHttpClient;
-    using Xamarin.Forms;
+    using global::Xamarin.Forms;
 
     /// <summary>
     /// Page showing one person's profile and the monthly gift button. With no profile passed it

@@ -3,7 +3,7 @@ namespace Bravatec.Xamarin.Shell
     using System;
     using Bravatec.Xamarin.Forms;
     using Bravatec.Xamarin.Forms.Menu;
-    using Xamarin.Forms;
+    using global::Xamarin.Forms;
 
     /// <summary>
     /// Achievement row, probably filled from server data by property name, so the names must match

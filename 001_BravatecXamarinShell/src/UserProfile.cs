@@ -7,10 +7,10 @@ using System.Threading.Tasks;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
 
-using ImageCircle = Bravatec.Xamarin.Forms.ImageCircle;
 
 namespace Bravatec.Xamarin.Shell
 {
+    using ImageCircle = Bravatec.Xamarin.Forms.ImageCircle;
     /// <summary>
     /// LRC-418 toggle tabs
     /// </summary>

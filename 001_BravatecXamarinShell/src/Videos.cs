@@ -1,5 +1,4 @@
 using Bravatec.Xamarin.Forms;
-using Bravatec.Xamarin.Forms.DataAccess;
 using System;
 using System.Collections.Generic;
 using System.Linq;
