@@ -97,6 +97,16 @@ namespace Bravatec.Xamarin.Forms
         }
         #endregion
 
+        #region Library
+        /// <summary>
+        /// The host of the online library of the given institution.
+        /// </summary>
+        public string GetGardnerUrl(string institution)
+        {
+            return institution.ToLowerInvariant() + ".library.example";
+        }
+        #endregion
+
         #region Activity
         /// <summary>
         /// Records an activity of the signed-in user with the service (procedure "RecordActivity").

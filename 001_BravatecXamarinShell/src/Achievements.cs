@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Bravatec.Xamarin.Forms;
 using Bravatec.Xamarin.Forms.Controls;
 using Bravatec.Xamarin.Forms.Helpers;
 using Bravatec.Xamarin.Forms.Menu;

@@ -156,7 +156,7 @@ namespace Bravatec.Xamarin.Shell
 
                     // The "_n" suffix is the 1-based star position. The tap handlers parse it back
                     // after the first '_', so the prefix and the integer id must not contain '_'.
-                    Image img_Emp = new Image { ClassId = "imgEmpStar" + aq.AppraisalQuestionId + "_" + (l + 1), Source = ImageSource.FromResource(starPic1, null) };
+                    Image img_Emp = new Image { ClassId = "imgEmpStar" + aq.AppraisalQuestionId + "_" + (l + 1), Source = ImageSource.FromResource(starPic1) };
 
                     if (sv_AppraialsScroller.Width < 325 || global::Xamarin.Forms.Device.RuntimePlatform == global::Xamarin.Forms.Device.UWP)
                         img_Emp.HeightRequest = 35;
@@ -183,11 +183,11 @@ namespace Bravatec.Xamarin.Shell
                                               {
                                                   if (Convert.ToInt32(img.ClassId.Substring(img.ClassId.IndexOf("_") + 1)) <= i_TappedImage)
                                                   {
-                                                      img.Source = ImageSource.FromResource(starPic2, null);
+                                                      img.Source = ImageSource.FromResource(starPic2);
                                                   }
                                                   else
                                                   {
-                                                      img.Source = ImageSource.FromResource(starPic1, null);
+                                                      img.Source = ImageSource.FromResource(starPic1);
                                                   }
                                               }
                                               // The tap closure holds this section, captured when
@@ -198,7 +198,7 @@ namespace Bravatec.Xamarin.Shell
                     });
                     sp_EmpStarsAvg.Children.Add(img_Emp);
 
-                    Image img_Man = new Image { ClassId = "imgManStar" + aq.AppraisalQuestionId + "_" + (l + 1), Source = ImageSource.FromResource(starPic1, null) };
+                    Image img_Man = new Image { ClassId = "imgManStar" + aq.AppraisalQuestionId + "_" + (l + 1), Source = ImageSource.FromResource(starPic1) };
 
                     if (sv_AppraialsScroller.Width < 325 || global::Xamarin.Forms.Device.RuntimePlatform == global::Xamarin.Forms.Device.UWP)
                         img_Man.HeightRequest = 35;
@@ -217,11 +217,11 @@ namespace Bravatec.Xamarin.Shell
                                               {
                                                   if (Convert.ToInt32(img.ClassId.Substring(img.ClassId.IndexOf("_") + 1)) <= i_TappedImage)
                                                   {
-                                                      img.Source = ImageSource.FromResource(starPic2, null);
+                                                      img.Source = ImageSource.FromResource(starPic2);
                                                   }
                                                   else
                                                   {
-                                                      img.Source = ImageSource.FromResource(starPic1, null);
+                                                      img.Source = ImageSource.FromResource(starPic1);
                                                   }
                                               }
                                               UpdateSpiritTalentRating(as_Talent);
@@ -337,35 +337,35 @@ namespace Bravatec.Xamarin.Shell
                             // For this branding, positions at or beyond the rating get Heart1 and
                             // those below get Heart2.
                             if (empratingNumer <= t)
-                                ((Image)sp_ES.Children[t]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.PriteDexHeart1.png", null);
+                                ((Image)sp_ES.Children[t]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.PriteDexHeart1.png");
                             else
-                                ((Image)sp_ES.Children[t]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.PriteDexHeart2.png", null);
+                                ((Image)sp_ES.Children[t]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.PriteDexHeart2.png");
                         }
                         else if (this.DataManager.Options.BrandingName == "TordetroAcademy" || this.DataManager.MultiUser.MultiId == 15990)
                         {
                             // This branding maps the other way round: positions at or beyond the
                             // rating get Star2 and those below get Star1.
                             if (empratingNumer <= t)
-                                ((Image)sp_ES.Children[t]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.TordetroStar2.png", null);
+                                ((Image)sp_ES.Children[t]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.TordetroStar2.png");
                             else
-                                ((Image)sp_ES.Children[t]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.TordetroStar1.png", null);
+                                ((Image)sp_ES.Children[t]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.TordetroStar1.png");
                         }
                         else
                         {
                             // The default icons match the heart mapping, with Star1 at or beyond
                             // the rating and Star2 below it.
                             if (empratingNumer <= t)
-                                ((Image)sp_ES.Children[t]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.Star1.png", null);
+                                ((Image)sp_ES.Children[t]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.Star1.png");
                             else
-                                ((Image)sp_ES.Children[t]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.Star2.png", null);
+                                ((Image)sp_ES.Children[t]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.Star2.png");
                         }
                     }
                     else
                     {
                         if (empratingNumer <= t)
-                            ((Image)sp_ES.Children[t]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.spiritstar.png", null);
+                            ((Image)sp_ES.Children[t]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.spiritstar.png");
                         else
-                            ((Image)sp_ES.Children[t]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.spiritstar2.png", null);
+                            ((Image)sp_ES.Children[t]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.spiritstar2.png");
 
                         // The description is set on every pass of the loop with the same value. A
                         // rating of 0 clears it.
@@ -396,31 +396,31 @@ namespace Bravatec.Xamarin.Shell
                         if (this.DataManager.Options.BrandingName == "pritedex" || this.DataManager.MultiUser.MultiId == 29712)
                         {
                             if (manratingNumber <= f)
-                                ((Image)sp_MS.Children[f]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.PriteDexHeart1.png", null);
+                                ((Image)sp_MS.Children[f]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.PriteDexHeart1.png");
                             else
-                                ((Image)sp_MS.Children[f]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.PriteDexHeart2.png", null);
+                                ((Image)sp_MS.Children[f]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.PriteDexHeart2.png");
                         }
                         else if (this.DataManager.Options.BrandingName == "TordetroAcademy" || this.DataManager.MultiUser.MultiId == 15990)
                         {
                             if (manratingNumber <= f)
-                                ((Image)sp_MS.Children[f]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.TordetroStar2.png", null);
+                                ((Image)sp_MS.Children[f]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.TordetroStar2.png");
                             else
-                                ((Image)sp_MS.Children[f]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.TordetroStar1.png", null);
+                                ((Image)sp_MS.Children[f]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.TordetroStar1.png");
                         }
                         else
                         {
                             if (manratingNumber <= f)
-                                ((Image)sp_MS.Children[f]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.Star1.png", null);
+                                ((Image)sp_MS.Children[f]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.Star1.png");
                             else
-                                ((Image)sp_MS.Children[f]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.Star2.png", null);
+                                ((Image)sp_MS.Children[f]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.Star2.png");
                         }
                     }
                     else
                     {
                         if (manratingNumber <= f)
-                            ((Image)sp_MS.Children[f]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.spiritstar.png", null);
+                            ((Image)sp_MS.Children[f]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.spiritstar.png");
                         else
-                            ((Image)sp_MS.Children[f]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.spiritstar2.png", null);
+                            ((Image)sp_MS.Children[f]).Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.spiritstar2.png");
 
                         // A manager rating of 0 clears the manager description.
                         if (manratingNumber > 0)

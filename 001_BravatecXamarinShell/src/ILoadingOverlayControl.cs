@@ -9,5 +9,6 @@ namespace Bravatec.Xamarin.Shell
         bool HideOverlay();
         bool IsOverlayVisible();
         bool ChangeOverlayText(string text);
+        bool CanShowOverlay();
     }
 }

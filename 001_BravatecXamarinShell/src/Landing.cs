@@ -189,7 +189,7 @@ namespace Bravatec.Xamarin.Shell
 
                         scrollView.Content = stack;
 
-                        var lbl_Login = new Label
+                        var lbl_LoginLink = new Label
                         {
                             Text = options.LandingPageLoginText,
                             HorizontalOptions = LayoutOptions.Center,
@@ -217,7 +217,7 @@ namespace Bravatec.Xamarin.Shell
                         // Button, label and divider share one cell. The label sits on top and has
                         // its own tap handler, so a tap on the text does not raise Clicked.
                         grid_Content.Children.Add(btn_Login, 0, 1 + headerOffset);
-                        grid_Content.Children.Add(lbl_Login, 0, 1 + headerOffset);
+                        grid_Content.Children.Add(lbl_LoginLink, 0, 1 + headerOffset);
 
                         // VerticalOptions Start draws this 1-high box as a line along the top edge
                         // of the login row.
@@ -227,7 +227,7 @@ namespace Bravatec.Xamarin.Shell
                         // label's default size.
                         if (Device.OS == TargetPlatform.Android)
                         {
-                            lbl_Login.FontSize = 16;
+                            lbl_LoginLink.FontSize = 16;
                         }
 
                         var loginTapRecog = new TapGestureRecognizer();
@@ -273,11 +273,11 @@ namespace Bravatec.Xamarin.Shell
                             btn_Login.IsEnabled = true;
                         };
 
-                        lbl_Login.GestureRecognizers.Add(loginTapRecog);
+                        lbl_LoginLink.GestureRecognizers.Add(loginTapRecog);
 
                         // On iOS the content is wrapped under a 20-high strip coloured for the
                         // status bar. The white grid shows only where nothing covers it.
-                        if (options.iOSStatusBarBackground && Xamarin.Forms.Device.RuntimePlatform == "iOS")
+                        if (options.iOSStatusBarBackground && global::Xamarin.Forms.Device.RuntimePlatform == "iOS")
                         {
                             var statusBarBackground = new Grid() { BackgroundColor = Color.White, Padding = 0, RowSpacing = 0, Margin = 0 };
                             statusBarBackground.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(20, GridUnitType.Absolute) });
@@ -405,7 +405,7 @@ namespace Bravatec.Xamarin.Shell
                     }
                     
 
-                    if (Xamarin.Forms.Device.OS == TargetPlatform.Android)
+                    if (global::Xamarin.Forms.Device.OS == TargetPlatform.Android)
                     {
                         lbl_Login.FontSize = 16;
                     }
@@ -550,7 +550,7 @@ namespace Bravatec.Xamarin.Shell
                     // Added last, so the buttons lie above the grey row 2 fill.
                     grid_Content.Children.Add(grid_Account, 0, 2);
 
-                    if (options.iOSStatusBarBackground && Xamarin.Forms.Device.RuntimePlatform == "iOS")
+                    if (options.iOSStatusBarBackground && global::Xamarin.Forms.Device.RuntimePlatform == "iOS")
                     {
                         var statusBarBackground = new Grid() { BackgroundColor = Color.White, Padding = 0, RowSpacing = 0, Margin = 0 };
                         statusBarBackground.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(20, GridUnitType.Absolute) });

@@ -5,6 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using System.Text.RegularExpressions;
 using Bravatec.Xamarin.Forms;
+using Position = Xamarin.Forms.Maps.Position;
 
 namespace Bravatec.Xamarin.Shell
 {

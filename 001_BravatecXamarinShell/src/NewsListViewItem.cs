@@ -363,8 +363,8 @@ namespace Bravatec.Xamarin.Shell
                 // Only a stored value of 1 counts as liked; null or any other value shows the
                 // not-liked icon.
                 if ( !this.HasLiked.HasValue || (this.HasLiked.Value != 1) )
-                    return ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.like_false.png", null);
-                return ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.like_true.png", null);
+                    return ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.like_false.png");
+                return ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.like_true.png");
             }
         }
 
@@ -466,7 +466,7 @@ private void ExecuteLikeItem()
 			Device.BeginInvokeOnMainThread (async () => {
 				this.Navigating = true;
                 await Application.Current.MainPage.Navigation.PushAsync(
-                    new Shell.NewsLikesPage(this.DataManager, news: this)
+                    new Shell.NewsLikesPage(this.DataManager, null, null, this)
                     );
 				
 				this.Navigating = false;
@@ -491,7 +491,7 @@ private void ExecuteLikeItem()
 			Device.BeginInvokeOnMainThread (async () => {
 				this.Navigating = true;
                 await Application.Current.MainPage.Navigation.PushAsync(
-                    new Shell.NewsLikesPage(this.DataManager, news: this)
+                    new Shell.NewsLikesPage(this.DataManager, null, null, this)
                     );
 				this.Navigating = false;
 			});
@@ -515,7 +515,7 @@ private void ExecuteLikeItem()
 				this.Navigating = true;
        
                 await Application.Current.MainPage.Navigation.PushAsync(
-                    new Shell.NewsCommentsPage(this.DataManager, news:this)
+                    new Shell.NewsCommentsPage(this.DataManager, null, null, this)
                     );
 				this.Navigating = false;
 			});

@@ -130,7 +130,7 @@ namespace Bravatec.Xamarin.Shell
 
 				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Insert_SSO", new List<Param> { new Param("Client_Guid", "App to AzureMedia Handler"), new Param("Key", string.Format("{0};{1};newsmedia;{2}", DataManager.SingleUser == null ? "0" : DataManager.SingleUser.SingleId.ToString(), DataManager.MultiUser == null ? "0" : ((MultiUser)DataManager.MultiUser).MultiUserId.ToString(), n_News.NewsId)), new Param("Expiry_Seconds", 30) }, ar =>
 						{
-							List<SSO> SSO = DataManager.DataAccess.GetList<SSO>(ar, true);
+							List<Forms.SSO> SSO = DataManager.DataAccess.GetList<Forms.SSO>(ar, true);
 
 							if (SSO == null || SSO.Count == 0)
 								return;
@@ -454,7 +454,7 @@ namespace Bravatec.Xamarin.Shell
 
 			DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Insert_SSO", new List<Param> { new Param("Client_Guid", "App to AzureMedia Handler"), new Param("Key", string.Format("{0};{1};newsmedia;{2}", DataManager.SingleUser == null ? "0" : DataManager.SingleUser.SingleId.ToString(), DataManager.MultiUser == null ? "0" : ((MultiUser)DataManager.MultiUser).MultiUserId.ToString(), n_News.NewsId)), new Param("Expiry_Seconds", 60) }, ar =>
 															{
-																List<SSO> SSO = DataManager.DataAccess.GetList<SSO>(ar, true);
+																List<Forms.SSO> SSO = DataManager.DataAccess.GetList<Forms.SSO>(ar, true);
 
 
 

@@ -289,7 +289,7 @@ namespace Bravatec.Xamarin.Shell
 																	CurrentPage.IsEnabled = true;
 																	CurrentPage.Opacity = 1.0;
 
-																	Application.Current.MainPage.Navigation.PushAsync(new Menu((MenuData)new PathwayCategoryMenu(dm, pathwayCategoryList, page, tileName), dm));
+																	Application.Current.MainPage.Navigation.PushAsync(new Forms.Menu.Menu((MenuData)new PathwayCategoryMenu(dm, pathwayCategoryList, page, tileName), dm));
 																}
 																else
 																{
@@ -484,7 +484,7 @@ namespace Bravatec.Xamarin.Shell
 																	pf = pfs[0];
 																}
 
-																Application.Current.MainPage.Navigation.PushAsync(new Menu((MenuData)new PathwayFolderMenu(dm, l_ActionTypes, tileName, pf), dm));
+																Application.Current.MainPage.Navigation.PushAsync(new Forms.Menu.Menu((MenuData)new PathwayFolderMenu(dm, l_ActionTypes, tileName, pf), dm));
 																dm.RecordActivity(EventHub.ButtonClickId, "Menu Button - Pathway Folder");
 															}
 

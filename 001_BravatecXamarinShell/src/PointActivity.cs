@@ -2,6 +2,7 @@ using Bravatec.Xamarin.Shell.Pages;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using Bravatec.Xamarin.Forms;
 using Bravatec.Xamarin.Forms.Controls;
 using Bravatec.Xamarin.Forms.Helpers;
 using Bravatec.Xamarin.Forms.Menu;

@@ -3,7 +3,9 @@ namespace Bravatec.Xamarin.Shell
     public enum EventMapPosition
     {
         Top,
-        Bottom
+        Bottom,
+        LeftOfDetails,
+        Events
     }
 
     /// <summary>

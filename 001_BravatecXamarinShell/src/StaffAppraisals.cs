@@ -305,7 +305,7 @@ namespace Bravatec.Xamarin.Shell
             // press. Elsewhere the default back handling runs.
             if (Device.OS == TargetPlatform.Windows)
             {
-                Application.Current.MainPage = new NavigationPage(Menu.Menu.Instance);
+                Application.Current.MainPage = new NavigationPage(Forms.Menu.Menu.Instance);
                 return true;
             }
 

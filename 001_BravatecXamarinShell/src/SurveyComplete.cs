@@ -84,7 +84,7 @@ namespace Bravatec.Xamarin.Shell
 			// popped.
 			if (Device.OS == TargetPlatform.Windows) 
 			{
-				Application.Current.MainPage = new NavigationPage(Menu.Instance);
+				Application.Current.MainPage = new NavigationPage(Forms.Menu.Menu.Instance);
 			}
 			else
 			{

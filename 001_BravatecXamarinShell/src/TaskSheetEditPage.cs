@@ -157,7 +157,7 @@ namespace Bravatec.Xamarin.Shell {
                                 {
                                     Device.BeginInvokeOnMainThread(async () => {
                                         await DisplayAlert("Notice", "Task has been " + (saveCreateButton.Text == "Edit" ? "edited" : "created") + " successfully!\nPlease click 'Close' to be returned to the main menu.", "Close");
-                                        Application.Current.MainPage = new NavigationPage(Menu.Instance);
+                                        Application.Current.MainPage = new NavigationPage(Forms.Menu.Menu.Instance);
                                     });
                                 }
                                 else

@@ -117,7 +117,7 @@ namespace Bravatec.Xamarin.Shell
 
             Image backImage = new Image()
             {
-                Source = ImageSource.FromResource(s_PublicBackNavImageUrl, null),
+                Source = ImageSource.FromResource(s_PublicBackNavImageUrl),
                 HorizontalOptions = LayoutOptions.Start,
                 VerticalOptions = LayoutOptions.End,
                 AutomationId = "Back Nav",

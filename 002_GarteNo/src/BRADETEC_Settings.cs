@@ -12,7 +12,7 @@ namespace GarteNo
 
         public BRADETEC_Settings()
         {
-            Bravatec.Xamarin.Shell.MainMenu.BrandName = "BRADETEC";
+            MainMenu.BrandName = "BRADETEC";
             ApplicationId = 75;
 
             VersionLabelText = "Version 1.1.6";

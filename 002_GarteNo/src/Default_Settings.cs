@@ -120,7 +120,7 @@ namespace GarteNo
             LandingDataPages.RemoveAt(4);
             LandingDataPages.RemoveAt(3);
 
-            LandingPageLoginButtonPosition = Bravatec.Xamarin.Shell.LandingPageLoginButtonPosition.Center;
+            LandingPageLoginButtonPosition = Bravatec.Xamarin.Shell.LandingPageLoginButtonPosition.Middle;
 
             LandingPageSupportTeamMessageTextColor = Color.Black;
             LandingPageLoginButtonBorderColor = Color.White;

@@ -11,7 +11,7 @@ namespace GarteNo
     /// Client branding for one app. All values are applied in the constructor, on top of the
     /// defaults from Options.
     /// </summary>
-    public class ELSANEX_Settings : Options
+    public class ELSANEX_Settings : Bravatec.Xamarin.Shell.Options
     {
         /// <summary>
         /// Order matters throughout this constructor, because many properties are reassigned

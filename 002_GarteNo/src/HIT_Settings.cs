@@ -12,7 +12,7 @@ namespace GarteNo
 
         public HIT_Settings()
         {
-            Bravatec.Xamarin.Shell.MainMenu.BrandName = "HIT";
+            MainMenu.BrandName = "HIT";
             ApplicationId = 75;
 
             VersionLabelText = "Version 1.1.6";

@@ -8,6 +8,7 @@ using Bravatec.Xamarin.Shell.Menu;
 using Xamarin.Forms;
 using ImageCircle.Forms.Plugin.Abstractions;
 using Options = Bravatec.Xamarin.Shell.Options;
+using DataManager = Bravatec.Xamarin.Shell.DataManager;
 
 namespace GarteNo
 {
@@ -346,8 +347,8 @@ namespace GarteNo
 				Margin = new Thickness(0, 0, 0, 5)
 			};
 
-			tileGrid.Children.Add(tileImage, column: 0, row: 0);
-			tileGrid.Children.Add(tileLabel, column: 0, row: 1);
+			tileGrid.Children.Add(tileImage, 0, 0);
+			tileGrid.Children.Add(tileLabel, 0, 1);
 
 			return tileGrid;
 		}
@@ -476,7 +477,7 @@ namespace GarteNo
 
 				// The right-side view sits in row 0 beside the image, leaving the label row
 				// unchanged.
-				grid.Children.Add(rightSideContent, column: 1, row: 0);
+				grid.Children.Add(rightSideContent, 1, 0);
 			}
 
 			return grid;

@@ -65,6 +65,17 @@ namespace Bravatec.Xamarin.Forms
         }
 
         /// <summary>
+        /// Runs a named procedure and completes, with the result that GetList reads, once its reply
+        /// (or a failure) is in.
+        /// </summary>
+        public async Task<IAsyncResult> CallProcedureAsync(string sessionId, string procedure, List<Param> parameters)
+        {
+            IAsyncResult t_Result = Post(procedure, sessionId, parameters, null);
+            await Task.WhenAny((Task)t_Result).ConfigureAwait(false);
+            return t_Result;
+        }
+
+        /// <summary>
         /// Begins a GET of uri under baseUri, with the parameters in the query string; T is the type
         /// the reply is read as (GetObject). Returns the result that GetObject reads.
         /// </summary>
@@ -149,30 +160,18 @@ namespace Bravatec.Xamarin.Forms
         /// <summary>
         /// Reads the rows of a reply (waiting for it if need be): a list of rows, a single object as
         /// a list of one, nothing as an empty list. An error the service reports is thrown as an
-        /// exception with the service's message; with showError it is shown in an alert on page
-        /// (the main page when null) instead, and the list is null.
+        /// exception with the service's message, which the screens pass to their fault handling.
         /// </summary>
         public List<T> GetList<T>(IAsyncResult result, bool showError = false, global::Xamarin.Forms.Page page = null)
         {
-            try
-            {
-                JToken t_Result = ReadResult(result);
-                if (t_Result == null || t_Result.Type == JTokenType.Null)
-                    return new List<T>();
+            JToken t_Result = ReadResult(result);
+            if (t_Result == null || t_Result.Type == JTokenType.Null)
+                return new List<T>();
 
-                if (t_Result is JArray)
-                    return t_Result.ToObject<List<T>>();
+            if (t_Result is JArray)
+                return t_Result.ToObject<List<T>>();
 
-                return new List<T> { t_Result.ToObject<T>() };
-            }
-            catch (Exception ex) when (showError)
-            {
-                global::Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
-                {
-                    (page ?? global::Xamarin.Forms.Application.Current.MainPage).DisplayAlert("Error", ex.Message, "OK");
-                });
-                return null;
-            }
+            return new List<T> { t_Result.ToObject<T>() };
         }
 
         /// <summary>

@@ -145,7 +145,7 @@ namespace Bravatec.Xamarin.Forms
         public string BodyPartInjured { get; set; }
 
         /// <summary>Treatment given.</summary>
-        public int? TreatmentGiven { get; set; }
+        public string TreatmentGiven { get; set; }
 
         /// <summary>Treatment details.</summary>
         public string TreatmentDetails { get; set; }

@@ -30,6 +30,11 @@ namespace Bravatec.Xamarin.Forms
         /// <summary>
         /// Shows the count on the app's icon (0 clears it).
         /// </summary>
-        void SetNotificationBadgeCount(int count);
+        void SetNotificationBadgeCount(int? count);
+
+        /// <summary>
+        /// The count shown on the app's icon, or null where the device can't read it.
+        /// </summary>
+        int? GetNotificationBadgeCount();
     }
 }

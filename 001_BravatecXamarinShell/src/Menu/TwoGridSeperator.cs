@@ -6,6 +6,7 @@ namespace Bravatec.Xamarin.Shell.Menu
     using System.Collections.Generic;
     using System.Linq;
     using Xamarin = global::Xamarin;
+    using Options = Bravatec.Xamarin.Shell.Options;
 
     public class TwoGridSeperator : BaseMenuData
     {
