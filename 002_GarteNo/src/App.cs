@@ -15,6 +15,9 @@ namespace GarteNo
         #endregion
 
         #region Constructors
+        /// <summary>
+        /// Starts the app on its first page.
+        /// </summary>
         public App()
         {
             Launch();
