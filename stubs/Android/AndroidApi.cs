@@ -6,6 +6,7 @@ using System;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
+using Xamarin.Forms.Platform.Android;
 
 namespace Android.App
 {
@@ -30,12 +31,16 @@ namespace Android.App
 
         #region Lifecycle
         /// <summary>
-        /// Runs what Android runs when it starts the activity: OnCreate with the saved state, then OnStart.
+        /// Runs what Android runs on the main thread when it starts the activity: OnCreate with the saved
+        /// state, then OnStart. The calling thread becomes the main thread.
         /// </summary>
         public void Launch(Bundle savedInstanceState = null)
         {
-            OnCreate(savedInstanceState);
-            OnStart();
+            MainThread.Within(() =>
+            {
+                OnCreate(savedInstanceState);
+                OnStart();
+            });
         }
 
         /// <summary>

@@ -20,9 +20,9 @@ namespace Xamarin.Forms
         public static bool IsInitialized { get; private set; }
 
         /// <summary>
-        /// Installs the platform: Android, a phone, the main thread's queue and timers, the system resources,
-        /// Application.Properties' store, and the DependencyService implementations the app's assemblies
-        /// declare.
+        /// Installs the platform, with the calling thread as the main thread: Android, a phone, the main
+        /// thread's queue and timers, the system resources, Application.Properties' store, and the
+        /// DependencyService implementations the app's assemblies declare.
         /// </summary>
         public static void Init(Context activity, Bundle bundle)
         {

@@ -53,12 +53,30 @@ namespace Xamarin.Forms.Platform.Android
 
         #region Posting
         /// <summary>
-        /// Makes the calling thread the main thread, with the queue as its synchronization context.
+        /// Makes the calling thread the main thread.
         /// </summary>
         internal static void Enter()
         {
             t_Main = Thread.CurrentThread;
+        }
+
+        /// <summary>
+        /// Runs work as the main thread, with the queue as the thread's synchronization context while it runs
+        /// (the caller's context, e.g. a test runner's, is put back after).
+        /// </summary>
+        internal static void Within(Action work)
+        {
+            SynchronizationContext sc_Caller = SynchronizationContext.Current;
+            Enter();
             SynchronizationContext.SetSynchronizationContext(sc_Context);
+            try
+            {
+                work();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(sc_Caller);
+            }
         }
 
         /// <summary>
@@ -91,11 +109,10 @@ namespace Xamarin.Forms.Platform.Android
         /// Runs queued work and due timers until the app is idle: nothing queued, no HTTP request in flight,
         /// nothing posted for the quiet period, and no timer due within the horizon (the clock is moved to the
         /// next timer when only timers are left). refresh runs whenever the queue is empty; errors get the
-        /// exceptions the work throws. Gives up after maxWait of real time.
+        /// exceptions the work throws. Gives up after maxWait of real time. Called within Within.
         /// </summary>
         internal static void Settle(Action refresh, Action<Exception> errors, TimeSpan quiet, TimeSpan horizon, TimeSpan maxWait)
         {
-            Enter();
             long i_End = Now + (long)horizon.TotalMilliseconds;
             Stopwatch sw_Waited = Stopwatch.StartNew();
             while (sw_Waited.Elapsed < maxWait)

@@ -66,7 +66,6 @@ namespace Xamarin.Forms.Platform.Android
         /// </summary>
         public static string Run(string command)
         {
-            MainThread.Enter();
             if (!b_Numbered)
             {
                 Screen();
@@ -84,7 +83,7 @@ namespace Xamarin.Forms.Platform.Android
             }
             // As on Android, the user's input reaches the app through the main thread's queue.
             MainThread.Post(() => Do(command, s_Verb, sa_Parts));
-            Settle();
+            MainThread.Within(Settle);
             return Screen();
         }
 
