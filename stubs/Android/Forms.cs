@@ -55,7 +55,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             a_Application = application;
             Application.Current = application;
-            Phone.Load(application);
+            Phone.Load();
         }
 
         /// <summary>

@@ -108,22 +108,25 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>
         /// Runs queued work and due timers until the app is idle: nothing queued, no HTTP request in flight,
         /// nothing posted for the quiet period, and no timer due within the horizon (the clock is moved to the
-        /// next timer when only timers are left). refresh runs whenever the queue is empty; errors get the
-        /// exceptions the work throws. Gives up after maxWait of real time. Called within Within.
+        /// next timer when only timers are left). refresh runs when the queue has emptied after work, and again
+        /// while it reports a change; errors get the exceptions the work throws. Gives up after maxWait of real
+        /// time. Called within Within.
         /// </summary>
-        internal static void Settle(Action refresh, Action<Exception> errors, TimeSpan quiet, TimeSpan horizon, TimeSpan maxWait)
+        internal static void Settle(Func<bool> refresh, Action<Exception> errors, TimeSpan quiet, TimeSpan horizon, TimeSpan maxWait)
         {
             long i_End = Now + (long)horizon.TotalMilliseconds;
             Stopwatch sw_Waited = Stopwatch.StartNew();
+            bool b_Ran = true;
             while (sw_Waited.Elapsed < maxWait)
             {
                 if (RunOne(errors))
                 {
+                    b_Ran = true;
                     continue;
                 }
-                refresh();
-                if (RunOne(errors))
+                if (b_Ran)
                 {
+                    b_Ran = refresh();
                     continue;
                 }
                 if (Volatile.Read(ref i_HttpInFlight) > 0)

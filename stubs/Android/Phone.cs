@@ -144,9 +144,9 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// Puts a newly loaded application on the phone.
+        /// Clears the screen for a newly loaded application (Application.Current).
         /// </summary>
-        internal static void Load(Application application)
+        internal static void Load()
         {
             lock (o_Lock)
             {
@@ -402,14 +402,15 @@ namespace Xamarin.Forms.Platform.Android
 
         #region Making pages live
         /// <summary>
-        /// What the renderers do as pages come and go: runs whenever the main thread's queue is empty.
+        /// What the renderers do as pages come and go: runs when the main thread's queue has emptied. True when
+        /// the pages shown changed or web views were loaded.
         /// </summary>
-        private static void Refresh()
+        private static bool Refresh()
         {
             Application a_App = Application.Current;
             if (a_App == null || a_App.MainPage == null)
             {
-                return;
+                return false;
             }
             HashSet<Page> hs_Now = new HashSet<Page>();
             AddPages(a_App.MainPage, hs_Now);
@@ -455,6 +456,7 @@ namespace Xamarin.Forms.Platform.Android
                 UrlWebViewSource uwvs_Url = wvs_Source as UrlWebViewSource;
                 MainThread.Post(() => wv.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, wvs_Source, uwvs_Url != null ? uwvs_Url.Url : null, WebNavigationResult.Success)));
             }
+            return l_Loads.Count > 0 || !l_Now.SequenceEqual(l_Before);
         }
 
         private static void AddPages(Page page, HashSet<Page> pages)
