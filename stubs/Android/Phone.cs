@@ -218,11 +218,7 @@ namespace Xamarin.Forms.Platform.Android
             else if (verb == "pick" && o_Item is Picker)
             {
                 Picker p = (Picker)o_Item;
-                int i_Index = p.Items.IndexOf(argument);
-                if (i_Index < 0)
-                {
-                    i_Index = p.Items.ToList().FindIndex(s => string.Equals(s, argument, StringComparison.OrdinalIgnoreCase));
-                }
+                int i_Index = p.Items.ToList().FindIndex(s => string.Equals(s, argument.Trim(), StringComparison.OrdinalIgnoreCase));
                 if (i_Index < 0)
                 {
                     Notice("[" + number + "] has no item " + argument);
