@@ -33,7 +33,7 @@ namespace Bravatec.Xamarin.Forms
 
         #region Fields
         /// <summary>The app's options (the shell's Options reads them through its own property).</summary>
-        protected Options _options;
+        protected internal Options _options;
 
         /// <summary>The signed-in user's pathway dependencies.</summary>
         public List<Generic_Dependency> l_PathwayDependencies = new List<Generic_Dependency>();
