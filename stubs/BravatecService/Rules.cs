@@ -60,6 +60,9 @@ namespace BravatecService
 
         /// <summary>The columns and values that Mark sets (and Save also stores).</summary>
         public Dictionary<string, JToken> Sets { get; } = new Dictionary<string, JToken>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>True when the call is answered without a session (asked before sign-in).</summary>
+        public bool Open { get; private set; }
         #endregion
 
         #region Building
@@ -91,6 +94,13 @@ namespace BravatecService
         public Rule Set(string column, object value)
         {
             Sets[column] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
+            return this;
+        }
+
+        /// <summary>Answers the call without a session.</summary>
+        public Rule WithoutSession()
+        {
+            Open = true;
             return this;
         }
 
@@ -135,6 +145,39 @@ namespace BravatecService
             // Uploads and stored files
             new Rule("UploadFilePart", Act.Upload, null),
             new Rule("GetAzureStorageUrl", Act.FileUrl, null),
+
+            // Events, event details and bookings, chunks, Mojo, task sheet, rotas, passwords
+            // (issue 8: Events/EventDates/EventDetails/EventCancel/EventDocuments/GenericPopUp,
+            // Chunks/SelectAttendees, Mojo/MojoView/MojoSearchUser/MojoQuestion, TaskSheet,
+            // RotaCalender, ForgotPassword, ChangePassword)
+            new Rule("Get_Event_Details", Act.Read, "Events"),
+            new Rule("GetEvents", Act.Read, "Events"),
+            new Rule("GetEventsByCourseNameId", Act.Read, "Events").Map("EventCourseNameId", "EventCourseNamesId"),
+            new Rule("GetEventConfig", Act.Read, "EventConfig"),
+            new Rule("GetEventCourseNames", Act.Read, "EventCourseNames"),
+            new Rule("GetEventBookings", Act.Read, "EventBooking"),
+            new Rule("Create_EventBooking", Act.Save, "EventBooking").Id("EventBookingId"),
+            new Rule("NotAttendingEvent", Act.Mark, "EventBooking").Set("NotAttendingReason", "Not attending"),
+            new Rule("GetEventBookingPending", Act.Read, "EventPendingBooking"),
+            new Rule("InsertUpdateEventBookingPending", Act.Save, "EventPendingBooking"),
+            new Rule("GeocodePostcode", Act.Read, "Locations"),
+            new Rule("GetDocuments", Act.Read, "Documents"),
+            new Rule("Get_Documents", Act.Read, "Documents"),
+            new Rule("GetMultiUsers", Act.Read, "MultiUser"),
+            new Rule("GetSites", Act.Read, "Sites"),
+            new Rule("GetPositionsUsedAtMulti", Act.Read, "Position"),
+            new Rule("GetDescendants", Act.Read, "Hierarchy").Map("MultiUserId", "ParentMultiUserId"),
+            new Rule("GetAppraisalAssignView", Act.Read, "AppraisalAssignView"),
+            new Rule("AssignAppraisal", Act.Save, "AppraisalAssignView").Id("AppraisalAssignId").Set("AppraisalTerm", "Mojo").Set("AppraisalStatus", "Awaiting Manager"),
+            new Rule("UpdateAppraisalStatus", Act.Save, "AppraisalAssignView").Id("AppraisalAssignId").Map("Status", "AppraisalStatus"),
+            new Rule("GetAppraisalSections", Act.Read, "AppraisalSections"),
+            new Rule("GetAppraisalQuestions", Act.Read, "AppraisalQuestions"),
+            new Rule("GetAppraisalAnswers", Act.Read, "AppraisalAnswers"),
+            new Rule("InsertUpdateAppraisalAnswer", Act.Save, "AppraisalAnswers").Id("AppraisalAnswerId"),
+            new Rule("Get_Generic_Task", Act.Read, "Generic_Task"),
+            new Rule("Create_Generic_Task", Act.Save, "Generic_Task"),
+            new Rule("ResetPassword", Act.Mark, "Users").Set("ResetPassword", 1).WithoutSession(),
+            new Rule("ChangePassword", Act.Save, "Users").Id("MultiUserId"),
         };
 
         /// <summary>

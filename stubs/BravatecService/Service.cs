@@ -166,7 +166,7 @@ namespace BravatecService
             if (r_Rule == null)
                 return new JObject { ["Error"] = "Unknown procedure: " + name };
 
-            if (r_Rule.Action != Act.SignIn && !Table(s_SessionsTable).Any(r => (string)r["Session"] == session))
+            if (r_Rule.Action != Act.SignIn && !r_Rule.Open && !Table(s_SessionsTable).Any(r => (string)r["Session"] == session))
                 return new JObject { ["Error"] = s_Expired };
 
             // Parameter names are read as SQL reads them: without surrounding spaces, and the
