@@ -8,7 +8,7 @@ using Bravatec.Xamarin.Forms.Menu.Enums;
 namespace Bravatec.Xamarin.Forms
 {
     /// <summary>
-    /// Extension methods on text: character escapes, file names, e-mail addresses, and the
+    /// Extension methods on text: character escapes, words, file names, e-mail addresses, and the
     /// string forms of <see cref="HelperMethods"/>.
     /// </summary>
     public static class StringExtentions
@@ -70,6 +70,26 @@ namespace Bravatec.Xamarin.Forms
             }
 
             return r_EncodedCharacter.Replace(value, m => ((char)int.Parse(m.Groups["Value"].Value, NumberStyles.HexNumber)).ToString());
+        }
+
+        #endregion
+
+        #region Words
+
+        /// <summary>
+        /// The text with its first letter in upper case (e.g. "people_young" becomes "People_young").
+        /// </summary>
+        public static string Capitalize(this string value)
+        {
+            return value.Length == 0 ? value : char.ToUpperInvariant(value[0]) + value.Substring(1);
+        }
+
+        /// <summary>
+        /// The text with each underscore made a space (e.g. "People_young" becomes "People young").
+        /// </summary>
+        public static string ReplaceUnderscores(this string value)
+        {
+            return value.Replace('_', ' ');
         }
 
         #endregion

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 
-namespace Bravatec.Xamarin.Forms
+namespace Bravatec.Xamarin.Shell
 {
     /// <summary>
-    /// What the computer vision service found in an image. Lower-case names match the service's
-    /// JSON fields.
+    /// What the computer vision service found in an image; its colours are a
+    /// <see cref="CognitiveServices.Color"/>. Lower-case names match the service's JSON fields.
     /// </summary>
     public class ComputerVisionData
     {
@@ -53,22 +53,6 @@ namespace Bravatec.Xamarin.Forms
             public string format { get; set; }
         }
 
-        /// <summary>Colours of the image.</summary>
-        public class ImageColor
-        {
-            /// <summary>Dominant foreground colour.</summary>
-            public string dominantColorForeground { get; set; }
-
-            /// <summary>Dominant background colour.</summary>
-            public string dominantColorBackground { get; set; }
-
-            /// <summary>Accent colour, as hex.</summary>
-            public string accentColor { get; set; }
-
-            /// <summary>True for a black and white image.</summary>
-            public bool isBWImg { get; set; }
-        }
-
         #endregion
 
         #region Results
@@ -86,7 +70,7 @@ namespace Bravatec.Xamarin.Forms
         public Metadata metadata { get; set; }
 
         /// <summary>Colours.</summary>
-        public ImageColor color { get; set; }
+        public CognitiveServices.Color color { get; set; }
 
         /// <summary>The service's answer as it came.</summary>
         public string RAW_JSON { get; set; }

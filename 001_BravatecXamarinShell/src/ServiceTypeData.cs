@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 
-namespace Bravatec.Xamarin.Forms
+namespace Bravatec.Xamarin.Shell
 {
     /// <summary>
     /// Holds the attached property that marks a view or tab with the cognitive service it shows.
@@ -8,8 +8,7 @@ namespace Bravatec.Xamarin.Forms
     public static class ServiceTypeData
     {
         /// <summary>
-        /// The service type of a view; callers store and read the shell's ServiceType values. It holds
-        /// nothing until set.
+        /// The <see cref="ServiceType"/> of a view. It holds nothing until set.
         /// </summary>
         public static readonly BindableProperty ServiceTypeProperty =
             BindableProperty.CreateAttached("ServiceType", typeof(object), typeof(ServiceTypeData), null);
