@@ -28,7 +28,8 @@ namespace Bravatec.Xamarin.Shell
         {
             // The timestamp query value changes the URL on each load, so a cached copy of the file
             // is not reused.
-            string jsonPath = "https://cdn.example/visualisationscriptsdata/dataApp.json?random=" + DateTime.Now.ToString("yyyyMMddhhmmss");
+            // The file's address is the setting BRAVATEC_DASHBOARD_URL, the CDN address when unset.
+            string jsonPath = (Environment.GetEnvironmentVariable("BRAVATEC_DASHBOARD_URL") ?? "https://cdn.example/visualisationscriptsdata/dataApp.json") + "?random=" + DateTime.Now.ToString("yyyyMMddhhmmss");
 
             var client = new HttpClient(new ModernHttpClient.NativeMessageHandler());
             Task<string> task = client.GetStringAsync(jsonPath);

@@ -1,6 +1,7 @@
 // Stand-in for the maker's web service, which can't be had here. It answers DataAccess on
 // 127.0.0.1: POST /{name} with {"Session": id, "Params": {...}} (procedures, data methods, stats
-// queries), GET /{path}?name=value (single sign-on URIs), GET /files/{container}/{file} (uploads).
+// queries), GET /{path}?name=value (single sign-on URIs), GET /files/{container}/{file} (uploads),
+// GET /static/{file} (files beside the program, e.g. the dashboards' dataApp.json).
 // Replies are {"Result": ...} or {"Error": message}. Everything is computed from the tables of its
 // data file and the request, by the rules in Rules.cs.
 using System;
@@ -125,7 +126,13 @@ namespace BravatecService
             string s_Path = Uri.UnescapeDataString(request.Url.AbsolutePath.Trim('/'));
             if (request.HttpMethod == "GET" && s_Path.StartsWith("files/", StringComparison.Ordinal))
             {
-                ServeFile(s_Path.Substring("files/".Length), response);
+                ServeFile(UploadFolder, s_Path.Substring("files/".Length), response);
+                return;
+            }
+
+            if (request.HttpMethod == "GET" && s_Path.StartsWith("static/", StringComparison.Ordinal))
+            {
+                ServeFile(AppContext.BaseDirectory, s_Path.Substring("static/".Length), response);
                 return;
             }
 
@@ -296,9 +303,9 @@ namespace BravatecService
             return new JObject { ["Value"] = "Success" };
         }
 
-        private void ServeFile(string relativePath, HttpListenerResponse response)
+        private void ServeFile(string folder, string relativePath, HttpListenerResponse response)
         {
-            string s_Root = Path.GetFullPath(UploadFolder) + Path.DirectorySeparatorChar;
+            string s_Root = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             string s_File = Path.GetFullPath(Path.Combine(s_Root, relativePath));
             if (!s_File.StartsWith(s_Root, StringComparison.Ordinal) || !File.Exists(s_File))
             {
@@ -309,7 +316,7 @@ namespace BravatecService
             byte[] b_File = File.ReadAllBytes(s_File);
             response.ContentType = "application/octet-stream";
             response.OutputStream.Write(b_File, 0, b_File.Length);
-            tw_Log?.WriteLine("GET files/{0} -> {1} bytes", relativePath, b_File.Length);
+            tw_Log?.WriteLine("GET {0} -> {1} bytes", relativePath, b_File.Length);
         }
         #endregion
 
