@@ -10,14 +10,12 @@ namespace Bravatec.Xamarin.Shell
 {
     /// <summary>
     /// Calls the cognitive services over HTTP: posts the request to the service's endpoint at the
-    /// address of the setting BRAVATEC_COGNITIVE_URL (the public cognitive services address when
-    /// unset) and returns the answer's text. A failed call throws.
+    /// address of the setting BRAVATEC_COGNITIVE_URL and returns the answer's text. A failed call,
+    /// or no address set, throws.
     /// </summary>
     public class CognitiveServiceClient : ICognitiveService
     {
         #region Fields
-
-        private const string s_DefaultAddress = "https://westus.api.cognitive.microsoft.com";
 
         private static readonly Dictionary<ServiceType, string> d_Paths = new Dictionary<ServiceType, string>
         {
@@ -49,7 +47,7 @@ namespace Bravatec.Xamarin.Shell
 
         private static async Task<string> Post(ServiceType serviceType, string subscriptionKey, HttpContent content, Dictionary<string, string> query)
         {
-            string s_Url = (Environment.GetEnvironmentVariable("BRAVATEC_COGNITIVE_URL") ?? s_DefaultAddress).TrimEnd('/') + "/" + d_Paths[serviceType];
+            string s_Url = (Environment.GetEnvironmentVariable("BRAVATEC_COGNITIVE_URL") ?? "").TrimEnd('/') + "/" + d_Paths[serviceType];
             if (query != null && query.Count > 0)
             {
                 s_Url += "?" + string.Join("&", query.Select(kvp => Uri.EscapeDataString(kvp.Key) + "=" + Uri.EscapeDataString(kvp.Value)));
