@@ -1,11 +1,13 @@
 // Stand-in for the Android API (Mono.Android: Android.App, Android.OS, Android.Content.PM, Android.Resource,
-// Android.Runtime, Android.Views, Android.Widget), which can't be had here. Only what the Android code calls:
-// an activity whose lifecycle the stand-in runs (OnCreate, OnStart), its action bar, the bundle, the activity
-// attribute and its configuration changes, and the resource ids it names (with Android's values).
+// Android.Runtime, Android.Views, Android.Widget, Java.IO), which can't be had here. Only what the Android code calls:
+// an activity whose lifecycle the stand-in runs (OnCreate, OnStart), its action bar and window (with its flags), the
+// bundle, the storage folders' names and Java's File, the activity attribute and its configuration changes, and the
+// resource ids it names (with Android's values).
 using System;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
+using Android.Views;
 using Xamarin.Forms.Platform.Android;
 
 namespace Android.App
@@ -17,6 +19,7 @@ namespace Android.App
     {
         #region Fields
         private readonly ActionBar ab_ActionBar = new ActionBar();
+        private readonly Window w_Window = new Window();
         #endregion
 
         #region Properties
@@ -26,6 +29,14 @@ namespace Android.App
         public ActionBar ActionBar
         {
             get { return ab_ActionBar; }
+        }
+
+        /// <summary>
+        /// The activity's window.
+        /// </summary>
+        public Window Window
+        {
+            get { return w_Window; }
         }
         #endregion
 
@@ -122,6 +133,40 @@ namespace Android.OS
     public sealed class Bundle
     {
     }
+
+    /// <summary>
+    /// The names of the standard storage folders.
+    /// </summary>
+    public static class Environment
+    {
+        /// <summary>The pictures folder.</summary>
+        public const string DirectoryPictures = "Pictures";
+
+        /// <summary>The downloads folder.</summary>
+        public const string DirectoryDownloads = "Download";
+    }
+}
+
+namespace Java.IO
+{
+    /// <summary>
+    /// A path on the file system.
+    /// </summary>
+    public class File
+    {
+        /// <summary>
+        /// The file for the path.
+        /// </summary>
+        public File(string path)
+        {
+            AbsolutePath = System.IO.Path.GetFullPath(path);
+        }
+
+        /// <summary>
+        /// The full path.
+        /// </summary>
+        public string AbsolutePath { get; }
+    }
 }
 
 namespace Android.Content.PM
@@ -171,10 +216,40 @@ namespace Android.Runtime
 namespace Android.Views
 {
     /// <summary>
-    /// An activity's window (imported by the Android code; the phone's text screen stands in for it).
+    /// An activity's window (the phone's text screen stands in for it); it keeps the flags it was given.
     /// </summary>
     public class Window
     {
+        /// <summary>
+        /// The window's flags.
+        /// </summary>
+        public WindowManagerFlags Flags { get; private set; }
+
+        /// <summary>
+        /// Sets the flags.
+        /// </summary>
+        public void AddFlags(WindowManagerFlags flags)
+        {
+            Flags |= flags;
+        }
+
+        /// <summary>
+        /// Clears the flags.
+        /// </summary>
+        public void ClearFlags(WindowManagerFlags flags)
+        {
+            Flags &= ~flags;
+        }
+    }
+
+    /// <summary>
+    /// Window flags (Android's values).
+    /// </summary>
+    [Flags]
+    public enum WindowManagerFlags
+    {
+        /// <summary>The screen stays on while the window shows.</summary>
+        KeepScreenOn = 0x80
     }
 }
 

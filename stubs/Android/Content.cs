@@ -1,4 +1,4 @@
-// Stand-in for Android.Content (Mono.Android): the context and its shared preferences. Preferences are kept
+// Stand-in for Android.Content (Mono.Android): the context, its folders and its shared preferences. Preferences are kept
 // as JSON, one file per name, in shared_prefs/ under the app's data folder: the folder the environment
 // variable ANDROID_DATA_DIR names, else android-data in the temp folder. Only the string values the Android
 // library reads and writes are here (a small form, to grow with 005_BravatecXamarinShellDroid).
@@ -70,6 +70,15 @@ namespace Android.Content
                 Directory.CreateDirectory(s_Folder);
                 return s_Folder;
             }
+        }
+
+        /// <summary>
+        /// The app's own folder of the given kind (e.g. Android.OS.Environment.DirectoryPictures) under the
+        /// data folder; it is made when missing.
+        /// </summary>
+        public Java.IO.File GetExternalFilesDir(string type)
+        {
+            return new Java.IO.File(Directory.CreateDirectory(Path.Combine(DataFolder, "files", type)).FullName);
         }
 
         /// <summary>

@@ -20,6 +20,11 @@ namespace Xamarin.Forms
         public static bool IsInitialized { get; private set; }
 
         /// <summary>
+        /// The activity Init was given.
+        /// </summary>
+        public static Context Context { get; private set; }
+
+        /// <summary>
         /// Installs the platform, with the calling thread as the main thread: Android, a phone, the main
         /// thread's queue and timers, the system resources, Application.Properties' store, and the
         /// DependencyService implementations the app's assemblies declare.
@@ -27,6 +32,7 @@ namespace Xamarin.Forms
         public static void Init(Context activity, Bundle bundle)
         {
             MainThread.Enter();
+            Context = activity;
             Device.SetIdiom(TargetIdiom.Phone);
             Device.PlatformServices = new AndroidPlatformServices();
             Device.Info = new AndroidDeviceInfo();

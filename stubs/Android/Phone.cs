@@ -8,7 +8,7 @@
 // Screen: the title, then each visible element in tree order: labels' text, "[n]" before what can be used
 // (buttons, entries, editors, search bars, switches, check boxes, pickers, date pickers, list rows, views with a
 // tap gesture), images by source, web views by address or the start of their html, the open alert or action
-// sheet, and notices ("open uri: ...", errors the app threw on the main thread).
+// sheet, the activity's overlay, and notices ("open uri: ...", errors the app threw on the main thread).
 // Commands: tap n (click, tap, row tap; on an entry/editor it presses return, on a search bar search),
 // type n text, toggle n, pick n item, date n yyyy-mm-dd, answer button, back, show, quit.
 // After each command the main thread runs until the app is idle (see MainThread.Settle), then the screen shows.
@@ -58,6 +58,11 @@ namespace Xamarin.Forms.Platform.Android
         /// Whether "quit" was given.
         /// </summary>
         public static bool HasQuit { get; private set; }
+
+        /// <summary>
+        /// The text of the overlay the activity shows over the page (a loading overlay), or null when none.
+        /// </summary>
+        public static string Overlay { get; set; }
         #endregion
 
         #region Driving
@@ -157,12 +162,13 @@ namespace Xamarin.Forms.Platform.Android
             l_Shown = new List<Page>();
             b_Numbered = false;
             HasQuit = false;
+            Overlay = null;
         }
 
         /// <summary>
         /// Adds a line shown under the next screen.
         /// </summary>
-        internal static void Notice(string text)
+        public static void Notice(string text)
         {
             lock (o_Lock)
             {
@@ -540,6 +546,10 @@ namespace Xamarin.Forms.Platform.Android
                 Page p_Leaf = ShownPages(a_App).Last();
                 sb.AppendLine("== " + (string.IsNullOrEmpty(p_Leaf.Title) ? "" : p_Leaf.Title + " ") + "(" + p_Leaf.GetType().Name + ") ==");
                 WriteChildren(p_Leaf, sb);
+            }
+            if (Overlay != null)
+            {
+                sb.AppendLine("-- overlay: " + Overlay + " --");
             }
             object o_Dialog = TopDialog();
             if (o_Dialog is AlertArguments)
