@@ -11,6 +11,9 @@ namespace Bravatec.Xamarin.Forms
         /// <summary>Authorisation group id.</summary>
         public int AuthorisationGroupId { get; set; }
 
+        /// <summary>Description.</summary>
+        public string Description { get; set; }
+
         /// <summary>Parent group id.</summary>
         public int? ParentGroupId { get; set; }
 
