@@ -146,6 +146,30 @@ namespace Bravatec.Xamarin.Shell
 			}
 		}
 
+		#region Authorisation
+
+		/// <summary>
+		/// The folders of the carousel's pathway group.
+		/// </summary>
+		internal List<PathwayFolder> cl_Folders => dm.l_PathwayFolders.Where(w => w.Pathway_Group_Id == pg_Group.Pathway_Group_Id).ToList();
+
+		/// <summary>
+		/// The authorisation groups of the group's folders after the current one, in folder order:
+		/// the groups an authorised user goes on to.
+		/// </summary>
+		internal List<Incr_Details> l_PathwayAssign_Groups_Next => cl_Folders.Where(w => w.Id > pf_CurrentFolder.Id).OrderBy(o => o.Id).Select(s => new Incr_Details { id = s.Authorisation_Group_Id, type = "authorisation group" }).ToList();
+
+		/// <summary>
+		/// The iOS form of a pathway page's authorise control: opens the authorise page for the
+		/// group's assign.
+		/// </summary>
+		internal void ShowFakeAnnouncement(PathwayAction pa, PathwayGroup pg, int AssignId, List<PathwayFolder> l_Folders, List<PathwayItem> l_Items, PathwayFolder pf, int NextGroupId, int CategoryId)
+		{
+			Navigation.PushAsync(new AuthoriseUser(pa, AssignId) { pg_PathwayGroup = pg, pa_PathwayAssign = pg.l_PathwayAssigns?.FirstOrDefault(f => f.Id == AssignId) });
+		}
+
+		#endregion
+
 		internal void SwitchPage(string Action) {
 			Device.BeginInvokeOnMainThread(() =>
 			{
