@@ -135,6 +135,38 @@ namespace BravatecService
             // Uploads and stored files
             new Rule("UploadFilePart", Act.Upload, null),
             new Rule("GetAzureStorageUrl", Act.FileUrl, null),
+
+            // Authorisations and career pathways (issue 8: AuthorisationsPage, UserAuthorisations,
+            // StaffAuthorisationsList, StaffAuthorisations, DrawUserAuthsList, AuthoriseUser,
+            // PathwayMenu, PathwayGroupMenu, PathwayFolderMenu/PathwayGenericFolder, PathwayCarousel).
+            // A member of staff's assigns carry their manager in ManagerMultiUserId; the dates the
+            // switches set are the stand-in's date.
+            new Rule("GetAuthorisationGroupsByMultiId", Act.Read, "AuthorisationGroups"),
+            new Rule("GetAuthorisationsByMultiId", Act.Read, "Authorisations"),
+            new Rule("GetAuthorisationAssignViews", Act.Read, "AuthorisationAssigns"),
+            new Rule("Get_Direct_Descendant_Authorisation_Assigns", Act.Read, "AuthorisationAssigns").Map("MultiUserId", "ManagerMultiUserId"),
+            new Rule("GetMultiUserResourcesViewed", Act.Read, "ResourcesViewed"),
+            new Rule("GetAuthorisationsResourceConfigByMultiId", Act.Read, "AuthorisationsResourceConfig"),
+            new Rule("Get_Evidence_Required_Auths", Act.Read, "EvidenceRequiredAuths"),
+            new Rule("Get_HIT_Criteria_Links", Act.Read, "CriteriaLinks"),
+            new Rule("SelfAuthorisation", Act.Save, "AuthorisationAssigns").Id("AuthorisationAssignId").Map("Comments", "EmployeeComments").Set("SelfAuthDate", DateTime.Today).Set("NA", null),
+            new Rule("CancelSelfAuthorisation", Act.Save, "AuthorisationAssigns").Id("AuthorisationAssignId").Map("Comments", "EmployeeComments").Set("SelfAuthDate", null),
+            new Rule("MarkAuthorisationAsNA", Act.Mark, "AuthorisationAssigns").Set("NA", 1).Set("SelfAuthDate", null),
+            new Rule("UnMarkAuthorisationAsNA", Act.Mark, "AuthorisationAssigns").Set("NA", 0),
+            new Rule("UpdateAuthorisationAssignEmployeeComments", Act.Save, "AuthorisationAssigns").Id("AuthorisationAssignId").Map("Comments", "EmployeeComments"),
+            new Rule("ManagerAuthorisation", Act.Mark, "AuthorisationAssigns").Map("MultiUserId", "ManagerMultiUserId").Set("AuthorisedDate", DateTime.Today),
+            new Rule("CancelManagerAuthorisation", Act.Mark, "AuthorisationAssigns").Map("MultiUserId", "ManagerMultiUserId").Set("AuthorisedDate", null),
+            new Rule("Authorise_Pathway_Group", Act.Mark, "AuthorisationAssigns").Set("Status", "Authorised"),
+            // Get_Pathway's Id 0 asks for every pathway: it is read against a column the rows
+            // don't have, so it doesn't filter. The pathway tables' rows carry their Pathway_Id.
+            new Rule("Get_Pathway", Act.Read, "Pathway").Map("Id", "Pathway_Id"),
+            new Rule("Get_Pathway_Group", Act.Read, "Pathway_Group"),
+            new Rule("Get_Pathway_Folder", Act.Read, "Pathway_Folder"),
+            new Rule("Get_Pathway_Icon", Act.Read, "Pathway_Icon"),
+            new Rule("Get_Pathway_Item", Act.Read, "Pathway_Item"),
+            new Rule("Get_Pathway_Category", Act.Read, "Pathway_Category"),
+            new Rule("Get_Pathway_Progression", Act.Read, "Pathway_Progression"),
+            new Rule("Get_Generic_Dependency", Act.Read, "Generic_Dependency"),
         };
 
         /// <summary>
