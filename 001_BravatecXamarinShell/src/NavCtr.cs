@@ -40,7 +40,7 @@ namespace Bravatec.Xamarin.Shell
                 {
                     // After leaving a course viewer, the nearest Courses page still on the stack
                     // refreshes its products; none found means no refresh.
-                    var parentCourse = Navigation.NavigationStack.Where(w => w is Courses).Cast<Courses>().LastOrDefault();
+                    var parentCourse = Navigation.NavigationStack.Where(w => w is CoursesMenu).Cast<CoursesMenu>().LastOrDefault();
 
                     if (parentCourse != null)
                         parentCourse.GetValidProducts();

@@ -68,6 +68,13 @@ namespace Bravatec.Xamarin.Forms
             set { SetValue(OpenLinksInNewTabProperty, value); }
         }
 
+        /// <summary>
+        /// When true (the default), the platform renderer's web client gives its default answer
+        /// when a page in the view asks to load another address; the course screens set it false
+        /// for courses that open their own windows (SCORM) and on Android.
+        /// </summary>
+        public bool WebClientReturnDefault { get; set; } = true;
+
         #endregion
 
         #region Methods

@@ -306,7 +306,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                                     }
                                     else
                                     {
-                                        page = new Courses(layout.DataManager);
+                                        page = new CoursesMenu(layout.DataManager);
                                     }
                                     break;
 
