@@ -7,8 +7,14 @@ namespace Bravatec.Xamarin.Forms
     /// </summary>
     public class SocialWithReadFlag
     {
+        /// <summary>User upload id.</summary>
+        public int UserUploadId { get; set; }
+
         /// <summary>Title to display.</summary>
         public string TitleToDisplay { get; set; }
+
+        /// <summary>Description.</summary>
+        public string Description { get; set; }
 
         /// <summary>Author.</summary>
         public string Author { get; set; }
