@@ -5,6 +5,9 @@ namespace Bravatec.Xamarin.Forms
     /// </summary>
     public class Division
     {
+        /// <summary>Division id.</summary>
+        public int DivisionId { get; set; }
+
         /// <summary>Description.</summary>
         public string Description { get; set; }
     }

@@ -5,6 +5,9 @@ namespace Bravatec.Xamarin.Forms
     /// </summary>
     public class Roles
     {
+        /// <summary>Role id.</summary>
+        public int RoleId { get; set; }
+
         /// <summary>Description.</summary>
         public string Description { get; set; }
     }
