@@ -135,6 +135,36 @@ namespace BravatecService
             // Uploads and stored files
             new Rule("UploadFilePart", Act.Upload, null),
             new Rule("GetAzureStorageUrl", Act.FileUrl, null),
+
+            // Content screens (issue 8): courses, bookshelf, social learning, news, messages and
+            // the recipient picker, with the pages they open
+            new Rule("GetProductsUsed", Act.Read, "ProductsUsed"),
+            new Rule("GetMultiUserValidProducts", Act.Read, "ValidProducts"),
+            new Rule("GetMultiUsersValidCustomCourses", Act.Read, "ValidCustomCourses"),
+            new Rule("SsoSet", Act.Sso, "SsoTokens"),
+            new Rule("sp_MultiUsers_ResourceCategory", Act.Read, "ResourceCategories"),
+            new Rule("GetResourcesByCategory", Act.Read, "Resources").Map("CategoryId", "ResourceCategoryId"),
+            new Rule("GetResourceById", Act.Read, "Resources"),
+            new Rule("MarkResourceViewed", Act.Save, "ResourcesViewed"),
+            new Rule("GetUserUploads", Act.Read, "UserUploads"),
+            new Rule("GetUserUploadCategories", Act.Read, "UserUploadCategories"),
+            new Rule("StartUserUpload", Act.Save, "UserUploads").Id("UserUploadId").Map("Title", "TitleToDisplay"),
+            new Rule("EndUserUpload", Act.Mark, "UserUploads").Map("Id", "UserUploadId"),
+            new Rule("GetAzureNews", Act.Read, "News"),
+            new Rule("Get_Generic_Link", Act.Read, "GenericLink"),
+            new Rule("MarkNewsRead", Act.Mark, "News").Set("HasRead", 1),
+            new Rule("CreateNews", Act.Save, "News").Id("NewsId"),
+            new Rule("EndNewsUpload", Act.Mark, "News").Map("Id", "NewsId"),
+            new Rule("GetMultiUserMessages", Act.Read, "Messages"),
+            new Rule("MarkMessageRead", Act.Mark, "Messages").Set("HasRead", 1),
+            new Rule("Get_MessageAssign", Act.Read, "MessageAssign"),
+            new Rule("GetDocuments", Act.Read, "Documents"),
+            new Rule("SendMessage", Act.Save, "Messages").Id("MessageId").Map("FromMultiUserId", "CreateId").Map("ToMultiUserId", "MultiUserId").Map("Title", "MessageTitle").Map("Body", "HtmlContent").Set("Creator", "").Set("Recipients", "").Set("HasRead", 0),
+            new Rule("Search_MultiUsers_Summary", Act.Read, "MultiUser"),
+            new Rule("GetPositionsUsedAtMulti", Act.Read, "Position"),
+            new Rule("GetSites", Act.Read, "Sites"),
+            new Rule("GetDivisions", Act.Read, "Divisions"),
+            new Rule("GetRoles", Act.Read, "Roles"),
         };
 
         /// <summary>
