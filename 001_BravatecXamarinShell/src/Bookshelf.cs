@@ -95,10 +95,12 @@ namespace Bravatec.Xamarin.Shell
                 BackgroundColor = Options.BookshelfEntryBackground,
                 TextColor = Options.BookshelfSearchTextColour,
                 PlaceholderColor = Options.BookshelfSearchPlaceholderTextColour,
+                IsEnabled = false,
                 Placeholder = "Search",
                 VerticalOptions = LayoutOptions.Center,
                 Keyboard = Keyboard.Create(KeyboardFlags.None)
             };
+            // The search stays off until the first draw, when the items are there to search.
             e_Search.TextChanged += (sender, e) =>
             {
                 DataManager.RecordActivity(37, "Bookshelf - Search Text Changed - " + e_Search.Text);
@@ -255,6 +257,7 @@ namespace Bravatec.Xamarin.Shell
             lbl_NoItems.IsVisible = l_Items.Count == 0;
             ai_Loading.IsRunning = false;
             ai_Loading.IsVisible = false;
+            e_Search.IsEnabled = true;
         }
 
         #endregion
@@ -286,7 +289,11 @@ namespace Bravatec.Xamarin.Shell
             // Unsubscribing first keeps repeated taps from stacking handlers.
             rm_Resource.ResourceOpened -= OnResourceOpened;
             rm_Resource.ResourceOpened += OnResourceOpened;
-            rm_Resource.PrepareOpen();
+            // A manager not yet loaded loads its resource first and then opens it.
+            if (rm_Resource.Resource == null)
+                rm_Resource.Load(rm_Resource.PrepareOpen);
+            else
+                rm_Resource.PrepareOpen();
         }
 
         private void OnResourceOpened(object sender, EventArgs e)

@@ -158,11 +158,8 @@ namespace BravatecService
             new Rule("GetMultiUserMessages", Act.Read, "Messages"),
             new Rule("MarkMessageRead", Act.Mark, "Messages").Set("HasRead", 1),
             new Rule("Get_MessageAssign", Act.Read, "MessageAssign"),
-            new Rule("GetDocuments", Act.Read, "Documents"),
             new Rule("SendMessage", Act.Save, "Messages").Id("MessageId").Map("FromMultiUserId", "CreateId").Map("ToMultiUserId", "MultiUserId").Map("Title", "MessageTitle").Map("Body", "HtmlContent").Set("Creator", "").Set("Recipients", "").Set("HasRead", 0),
             new Rule("Search_MultiUsers_Summary", Act.Read, "MultiUser"),
-            new Rule("GetPositionsUsedAtMulti", Act.Read, "Position"),
-            new Rule("GetSites", Act.Read, "Sites"),
             new Rule("GetDivisions", Act.Read, "Divisions"),
             new Rule("GetRoles", Act.Read, "Roles"),
         };
