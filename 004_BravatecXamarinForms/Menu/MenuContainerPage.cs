@@ -8,15 +8,6 @@ namespace Bravatec.Xamarin.Forms.Menu
     /// </summary>
     public class MenuContainerPage : ContentPage
     {
-        #region Fields
-
-        /// <summary>
-        /// The event bookings of the current user that the page works with.
-        /// </summary>
-        public List<EventBooking> l_CurrentEventBooking = new List<EventBooking>();
-
-        #endregion
-
         #region Constructors
 
         /// <summary>
@@ -37,15 +28,6 @@ namespace Bravatec.Xamarin.Forms.Menu
         #endregion
 
         #region Methods
-
-        /// <summary>
-        /// Scrolls the page's row of navigation buttons so the current one shows on a screen of
-        /// the given width. Pages with such a row hide this with their own; a page without one
-        /// has nothing to scroll.
-        /// </summary>
-        public void ScrollNavButtonIntoView(double deviceWidth)
-        {
-        }
 
         /// <summary>
         /// Sets a menu page up for the session from its data: title, navigation bar, background

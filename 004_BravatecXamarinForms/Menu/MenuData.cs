@@ -247,9 +247,9 @@ namespace Bravatec.Xamarin.Forms.Menu
         public List<EventHandler<MenuEventArgs>> AppearEventHandlers { get; set; } = new List<EventHandler<MenuEventArgs>>();
 
         /// <summary>
-        /// Named actions of the menu.
+        /// Named actions of the menu (the shell's menus keep their own and override this).
         /// </summary>
-        public Dictionary<string, Action> Actions { get; set; } = new Dictionary<string, Action>();
+        public virtual Dictionary<string, Action> Actions { get; set; } = new Dictionary<string, Action>();
 
         /// <summary>
         /// The menu page showing this data.

@@ -9,7 +9,7 @@ namespace Bravatec.Xamarin.Shell.Menu
         /// <summary>
         /// Maps action names to delegates. It starts empty, but the setter accepts null.
         /// </summary>
-        public Dictionary<string, Action> Actions
+        public override Dictionary<string, Action> Actions
         {
             get
             {
