@@ -58,6 +58,18 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
+        /// Signs in from the landing page as a person would: Log In, the username and password, Sign in.
+        /// Returns the screen (the menu when the service accepts them).
+        /// </summary>
+        public string SignIn(string username, string password)
+        {
+            Run("tap " + Item("Log In"));
+            Run("type " + Item("Username") + " " + username);
+            Run("type " + Item("Password") + " " + password);
+            return Run("tap " + Item("Sign in"));
+        }
+
+        /// <summary>
         /// The number of the first item on the screen whose line holds the text.
         /// </summary>
         public int Item(string text)

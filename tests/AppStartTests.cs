@@ -27,12 +27,7 @@ namespace GarteNo.Tests
             {
                 Assert.Contains("(Landing)", app.Screen);
 
-                app.Run("tap " + app.Item("Log In"));
-                Assert.Contains("(Login)", app.Screen);
-
-                app.Run("type " + app.Item("Username") + " amy");
-                app.Run("type " + app.Item("Password") + " amypass");
-                app.Run("tap " + app.Item("Sign in"));
+                app.SignIn("amy", "amypass");
 
                 Assert.Contains("(Menu)", app.Screen);
                 Assert.Contains("Star Portfolio", app.Screen);
