@@ -6,9 +6,10 @@
 // ScrollToAsync, and web views report Navigated once their source is loaded.
 //
 // Screen: the title, then each visible element in tree order: labels' text, "[n]" before what can be used
-// (buttons, entries, editors, search bars, switches, check boxes, pickers, date pickers, list rows, views with a
-// tap gesture), images by source, web views by address or the start of their html, the open alert or action
-// sheet, the activity's overlay, and notices ("open uri: ...", errors the app threw on the main thread).
+// (buttons, entries, editors, search bars, switches, check boxes, pickers, date pickers, list rows and the views
+// with a tap gesture in them, map pins, views with a tap gesture), images by source, web views by address or the
+// start of their html, the open alert or action sheet, the activity's overlay, and notices ("open uri: ...", errors
+// the app threw on the main thread).
 // Commands: tap n (click, tap, row tap; on an entry/editor it presses return, on a search bar search),
 // type n text, toggle n, pick n item, date n yyyy-mm-dd, answer button, back, show, quit.
 // After each command the main thread runs until the app is idle (see MainThread.Settle), then the screen shows.
@@ -269,6 +270,10 @@ namespace Xamarin.Forms.Platform.Android
             else if (item is ImageButton)
             {
                 ((ImageButton)item).SendClicked();
+            }
+            else if (item is Maps.Pin)
+            {
+                ((Maps.Pin)item).SendTap();
             }
             else if (item is Switch)
             {
@@ -613,6 +618,17 @@ namespace Xamarin.Forms.Platform.Android
                     {
                         Cell c = lv.TemplatedItems[i];
                         Item(new Row { lv_List = lv, i_Index = i, c_Cell = c }, "row: " + CellText(c), sb);
+                        if (c is ViewCell && ((ViewCell)c).View != null)
+                        {
+                            WriteRowTaps(((ViewCell)c).View, sb);
+                        }
+                    }
+                }
+                if (element is Maps.Map)
+                {
+                    foreach (Maps.Pin p in ((Maps.Map)element).Pins.ToList())
+                    {
+                        Item(p, "pin: " + OneLine(p.Label), sb);
                     }
                 }
                 return;
@@ -627,6 +643,26 @@ namespace Xamarin.Forms.Platform.Android
                 Item(element, "tap:", sb);
             }
             WriteChildren(element, sb);
+        }
+
+        /// <summary>
+        /// The views with a tap gesture inside a list row (an icon at its end ...), each as an item of its own.
+        /// </summary>
+        private static void WriteRowTaps(Element element, StringBuilder sb)
+        {
+            foreach (Element e in ((IElementController)element).LogicalChildren)
+            {
+                VisualElement ve = e as VisualElement;
+                if (ve == null || !ve.IsVisible)
+                {
+                    continue;
+                }
+                if (e is View && Taps((View)e).Any())
+                {
+                    Item(e, "row tap: " + Texts(e.Parent ?? e), sb);
+                }
+                WriteRowTaps(e, sb);
+            }
         }
 
         private static void Item(object item, string text, StringBuilder sb)
@@ -705,7 +741,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 return ((ActivityIndicator)e).IsRunning ? "(busy)" : "";
             }
-            if (e is ListView)
+            if (e is ListView || e is Maps.Map)
             {
                 return "";
             }

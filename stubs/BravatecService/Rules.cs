@@ -31,8 +31,10 @@ namespace BravatecService
         /// <summary>Write a chunk (BytesBase64String, ChunkNo) of the file Id.Extension in the
         /// upload folder's Container; returns {Value: "Success"}.</summary>
         Upload,
-        /// <summary>The address the stand-in serves ContainerName/FileName of its upload folder at;
-        /// returns {Value: url}.</summary>
+        /// <summary>The address the stand-in serves ContainerName/FileName of its upload folder at, or
+        /// the file Id.Extension that Upload wrote in the rule's ContainerName (Set); parameters are
+        /// read under the names they map to. With a table, the row whose id column equals Id keeps
+        /// the address in the column that Value maps to. Returns {Value: url}.</summary>
         FileUrl
     }
 
@@ -43,6 +45,7 @@ namespace BravatecService
     {
         #region Fields
         private readonly Dictionary<string, string> d_Columns = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, string[]> d_AnyColumns = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
         #endregion
 
         #region Properties
@@ -60,6 +63,10 @@ namespace BravatecService
 
         /// <summary>The columns and values that Mark sets (and Save also stores).</summary>
         public Dictionary<string, JToken> Sets { get; } = new Dictionary<string, JToken>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The columns that Mark sets to a parameter's value, by column; those parameters
+        /// don't match rows.</summary>
+        public Dictionary<string, string> SetsFrom { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>True when the call is answered without a session (asked before sign-in).</summary>
         public bool Open { get; private set; }
@@ -97,11 +104,33 @@ namespace BravatecService
             return this;
         }
 
+        /// <summary>A column that Mark sets to the value of the parameter (which then doesn't match rows).</summary>
+        public Rule SetFrom(string column, string param)
+        {
+            SetsFrom[column] = param;
+            return this;
+        }
+
+        /// <summary>Matches the parameter against any of the columns: a row passes when one of them
+        /// equals it.</summary>
+        public Rule MatchAny(string param, params string[] columns)
+        {
+            d_AnyColumns[param] = columns;
+            return this;
+        }
+
         /// <summary>Answers the call without a session.</summary>
         public Rule WithoutSession()
         {
             Open = true;
             return this;
+        }
+
+        /// <summary>The columns a parameter is matched against (MatchAny's, else its one column).</summary>
+        public string[] ColumnsOf(string param)
+        {
+            string[] sa_Columns;
+            return d_AnyColumns.TryGetValue(param, out sa_Columns) ? sa_Columns : new[] { ColumnOf(param) };
         }
 
         /// <summary>The column a parameter stands for (its own name unless mapped).</summary>
@@ -157,8 +186,8 @@ namespace BravatecService
             new Rule("GetEventCourseNames", Act.Read, "EventCourseNames"),
             new Rule("GetEventBookings", Act.Read, "EventBooking"),
             new Rule("Create_EventBooking", Act.Save, "EventBooking").Id("EventBookingId"),
-            new Rule("NotAttendingEvent", Act.Mark, "EventBooking").Set("NotAttendingReason", "Not attending"),
-            new Rule("GetEventBookingPending", Act.Read, "EventPendingBooking"),
+            new Rule("NotAttendingEvent", Act.Mark, "EventBooking").SetFrom("NotAttendingReason", "Reason"),
+            new Rule("GetEventBookingPending", Act.Read, "EventPendingBooking").MatchAny("MultiUserId", "MultiUserId", "ManagerMultiUserId"),
             new Rule("InsertUpdateEventBookingPending", Act.Save, "EventPendingBooking"),
             new Rule("GeocodePostcode", Act.Read, "Locations"),
             new Rule("GetDocuments", Act.Read, "Documents"),
@@ -235,6 +264,19 @@ namespace BravatecService
             new Rule("Search_MultiUsers_Summary", Act.Read, "MultiUser"),
             new Rule("GetDivisions", Act.Read, "Divisions"),
             new Rule("GetRoles", Act.Read, "Roles"),
+            // Events, bookings, the trainer register and chunks (issue 16): the e-mails the
+            // bookings send; incidents (issue 19): a company's sites, a site's incidents (by the
+            // site's MultiUserId), their extra answers, and the photos uploaded to them (kept in
+            // the upload folder's "documents" container, tied to the incident by ItemId)
+            new Rule("Send_Mail", Act.Save, "Mail").Id("Mail_Id"),
+            new Rule("GetIncidentSites", Act.Read, "Sites"),
+            new Rule("GetIncidents", Act.Read, "Incidents"),
+            new Rule("InsertUpdateIncident", Act.Save, "Incidents").Id("IncidentId"),
+            new Rule("GetIncidentExtras", Act.Read, "IncidentExtras"),
+            new Rule("InsertUpdateIncidentExtra", Act.Save, "IncidentExtras"),
+            new Rule("GetAzureIncidentDocuments", Act.Read, "Documents").Map("IncidentId", "ItemId"),
+            new Rule("InsertDocument", Act.Save, "Documents").Id("DocumentId"),
+            new Rule("EndDocumentUpload", Act.FileUrl, "Documents").Id("DocumentId").Map("FileExtension", "Extension").Map("Value", "AzureUrl").Set("ContainerName", "documents"),
         };
 
         /// <summary>

@@ -102,6 +102,9 @@ namespace BravatecService
 
                 using (HttpListenerResponse t_Response = t_Context.Response)
                 {
+                    // Each answer closes its connection: a kept-alive one that the listener drops
+                    // while the client sends its next request on it ends that request early.
+                    t_Response.KeepAlive = false;
                     try
                     {
                         lock (Tables)
@@ -220,6 +223,8 @@ namespace BravatecService
                     {
                         foreach (KeyValuePair<string, JToken> kvp in rule.Sets)
                             o_Row[kvp.Key] = kvp.Value.DeepClone();
+                        foreach (KeyValuePair<string, string> kvp in rule.SetsFrom)
+                            o_Row[kvp.Key] = parameters[kvp.Value]?.DeepClone();
                     }
                     return new JObject { ["Value"] = l_Rows.Count };
                 case Act.Sso:
@@ -232,11 +237,23 @@ namespace BravatecService
                 case Act.Upload:
                     return Upload(parameters);
                 default:
-                    return new JObject
-                    {
-                        ["Value"] = Address + "/files/" + Uri.EscapeDataString((string)parameters["ContainerName"]) + "/" + Uri.EscapeDataString((string)parameters["FileName"])
-                    };
+                    return FileUrl(rule, parameters);
             }
+        }
+
+        private JToken FileUrl(Rule rule, JObject parameters)
+        {
+            JObject o_Params = new JObject();
+            foreach (JProperty p in parameters.Properties())
+                o_Params[rule.ColumnOf(p.Name)] = p.Value;
+            string s_Container = (string)(o_Params["ContainerName"] ?? rule.Sets["ContainerName"]);
+            string s_File = (string)o_Params["FileName"] ?? (string)o_Params["Id"] + "." + (string)o_Params["Extension"];
+            string s_Url = Address + "/files/" + Uri.EscapeDataString(s_Container) + "/" + Uri.EscapeDataString(s_File);
+
+            JObject o_Row = rule.Table == null ? null : Table(rule.Table).FirstOrDefault(r => Same(Column(r, rule.IdColumn), o_Params["Id"]));
+            if (o_Row != null)
+                o_Row[rule.ColumnOf("Value")] = s_Url;
+            return new JObject { ["Value"] = s_Url };
         }
 
         private JToken SignIn(Rule rule, JObject parameters)
@@ -336,18 +353,19 @@ namespace BravatecService
 
         /// <summary>
         /// The rows whose columns equal the given parameters. A null parameter, or one naming a
-        /// column that no row of the table has, does not filter; a list matches any of its values.
+        /// column that no row of the table has, does not filter; a list matches any of its values,
+        /// and a parameter the rule matches against several columns (MatchAny) any of them.
         /// </summary>
         private IEnumerable<JObject> Match(Rule rule, JObject parameters)
         {
             List<JObject> l_Table = Table(rule.Table);
             var l_Filters = parameters.Properties()
-                .Where(p => p.Value.Type != JTokenType.Null)
-                .Select(p => new { Column = rule.ColumnOf(p.Name), p.Value })
-                .Where(f => l_Table.Any(r => Column(r, f.Column) != null))
+                .Where(p => p.Value.Type != JTokenType.Null && !rule.SetsFrom.Values.Contains(p.Name, StringComparer.OrdinalIgnoreCase))
+                .Select(p => new { Columns = rule.ColumnsOf(p.Name), p.Value })
+                .Where(f => l_Table.Any(r => f.Columns.Any(c => Column(r, c) != null)))
                 .ToList();
 
-            return l_Table.Where(r => l_Filters.All(f => Same(Column(r, f.Column), f.Value)));
+            return l_Table.Where(r => l_Filters.All(f => f.Columns.Any(c => Same(Column(r, c), f.Value))));
         }
 
         private static JToken Column(JObject row, string column)
