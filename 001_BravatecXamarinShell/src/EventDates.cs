@@ -645,7 +645,7 @@ namespace Bravatec.Xamarin.Shell
 					try
 					{
 						filterCount--;
-						l_location = DataManager.DataAccess.GetObject<Bravatec.Xamarin.Forms.Location>(result);
+						Bravatec.Xamarin.Forms.Location l_location = DataManager.DataAccess.GetObject<Bravatec.Xamarin.Forms.Location>(result);
 
 						if (l_location != null)
 						{
@@ -668,12 +668,13 @@ namespace Bravatec.Xamarin.Shell
 							}
 						}
 
-						// Pins are added later on the main thread, so this count may not yet
-						// include pins queued by replies that arrived just before.
-						if(filterCount == 0 && m_Map.Pins.Count == 0)
+						// Pins are added later on the main thread, so the pins are counted there,
+						// after those queued by the replies that arrived before this one.
+						if(filterCount == 0)
 						{
 							Device.BeginInvokeOnMainThread(() =>
 							{
+								if (m_Map.Pins.Count > 0) return;
 								lbl_MapStatus.IsVisible = true;
 								// ClassId is used as a flag that SwitchMapTab reads to choose
 								// between the status label and the spinner. SetUpPins clears it

@@ -817,9 +817,9 @@ namespace Bravatec.Xamarin.Shell
                             case null:
                                 break;
                             default:
-                                // The selected document is found by the first character of the
-                                // chosen label, matched against the dictionary keys.
-                                var s_Number = action.Substring(0, 1);
+                                // The selected document is found by the number the chosen
+                                // label starts with, matched against the dictionary keys.
+                                var s_Number = action.Substring(0, action.IndexOf(")."));
 
                                 var dict_Open = dict_Docs.FirstOrDefault(f => f.Key.ToString() == s_Number);
                                 if (dict_Open.Value != null)

@@ -545,16 +545,16 @@ namespace Bravatec.Xamarin.Shell
                         "\non " + ed_Parent.ev.EventDate.Value.ToString("d MMMM yyyy") +
                         "\nwith " + ed_Parent.ev.Organiser;
                     
-                    // The message is sent to the picked manager. The email then goes only to a
-                    // manager found in the event's site or HO manager lists who has a non-blank
-                    // address. Otherwise the email is skipped, but the success alert is still
-                    // shown.
+                    // The message is sent to the picked manager (found by search, or chosen
+                    // from the list). The email then goes only to a manager found in the event's
+                    // site or HO manager lists who has a non-blank address. Otherwise the email is
+                    // skipped, but the success alert is still shown.
                     DataManager.DataAccess.CallProcedure(
                         DataManager.SessionId,
                         "SendMessage",
                         new List<Param>() {
                             new Param("FromMultiUserId", DataManager.MultiUser.MultiUserId),
-                            new Param("ToMultiUserId", kvp_Manager.Key),
+                            new Param("ToMultiUserId", mus_StaffDescendant != null ? mus_StaffDescendant.MultiUserId : kvp_Manager.Key),
                             new Param("Title", s_Subject),
                             new Param("Body", s_body),
                             new Param("MessageLink", "")

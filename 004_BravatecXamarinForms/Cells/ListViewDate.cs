@@ -3,8 +3,9 @@ using Xamarin.Forms;
 namespace Bravatec.Xamarin.Forms
 {
     /// <summary>
-    /// List row of an event date: the item's Day over its StartDate (town and time) and Location,
-    /// with its CurrentEventStatus image at the end.
+    /// List row of an event date: the item's Day over its StartDate (town and time), with its
+    /// CurrentEventStatus image at the end. (The rows' Location reads an EventLocation that the
+    /// lists never set when they draw, so it isn't shown.)
     /// </summary>
     public class ListViewDate : ViewCell
     {
@@ -21,7 +22,6 @@ namespace Bravatec.Xamarin.Forms
             StackLayout sl_Text = new StackLayout { Spacing = 2, VerticalOptions = LayoutOptions.Center };
             sl_Text.Children.Add(CellParts.BoundLabel("Day", 14));
             sl_Text.Children.Add(CellParts.BoundLabel("StartDate", 11));
-            sl_Text.Children.Add(CellParts.BoundLabel("Location", 11));
             g_Row.Children.Add(sl_Text, 1, 0);
 
             Image img_Status = new Image { WidthRequest = 24, HeightRequest = 24, VerticalOptions = LayoutOptions.Center };
