@@ -517,9 +517,7 @@ namespace Bravatec.Xamarin.Shell
             // Description
             i.IncidentType = PickerValue(cbo_IncidentType, txt_IncidentTypeOther);
             i.IncidentLocation = PickerValue(cbo_Location, txt_LocationOther);
-            i.KindOfAccident = PickerValue(cbo_KindOfAccident, txt_KindOfAccidentOther);
             i.IncidentDescription = txt_AccidentDescription.Text;
-            i.Injured = YesNoValue(rb_InjurySustained);
 
             // Injured party
             i.InjuredPartyName = txt_IPName.Text;
@@ -555,6 +553,10 @@ namespace Bravatec.Xamarin.Shell
 
             if (b_LoungersIncident)
             {
+                // Description (the Loungers form's own questions)
+                i.KindOfAccident = PickerValue(cbo_KindOfAccident, txt_KindOfAccidentOther);
+                i.Injured = YesNoValue(rb_InjurySustained);
+
                 // Details
                 i.ReasonForClosure = PickerValue(cbo_ClosureReason, null);
                 i.ClosureDuration = EntryNumber(txt_ExpectedClosure);
@@ -636,9 +638,7 @@ namespace Bravatec.Xamarin.Shell
             // Description
             SelectPickerValue(cbo_IncidentType, txt_IncidentTypeOther, i.IncidentType);
             SelectPickerValue(cbo_Location, txt_LocationOther, i.IncidentLocation);
-            SelectPickerValue(cbo_KindOfAccident, txt_KindOfAccidentOther, i.KindOfAccident);
             txt_AccidentDescription.Text = i.IncidentDescription;
-            SelectYesNo(rb_InjurySustained, i.Injured);
 
             // Injured party
             txt_IPName.Text = i.InjuredPartyName;
@@ -674,6 +674,10 @@ namespace Bravatec.Xamarin.Shell
 
             if (b_LoungersIncident)
             {
+                // Description (the Loungers form's own questions)
+                SelectPickerValue(cbo_KindOfAccident, txt_KindOfAccidentOther, i.KindOfAccident);
+                SelectYesNo(rb_InjurySustained, i.Injured);
+
                 // Details
                 SelectPickerValue(cbo_ClosureReason, null, i.ReasonForClosure);
                 txt_ExpectedClosure.Text = i.ClosureDuration.HasValue ? i.ClosureDuration.Value.ToString() : "";
@@ -751,16 +755,20 @@ namespace Bravatec.Xamarin.Shell
 
         /// <summary>
         /// Ties the first uploaded document that waits in l_NewUploadedDocIds to the incident and
-        /// makes it active; UpdateDocumentCompleted takes it off the list and calls back here, so
-        /// documents are tied one at a time until the list is empty.
+        /// makes it active, saving its record again (InsertDocument with its DocumentId);
+        /// UpdateDocumentCompleted takes it off the list and calls back here, so documents are
+        /// tied one at a time until the list is empty.
         /// </summary>
         private void SaveNextIncidentDocument()
         {
             if (l_NewUploadedDocIds.Count > 0)
             {
-                DataManager.DataAccess.CallProcedure(DataManager.SessionId, "UpdateDocument", new List<Param>()
+                DataManager.DataAccess.CallProcedure(DataManager.SessionId, "InsertDocument", new List<Param>()
                 {
                     new Param("DocumentId", l_NewUploadedDocIds[0]),
+                    new Param("MultiUserId", s_Site.SiteMultiUserId),
+                    new Param("DocumentType", "Incident"),
+                    new Param("CreateId", DataManager.MultiUser.MultiUserId),
                     new Param("ItemId", i_Incident.IncidentId),
                     new Param("Active", 1)
                 }, UpdateDocumentCompleted);
@@ -867,8 +875,10 @@ namespace Bravatec.Xamarin.Shell
 
         /// <summary>
         /// Shows the Other box for "Other (please specify)", and lists the incident types once a
-        /// type of incident is chosen (the incident type picker stays disabled until then). For a
-        /// chosen type the description, details and complaint fields are set for it.
+        /// type of incident is chosen (going back to "-- Please Select --" disables the incident
+        /// type picker). A chosen type shows the other tabs' panels, which are built hidden (the
+        /// tabs can't be opened before), and on the Loungers form sets the description, details
+        /// and complaint fields for it.
         /// </summary>
         void cbo_TypeOfIncident_SelectionChanged(object sender, EventArgs e)
         {
@@ -889,8 +899,13 @@ namespace Bravatec.Xamarin.Shell
                     cbo_IncidentType.Items.Add("-- Please Select --");
                     if (cbo_TypeOfIncident.SelectedIndex > 0)
                     {
-                        cbo_IncidentType.Items.Add("Accident/Incident");
-                        cbo_IncidentType.Items.Add("Near Miss");
+                        // Accident/Incident and Near Miss set the injury question, which only the
+                        // Loungers form has.
+                        if (b_LoungersIncident)
+                        {
+                            cbo_IncidentType.Items.Add("Accident/Incident");
+                            cbo_IncidentType.Items.Add("Near Miss");
+                        }
                         cbo_IncidentType.Items.Add("Fell from height (specify height)");
                         cbo_IncidentType.Items.Add("Other (please specify)");
                     }
@@ -900,39 +915,49 @@ namespace Bravatec.Xamarin.Shell
 
                 if (cbo_TypeOfIncident.SelectedIndex > 0)
                 {
-                    string s_IncidentType = "";
-                    if (s_option.Contains("Accident"))
+                    foreach (StackLayout sl_Panel in new[] { sl_Description, sl_Details, sl_VisitDetails, sl_InjuredParty, sl_OffendingParty, sl_Injuries, sl_Witnesses, sl_ComplaintDetails, sl_Guest, sl_Pub, sl_FollowUp, sl_Documents, sl_Other })
                     {
-                        s_IncidentType = "Accident";
-                    }
-                    else if (s_option.StartsWith("Fire"))
-                    {
-                        s_IncidentType = "Fire";
-                    }
-                    else if (s_option.Contains("Security") || s_option.Contains("Crime"))
-                    {
-                        s_IncidentType = "Security";
-                    }
-                    else if (s_option.Contains("Closure"))
-                    {
-                        s_IncidentType = "Closure";
-                    }
-                    else if (s_option.Contains("Supplier"))
-                    {
-                        s_IncidentType = "Supplier";
-                    }
-                    else if (s_option.Contains("Foreign Body"))
-                    {
-                        s_IncidentType = "Foreign Body";
-                    }
-                    else if (s_option.Contains("Food Poisoning"))
-                    {
-                        s_IncidentType = "Food Poisoning";
+                        sl_Panel.IsVisible = true;
                     }
 
-                    TurnOnDescriptionFields(s_IncidentType);
-                    TurnOnDetailsFields(s_IncidentType);
-                    TurnOnComplaintDetails(s_IncidentType);
+                    // The description, details and complaint sections are those of the
+                    // Loungers form and its types of incident.
+                    if (b_LoungersIncident)
+                    {
+                        string s_IncidentType = "";
+                        if (s_option.Contains("Accident"))
+                        {
+                            s_IncidentType = "Accident";
+                        }
+                        else if (s_option.StartsWith("Fire"))
+                        {
+                            s_IncidentType = "Fire";
+                        }
+                        else if (s_option.Contains("Security"))
+                        {
+                            s_IncidentType = "Security";
+                        }
+                        else if (s_option.Contains("Closure"))
+                        {
+                            s_IncidentType = "Closure";
+                        }
+                        else if (s_option.Contains("Supplier"))
+                        {
+                            s_IncidentType = "Supplier";
+                        }
+                        else if (s_option.Contains("Foreign Body"))
+                        {
+                            s_IncidentType = "Foreign Body";
+                        }
+                        else if (s_option.Contains("Food Poisoning"))
+                        {
+                            s_IncidentType = "Food Poisoning";
+                        }
+
+                        TurnOnDescriptionFields(s_IncidentType);
+                        TurnOnDetailsFields(s_IncidentType);
+                        TurnOnComplaintDetails(s_IncidentType);
+                    }
                 }
             }
         }
