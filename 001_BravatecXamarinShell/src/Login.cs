@@ -881,7 +881,8 @@ namespace Bravatec.Xamarin.Shell
                         Title = lo_Multi[0].Title,
                         TrainingRecordAdmin = lo_Multi[0].TrainingRecordAdmin,
                         UserName = lo_Multi[0].UserName,
-                        VirtualUser = lo_Multi[0].VirtualUser
+                        VirtualUser = lo_Multi[0].VirtualUser,
+                        School = lo_Multi[0].School
                     };
 
                     DataAccess.CallProcedure(s_SessionId, "GetPosition", new List<Param>()

@@ -137,7 +137,7 @@ namespace Bravatec.Xamarin.Shell
 
 							var item = SSO.FirstOrDefault();
 
-							var url = "https://services.example/handlers/AzureMedia.ashx?SSO=" + item.Session_Guid;
+							var url = DataManager.DataAccess.WEBSERVICE_URL.TrimEnd('/') + "/handlers/AzureMedia.ashx?SSO=" + item.Session_Guid;
 							_videoLinkUrl = url;
 							DrawPage();
 
@@ -468,7 +468,7 @@ namespace Bravatec.Xamarin.Shell
 
 																var item = SSO.FirstOrDefault();
 
-																var url = "https://services.example/handlers/AzureMedia.ashx?SSO=" + item.Session_Guid;
+																var url = DataManager.DataAccess.WEBSERVICE_URL.TrimEnd('/') + "/handlers/AzureMedia.ashx?SSO=" + item.Session_Guid;
 																InitializeDownload(url);
 																downloadManager.DownloadPropertyChangedEvent -= HandleDownloadCallback;
 																downloadManager.DownloadPropertyChangedEvent += HandleDownloadCallback;

@@ -217,5 +217,12 @@ namespace Bravatec.Xamarin.Forms
         public int? AmendId { get; set; }
 
         #endregion
+
+        #region School
+
+        /// <summary>The school or college the learner belongs to.</summary>
+        public School School { get; set; }
+
+        #endregion
     }
 }

@@ -90,12 +90,5 @@ namespace Bravatec.Xamarin.Forms
         public List<ProductsUsed> GetProductsUsed { get; set; }
 
         #endregion
-
-        #region School
-
-        /// <summary>The school or college the learner belongs to.</summary>
-        public School School { get; set; }
-
-        #endregion
     }
 }

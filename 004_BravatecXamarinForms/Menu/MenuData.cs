@@ -269,24 +269,38 @@ namespace Bravatec.Xamarin.Forms.Menu
         #region Single sign-on
 
         /// <summary>
-        /// Path on the service under which the single sign-on requests lie.
+        /// The service's address, under which the single sign-on requests lie.
         /// </summary>
-        public string BaseUri { get; } = "SSO/";
+        public string BaseUri
+        {
+            get { return DataManager.DataAccess.WEBSERVICE_URL; }
+        }
 
         /// <summary>
-        /// Single sign-on request for the learner's portfolio (individual learning plan).
+        /// Single sign-on request, in the menu's session, for the learner's portfolio (individual
+        /// learning plan).
         /// </summary>
-        public string IlpSSOUri { get; } = "ILP";
+        public string IlpSSOUri
+        {
+            get { return "ILP?Session=" + DataManager.SessionId; }
+        }
 
         /// <summary>
-        /// Single sign-on request for the learner's plans.
+        /// Single sign-on request, in the menu's session, for the learner's plans.
         /// </summary>
-        public string MyPlansSSOUri { get; } = "MyPlans";
+        public string MyPlansSSOUri
+        {
+            get { return "MyPlans?Session=" + DataManager.SessionId; }
+        }
 
         /// <summary>
-        /// Single sign-on request for the learner's plans without a goal (the courses view).
+        /// Single sign-on request, in the menu's session, for the learner's plans without a goal
+        /// (the courses view).
         /// </summary>
-        public string MyPlansSSONoGoalUri { get; } = "MyPlansNoGoal";
+        public string MyPlansSSONoGoalUri
+        {
+            get { return "MyPlansNoGoal?Session=" + DataManager.SessionId; }
+        }
 
         /// <summary>
         /// Token the menu's service requests wait on.

@@ -26,14 +26,18 @@ namespace BravatecService
         /// {Value: how many}.</summary>
         Mark,
         /// <summary>Single sign-on: a new token, remembered with the session in the table;
-        /// returns {Value: token}.</summary>
+        /// returns {Value: token}, the token also under the rule's id column.</summary>
         Sso,
         /// <summary>Write a chunk (BytesBase64String, ChunkNo) of the file Id.Extension in the
         /// upload folder's Container; returns {Value: "Success"}.</summary>
         Upload,
         /// <summary>The address the stand-in serves ContainerName/FileName of its upload folder at;
         /// returns {Value: url}.</summary>
-        FileUrl
+        FileUrl,
+        /// <summary>A media handler (GET ?SSO=token): serves the uploaded file that the token's
+        /// row in the table names by its Key ("...;container;id"): the file id.* of that container
+        /// in the upload folder.</summary>
+        Media
     }
 
     /// <summary>
@@ -90,7 +94,8 @@ namespace BravatecService
             return this;
         }
 
-        /// <summary>A column that Mark sets (and Save stores) to a fixed value.</summary>
+        /// <summary>A column that Mark sets (and Save stores) to a fixed value; in a text value,
+        /// {name} stands for the parameter's value and {Address} for the stand-in's address.</summary>
         public Rule Set(string column, object value)
         {
             Sets[column] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
@@ -226,8 +231,8 @@ namespace BravatecService
             new Rule("GetAzureNews", Act.Read, "News"),
             new Rule("Get_Generic_Link", Act.Read, "GenericLink"),
             new Rule("MarkNewsRead", Act.Mark, "News").Set("HasRead", 1),
-            new Rule("CreateNews", Act.Save, "News").Id("NewsId"),
-            new Rule("EndNewsUpload", Act.Mark, "News").Map("Id", "NewsId"),
+            new Rule("CreateNews", Act.Save, "News").Id("NewsId").Set("CreateDate", DateTime.Today),
+            new Rule("EndNewsUpload", Act.Mark, "News").Map("Id", "NewsId").Set("Active", 1).Set("NewsContent", "{Address}/files/newsmedia/{Id}.{FileExtension}"),
             new Rule("GetMultiUserMessages", Act.Read, "Messages"),
             new Rule("MarkMessageRead", Act.Mark, "Messages").Set("HasRead", 1),
             new Rule("Get_MessageAssign", Act.Read, "MessageAssign"),
@@ -235,6 +240,19 @@ namespace BravatecService
             new Rule("Search_MultiUsers_Summary", Act.Read, "MultiUser"),
             new Rule("GetDivisions", Act.Read, "Divisions"),
             new Rule("GetRoles", Act.Read, "Roles"),
+            // The GarteNo menu and news (issues 12, 13): the menu's single sign-on GETs
+            // (BaseUri + IlpSSOUri / MyPlansSSOUri / MyPlansSSONoGoalUri, session in the query)
+            new Rule("ILP", Act.Sso, "SsoTokens"),
+            new Rule("MyPlans", Act.Sso, "SsoTokens"),
+            new Rule("MyPlansNoGoal", Act.Sso, "SsoTokens"),
+            // News (NewsView, NewsLikesPage, NewsListViewItem, NewsCommentsPage): the media handler's
+            // token and the handler (under the service's address), likes and comments
+            new Rule("Insert_SSO", Act.Sso, "SsoTokens").Id("Session_Guid"),
+            new Rule("handlers/AzureMedia.ashx", Act.Media, "SsoTokens").WithoutSession(),
+            new Rule("GetNewsLikes", Act.Read, "NewsLikes"),
+            new Rule("AddNewsLike", Act.Save, "NewsLikes").Set("LikeDate", DateTime.Today),
+            new Rule("GetNewsComments", Act.Read, "NewsComments"),
+            new Rule("Create_NewsComments", Act.Save, "NewsComments").Id("NewsCommentsId"),
         };
 
         /// <summary>

@@ -1,7 +1,8 @@
 // Stand-in for the maker's web service, which can't be had here. It answers DataAccess on
 // 127.0.0.1: POST /{name} with {"Session": id, "Params": {...}} (procedures, data methods, stats
-// queries), GET /{path}?name=value (single sign-on URIs), GET /files/{container}/{file} (uploads),
-// GET /static/{file} (files beside the program, e.g. the dashboards' dataApp.json).
+// queries), GET /{path}?name=value (single sign-on URIs), GET /{media handler}?SSO=token (uploaded
+// media), GET /files/{container}/{file} (uploads), GET /static/{file} (files beside the program,
+// e.g. the dashboards' dataApp.json).
 // Replies are {"Result": ...} or {"Error": message}. Everything is computed from the tables of its
 // data file and the request, by the rules in Rules.cs.
 using System;
@@ -12,6 +13,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -102,6 +104,9 @@ namespace BravatecService
 
                 using (HttpListenerResponse t_Response = t_Context.Response)
                 {
+                    // Each reply closes its connection: a kept-alive one that the listener drops while
+                    // idle makes the app's next request on it fail ("response ended prematurely").
+                    t_Response.KeepAlive = false;
                     try
                     {
                         lock (Tables)
@@ -133,6 +138,13 @@ namespace BravatecService
             if (request.HttpMethod == "GET" && s_Path.StartsWith("static/", StringComparison.Ordinal))
             {
                 ServeFile(AppContext.BaseDirectory, s_Path.Substring("static/".Length), response);
+                return;
+            }
+
+            Rule r_Media = Rules.Find(s_Path);
+            if (request.HttpMethod == "GET" && r_Media != null && r_Media.Action == Act.Media)
+            {
+                ServeMedia(r_Media, request.QueryString["SSO"], response);
                 return;
             }
 
@@ -219,7 +231,7 @@ namespace BravatecService
                     foreach (JObject o_Row in l_Rows)
                     {
                         foreach (KeyValuePair<string, JToken> kvp in rule.Sets)
-                            o_Row[kvp.Key] = kvp.Value.DeepClone();
+                            o_Row[kvp.Key] = Fill(kvp.Value, parameters);
                     }
                     return new JObject { ["Value"] = l_Rows.Count };
                 case Act.Sso:
@@ -228,7 +240,7 @@ namespace BravatecService
                     foreach (JProperty p in parameters.Properties().Where(p => p.Name != "Password"))
                         o_Token[p.Name] = p.Value;
                     Table(rule.Table).Add(o_Token);
-                    return new JObject { ["Value"] = s_Token };
+                    return new JObject { ["Value"] = s_Token, [rule.IdColumn] = s_Token };
                 case Act.Upload:
                     return Upload(parameters);
                 default:
@@ -278,7 +290,7 @@ namespace BravatecService
             foreach (JProperty p in parameters.Properties().Where(p => p != p_Id))
                 o_Row[rule.ColumnOf(p.Name)] = p.Value;
             foreach (KeyValuePair<string, JToken> kvp in rule.Sets)
-                o_Row[kvp.Key] = kvp.Value.DeepClone();
+                o_Row[kvp.Key] = Fill(kvp.Value, parameters);
 
             JObject o_Result = (JObject)o_Row.DeepClone();
             JToken t_Id = Column(o_Row, rule.IdColumn);
@@ -301,6 +313,24 @@ namespace BravatecService
             }
 
             return new JObject { ["Value"] = "Success" };
+        }
+
+        /// <summary>A rule's set value, its {name} and {Address} filled from the request.</summary>
+        private JToken Fill(JToken value, JObject parameters)
+        {
+            if (value.Type != JTokenType.String)
+                return value.DeepClone();
+
+            return Regex.Replace((string)value, @"\{(\w+)\}", m => m.Groups[1].Value == "Address" ? Address : Text(parameters.GetValue(m.Groups[1].Value, StringComparison.OrdinalIgnoreCase)) ?? "");
+        }
+
+        private void ServeMedia(Rule rule, string token, HttpListenerResponse response)
+        {
+            JObject o_Token = Table(rule.Table).FirstOrDefault(r => (string)r["Token"] == token);
+            string[] sa_Key = ((string)o_Token?["Key"] ?? "").Split(';');
+            string s_Folder = Path.Combine(UploadFolder, sa_Key.Length < 2 ? "" : sa_Key[sa_Key.Length - 2]);
+            string s_File = sa_Key.Length < 2 || !Directory.Exists(s_Folder) ? null : Directory.GetFiles(s_Folder, sa_Key[sa_Key.Length - 1] + ".*").FirstOrDefault();
+            ServeFile(UploadFolder, s_File == null ? "" : Path.GetRelativePath(UploadFolder, s_File), response);
         }
 
         private void ServeFile(string folder, string relativePath, HttpListenerResponse response)
