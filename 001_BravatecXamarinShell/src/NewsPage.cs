@@ -169,6 +169,9 @@ namespace Bravatec.Xamarin.Shell
             this.DataManager.DataAccess.CallProcedure(this.DataManager.SessionId, "Get_Generic_Link", new List<Param>() { new Param("Object_Id", dataManager.MultiUser.MultiId), new Param("Object_Generic_Configuration_Table_Id", 1), new Param("Generic_Configuration_Key_Id", 658) }, (ar) =>
             {
                 List<GenericLink> linkedTypesToHideNewsButton = this.DataManager.DataAccess.GetList<GenericLink>(ar, true, null);
+                // The page is drawn on the main thread, where DrawNewsList reads the same fields.
+                Device.BeginInvokeOnMainThread(() =>
+                {
 
                 if (linkedTypesToHideNewsButton.Count > 0)
                 {
@@ -234,6 +237,7 @@ namespace Bravatec.Xamarin.Shell
                 {
                     this.Content = g;
                 }
+                });
 
             });
         }
