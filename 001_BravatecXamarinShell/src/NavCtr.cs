@@ -28,10 +28,10 @@ namespace Bravatec.Xamarin.Shell
             GC.Collect();
 
             // Forces a collection on every push and pop to release memory held by pages.
-            this.Pushed += (sender, e) => {
+            n_Page.Pushed += (sender, e) => {
                 GC.Collect();
             };
-            this.Popped += (sender, e) => {
+            n_Page.Popped += (sender, e) => {
                 if (e.Page is VideoPlayer)
                 {
                     (e.Page as VideoPlayer).Dispose();
@@ -40,7 +40,7 @@ namespace Bravatec.Xamarin.Shell
                 {
                     // After leaving a course viewer, the nearest Courses page still on the stack
                     // refreshes its products; none found means no refresh.
-                    var parentCourse = Navigation.NavigationStack.Where(w => w is CoursesMenu).Cast<CoursesMenu>().LastOrDefault();
+                    var parentCourse = n_Page.Navigation.NavigationStack.Where(w => w is CoursesMenu).Cast<CoursesMenu>().LastOrDefault();
 
                     if (parentCourse != null)
                         parentCourse.GetValidProducts();
