@@ -289,11 +289,7 @@ namespace Bravatec.Xamarin.Shell
             // Unsubscribing first keeps repeated taps from stacking handlers.
             rm_Resource.ResourceOpened -= OnResourceOpened;
             rm_Resource.ResourceOpened += OnResourceOpened;
-            // A manager not yet loaded loads its resource first and then opens it.
-            if (rm_Resource.Resource == null)
-                rm_Resource.Load(rm_Resource.PrepareOpen);
-            else
-                rm_Resource.PrepareOpen();
+            rm_Resource.PrepareOpen();
         }
 
         private void OnResourceOpened(object sender, EventArgs e)

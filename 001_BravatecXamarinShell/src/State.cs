@@ -14,5 +14,5 @@ using Bravatec.Xamarin.Forms;
 
 namespace Bravatec.Xamarin.Shell
 {
-    public enum State { Unloaded, Attempting, Failed, Loaded, Unavailable }
+    public enum State { Unloaded, Attempting, Failed, Loaded }
 }
