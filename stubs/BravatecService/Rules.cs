@@ -29,7 +29,8 @@ namespace BravatecService
         /// returns {Value: token}.</summary>
         Sso,
         /// <summary>Write a chunk (BytesBase64String, ChunkNo) of the file Id.Extension in the
-        /// upload folder's Container; returns {Value: "Success"}.</summary>
+        /// upload folder's Container, or add it to the file FileName when the call names one;
+        /// returns {Value: "Success"}.</summary>
         Upload,
         /// <summary>The address the stand-in serves ContainerName/FileName of its upload folder at;
         /// returns {Value: url}.</summary>
@@ -235,6 +236,14 @@ namespace BravatecService
             new Rule("Search_MultiUsers_Summary", Act.Read, "MultiUser"),
             new Rule("GetDivisions", Act.Read, "Divisions"),
             new Rule("GetRoles", Act.Read, "Roles"),
+            // Videos, playlists and "How To" uploads (issue 15: Videos, VideosPlaylist,
+            // VideosPlaylistItems, HowToVideoUpload). Get_Generic_Permission's rows are the objects
+            // of a type (TypeId 5: playlists) that a user may see.
+            new Rule("GetVideos", Act.Read, "Videos"),
+            new Rule("Get_Generic_Permission", Act.Read, "Generic_Permission"),
+            new Rule("GetPlaylistItems", Act.Read, "PlaylistItems"),
+            new Rule("StartHowToUserUpload", Act.Save, "HowToUploads"),
+            new Rule("EndHowToUserUpload", Act.Mark, "HowToUploads"),
         };
 
         /// <summary>

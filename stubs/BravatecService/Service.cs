@@ -102,6 +102,9 @@ namespace BravatecService
 
                 using (HttpListenerResponse t_Response = t_Context.Response)
                 {
+                    // Each reply closes its connection: the listener drops a kept-alive connection
+                    // that is used again while another one opens, and the caller then gets no reply.
+                    t_Response.KeepAlive = false;
                     try
                     {
                         lock (Tables)
@@ -291,11 +294,12 @@ namespace BravatecService
 
         private JToken Upload(JObject parameters)
         {
-            string s_Folder = Path.Combine(UploadFolder, (string)parameters["Container"]);
+            // A part named only by FileName (no container, no part number) is added to that file.
+            string s_Folder = Path.Combine(UploadFolder, (string)parameters["Container"] ?? "");
             Directory.CreateDirectory(s_Folder);
-            string s_File = Path.Combine(s_Folder, (string)parameters["Id"] + "." + (string)parameters["Extension"]);
+            string s_File = Path.Combine(s_Folder, (string)parameters["FileName"] ?? (string)parameters["Id"] + "." + (string)parameters["Extension"]);
             byte[] b_Chunk = Convert.FromBase64String((string)parameters["BytesBase64String"]);
-            using (FileStream fs = new FileStream(s_File, (int)parameters["ChunkNo"] <= 1 ? FileMode.Create : FileMode.Append))
+            using (FileStream fs = new FileStream(s_File, (int?)parameters["ChunkNo"] <= 1 ? FileMode.Create : FileMode.Append))
             {
                 fs.Write(b_Chunk, 0, b_Chunk.Length);
             }
