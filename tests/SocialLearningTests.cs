@@ -1,0 +1,294 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Bravatec.Xamarin.Forms;
+using Bravatec.Xamarin.Shell;
+using Bravatec.Xamarin.Shell.Menu;
+using Newtonsoft.Json.Linq;
+using Xamarin.Forms;
+using Xunit;
+
+namespace GarteNo.Tests
+{
+    /// <summary>
+    /// Issue 15: social learning, browsing the company's posts (and one a push notification names) and posting one.
+    /// </summary>
+    public class SocialLearningTests
+    {
+        #region Data
+        // The guest (shell menu, sample view) and Ava, who signs in under the test's options and may post.
+        private const string s_Data = @"{
+            ""Users"": [
+                { ""Username"": ""guestuser"", ""Password"": ""gupass"", ""MultiUserId"": 30002, ""SingleId"": 0 },
+                { ""Username"": ""ava"", ""Password"": ""avapass"", ""MultiUserId"": 30003, ""SingleId"": 0 } ],
+            ""MultiUser"": [
+                { ""MultiUserId"": 30002, ""MultiId"": 8002, ""UserName"": ""guestuser"", ""Firstname"": ""Guest"", ""Surname"": ""User"" },
+                { ""MultiUserId"": 30003, ""MultiId"": 8002, ""UserName"": ""ava"", ""Firstname"": ""Ava"", ""Surname"": ""Hart"" } ],
+            ""Generic_Configuration"": [
+                { ""Id"": 1, ""Generic_Configuration_Table_Id"": 1, ""Generic_Configuration_Key_Id"": 179, ""Parent_Id"": 8002, ""Value"": ""1"" } ],
+            ""UserUploads"": [
+                { ""UserUploadId"": 303, ""MultiId"": 8002, ""TitleToDisplay"": ""Welcome to the team"", ""Description"": ""Tips for your first week."", ""Author"": ""Guest User"", ""FileType"": ""text"", ""UploadEndDate"": ""2024-03-07T09:00:00"" },
+                { ""UserUploadId"": 304, ""MultiId"": 8002, ""TitleToDisplay"": ""Greeting at the door"", ""Description"": ""How we welcome guests."", ""Author"": ""Sam Price"", ""FileType"": ""mp4"", ""UploadEndDate"": ""2024-03-08T11:15:00"" },
+                { ""UserUploadId"": 305, ""MultiId"": 8002, ""TitleToDisplay"": ""Table layout"", ""Description"": ""The standard place setting."", ""Author"": ""Guest User"", ""FileType"": ""jpg"", ""UploadEndDate"": ""2024-03-09T16:40:00"" },
+                { ""UserUploadId"": 401, ""MultiId"": 9999, ""TitleToDisplay"": ""Another company"", ""Description"": """", ""Author"": ""Nobody"", ""FileType"": ""text"", ""UploadEndDate"": ""2024-03-10T10:00:00"" } ],
+            ""UserUploadCategories"": [
+                { ""MultiId"": 8002, ""Category"": ""Kitchen"" },
+                { ""MultiId"": 8002, ""Category"": ""Front of House"" } ]
+        }";
+        #endregion
+
+        #region Browsing
+
+        /// <summary>
+        /// J-social: the Social Learning tile lists the company's posts newest first with their date and author,
+        /// searchable by title, description or author; the guest's sample view can't post.
+        /// </summary>
+        [Fact]
+        public void SocialLearningListsTheCompanysPostsNewestFirstWithSearch()
+        {
+            using (AppHarness app = new AppHarness(s_Data))
+            {
+                SignInAsGuest(app);
+                Tile(app, "Social Learning");
+
+                Shows(app, "[2] row: Table layout | 09/03/2024 - Guest User\n[3] row: Greeting at the door | 08/03/2024 - Sam Price\n[4] row: Welcome to the team | 07/03/2024 - Guest User");
+                Assert.DoesNotContain("Another company", app.Screen);
+                app.Run("type " + app.Item("Search") + " sam");
+                Assert.DoesNotContain("Table layout", app.Screen);
+                Shows(app, "Greeting at the door");
+                app.Run("type " + app.Item("Search") + " first week");
+                Shows(app, "Welcome to the team");
+                app.Run("type " + app.Item("Search") + " zzz");
+                Shows(app, "No items");
+
+                app.Run("tap " + app.Item("Post Item"));
+                Shows(app, "(SocialLearningPost)");
+                Shows(app, "button \"Post Item\" (disabled)");
+            }
+        }
+
+        /// <summary>
+        /// J-social: a text post shows its description; a video plays from the service's "social" store; a picture
+        /// shows from it over its description.
+        /// </summary>
+        [Theory]
+        [InlineData("Welcome to the team", "Welcome to the team (ContentPage) ==\n07/03/2024 - Guest User\nTips for your first week.")]
+        [InlineData("Greeting at the door", "Greeting at the door (VideoPlayer) ==\nweb: {0}/files/social/304.mp4")]
+        [InlineData("Table layout", "Table layout (ContentPage) ==\nweb: {0}/files/social/305.jpg\n09/03/2024 - Guest User\nThe standard place setting.")]
+        public void APostOpensByItsKind(string s_Post, string s_Shown)
+        {
+            using (AppHarness app = new AppHarness(s_Data))
+            {
+                SignInAsGuest(app);
+                Tile(app, "Social Learning");
+                app.Run("tap " + app.Item(s_Post));
+
+                Shows(app, string.Format(s_Shown, app.Service.Address));
+            }
+        }
+
+        /// <summary>
+        /// J-social, pushed ids: the post a push notification names (submitted or approved) opens once the posts are
+        /// read, and the stored id is cleared.
+        /// </summary>
+        [Theory]
+        [InlineData("BravatecMobileConsolePushUserUploadIdSubmitted")]
+        [InlineData("BravatecMobileConsolePushUserUploadIdApproved")]
+        public void APushedPostOpensOnceThePostsAreRead(string s_Setting)
+        {
+            using (AppHarness app = new AppHarness(s_Data))
+            {
+                SignInAsGuest(app);
+                ISettingsManager sm_Settings = DependencyService.Get<ISettingsManager>();
+                sm_Settings.Save(s_Setting, "303");
+                Device.BeginInvokeOnMainThread(() => ((Bravatec.Xamarin.Shell.DataManager)Bravatec.Xamarin.Forms.Menu.Menu.DataManager).HandlePushNotificationSuppliedInfo());
+                app.Run("show");
+                app.Run("show");
+
+                Shows(app, "Welcome to the team (ContentPage) ==\n07/03/2024 - Guest User\nTips for your first week.");
+                Assert.Equal("", sm_Settings.Load(s_Setting));
+                app.Run("back");
+                Shows(app, "(SocialLearning)");
+            }
+        }
+
+        #endregion
+
+        #region Posting
+
+        /// <summary>
+        /// J-social-post: a text post (title, description, category, tags) starts an upload with nothing to send,
+        /// ends it, and is submitted for approval.
+        /// </summary>
+        [Fact]
+        public void ATextPostIsSubmittedForApproval()
+        {
+            using (AppHarness app = new AppHarness(s_Data))
+            {
+                SignInWithOptions(app, new PosterOptions());
+                Tile(app, "Social Learning");
+                app.Run("tap " + app.Item("Post Item"));
+                app.Run("type " + app.Item("Title") + " Closing checklist");
+                app.Run("type " + app.Item("editor") + " Lights, fridges, doors.");
+                app.Run("pick " + app.Item("Category") + " Kitchen");
+                app.Run("type " + app.Item("Tags") + " close,kitchen");
+                app.Run("tap " + app.Item("Post Item"));
+
+                Shows(app, "Your post has been submitted for approval.");
+                Shows(app, "(SocialLearning)");
+                JObject o_Post = Rows(app).Single(r => (string)r["TitleToDisplay"] == "Closing checklist");
+                Assert.Equal("Lights, fridges, doors.", (string)o_Post["Description"]);
+                Assert.Equal("Kitchen", (string)o_Post["Category"]);
+                Assert.Equal("close,kitchen", (string)o_Post["Tags"]);
+                Assert.Equal("text", (string)o_Post["FileType"]);
+            }
+        }
+
+        /// <summary>
+        /// J-social-post with media: a picture or a video from the gallery goes up in parts to the "social" store
+        /// under the new post's id; a video is said to need processing.
+        /// </summary>
+        [Theory]
+        [InlineData("Select Image", "BRAVATEC_MEDIA_FILE", "jpg", "Image Selected", false)]
+        [InlineData("Select Video", "BRAVATEC_VIDEO_FILE", "mp4", "Video Selected", true)]
+        public void AMediaPostUploadsItsFileInParts(string s_Button, string s_Setting, string s_Extension, string s_Selected, bool b_Processing)
+        {
+            using (AppHarness app = new AppHarness(s_Data))
+            {
+                byte[] ba_File = Enumerable.Range(0, 100000).Select(i => (byte)(i * 7)).ToArray();
+                string s_File = Path.Combine(app.Service.UploadFolder, "..", "picked." + s_Extension);
+                File.WriteAllBytes(s_File, ba_File);
+                Environment.SetEnvironmentVariable(s_Setting, s_File);
+                try
+                {
+                    SignInWithOptions(app, new PosterOptions());
+                    Tile(app, "Social Learning");
+                    app.Run("tap " + app.Item("Post Item"));
+                    app.Run("tap " + app.Item(s_Button));
+                    app.Run("answer Gallery");
+                    Shows(app, s_Selected);
+                    app.Run("type " + app.Item("Title") + " Napkin fold");
+                    app.Run("pick " + app.Item("Category") + " Front of House");
+                    app.Run("tap " + app.Item("Post Item"));
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable(s_Setting, null);
+                }
+
+                Shows(app, "Your post has been submitted for approval.");
+                Assert.Equal(b_Processing, app.Screen.Contains("Your video will be available once it is processed"));
+                JObject o_Post = Rows(app).Single(r => (string)r["TitleToDisplay"] == "Napkin fold");
+                Assert.Equal(s_Extension, (string)o_Post["FileType"]);
+                Assert.Equal(ba_File, File.ReadAllBytes(Path.Combine(app.Service.UploadFolder, "social", (int)o_Post["UserUploadId"] + "." + s_Extension)));
+            }
+        }
+
+        /// <summary>
+        /// J-social-post checks: a title, a category, and a picture or a description are needed.
+        /// </summary>
+        [Theory]
+        [InlineData("", "Kitchen", "Some words", "Please enter a title")]
+        [InlineData("A title", null, "Some words", "Please select a category")]
+        [InlineData("A title", "Kitchen", "", "Please attach a media item or write a description")]
+        public void APostNeedsATitleACategoryAndSomething(string s_Title, string s_Category, string s_Description, string s_Shown)
+        {
+            using (AppHarness app = new AppHarness(s_Data))
+            {
+                SignInWithOptions(app, new PosterOptions());
+                Tile(app, "Social Learning");
+                app.Run("tap " + app.Item("Post Item"));
+                if (s_Title != "")
+                {
+                    app.Run("type " + app.Item("Title") + " " + s_Title);
+                }
+                if (s_Description != "")
+                {
+                    app.Run("type " + app.Item("editor") + " " + s_Description);
+                }
+                if (s_Category != null)
+                {
+                    app.Run("pick " + app.Item("Category") + " " + s_Category);
+                }
+                app.Run("tap " + app.Item("Post Item"));
+
+                Shows(app, s_Shown);
+                Shows(app, "(SocialLearningPost)");
+                Assert.Equal(4, Rows(app).Count);
+            }
+        }
+
+        #endregion
+
+        #region Helpers
+
+        /// <summary>
+        /// A brand's settings over the shell's guest menu, for a user who is not the guest (so posting is on).
+        /// </summary>
+        private sealed class PosterOptions : GuestOptions
+        {
+            public PosterOptions() : base(typeof(PosterOptions))
+            {
+                SampleAppView = false;
+            }
+        }
+
+        private static void SignInAsGuest(AppHarness app)
+        {
+            app.SignIn("guestuser", "gupass");
+            Settle(app, "Guest Version");
+        }
+
+        /// <summary>
+        /// Starts again from the login page under the brand's options (the program's own entry) and signs Ava in.
+        /// </summary>
+        private static void SignInWithOptions(AppHarness app, Bravatec.Xamarin.Shell.Options options)
+        {
+            Device.BeginInvokeOnMainThread(() => BaseMenuData.Logout(options));
+            app.Run("show");
+            app.Run("type " + app.Item("Username") + " ava");
+            app.Run("type " + app.Item("Password") + " avapass");
+            app.Run("tap " + app.Item("Sign in"));
+            Settle(app, "(Menu)");
+        }
+
+        private static void Settle(AppHarness app, string text)
+        {
+            for (int i = 0; i < 20 && !app.Screen.Contains(text); i++)
+            {
+                app.Run("show");
+            }
+        }
+
+        /// <summary>
+        /// Taps the menu tile labelled name (the tappable view just above its label).
+        /// </summary>
+        private static void Tile(AppHarness app, string name)
+        {
+            List<string> l_Lines = Text(app).Split('\n').ToList();
+            string s_Tap = l_Lines.Take(l_Lines.IndexOf(name)).Last(l => l.EndsWith("] tap:"));
+            app.Run("tap " + s_Tap.Substring(1, s_Tap.IndexOf(']') - 1));
+        }
+
+        private static void Shows(AppHarness app, string text)
+        {
+            Assert.True(Text(app).Contains(text), "Not on the screen: " + text + "\n" + app.Screen);
+        }
+
+        private static string Text(AppHarness app)
+        {
+            return app.Screen.Replace("\r", "");
+        }
+
+        private static List<JObject> Rows(AppHarness app)
+        {
+            lock (app.Service.Tables)
+            {
+                return app.Service.Tables["UserUploads"].ToList();
+            }
+        }
+
+        #endregion
+    }
+}
