@@ -357,7 +357,7 @@ namespace GarteNo.Tests
         /// </summary>
         [Theory]
         [InlineData("Shift clash", "Shift clash")]
-        [InlineData(null, null)]
+        [InlineData(null, "")]
         public void CancelBookingStoresTheReason(string reason, string stored)
         {
             using (AppHarness app = new AppHarness(s_Data))
