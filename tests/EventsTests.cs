@@ -58,8 +58,8 @@ namespace GarteNo.Tests
                 { ""Postcode"": ""YO2 2BB"", ""Latitude"": 54.49, ""Longitude"": -0.61, ""Altitude"": 0 }
             ],
             ""EventBooking"": [
-                { ""EventBookingId"": 1, ""EventCourseId"": 1001, ""MultiUserId"": 30002, ""BookingDate"": ""2026-01-01T09:00:00"", ""AttendanceConfirmed"": 1 },
-                { ""EventBookingId"": 2, ""EventCourseId"": 1004, ""MultiUserId"": 30011, ""BookingDate"": ""2026-01-01T09:00:00"", ""AttendanceConfirmed"": 1 }
+                { ""EventBookingId"": 91, ""EventCourseId"": 1001, ""MultiUserId"": 30002, ""BookingDate"": ""2026-01-01T09:00:00"", ""AttendanceConfirmed"": 1 },
+                { ""EventBookingId"": 92, ""EventCourseId"": 1004, ""MultiUserId"": 30011, ""BookingDate"": ""2026-01-01T09:00:00"", ""AttendanceConfirmed"": 1 }
             ],
             ""EventPendingBooking"": [],
             ""Documents"": [],
@@ -320,7 +320,7 @@ namespace GarteNo.Tests
                 PendingConfig(app, "Pending System With Booking Form And Book Staff Button");
                 lock (app.Service.Tables)
                 {
-                    app.Service.Tables["EventBooking"].Add(JObject.Parse(@"{ ""EventBookingId"": 3, ""EventCourseId"": 1002, ""MultiUserId"": 30011 }"));
+                    app.Service.Tables["EventBooking"].Add(JObject.Parse(@"{ ""EventBookingId"": 93, ""EventCourseId"": 1002, ""MultiUserId"": 30011 }"));
                 }
                 OpenEvents(app);
                 OpenRow(app, course, "row: " + date);
@@ -429,7 +429,8 @@ namespace GarteNo.Tests
         #region Trainer register
         /// <summary>
         /// J-trainer-register: today's date of the trainer's event takes the register: Attended is saved at once,
-        /// Not Attended is saved and shows the reason picker, and the reason is saved only once picked.
+        /// Not Attended is saved and shows the reason picker, and the reason is saved only once picked; marking
+        /// one attendee leaves the others' marks as they are (booking ids 21 and 1).
         /// </summary>
         [Fact]
         public void TrainerTakesTheRegister()
@@ -450,6 +451,8 @@ namespace GarteNo.Tests
 
                 JObject o_Ben = Booking(app, 30011);
                 JObject o_Cara = Booking(app, 30012);
+                Assert.Contains("[" + l_Radios[0] + "] image: Bravatec.Xamarin.Shell.Images.radioSel.png", app.Screen);
+                Assert.Contains("[" + l_Radios[3] + "] image: Bravatec.Xamarin.Shell.Images.radioSel.png", app.Screen);
                 Assert.Equal(1, (int)o_Ben["Attended"]);
                 Assert.Equal(0, (int)o_Cara["Attended"]);
                 Assert.Null((string)o_Cara["NotAttendingReason"]);
@@ -603,8 +606,8 @@ namespace GarteNo.Tests
                     app.Service.Tables["Events"].Add(JObject.Parse(@"{ ""EventCourseId"": " + (2001 + i) + @", ""EventCourseNamesId"": 103, ""CourseName"": ""Barista Basics"", ""MultiId"": 8002, ""EventDate"": """ + sa_Dates[i] + @""", ""Town"": ""Whitby"", ""EventTrainerId"": 7 }"));
                 }
                 app.Service.Tables["Events"].Add(JObject.Parse(@"{ ""EventCourseId"": 2004, ""EventCourseNamesId"": 103, ""CourseName"": ""Cellar Care"", ""MultiId"": 8002, ""EventDate"": """ + sa_Dates[0] + @""", ""Town"": ""York"", ""EventTrainerId"": 8 }"));
-                app.Service.Tables["EventBooking"].Add(JObject.Parse(@"{ ""EventBookingId"": 11, ""EventCourseId"": 2001, ""MultiUserId"": 30011, ""BookingDate"": ""2026-01-01T09:00:00"" }"));
-                app.Service.Tables["EventBooking"].Add(JObject.Parse(@"{ ""EventBookingId"": 12, ""EventCourseId"": 2001, ""MultiUserId"": 30012, ""BookingDate"": ""2026-01-01T09:00:00"" }"));
+                app.Service.Tables["EventBooking"].Add(JObject.Parse(@"{ ""EventBookingId"": 21, ""EventCourseId"": 2001, ""MultiUserId"": 30011, ""BookingDate"": ""2026-01-01T09:00:00"" }"));
+                app.Service.Tables["EventBooking"].Add(JObject.Parse(@"{ ""EventBookingId"": 1, ""EventCourseId"": 2001, ""MultiUserId"": 30012, ""BookingDate"": ""2026-01-01T09:00:00"" }"));
                 app.Service.Tables["EventBooking"].Add(JObject.Parse(@"{ ""EventBookingId"": 13, ""EventCourseId"": 2002, ""MultiUserId"": 30011, ""Attended"": 1 }"));
                 app.Service.Tables["EventBooking"].Add(JObject.Parse(@"{ ""EventBookingId"": 14, ""EventCourseId"": 2002, ""MultiUserId"": 30012, ""Attended"": 0 }"));
                 app.Service.Tables["EventBooking"].Add(JObject.Parse(@"{ ""EventBookingId"": 15, ""EventCourseId"": 2003, ""MultiUserId"": 30012 }"));

@@ -606,9 +606,9 @@ namespace Bravatec.Xamarin.Shell
 
                 Grid g_Parent = (Grid)img_Sender.Parent;
                 // Finds the other radio image of the same booking by matching the booking id
-                // inside ClassId and excluding the sender. This relies on both images sitting in
-                // the sender's parent grid.
-                Image img_Opposite = (Image)g_Parent.Children.First(f => f.GetType().ToString().EndsWith("Image") && f.ClassId.Contains(s_Names[1]) && f.ClassId != img_Sender.ClassId);
+                // that ends its ClassId and excluding the sender. This relies on both images
+                // sitting in the sender's parent grid.
+                Image img_Opposite = (Image)g_Parent.Children.First(f => f.GetType().ToString().EndsWith("Image") && f.ClassId.EndsWith("-" + s_Names[1]) && f.ClassId != img_Sender.ClassId);
                 PickerExtended pe_NotAttendingReason = (PickerExtended)g_Parent.Children.First(f => f.GetType().ToString().EndsWith("PickerExtended") && f.ClassId == s_Names[1]);
              
                 switch (s_Names[0])
