@@ -10,7 +10,7 @@
 // tap gesture), images by source, web views by address or the start of their html, the open alert or action
 // sheet, the activity's overlay, and notices ("open uri: ...", errors the app threw on the main thread).
 // Commands: tap n (click, tap, row tap; on an entry/editor it presses return, on a search bar search),
-// type n text, toggle n, pick n item, date n yyyy-mm-dd, answer button, back, show, quit.
+// type n text, toggle n, pick n item, date n yyyy-mm-dd, slide n value, answer button, back, show, quit.
 // After each command the main thread runs until the app is idle (see MainThread.Settle), then the screen shows.
 using System;
 using System.Collections.Generic;
@@ -113,10 +113,11 @@ namespace Xamarin.Forms.Platform.Android
                 case "toggle":
                 case "pick":
                 case "date":
+                case "slide":
                     Use(verb, parts.Length > 1 ? parts[1] : "", parts.Length > 2 ? parts[2] : "");
                     break;
                 default:
-                    Notice("unknown command: " + command.Trim() + " (tap n, type n text, toggle n, pick n item, date n yyyy-mm-dd, answer button, back, show, quit)");
+                    Notice("unknown command: " + command.Trim() + " (tap n, type n text, toggle n, pick n item, date n yyyy-mm-dd, slide n value, answer button, back, show, quit)");
                     break;
             }
         }
@@ -246,6 +247,16 @@ namespace Xamarin.Forms.Platform.Android
                 ((DatePicker)o_Item).Date = dt_Date;
                 Focus(ve_Item, false);
             }
+            else if (verb == "slide" && o_Item is Slider)
+            {
+                double d_Value;
+                if (!double.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out d_Value))
+                {
+                    Notice("slide wants a number");
+                    return;
+                }
+                ((Slider)o_Item).Value = d_Value;
+            }
             else
             {
                 Notice("[" + number + "] can't be used with " + verb);
@@ -299,8 +310,8 @@ namespace Xamarin.Forms.Platform.Android
             }
             else
             {
-                // Pickers and date pickers open their choice on a tap: pick n item / date n yyyy-mm-dd choose.
-                Notice("use pick or date on it");
+                // Pickers, date pickers and sliders take their value by pick n item / date n yyyy-mm-dd / slide n value.
+                Notice("use pick, date or slide on it");
             }
         }
 
@@ -687,6 +698,11 @@ namespace Xamarin.Forms.Platform.Android
             {
                 return "date: " + ((DatePicker)e).Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
             }
+            if (e is Slider)
+            {
+                Slider sl = (Slider)e;
+                return "slider " + sl.Minimum.ToString(CultureInfo.InvariantCulture) + ".." + sl.Maximum.ToString(CultureInfo.InvariantCulture) + ": " + sl.Value.ToString(CultureInfo.InvariantCulture);
+            }
             if (e is TimePicker)
             {
                 return "time: " + ((TimePicker)e).Time.ToString(@"hh\:mm", CultureInfo.InvariantCulture);
@@ -714,7 +730,7 @@ namespace Xamarin.Forms.Platform.Android
 
         private static bool IsUsable(Element e)
         {
-            return e is Button || e is ImageButton || e is InputView || e is Switch || e is CheckBox || e is Picker || e is DatePicker;
+            return e is Button || e is ImageButton || e is InputView || e is Switch || e is CheckBox || e is Picker || e is DatePicker || e is Slider;
         }
 
         private static bool HasUsable(Element element)

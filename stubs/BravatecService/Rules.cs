@@ -33,7 +33,9 @@ namespace BravatecService
         Upload,
         /// <summary>The address the stand-in serves ContainerName/FileName of its upload folder at;
         /// returns {Value: url}.</summary>
-        FileUrl
+        FileUrl,
+        /// <summary>Remove the rows that match the parameters; returns {Value: how many}.</summary>
+        Delete
     }
 
     /// <summary>
@@ -63,6 +65,21 @@ namespace BravatecService
 
         /// <summary>True when the call is answered without a session (asked before sign-in).</summary>
         public bool Open { get; private set; }
+
+        /// <summary>A second column each parameter may match instead of its own (Or).</summary>
+        public Dictionary<string, string> OrColumns { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The parameter whose text a Read's rows must contain in SearchColumns (Search).</summary>
+        public string SearchParam { get; private set; }
+
+        /// <summary>The columns a Search looks in.</summary>
+        public string[] SearchColumns { get; private set; }
+
+        /// <summary>The columns that Save fills from a row of another table (From).</summary>
+        public List<Lookup> Froms { get; } = new List<Lookup>();
+
+        /// <summary>The rule run after this one with the same parameters (Then).</summary>
+        public Rule Next { get; private set; }
         #endregion
 
         #region Building
@@ -104,6 +121,37 @@ namespace BravatecService
             return this;
         }
 
+        /// <summary>A Read, Mark or Delete also takes the rows whose other column equals the parameter.</summary>
+        public Rule Or(string param, string column)
+        {
+            OrColumns[param] = column;
+            return this;
+        }
+
+        /// <summary>A Read keeps the rows whose columns, joined by spaces, contain the parameter's
+        /// text (any case); an empty or missing text keeps all.</summary>
+        public Rule Search(string param, params string[] columns)
+        {
+            SearchParam = param;
+            SearchColumns = columns;
+            return this;
+        }
+
+        /// <summary>Save stores in column the values of columns (joined by spaces) of the row of
+        /// table whose keyColumn equals the parameter param.</summary>
+        public Rule From(string column, string table, string param, string keyColumn, params string[] columns)
+        {
+            Froms.Add(new Lookup { Column = column, Table = table, Param = param, KeyColumn = keyColumn, Columns = columns });
+            return this;
+        }
+
+        /// <summary>Runs another rule (with no name of its own) after this one, with the same parameters.</summary>
+        public Rule Then(Rule next)
+        {
+            Next = next;
+            return this;
+        }
+
         /// <summary>The column a parameter stands for (its own name unless mapped).</summary>
         public string ColumnOf(string param)
         {
@@ -111,6 +159,25 @@ namespace BravatecService
             return d_Columns.TryGetValue(param, out s_Column) ? s_Column : param;
         }
         #endregion
+
+        /// <summary>A column that Save fills from a row of another table.</summary>
+        public class Lookup
+        {
+            /// <summary>The column filled.</summary>
+            public string Column { get; set; }
+
+            /// <summary>The table looked in.</summary>
+            public string Table { get; set; }
+
+            /// <summary>The parameter holding the key.</summary>
+            public string Param { get; set; }
+
+            /// <summary>The table's column the key must equal.</summary>
+            public string KeyColumn { get; set; }
+
+            /// <summary>The columns whose values are taken.</summary>
+            public string[] Columns { get; set; }
+        }
     }
 
     /// <summary>
@@ -196,8 +263,6 @@ namespace BravatecService
             new Rule("MarkAuthorisationAsNA", Act.Mark, "AuthorisationAssigns").Set("NA", 1).Set("SelfAuthDate", null),
             new Rule("UnMarkAuthorisationAsNA", Act.Mark, "AuthorisationAssigns").Set("NA", 0),
             new Rule("UpdateAuthorisationAssignEmployeeComments", Act.Save, "AuthorisationAssigns").Id("AuthorisationAssignId").Map("Comments", "EmployeeComments"),
-            new Rule("ManagerAuthorisation", Act.Mark, "AuthorisationAssigns").Map("MultiUserId", "ManagerMultiUserId").Set("AuthorisedDate", DateTime.Today),
-            new Rule("CancelManagerAuthorisation", Act.Mark, "AuthorisationAssigns").Map("MultiUserId", "ManagerMultiUserId").Set("AuthorisedDate", null),
             new Rule("Authorise_Pathway_Group", Act.Mark, "AuthorisationAssigns").Set("Status", "Authorised"),
             // Get_Pathway's Id 0 asks for every pathway: it is read against a column the rows
             // don't have, so it doesn't filter. The pathway tables' rows carry their Pathway_Id.
@@ -228,13 +293,26 @@ namespace BravatecService
             new Rule("MarkNewsRead", Act.Mark, "News").Set("HasRead", 1),
             new Rule("CreateNews", Act.Save, "News").Id("NewsId"),
             new Rule("EndNewsUpload", Act.Mark, "News").Map("Id", "NewsId"),
-            new Rule("GetMultiUserMessages", Act.Read, "Messages"),
+            new Rule("GetMultiUserMessages", Act.Read, "Messages").Or("MultiUserId", "CreateId"),
             new Rule("MarkMessageRead", Act.Mark, "Messages").Set("HasRead", 1),
             new Rule("Get_MessageAssign", Act.Read, "MessageAssign"),
-            new Rule("SendMessage", Act.Save, "Messages").Id("MessageId").Map("FromMultiUserId", "CreateId").Map("ToMultiUserId", "MultiUserId").Map("Title", "MessageTitle").Map("Body", "HtmlContent").Set("Creator", "").Set("Recipients", "").Set("HasRead", 0),
-            new Rule("Search_MultiUsers_Summary", Act.Read, "MultiUser"),
+            new Rule("SendMessage", Act.Save, "Messages").Id("MessageId").Map("FromMultiUserId", "CreateId").Map("ToMultiUserId", "MultiUserId").Map("Title", "MessageTitle").Map("Body", "HtmlContent").From("Creator", "MultiUser", "FromMultiUserId", "MultiUserId", "Firstname", "Surname").From("Recipients", "MultiUser", "ToMultiUserId", "MultiUserId", "Firstname", "Surname").Set("CreateDate", DateTime.Today).Set("HasRead", 0),
+            new Rule("Search_MultiUsers_Summary", Act.Read, "MultiUser").Search("SearchTerm", "Firstname", "Surname"),
             new Rule("GetDivisions", Act.Read, "Divisions"),
             new Rule("GetRoles", Act.Read, "Roles"),
+            // Messages, surveys and authorisations (issues 14, 17, 20). A message row is the copy
+            // its recipient (MultiUserId) reads, and its sender (CreateId) reads it as sent;
+            // deleting a message removes the user's own copy. An answer makes its assignment
+            // Part Complete, the submit makes it Submitted.
+            new Rule("Archive_Message_Assign", Act.Delete, "Messages"),
+            new Rule("Get_Generic_Surveys", Act.Read, "Generic_Survey"),
+            new Rule("Get_Generic_SurveyStatus", Act.Read, "Generic_SurveyAssign"),
+            new Rule("Get_Generic_SurveySection", Act.Read, "Generic_SurveySection"),
+            new Rule("Get_Generic_SurveyQuestion", Act.Read, "Generic_SurveyQuestion"),
+            new Rule("Get_Generic_SurveyAnswer", Act.Read, "Generic_SurveyAnswer"),
+            new Rule("Insert_Generic_SurveyAnswer", Act.Save, "Generic_SurveyAnswer").Set("CreateDate", DateTime.Today).Then(new Rule(null, Act.Mark, "Generic_SurveyAssign").Set("Status", "Part Complete")),
+            new Rule("Submit_Generic_SurveyAssign", Act.Mark, "Generic_SurveyAssign").Set("Status", "Submitted"),
+            new Rule("Insert_Generic_SurveyAssign", Act.Save, "Generic_SurveyAssign").Id("SurveyAssignId").From("Title", "Generic_Survey", "SurveyId", "Id", "Title").From("LiveStartDate", "Generic_Survey", "SurveyId", "Id", "LiveStartDate").From("LiveEndDate", "Generic_Survey", "SurveyId", "Id", "LiveEndDate").Set("CreateDate", DateTime.Today).Set("Status", "Not Started"),
         };
 
         /// <summary>

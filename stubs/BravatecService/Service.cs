@@ -102,6 +102,9 @@ namespace BravatecService
 
                 using (HttpListenerResponse t_Response = t_Context.Response)
                 {
+                    // Each reply closes its connection: HttpListener drops a kept-alive connection
+                    // that a client sends on again after a pause, while other connections are open.
+                    t_Response.KeepAlive = false;
                     try
                     {
                         lock (Tables)
@@ -186,7 +189,10 @@ namespace BravatecService
 
             try
             {
-                return new JObject { ["Result"] = Run(r_Rule, session, o_Params) };
+                JToken t_Result = Run(r_Rule, session, o_Params);
+                for (Rule r_Next = r_Rule.Next; r_Next != null; r_Next = r_Next.Next)
+                    Run(r_Next, session, o_Params);
+                return new JObject { ["Result"] = t_Result };
             }
             catch (Exception ex)
             {
@@ -211,7 +217,7 @@ namespace BravatecService
                     JObject o_Session = Table(rule.Table).First(r => (string)r["Session"] == session);
                     return new JObject { ["MultiUserId"] = o_Session["MultiUserId"], ["SingleId"] = o_Session["SingleId"] };
                 case Act.Read:
-                    return new JArray(Match(rule, parameters).Select(r => r.DeepClone()));
+                    return new JArray(Match(rule, parameters).Where(r => Found(rule, r, parameters)).Select(r => r.DeepClone()));
                 case Act.Save:
                     return Save(rule, parameters);
                 case Act.Mark:
@@ -231,6 +237,10 @@ namespace BravatecService
                     return new JObject { ["Value"] = s_Token };
                 case Act.Upload:
                     return Upload(parameters);
+                case Act.Delete:
+                    List<JObject> l_Gone = Match(rule, parameters).ToList();
+                    Table(rule.Table).RemoveAll(l_Gone.Contains);
+                    return new JObject { ["Value"] = l_Gone.Count };
                 default:
                     return new JObject
                     {
@@ -277,6 +287,8 @@ namespace BravatecService
 
             foreach (JProperty p in parameters.Properties().Where(p => p != p_Id))
                 o_Row[rule.ColumnOf(p.Name)] = p.Value;
+            foreach (Rule.Lookup lk in rule.Froms)
+                o_Row[lk.Column] = Find(lk, parameters);
             foreach (KeyValuePair<string, JToken> kvp in rule.Sets)
                 o_Row[kvp.Key] = kvp.Value.DeepClone();
 
@@ -287,6 +299,32 @@ namespace BravatecService
             if (o_Result["Id"] == null)
                 o_Result["Id"] = t_Id;
             return o_Result;
+        }
+
+        /// <summary>
+        /// The value a From lookup gives: the column's value of the matching row, or the values of
+        /// its columns joined by spaces; null when no row matches.
+        /// </summary>
+        private JToken Find(Rule.Lookup lookup, JObject parameters)
+        {
+            JToken t_Key = parameters.GetValue(lookup.Param, StringComparison.OrdinalIgnoreCase);
+            JObject o_Found = Table(lookup.Table).FirstOrDefault(r => Same(Column(r, lookup.KeyColumn), t_Key));
+            if (o_Found == null)
+                return JValue.CreateNull();
+            if (lookup.Columns.Length == 1)
+                return Column(o_Found, lookup.Columns[0])?.DeepClone() ?? JValue.CreateNull();
+
+            return string.Join(" ", lookup.Columns.Select(c => Text(Column(o_Found, c))).Where(t => t != null));
+        }
+
+        /// <summary>True when the rule has no Search, or the row's search columns hold its text.</summary>
+        private static bool Found(Rule rule, JObject row, JObject parameters)
+        {
+            if (rule.SearchParam == null)
+                return true;
+
+            string s_Text = Text(parameters.GetValue(rule.SearchParam, StringComparison.OrdinalIgnoreCase)) ?? "";
+            return string.Join(" ", rule.SearchColumns.Select(c => Text(Column(row, c)))).IndexOf(s_Text, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         private JToken Upload(JObject parameters)
@@ -335,19 +373,20 @@ namespace BravatecService
         }
 
         /// <summary>
-        /// The rows whose columns equal the given parameters. A null parameter, or one naming a
-        /// column that no row of the table has, does not filter; a list matches any of its values.
+        /// The rows whose columns (or the rule's Or columns) equal the given parameters. A null
+        /// parameter, or one naming a column that no row of the table has, does not filter; a list
+        /// matches any of its values.
         /// </summary>
         private IEnumerable<JObject> Match(Rule rule, JObject parameters)
         {
             List<JObject> l_Table = Table(rule.Table);
             var l_Filters = parameters.Properties()
                 .Where(p => p.Value.Type != JTokenType.Null)
-                .Select(p => new { Column = rule.ColumnOf(p.Name), p.Value })
+                .Select(p => new { Column = rule.ColumnOf(p.Name), Or = rule.OrColumns.ContainsKey(p.Name) ? rule.OrColumns[p.Name] : null, p.Value })
                 .Where(f => l_Table.Any(r => Column(r, f.Column) != null))
                 .ToList();
 
-            return l_Table.Where(r => l_Filters.All(f => Same(Column(r, f.Column), f.Value)));
+            return l_Table.Where(r => l_Filters.All(f => Same(Column(r, f.Column), f.Value) || (f.Or != null && Same(Column(r, f.Or), f.Value))));
         }
 
         private static JToken Column(JObject row, string column)
