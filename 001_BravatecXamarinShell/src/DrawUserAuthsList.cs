@@ -9,8 +9,8 @@ namespace Bravatec.Xamarin.Shell
     /// <summary>
     /// The rows of one level of an authorisations page: the authorisation groups of the level, which
     /// open the next level, then the authorisations of the group with their status and switches.
-    /// On the user's own authorisations the switches mark N/A and self-authorise; on a member of
-    /// staff's the one switch authorises (on) or declines (off) for the manager.
+    /// On the user's own authorisations the switches mark N/A and self-authorise; a member of
+    /// staff's are shown with their status for the manager to review.
     /// </summary>
     public class DrawUserAuthsList : ContentView
     {
@@ -146,7 +146,7 @@ namespace Bravatec.Xamarin.Shell
 
         /// <summary>
         /// An authorisation row in the header's columns: name, status (and the comments the
-        /// authorisation allows), the N/A switch (own only) and the authorise switch.
+        /// authorisation allows), then, on the user's own, the N/A and authorise switches.
         /// </summary>
         private View DrawAssign(AuthorisationsAssign_View aav, bool b_Locked)
         {
@@ -163,33 +163,15 @@ namespace Bravatec.Xamarin.Shell
             sl_Text.Children.Add(lbl_Status);
             g_Row.Children.Add(sl_Text, 0, 0);
 
-            Switch sw_Authorise = new Switch
-            {
-                IsToggled = b_Own ? aav.SelfAuthDate.HasValue : aav.AuthorisedDate.HasValue,
-                IsEnabled = !b_Locked,
-                VerticalOptions = LayoutOptions.Center
-            };
-            g_Row.Children.Add(sw_Authorise, 2, 0);
-
             if (!b_Own)
             {
-                sw_Authorise.Toggled += (sender, e) =>
-                {
-                    DataManager.DataAccess.CallProcedure(DataManager.SessionId, e.Value ? "ManagerAuthorisation" : "CancelManagerAuthorisation", new List<Param>
-                    {
-                        new Param("MultiUserId", DataManager.MultiUser.MultiUserId),
-                        new Param("AuthorisationAssignId", aav.AuthorisationAssignId)
-                    }, UpdateCompleted);
-
-                    aav.AuthorisedDate = e.Value ? DateTime.Now : (DateTime?)null;
-                    lbl_Status.Text = StatusText(aav);
-                };
-
                 return g_Row;
             }
 
             Switch sw_NA = new Switch { IsToggled = aav.NA == 1, IsEnabled = !b_Locked, VerticalOptions = LayoutOptions.Center };
             g_Row.Children.Add(sw_NA, 1, 0);
+            Switch sw_Authorise = new Switch { IsToggled = aav.SelfAuthDate.HasValue, IsEnabled = !b_Locked, VerticalOptions = LayoutOptions.Center };
+            g_Row.Children.Add(sw_Authorise, 2, 0);
 
             EditorAutoHeight e_Comments = null;
             if (aav.AllowComments.HasValue && new int[] { 2, 3 }.Contains(aav.AllowComments.Value))

@@ -8,7 +8,7 @@ namespace Bravatec.Xamarin.Shell
 {
     /// <summary>
     /// A member of staff's authorisations as their manager sees them: at the root the groups, inside
-    /// a group its authorisations, each with the switch that authorises or declines it.
+    /// a group its authorisations with their status.
     /// </summary>
     public class StaffAuthorisations : MenuContainerPage
     {
@@ -16,7 +16,7 @@ namespace Bravatec.Xamarin.Shell
 
         private DataManager DataManager;
 
-        private Label lbl_NoAuthorisationsMsg, lbl_Authorise, lbl_Name;
+        private Label lbl_NoAuthorisationsMsg, lbl_Name;
         private StackLayout sl_Authorisations;
 
         #endregion
@@ -47,18 +47,9 @@ namespace Bravatec.Xamarin.Shell
             g_MainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) }); // Title row
             g_MainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 
-            // The columns of the rows below: name, (no N/A for a manager), Authorise.
-            var g_Title = new Grid { HeightRequest = 20, Padding = new Thickness(5, 10, 5, 10), ColumnSpacing = 5, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Center };
-            g_Title.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-            g_Title.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50) });
-            g_Title.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Auto) });
-
+            var g_Title = new Grid { HeightRequest = 20, Padding = new Thickness(5, 10, 5, 10), HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Center };
             lbl_Name = new Label { Text = Title, FontSize = 14, TextColor = DataManager.Options.DarkText, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
-            lbl_Authorise = new Label { Text = "Authorise", Opacity = 0, FontSize = 11, TextColor = DataManager.Options.DarkText, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
-
             g_Title.Children.Add(lbl_Name, 0, 0);
-            Grid.SetColumnSpan(lbl_Name, 3);
-            g_Title.Children.Add(lbl_Authorise, 2, 0);
             g_MainGrid.Children.Add(g_Title);
 
             sl_Authorisations = new StackLayout { Orientation = StackOrientation.Vertical, Spacing = 3 };
@@ -72,7 +63,7 @@ namespace Bravatec.Xamarin.Shell
             // The rows are the staff list's assigns of this person, so the switches change the
             // same rows every level of the person's pages draws.
             List<AuthorisationsAssign_View> l_StaffAssigns = DataManager.l_DescendantAssigns.Where(w => w.MultiUserId == aav_Staff.MultiUserId).ToList();
-            sl_Authorisations.Children.Add(new DrawUserAuthsList(DataManager, l_StaffAssigns, s_ParentGroup, s_ParentGroup, sl_Authorisations, lbl_NoAuthorisationsMsg, lbl_Name, null, lbl_Authorise, ParentPage, new List<Generic_Dependency>()));
+            sl_Authorisations.Children.Add(new DrawUserAuthsList(DataManager, l_StaffAssigns, s_ParentGroup, s_ParentGroup, sl_Authorisations, lbl_NoAuthorisationsMsg, lbl_Name, null, null, ParentPage, new List<Generic_Dependency>()));
         }
 
         #endregion
