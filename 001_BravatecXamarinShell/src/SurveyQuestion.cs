@@ -863,8 +863,8 @@ namespace Bravatec.Xamarin.Shell
 					// written as "name:number". int.Parse throws on anything else.
 					i_Slider_Min = int.Parse (l_Answer [0].Split (new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries).Last ());
 					i_Slider_Max = int.Parse (l_Answer [1].Split (new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries).Last ());
-					s_scale.Minimum = i_Slider_Min;
 					s_scale.Maximum = i_Slider_Max;
+					s_scale.Minimum = i_Slider_Min;
 					sv.Content = sl_scale;
 					break;
 

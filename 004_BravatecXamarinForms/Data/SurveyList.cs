@@ -39,5 +39,23 @@ namespace Bravatec.Xamarin.Forms
         {
             get { return LiveStartDate.ToString("dd/MM/yyyy"); }
         }
+
+        /// <summary>The closing date as day/month/year (the surveys list binds it).</summary>
+        public string EndDateFormatted
+        {
+            get { return LiveEndDate.ToString("dd/MM/yyyy"); }
+        }
+
+        /// <summary>The title, as the surveys list binds it.</summary>
+        public string TitleFormatted
+        {
+            get { return Title; }
+        }
+
+        /// <summary>The status, as the surveys list binds it.</summary>
+        public string StatusFormatted
+        {
+            get { return Status; }
+        }
     }
 }
