@@ -458,9 +458,9 @@ namespace Bravatec.Xamarin.Shell
 
             foreach (SurveyQuestionList sq_dep in l_SurveyQuestionToDraw.Where(w => w.Dependancy_Value != null))
             {
-                // A dependent question counts as answerable only when an answer whose Id equals
-                // its Dependancy_Id holds the required value.
-                if (l_SurveyAnswers.Count(c => c.Id == sq_dep.Dependancy_Id.Value && c.Answer == sq_dep.Dependancy_Value) > 0)
+                // A dependent question counts as answerable only when the answer to the question
+                // its Dependancy_Id names holds the required value.
+                if (l_SurveyAnswers.Count(c => c.SurveyQuestionId == sq_dep.Dependancy_Id.Value && c.Answer == sq_dep.Dependancy_Value) > 0)
                 {
                     l_AnswerableQuestions.Add(sq_dep);
                 }
