@@ -65,15 +65,12 @@ namespace Bravatec.Xamarin.Shell
             p_UserAuths = new UserAuthorisations(DataManager, this, "Root", Title);
             Children.Add(p_UserAuths);
 
-            if (DataManager.MultiUser != null)
+            // The same condition as the staff tab of AuthorisationsNavButtons.
+            if (DataManager.MultiUser != null && DataManager.MultiUser.HasDescendants && DataManager.MultiUser.AuthorisationAdmin.HasValue &&
+                DataManager.MultiUser.AuthorisationAdmin.Value == 1)
             {
                 p_StaffAuths = new StaffAuthorisationsList(DataManager, this);
-                // The same condition as the staff tab of AuthorisationsNavButtons.
-                if (DataManager.MultiUser.HasDescendants && DataManager.MultiUser.AuthorisationAdmin.HasValue &&
-                    DataManager.MultiUser.AuthorisationAdmin.Value == 1)
-                {
-                    Children.Add(p_StaffAuths);
-                }
+                Children.Add(p_StaffAuths);
             }
 
             NavigationPage.SetHasBackButton(this, DataManager.Options.ShowNavbarButtons);
