@@ -26,14 +26,19 @@ namespace BravatecService
         /// {Value: how many}.</summary>
         Mark,
         /// <summary>Single sign-on: a new token, remembered with the session in the table;
-        /// returns {Value: token}.</summary>
+        /// returns {Value: token}, the token also under the rule's id column.</summary>
         Sso,
         /// <summary>Write a chunk (BytesBase64String, ChunkNo) of the file Id.Extension in the
-        /// upload folder's Container; returns {Value: "Success"}.</summary>
+        /// upload folder's Container, or add it to the file FileName when the call names one;
+        /// returns {Value: "Success"}.</summary>
         Upload,
         /// <summary>The address the stand-in serves ContainerName/FileName of its upload folder at;
         /// returns {Value: url}.</summary>
         FileUrl,
+        /// <summary>A media handler (GET ?SSO=token): serves the uploaded file that the token's
+        /// row in the table names by its Key ("...;container;id"): the file id.* of that container
+        /// in the upload folder.</summary>
+        Media,
         /// <summary>Remove the rows that match the parameters; returns {Value: how many}.</summary>
         Delete
     }
@@ -107,7 +112,8 @@ namespace BravatecService
             return this;
         }
 
-        /// <summary>A column that Mark sets (and Save stores) to a fixed value.</summary>
+        /// <summary>A column that Mark sets (and Save stores) to a fixed value; in a text value,
+        /// {name} stands for the parameter's value and {Address} for the stand-in's address.</summary>
         public Rule Set(string column, object value)
         {
             Sets[column] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
@@ -291,8 +297,8 @@ namespace BravatecService
             new Rule("GetAzureNews", Act.Read, "News"),
             new Rule("Get_Generic_Link", Act.Read, "GenericLink"),
             new Rule("MarkNewsRead", Act.Mark, "News").Set("HasRead", 1),
-            new Rule("CreateNews", Act.Save, "News").Id("NewsId"),
-            new Rule("EndNewsUpload", Act.Mark, "News").Map("Id", "NewsId"),
+            new Rule("CreateNews", Act.Save, "News").Id("NewsId").Set("CreateDate", DateTime.Today),
+            new Rule("EndNewsUpload", Act.Mark, "News").Map("Id", "NewsId").Set("Active", 1).Set("NewsContent", "{Address}/files/newsmedia/{Id}.{FileExtension}"),
             new Rule("GetMultiUserMessages", Act.Read, "Messages").Or("MultiUserId", "CreateId"),
             new Rule("MarkMessageRead", Act.Mark, "Messages").Set("HasRead", 1),
             new Rule("Get_MessageAssign", Act.Read, "MessageAssign"),
@@ -300,6 +306,27 @@ namespace BravatecService
             new Rule("Search_MultiUsers_Summary", Act.Read, "MultiUser").Search("SearchTerm", "Firstname", "Surname"),
             new Rule("GetDivisions", Act.Read, "Divisions"),
             new Rule("GetRoles", Act.Read, "Roles"),
+            // Videos, playlists and "How To" uploads (issue 15: Videos, VideosPlaylist,
+            // VideosPlaylistItems, HowToVideoUpload). Get_Generic_Permission's rows are the objects
+            // of a type (TypeId 5: playlists) that a user may see.
+            new Rule("GetVideos", Act.Read, "Videos"),
+            new Rule("Get_Generic_Permission", Act.Read, "Generic_Permission"),
+            new Rule("GetPlaylistItems", Act.Read, "PlaylistItems"),
+            new Rule("StartHowToUserUpload", Act.Save, "HowToUploads"),
+            new Rule("EndHowToUserUpload", Act.Mark, "HowToUploads"),
+            // The GarteNo menu and news (issues 12, 13): the menu's single sign-on GETs
+            // (BaseUri + IlpSSOUri / MyPlansSSOUri / MyPlansSSONoGoalUri, session in the query)
+            new Rule("ILP", Act.Sso, "SsoTokens"),
+            new Rule("MyPlans", Act.Sso, "SsoTokens"),
+            new Rule("MyPlansNoGoal", Act.Sso, "SsoTokens"),
+            // News (NewsView, NewsLikesPage, NewsListViewItem, NewsCommentsPage): the media handler's
+            // token and the handler (under the service's address), likes and comments
+            new Rule("Insert_SSO", Act.Sso, "SsoTokens").Id("Session_Guid"),
+            new Rule("handlers/AzureMedia.ashx", Act.Media, "SsoTokens").WithoutSession(),
+            new Rule("GetNewsLikes", Act.Read, "NewsLikes"),
+            new Rule("AddNewsLike", Act.Save, "NewsLikes").Set("LikeDate", DateTime.Today),
+            new Rule("GetNewsComments", Act.Read, "NewsComments"),
+            new Rule("Create_NewsComments", Act.Save, "NewsComments").Id("NewsCommentsId"),
             // Messages, surveys and authorisations (issues 14, 17, 20). A message row is the copy
             // its recipient (MultiUserId) reads, and its sender (CreateId) reads it as sent;
             // deleting a message removes the user's own copy. An answer makes its assignment
