@@ -60,8 +60,7 @@ namespace Bravatec.Xamarin.Shell
 
             Content = g_MainGrid;
 
-            // The rows are the staff list's assigns of this person, so the switches change the
-            // same rows every level of the person's pages draws.
+            // The rows are the staff list's assigns of this person.
             List<AuthorisationsAssign_View> l_StaffAssigns = DataManager.l_DescendantAssigns.Where(w => w.MultiUserId == aav_Staff.MultiUserId).ToList();
             sl_Authorisations.Children.Add(new DrawUserAuthsList(DataManager, l_StaffAssigns, s_ParentGroup, s_ParentGroup, sl_Authorisations, lbl_NoAuthorisationsMsg, lbl_Name, null, null, ParentPage, new List<Generic_Dependency>()));
         }
