@@ -198,7 +198,10 @@ namespace BravatecService
 
             try
             {
-                return new JObject { ["Result"] = Run(r_Rule, session, o_Params) };
+                JToken t_Result = Run(r_Rule, session, o_Params);
+                for (Rule r_Next = r_Rule.Next; r_Next != null; r_Next = r_Next.Next)
+                    Run(r_Next, session, o_Params);
+                return new JObject { ["Result"] = t_Result };
             }
             catch (Exception ex)
             {
@@ -223,7 +226,7 @@ namespace BravatecService
                     JObject o_Session = Table(rule.Table).First(r => (string)r["Session"] == session);
                     return new JObject { ["MultiUserId"] = o_Session["MultiUserId"], ["SingleId"] = o_Session["SingleId"] };
                 case Act.Read:
-                    return new JArray(Match(rule, parameters).Select(r => r.DeepClone()));
+                    return new JArray(Match(rule, parameters).Where(r => Found(rule, r, parameters)).Select(r => r.DeepClone()));
                 case Act.Save:
                     return Save(rule, parameters);
                 case Act.Mark:
@@ -243,6 +246,10 @@ namespace BravatecService
                     return new JObject { ["Value"] = s_Token, [rule.IdColumn] = s_Token };
                 case Act.Upload:
                     return Upload(parameters);
+                case Act.Delete:
+                    List<JObject> l_Gone = Match(rule, parameters).ToList();
+                    Table(rule.Table).RemoveAll(l_Gone.Contains);
+                    return new JObject { ["Value"] = l_Gone.Count };
                 default:
                     return FileUrl(rule, parameters);
             }
@@ -301,6 +308,8 @@ namespace BravatecService
 
             foreach (JProperty p in parameters.Properties().Where(p => p != p_Id))
                 o_Row[rule.ColumnOf(p.Name)] = p.Value;
+            foreach (Rule.Lookup lk in rule.Froms)
+                o_Row[lk.Column] = Find(lk, parameters);
             foreach (KeyValuePair<string, JToken> kvp in rule.Sets)
                 o_Row[kvp.Key] = Fill(kvp.Value, parameters);
 
@@ -311,6 +320,32 @@ namespace BravatecService
             if (o_Result["Id"] == null)
                 o_Result["Id"] = t_Id;
             return o_Result;
+        }
+
+        /// <summary>
+        /// The value a From lookup gives: the column's value of the matching row, or the values of
+        /// its columns joined by spaces; null when no row matches.
+        /// </summary>
+        private JToken Find(Rule.Lookup lookup, JObject parameters)
+        {
+            JToken t_Key = parameters.GetValue(lookup.Param, StringComparison.OrdinalIgnoreCase);
+            JObject o_Found = Table(lookup.Table).FirstOrDefault(r => Same(Column(r, lookup.KeyColumn), t_Key));
+            if (o_Found == null)
+                return JValue.CreateNull();
+            if (lookup.Columns.Length == 1)
+                return Column(o_Found, lookup.Columns[0])?.DeepClone() ?? JValue.CreateNull();
+
+            return string.Join(" ", lookup.Columns.Select(c => Text(Column(o_Found, c))).Where(t => t != null));
+        }
+
+        /// <summary>True when the rule has no Search, or the row's search columns hold its text.</summary>
+        private static bool Found(Rule rule, JObject row, JObject parameters)
+        {
+            if (rule.SearchParam == null)
+                return true;
+
+            string s_Text = Text(parameters.GetValue(rule.SearchParam, StringComparison.OrdinalIgnoreCase)) ?? "";
+            return string.Join(" ", rule.SearchColumns.Select(c => Text(Column(row, c)))).IndexOf(s_Text, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         private JToken Upload(JObject parameters)
