@@ -402,7 +402,8 @@ namespace Bravatec.Xamarin.Shell
 
         /// <summary>
         /// This first merges the queued edits into the loaded answers, matching them by question
-        /// and user.
+        /// and user. Then it draws the section's questions, in QuestionOrder, into sl under the
+        /// section's tabs (DrawQuestion), and lights the talent grid from their answers.
         /// </summary>
         private async Task DrawPage(int i_Section)
             {
@@ -423,6 +424,310 @@ namespace Bravatec.Xamarin.Shell
                             l_AppraisalAnswers.Add(aq);
                         }                    
                 }
-            }    
+
+                sl = new StackLayout { Spacing = 3 };
+                foreach (AppraisalQuestions q in l_AppraisalQuestions.Where(w => w.AppraisalSectionId == i_Section).OrderBy(o => o.QuestionOrder))
+                {
+                    DrawQuestion(q);
+                }
+                sl_AppraisalQuestions.Children.Add(sl);
+                CheckTalentRatingParamsAndUpdate();
+            }
+
+        #region Drawing the questions
+
+        /// <summary>
+        /// Draws one question into sl: its frame (ClassId "Question_" and its id, as the talent
+        /// grid is looked for) with its title and description, whose links open on a tap; then
+        /// its talent grid, its objectives, or a row for each side its Target names.
+        /// </summary>
+        private void DrawQuestion(AppraisalQuestions q)
+        {
+            aq_Current = q;
+            // Both sides' rows of stars are made, as SetStarRatingSources and
+            // UpdateStarRatingAverage colour them together, though only the Target's are shown.
+            sp_EmpStars = new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 2 };
+            sp_ManStars = new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 2 };
+            sp_EmpStarsAvg = new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 2 };
+            sp_ManStarsAvg = new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 2 };
+            AppraisalAnswers aa_Emp = FindOrCreateAnswer(q, aav_Assign.EmployeeMultiUserId);
+            AppraisalAnswers aa_Man = FindOrCreateAnswer(q, aav_Assign.ManagerAnswerMuid);
+
+            Grid g_Question = new Grid { ClassId = "Question_" + q.AppraisalQuestionId, BackgroundColor = AlternatingRowColour, Padding = 7, RowSpacing = 3 };
+            g_Question.Children.Add(new Label { Text = q.Title, FontSize = 14, FontAttributes = FontAttributes.Bold, TextColor = DataManager.Options.DarkText });
+            if (!String.IsNullOrWhiteSpace(q.Description))
+            {
+                Label lbl_Description = new Label { Text = q.Description, TextType = TextType.Html, FontSize = 12, TextColor = DataManager.Options.DarkText };
+                lbl_Description.GestureRecognizers.Add(tap_DescriptionAndroid);
+                g_Question.Children.Add(lbl_Description, 0, 1);
+            }
+            sl.Children.Add(g_Question);
+
+            if (q.QuestionType == "TalentRating")
+            {
+                // The first parameter is the grid's size, columns "x" rows, e.g. "3x3"; each box
+                // is "bv_" row "_" column, as UpdateTalentRating lights them.
+                string[] sa_Size = q.QuestionParameters.Split(';')[0].Split('x');
+                Grid g_Talent = new Grid { ClassId = "TalentRating", HeightRequest = 150, RowSpacing = 2, ColumnSpacing = 2 };
+                for (int r = 0; r < int.Parse(sa_Size[1]); r++)
+                {
+                    for (int c = 0; c < int.Parse(sa_Size[0]); c++)
+                    {
+                        g_Talent.Children.Add(new BoxView { ClassId = "bv_" + r + "_" + c, BackgroundColor = DataManager.Options.Primary, Opacity = 0.2 }, c, r);
+                    }
+                }
+                g_Question.Children.Add(g_Talent, 0, 2);
+            }
+            else if (q.QuestionType == "Objectives")
+            {
+                DrawObjectives(q);
+            }
+            else if (q.QuestionType != "Subtitle" && q.QuestionType != "Divider")
+            {
+                if (q.Target.Contains("Employee"))
+                {
+                    DrawSide(q, aa_Emp, true);
+                }
+                if (q.Target.Contains("Manager"))
+                {
+                    DrawSide(q, aa_Man, false);
+                }
+
+                if (q.QuestionType == "StarRating")
+                {
+                    SetStarRatingSources(q, sp_EmpStars, sp_ManStars, aa_Emp.AnswerValue ?? "", aa_Man.AnswerValue ?? "", "", 0, 0);
+                }
+                else if (q.QuestionType == "StarRatingAverage")
+                {
+                    // As the number averages do, a side's answer is given only while it edits.
+                    UpdateStarRatingAverage(q, b_EmployeeEdit ? aa_Emp : null, b_ManagerEdit ? aa_Man : null);
+                }
+            }
+        }
+
+        /// <summary>
+        /// One side's row of a question (ClassId "Emp" or "Man" and the question id): the side's
+        /// label, then its answer control with a label under it and its comments (unless the type
+        /// has "NoComments"). Only the side being edited can change them.
+        /// </summary>
+        private void DrawSide(AppraisalQuestions q, AppraisalAnswers aa, bool b_Employee)
+        {
+            bool b_Edit = b_Employee ? b_EmployeeEdit : b_ManagerEdit;
+            Grid g_Side = new Grid { ClassId = (b_Employee ? "Emp" : "Man") + q.AppraisalQuestionId, BackgroundColor = c_AlternatingRowColour, Padding = new Thickness(7, 0, 7, 7) };
+            g_Side.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            g_Side.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            g_Side.Children.Add(new Label { Text = b_Employee ? s_EmployeeLabel : s_ManagerLabel, FontSize = 13, TextColor = DataManager.Options.DarkText });
+
+            StackLayout sl_Answer = new StackLayout { Spacing = 2, IsEnabled = b_Edit };
+            View v_Answer = DrawAnswer(q, aa, b_Employee);
+            if (v_Answer != null)
+            {
+                v_Answer.IsEnabled = b_Edit;
+                sl_Answer.Children.Add(v_Answer);
+                sl_Answer.Children.Add(new Label { FontSize = 11, TextColor = DataManager.Options.DarkText });
+            }
+            if (!q.QuestionType.Contains("NoComments"))
+            {
+                Editor ed_Comments = new Editor { Placeholder = "Comments", Text = aa.Comments, IsEnabled = b_Edit, AutoSize = EditorAutoSizeOption.TextChanges };
+                ed_Comments.TextChanged += (sender, e) =>
+                {
+                    aa.Comments = ed_Comments.Text;
+                    AddToUpdateAppraisalAnswersList(aa);
+                };
+                sl_Answer.Children.Add(ed_Comments);
+            }
+            g_Side.Children.Add(sl_Answer, 1, 0);
+            sl.Children.Add(g_Side);
+        }
+
+        /// <summary>
+        /// The answer control of a side by question type, or null when the type takes comments
+        /// only: a row of stars, the average's row (filled by UpdateStarRatingAverage), a picker of
+        /// the ';' parameters, or the sign-off switch.
+        /// </summary>
+        private View DrawAnswer(AppraisalQuestions q, AppraisalAnswers aa, bool b_Employee)
+        {
+            switch (q.QuestionType)
+            {
+                case "StarRating":
+                    StackLayout sp_Stars = b_Employee ? sp_EmpStars : sp_ManStars;
+                    int i_Stars;
+                    if (!int.TryParse(q.QuestionParameters, out i_Stars))
+                    {
+                        i_Stars = 5;
+                    }
+                    for (int i = 1; i <= i_Stars; i++)
+                    {
+                        Image img_Star = new Image { ClassId = (b_Employee ? "imgEmpStar" : "imgManStar") + q.AppraisalQuestionId + "_" + i, Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.Star1.png"), HeightRequest = 35 };
+                        img_Star.GestureRecognizers.Add(new TapGestureRecognizer
+                        {
+                            Command = new Command(() =>
+                            {
+                                if (b_Employee ? b_EmployeeEdit : b_ManagerEdit)
+                                {
+                                    aa.AnswerValue = img_Star.ClassId.Substring(img_Star.ClassId.IndexOf("_") + 1);
+                                    AddToUpdateAppraisalAnswersList(aa);
+                                    SetStarRatingSources(q, sp_Stars, sp_Stars, aa.AnswerValue, aa.AnswerValue, "", 0, 0);
+                                    CheckTalentRatingParamsAndUpdate();
+                                }
+                            })
+                        });
+                        sp_Stars.Children.Add(img_Star);
+                    }
+                    return sp_Stars;
+
+                case "StarRatingAverage":
+                    return b_Employee ? sp_EmpStarsAvg : sp_ManStarsAvg;
+
+                case "MultipleChoiceSingleSelection":
+                    Picker p_Choice = new Picker { Title = q.Title };
+                    foreach (string s_Option in q.QuestionParameters.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                    {
+                        p_Choice.Items.Add(s_Option);
+                    }
+                    p_Choice.SelectedIndex = p_Choice.Items.IndexOf(aa.AnswerValue);
+                    p_Choice.SelectedIndexChanged += (sender, e) =>
+                    {
+                        aa.AnswerValue = (string)p_Choice.SelectedItem;
+                        AddToUpdateAppraisalAnswersList(aa);
+                    };
+                    return p_Choice;
+
+                case "AutomateSubmission":
+                    // Turned on, with "Yes" as the first parameter, the switch asks the second
+                    // (Sw_Employee_Toggled / Sw_Manager_Toggled on this question); turned off, it
+                    // records "No". A side that has signed off ("Yes") shows it on.
+                    Switch sw_SignOff = new Switch { IsToggled = aa.AnswerValue == "Yes" };
+                    sw_SignOff.Toggled += (sender, e) =>
+                    {
+                        if (!e.Value)
+                        {
+                            aa.AnswerValue = "No";
+                            AddToUpdateAppraisalAnswersList(aa);
+                        }
+                        else if (q.QuestionParameters.Split(';')[0] == "Yes")
+                        {
+                            aq = q;
+                            sw = sw_SignOff;
+                            sa_Parameters = q.QuestionParameters.Split(';');
+                            if (b_Employee)
+                            {
+                                aa_Employee = aa;
+                                Sw_Employee_Toggled(sender, e);
+                            }
+                            else
+                            {
+                                aa_Manager = aa;
+                                Sw_Manager_Toggled(sender, e);
+                            }
+                        }
+                    };
+                    return sw_SignOff;
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// The objectives of an Objectives question (those whose ObjectiveType is its parameters),
+        /// each a panel of its fields and a panel of its comments: grids under the field's name and
+        /// the objective id, as the objective handlers look for them, laid out by
+        /// EATBusinessPlanDrawMethod or EATFakeObjective, or with every field for other types.
+        /// "Add Objective" opens AppraisalObjectiveNew.
+        /// </summary>
+        private void DrawObjectives(AppraisalQuestions q)
+        {
+            bool b_Edit = b_EmployeeEdit || b_ManagerEdit;
+            Func<string, bool, EventHandler<TextChangedEventArgs>, EditorAutoHeight> f_Editor = (s_Text, b_Enabled, eh_Changed) =>
+            {
+                EditorAutoHeight ed = new EditorAutoHeight { Text = s_Text, IsEnabled = b_Enabled };
+                ed.TextChanged += eh_Changed;
+                return ed;
+            };
+            Label lbl_Comments;
+
+            foreach (AppraisalObjectives o in l_AppraisalObjectives.Where(w => w.ObjectiveType == q.QuestionParameters))
+            {
+                ao_ObjectiveData = o;
+                stl_ObjectivePanel = new StackLayout { Spacing = 2 };
+                stl_ObjectiveCommentsPanel = new StackLayout { Spacing = 2 };
+                stl_ObjectivePanel.Children.Add(new Label { Text = o.ObjectiveTitle, FontSize = 13, FontAttributes = FontAttributes.Bold, TextColor = DataManager.Options.DarkText });
+
+                g_ActionsPast = ObjectiveField("ActionsPast", o, "Actions Past:", ed_ActionsPast = f_Editor(o.ActionsPast, b_Edit, ObjectiveActionChanged), out lbl_ActionsPast);
+                g_ActionsFuture = ObjectiveField("ActionsFuture", o, "Actions Future:", ed_ActionsFuture = f_Editor(o.ActionsFuture, b_Edit, ObjectiveActionChanged), out lbl_ActionsFuture);
+                g_Measures = ObjectiveField("Measures", o, "Measures:", ed_Measures = f_Editor(o.Measure, b_Edit, ObjectiveActionChanged), out lbl_Measures);
+                g_Support = ObjectiveField("Support", o, "Support Required:", ed_Support = f_Editor(o.SupportRequired, b_Edit, ObjectiveActionChanged), out lbl_Support);
+                g_CompletionDate = ObjectiveField("CompletionDate", o, "Completion Date:", dp_CompletionDate = new DatePickerExtended { Date = o.CompleteDate ?? DateTime.Today, IsEnabled = b_Edit }, out lbl_CompletionDate);
+                g_ActualCompletionDate = ObjectiveField("ActualCompletionDate", o, "Completion Date:", dp_ActualCompletionDate = new DatePickerExtended { Date = o.ActualCompletionDate ?? DateTime.Today, IsEnabled = b_Edit }, out lbl_ActualCompletionDate);
+                dp_CompletionDate.DateSelected += ObjectiveDateChanged;
+                dp_ActualCompletionDate.DateSelected += ObjectiveDateChanged;
+                g_EmpObjComments = ObjectiveField("ObjEmpComments", o, s_EmployeeLabel, ed_EmpObjComments = f_Editor(o.EmployeeComments, b_EmployeeEdit, ObjectiveActionCommentsChanged), out lbl_Comments);
+                g_ManObjComments = ObjectiveField("ObjManComments", o, s_ManagerLabel, ed_ManObjComments = f_Editor(o.ManagerComments, b_ManagerEdit, ObjectiveActionCommentsChanged), out lbl_Comments);
+                stl_ObjectiveCommentsPanel.Children.Add(g_EmpObjComments);
+
+                if (q.QuestionParameters.StartsWith("EATBusiness") || q.QuestionParameters.StartsWith("Not Carried - EATBusiness"))
+                {
+                    EATBusinessPlanDrawMethod(q, o);
+                }
+                else if (q.QuestionParameters.StartsWith("DirectorNotCarried"))
+                {
+                    EATFakeObjective();
+                }
+                else
+                {
+                    foreach (Grid g_Field in new[] { g_ActionsPast, g_ActionsFuture, g_Measures, g_Support, g_CompletionDate })
+                    {
+                        stl_ObjectivePanel.Children.Add(g_Field);
+                    }
+                    stl_ObjectiveCommentsPanel.Children.Add(g_ManObjComments);
+                }
+
+                g_ObjectiveContainer = new Grid { ClassId = "Objective_" + o.AppraisalObjectiveId, BackgroundColor = c_AlternatingRowColour, Padding = 7 };
+                g_ObjectiveContainer.Children.Add(new StackLayout { Spacing = 4, Children = { stl_ObjectivePanel, stl_ObjectiveCommentsPanel } });
+                sl.Children.Add(g_ObjectiveContainer);
+            }
+
+            if (b_Edit)
+            {
+                Button btn_AddObjective = new Button { Text = "Add Objective", FontSize = 14, BackgroundColor = DataManager.Options.Transparent, HorizontalOptions = LayoutOptions.End };
+                btn_AddObjective.Clicked += (sender, e) => Navigation.PushAsync(new AppraisalObjectiveNew(DataManager, aav_Assign, q, this));
+                sl.Children.Add(new Grid { ClassId = "AddObjective_" + q.AppraisalQuestionId, Children = { btn_AddObjective } });
+            }
+        }
+
+        /// <summary>
+        /// A field of an objective: a grid holding its label and its control, both under the
+        /// field's name and the objective id (e.g. "Measures_42").
+        /// </summary>
+        private Grid ObjectiveField(string s_Field, AppraisalObjectives o, string s_Label, View v_Control, out Label lbl_Field)
+        {
+            lbl_Field = new Label { Text = s_Label, FontSize = 12, TextColor = DataManager.Options.DarkText };
+            Grid g_Field = new Grid { ClassId = s_Field + "_" + o.AppraisalObjectiveId, RowSpacing = 0 };
+            v_Control.ClassId = g_Field.ClassId;
+            g_Field.Children.Add(lbl_Field);
+            g_Field.Children.Add(v_Control, 0, 1);
+            return g_Field;
+        }
+
+        /// <summary>
+        /// The user's answer to the question: an edit not yet saved, else the loaded one, else a
+        /// new answer (id 0, empty value and comments).
+        /// </summary>
+        private AppraisalAnswers FindOrCreateAnswer(AppraisalQuestions q, long l_MultiUserId)
+        {
+            Func<AppraisalAnswers, bool> f_Match = f => f.AppraisalQuestionId == q.AppraisalQuestionId && f.MultiUserId == l_MultiUserId;
+            return l_UpdatedAppraisalAnswers.FirstOrDefault(f_Match) ?? l_AppraisalAnswers.FirstOrDefault(f_Match) ?? new AppraisalAnswers
+            {
+                AppraisalAnswerId = 0,
+                AppraisalAssignId = aav_Assign.AppraisalAssignId,
+                AppraisalQuestionId = q.AppraisalQuestionId,
+                MultiUserId = l_MultiUserId,
+                AnswerValue = "",
+                Comments = "",
+                AnswerOveridden = 0
+            };
+        }
+
+        #endregion
     }
 }

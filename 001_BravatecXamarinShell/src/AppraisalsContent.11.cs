@@ -128,7 +128,7 @@ namespace Bravatec.Xamarin.Shell
                     l_UpdatedAppraisalObjectives.Remove(ao_ToDelete);
                 };
 
-            (btn_RemoveObjective.Parent as StackLayout).Children.Add(btn_RemoveObjective);
+            stl_ObjectivePanel.Children.Add(btn_RemoveObjective);
         }
 
         /// <summary>

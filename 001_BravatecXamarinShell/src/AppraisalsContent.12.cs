@@ -47,7 +47,7 @@ namespace Bravatec.Xamarin.Shell
                         status = "Awaiting Manager";
                     }
                 }
-                else if (btn_Submit.Text == "Submit to Employee" || btn_Submit.Text == "Submit to Colleague")
+                else if (btn_Submit.Text == "Submit to Employee" || btn_Submit.Text == "Submit to Colleague" || btn_Submit.Text == "Submit")
                 {
                     status = "Awaiting Employee";
                 }

@@ -283,7 +283,8 @@ namespace Bravatec.Xamarin.Shell
                                  ObjectGenericConfigurationTableId = dr.Get<int>("Object_Generic_Configuration_Table_Id"),
                                  GenericConfigurationKeyId = dr.Get<int>("Generic_Configuration_Key_Id"),
                                  LinkId = dr.Get<int>("Link_Id"),
-                                 LinkGenericConfigurationTableId = dr.Get<int>("Link_Generic_Configuration_Table_Id")
+                                 LinkGenericConfigurationTableId = dr.Get<int>("Link_Generic_Configuration_Table_Id"),
+                                 Link_Description = dr.Get<string>("Link_Description")
                              };
                          }
                      }

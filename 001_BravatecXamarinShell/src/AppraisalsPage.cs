@@ -20,7 +20,7 @@ namespace Bravatec.Xamarin.Shell
     {
         private DataManager DataManager;
 
-        public List<AppraisalAssignView> l_Assigns = new List<AppraisalAssignView>();
+        public List<AppraisalAssignView> l_Assigns;
         public List<AppraisalAssignView> l_UserAssings = new List<AppraisalAssignView>();
         public List<AppraisalAssignView> l_StaffAssigns = new List<AppraisalAssignView>();
 

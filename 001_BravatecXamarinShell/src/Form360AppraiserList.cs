@@ -300,7 +300,7 @@ namespace Bravatec.Xamarin.Shell
                     Generic_Configuration gc = l_StoredAppraisers.FirstOrDefault(f => f.Value == s.Replace("Approve", "").Replace("Decline", ""));
                     if (gc == null)
                     {
-                        gc = l_StoredAppraisers.FirstOrDefault(f => f.Value.Substring(0, f.Value.IndexOf("-")) == s.Replace("Approve", "").Replace("Decline", ""));
+                        gc = l_StoredAppraisers.FirstOrDefault(f => f.Value.Split('-')[0] == s.Replace("Approve", "").Replace("Decline", ""));
                     }
                     // Builds the stored value from the ClassId and the current user's id. For
                     // example, "1234Approve" from user 56 becomes "1234-ApprovedById:56".
@@ -330,7 +330,7 @@ namespace Bravatec.Xamarin.Shell
             Generic_Configuration gc = l_StoredAppraisers.FirstOrDefault(f => f.Value == gr.ClassId);
             if (gc == null)
             {
-                gc = l_StoredAppraisers.FirstOrDefault(f => f.Value.Substring(0, f.Value.IndexOf("-")) == gr.ClassId);
+                gc = l_StoredAppraisers.FirstOrDefault(f => f.Value.Split('-')[0] == gr.ClassId);
             }
 
             if (await DisplayAlert("Remove Appraiser", "Are you sure you want to remove this appraiser from the list?", "Remove", "Cancel"))
@@ -702,7 +702,7 @@ namespace Bravatec.Xamarin.Shell
                 Generic_Configuration gc = l_StoredAppraisers.FirstOrDefault(f => f.Value == g.ClassId);
                 if (gc == null)
                 {
-                    gc = l_StoredAppraisers.FirstOrDefault(f => f.Value.Substring(0, f.Value.IndexOf("-")) == g.ClassId);
+                    gc = l_StoredAppraisers.FirstOrDefault(f => f.Value.Split('-')[0] == g.ClassId);
                 }
                 // TryParse succeeds only for a bare id such as "1234", giving a value above 0 for
                 // an entry still pending. A decided value such as "1234-ApprovedById:56" fails and

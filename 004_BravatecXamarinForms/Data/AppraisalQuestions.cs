@@ -17,6 +17,9 @@ namespace Bravatec.Xamarin.Forms
         /// <summary>Title.</summary>
         public string Title { get; set; }
 
+        /// <summary>Description, as html when asked for with HtmlDesc.</summary>
+        public string Description { get; set; }
+
         /// <summary>Label of the result set the question belongs to.</summary>
         public string ResultSetLabel { get; set; }
 
