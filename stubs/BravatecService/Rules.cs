@@ -17,7 +17,8 @@ namespace BravatecService
         SignIn,
         /// <summary>Who the session is: {MultiUserId, SingleId} of its Sessions row.</summary>
         Session,
-        /// <summary>The rows whose columns equal the given parameters.</summary>
+        /// <summary>The rows whose columns equal the given parameters and the rule's Sets (counted
+        /// by CountBy when it is given).</summary>
         Read,
         /// <summary>Insert a row from the parameters, or update the row whose id column equals the
         /// id parameter; returns the row with NewId and Value set to its id.</summary>
@@ -43,6 +44,7 @@ namespace BravatecService
     {
         #region Fields
         private readonly Dictionary<string, string> d_Columns = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, string[]> d_Searches = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
         #endregion
 
         #region Properties
@@ -58,8 +60,15 @@ namespace BravatecService
         /// <summary>The id column of Save (default "Id").</summary>
         public string IdColumn { get; private set; } = "Id";
 
-        /// <summary>The columns and values that Mark sets (and Save also stores).</summary>
+        /// <summary>The columns and values that Mark sets (and Save also stores, and the rows
+        /// Read returns have).</summary>
         public Dictionary<string, JToken> Sets { get; } = new Dictionary<string, JToken>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The column Read counts its rows by (null: Read returns the rows).</summary>
+        public string CountByColumn { get; private set; }
+
+        /// <summary>The column each count of CountByColumn comes back under.</summary>
+        public string CountColumn { get; private set; }
 
         /// <summary>True when the call is answered without a session (asked before sign-in).</summary>
         public bool Open { get; private set; }
@@ -90,10 +99,19 @@ namespace BravatecService
             return this;
         }
 
-        /// <summary>A column that Mark sets (and Save stores) to a fixed value.</summary>
+        /// <summary>A column that Mark sets (and Save stores, and Read requires) to a fixed value.</summary>
         public Rule Set(string column, object value)
         {
             Sets[column] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
+            return this;
+        }
+
+        /// <summary>Read returns, for each value of column among the matching rows, that value
+        /// and under countColumn how many rows have it.</summary>
+        public Rule CountBy(string column, string countColumn)
+        {
+            CountByColumn = column;
+            CountColumn = countColumn;
             return this;
         }
 
@@ -102,6 +120,21 @@ namespace BravatecService
         {
             Open = true;
             return this;
+        }
+
+        /// <summary>The parameter is a text that the rows it matches hold in one of the columns
+        /// (in any case), not a value a column equals.</summary>
+        public Rule Search(string param, params string[] columns)
+        {
+            d_Searches[param] = columns;
+            return this;
+        }
+
+        /// <summary>The columns a parameter's text is searched in, or null when it is a value.</summary>
+        public string[] SearchedColumns(string param)
+        {
+            string[] sa_Columns;
+            return d_Searches.TryGetValue(param, out sa_Columns) ? sa_Columns : null;
         }
 
         /// <summary>The column a parameter stands for (its own name unless mapped).</summary>
@@ -232,9 +265,19 @@ namespace BravatecService
             new Rule("MarkMessageRead", Act.Mark, "Messages").Set("HasRead", 1),
             new Rule("Get_MessageAssign", Act.Read, "MessageAssign"),
             new Rule("SendMessage", Act.Save, "Messages").Id("MessageId").Map("FromMultiUserId", "CreateId").Map("ToMultiUserId", "MultiUserId").Map("Title", "MessageTitle").Map("Body", "HtmlContent").Set("Creator", "").Set("Recipients", "").Set("HasRead", 0),
-            new Rule("Search_MultiUsers_Summary", Act.Read, "MultiUser"),
+            new Rule("Search_MultiUsers_Summary", Act.Read, "MultiUser").Search("SearchTerm", "Firstname", "Surname"),
             new Rule("GetDivisions", Act.Read, "Divisions"),
             new Rule("GetRoles", Act.Read, "Roles"),
+            // Appraisals, 360 forms and Mojo (issue 18: AppraisalsContent, AppraisalObjectiveNew,
+            // Form360AppraiserList, SearchList). A removed objective stays with Active 0, which
+            // GetAppraisalObjectives leaves out; who removes it is no column. The answer count is
+            // each person's answers on the assign.
+            new Rule("GetAppraisalObjectives", Act.Read, "AppraisalObjectives").Set("Active", 1),
+            new Rule("InsertUpdateAppraisalObjective", Act.Save, "AppraisalObjectives").Id("AppraisalObjectiveId"),
+            new Rule("DeactivateAppraisalObjective", Act.Mark, "AppraisalObjectives").Map("AmendId", "DeactivatedById").Set("Active", 0),
+            new Rule("GetAppraisalAnswerCount", Act.Read, "AppraisalAnswers").CountBy("MultiUserId", "TotalAnswers"),
+            new Rule("Create_Generic_Configuration", Act.Save, "Generic_Configuration"),
+            new Rule("Update_Generic_Configuration", Act.Save, "Generic_Configuration"),
         };
 
         /// <summary>

@@ -102,6 +102,9 @@ namespace BravatecService
 
                 using (HttpListenerResponse t_Response = t_Context.Response)
                 {
+                    // Each reply closes its connection: a kept-alive one that the listener drops
+                    // while the app sends its next call on it ends that call with an error.
+                    t_Response.KeepAlive = false;
                     try
                     {
                         lock (Tables)
@@ -211,7 +214,16 @@ namespace BravatecService
                     JObject o_Session = Table(rule.Table).First(r => (string)r["Session"] == session);
                     return new JObject { ["MultiUserId"] = o_Session["MultiUserId"], ["SingleId"] = o_Session["SingleId"] };
                 case Act.Read:
-                    return new JArray(Match(rule, parameters).Select(r => r.DeepClone()));
+                    IEnumerable<JObject> l_Read = Match(rule, parameters).Where(r => rule.Sets.All(kvp => Same(Column(r, kvp.Key), kvp.Value)));
+                    if (rule.CountByColumn != null)
+                    {
+                        return new JArray(l_Read.GroupBy(r => Text(Column(r, rule.CountByColumn))).Select(g => new JObject
+                        {
+                            [rule.CountByColumn] = Column(g.First(), rule.CountByColumn),
+                            [rule.CountColumn] = g.Count()
+                        }));
+                    }
+                    return new JArray(l_Read.Select(r => r.DeepClone()));
                 case Act.Save:
                     return Save(rule, parameters);
                 case Act.Mark:
@@ -337,17 +349,21 @@ namespace BravatecService
         /// <summary>
         /// The rows whose columns equal the given parameters. A null parameter, or one naming a
         /// column that no row of the table has, does not filter; a list matches any of its values.
+        /// A parameter the rule searches by matches the rows that hold its text in one of the
+        /// rule's columns for it.
         /// </summary>
         private IEnumerable<JObject> Match(Rule rule, JObject parameters)
         {
             List<JObject> l_Table = Table(rule.Table);
             var l_Filters = parameters.Properties()
                 .Where(p => p.Value.Type != JTokenType.Null)
-                .Select(p => new { Column = rule.ColumnOf(p.Name), p.Value })
-                .Where(f => l_Table.Any(r => Column(r, f.Column) != null))
+                .Select(p => new { Column = rule.ColumnOf(p.Name), Searched = rule.SearchedColumns(p.Name), p.Value })
+                .Where(f => f.Searched != null || l_Table.Any(r => Column(r, f.Column) != null))
                 .ToList();
 
-            return l_Table.Where(r => l_Filters.All(f => Same(Column(r, f.Column), f.Value)));
+            return l_Table.Where(r => l_Filters.All(f => f.Searched != null
+                ? f.Searched.Any(c => (Text(Column(r, c)) ?? "").IndexOf(Text(f.Value), StringComparison.OrdinalIgnoreCase) >= 0)
+                : Same(Column(r, f.Column), f.Value)));
         }
 
         private static JToken Column(JObject row, string column)
