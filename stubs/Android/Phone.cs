@@ -259,8 +259,17 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (item is Row)
             {
+                // A finger on a row whose view has a tap gesture is taken by the gesture.
                 Row r = (Row)item;
-                r.lv_List.NotifyRowTapped(r.i_Index, r.c_Cell);
+                View v_Cell = r.c_Cell is ViewCell ? ((ViewCell)r.c_Cell).View : null;
+                if (v_Cell != null && Taps(v_Cell).Any())
+                {
+                    Tap(v_Cell);
+                }
+                else
+                {
+                    r.lv_List.NotifyRowTapped(r.i_Index, r.c_Cell);
+                }
             }
             else if (item is Button)
             {
