@@ -544,8 +544,8 @@ namespace Bravatec.Xamarin.Shell
         }
 
         /// <summary>
-        /// With no answer counts, the list is drawn straight away with no gauges fetched. Otherwise
-        /// the questions and the employee are loaded first.
+        /// The questions and the employee are loaded before the list is drawn, as its gauges need
+        /// them even while no one has answered.
         /// </summary>
         private void GetAppraisalAnswerCountCompleted(IAsyncResult result)
         {
@@ -553,24 +553,12 @@ namespace Bravatec.Xamarin.Shell
             {
                 l_UsersAppraisalsCount = DataManager.DataAccess.GetList<AppraisalAnswerCount>(result);
 
-                if (l_UsersAppraisalsCount.Count > 0)
-                {
-                    DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetAppraisalQuestions",
-                                new List<Param>(){
-                                    new Param("AppraisalId", aa_View.AppraisalId),
-                                    new Param("HtmlDesc", 1),
-                                    new Param("IncludeLinked", 0)
-                        }, GetAppraisalQuestionsCompleted);
-                }
-                else
-                {
-                    Device.BeginInvokeOnMainThread(() =>
-                    {
-                        ai_Loading.IsRunning = false;
-                        ai_Loading.IsVisible = false;
-                        DrawAppraiserList();
-                    });
-                }
+                DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetAppraisalQuestions",
+                            new List<Param>(){
+                                new Param("AppraisalId", aa_View.AppraisalId),
+                                new Param("HtmlDesc", 1),
+                                new Param("IncludeLinked", 0)
+                    }, GetAppraisalQuestionsCompleted);
             }
             catch (Exception ex)
             {

@@ -478,6 +478,7 @@ namespace Bravatec.Xamarin.Shell
                     {
                         // If no MojoScore answer exists yet, the first tick creates one, starting
                         // at "1". Unticking with no score answer leaves the score untouched.
+                        i_Score = 1;
                         aa_Score = new AppraisalAnswers
                         {
                             AppraisalAnswerId = 0,
