@@ -361,8 +361,11 @@ namespace GarteNo.Tests
         public void TheManagerThenEmployeeSignOffProcessLetsMeComplete()
         {
             string s_Data = Data(o => o["GenericLink"] = JArray.Parse("[ { 'Id': 1, 'Object_Id': 1001, 'Object_Generic_Configuration_Table_Id': 54, 'Generic_Configuration_Key_Id': 616, 'Link_Id': 3, 'Link_Generic_Configuration_Table_Id': 72, 'Link_Description': 'Man - Emp' } ]"));
-            using (AppHarness app = OpenReview("Introduction", s_Data))
+            using (AppHarness app = OpenReview("Performance", s_Data))
             {
+                // The caption is set again as I answer (the link comes in beside the answers).
+                app.Run("type " + ItemAfter(app, "Quality of work", "Comments") + " Kept the counter clean every day.");
+
                 Assert.Contains("button \"Complete Appraisal\"", app.Screen);
                 Assert.DoesNotContain("Submit to Manager", app.Screen);
             }
