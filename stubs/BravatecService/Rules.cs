@@ -17,7 +17,8 @@ namespace BravatecService
         SignIn,
         /// <summary>Who the session is: {MultiUserId, SingleId} of its Sessions row.</summary>
         Session,
-        /// <summary>The rows whose columns equal the given parameters.</summary>
+        /// <summary>The rows whose columns equal the given parameters and the rule's Sets (counted
+        /// by CountBy when it is given).</summary>
         Read,
         /// <summary>Insert a row from the parameters, or update the row whose id column equals the
         /// id parameter; returns the row with NewId and Value set to its id.</summary>
@@ -68,8 +69,15 @@ namespace BravatecService
         /// <summary>The id column of Save (default "Id").</summary>
         public string IdColumn { get; private set; } = "Id";
 
-        /// <summary>The columns and values that Mark sets (and Save also stores).</summary>
+        /// <summary>The columns and values that Mark sets (and Save also stores, and the rows
+        /// Read returns have).</summary>
         public Dictionary<string, JToken> Sets { get; } = new Dictionary<string, JToken>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The column Read counts its rows by (null: Read returns the rows).</summary>
+        public string CountByColumn { get; private set; }
+
+        /// <summary>The column each count of CountByColumn comes back under.</summary>
+        public string CountColumn { get; private set; }
 
         /// <summary>True when the call is answered without a session (asked before sign-in).</summary>
         public bool Open { get; private set; }
@@ -112,8 +120,8 @@ namespace BravatecService
             return this;
         }
 
-        /// <summary>A column that Mark sets (and Save stores) to a fixed value; in a text value,
-        /// {name} stands for the parameter's value and {Address} for the stand-in's address.</summary>
+        /// <summary>A column that Mark sets (and Save stores, and Read requires) to a fixed value; in a
+        /// text value, {name} stands for the parameter's value and {Address} for the stand-in's address.</summary>
         public Rule Set(string column, object value)
         {
             Sets[column] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
@@ -125,6 +133,15 @@ namespace BravatecService
         public Rule MatchAny(string param, params string[] columns)
         {
             d_AnyColumns[param] = columns;
+            return this;
+        }
+
+        /// <summary>Read returns, for each value of column among the matching rows, that value
+        /// and under countColumn how many rows have it.</summary>
+        public Rule CountBy(string column, string countColumn)
+        {
+            CountByColumn = column;
+            CountColumn = countColumn;
             return this;
         }
 
@@ -361,6 +378,16 @@ namespace BravatecService
             new Rule("Insert_Generic_SurveyAnswer", Act.Save, "Generic_SurveyAnswer").Set("CreateDate", DateTime.Today).Then(new Rule(null, Act.Mark, "Generic_SurveyAssign").Set("Status", "Part Complete")),
             new Rule("Submit_Generic_SurveyAssign", Act.Mark, "Generic_SurveyAssign").Set("Status", "Submitted"),
             new Rule("Insert_Generic_SurveyAssign", Act.Save, "Generic_SurveyAssign").Id("SurveyAssignId").From("Title", "Generic_Survey", "SurveyId", "Id", "Title").From("LiveStartDate", "Generic_Survey", "SurveyId", "Id", "LiveStartDate").From("LiveEndDate", "Generic_Survey", "SurveyId", "Id", "LiveEndDate").Set("CreateDate", DateTime.Today).Set("Status", "Not Started"),
+            // Appraisals, 360 forms and Mojo (issue 18: AppraisalsContent, AppraisalObjectiveNew,
+            // Form360AppraiserList, SearchList). A removed objective stays with Active 0, which
+            // GetAppraisalObjectives leaves out; who removes it is no column. The answer count is
+            // each person's answers on the assign.
+            new Rule("GetAppraisalObjectives", Act.Read, "AppraisalObjectives").Set("Active", 1),
+            new Rule("InsertUpdateAppraisalObjective", Act.Save, "AppraisalObjectives").Id("AppraisalObjectiveId"),
+            new Rule("DeactivateAppraisalObjective", Act.Mark, "AppraisalObjectives").Map("AmendId", "DeactivatedById").Set("Active", 0),
+            new Rule("GetAppraisalAnswerCount", Act.Read, "AppraisalAnswers").CountBy("MultiUserId", "TotalAnswers"),
+            new Rule("Create_Generic_Configuration", Act.Save, "Generic_Configuration"),
+            new Rule("Update_Generic_Configuration", Act.Save, "Generic_Configuration"),
         };
 
         /// <summary>

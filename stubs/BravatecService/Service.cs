@@ -226,7 +226,16 @@ namespace BravatecService
                     JObject o_Session = Table(rule.Table).First(r => (string)r["Session"] == session);
                     return new JObject { ["MultiUserId"] = o_Session["MultiUserId"], ["SingleId"] = o_Session["SingleId"] };
                 case Act.Read:
-                    return new JArray(Match(rule, parameters).Where(r => Found(rule, r, parameters)).Select(r => r.DeepClone()));
+                    IEnumerable<JObject> l_Read = Match(rule, parameters).Where(r => Found(rule, r, parameters) && rule.Sets.All(kvp => Same(Column(r, kvp.Key), kvp.Value)));
+                    if (rule.CountByColumn != null)
+                    {
+                        return new JArray(l_Read.GroupBy(r => Text(Column(r, rule.CountByColumn))).Select(g => new JObject
+                        {
+                            [rule.CountByColumn] = Column(g.First(), rule.CountByColumn),
+                            [rule.CountColumn] = g.Count()
+                        }));
+                    }
+                    return new JArray(l_Read.Select(r => r.DeepClone()));
                 case Act.Save:
                     return Save(rule, parameters);
                 case Act.Mark:
