@@ -118,7 +118,7 @@ namespace Bravatec.Xamarin.Shell
             // If nothing is loaded yet, this loads first and calls itself again once loading
             // succeeds. State is set to Attempting after Load returns, because Load only starts an
             // asynchronous call.
-            if (State == State.Unavailable || State == State.Failed)
+            if (State == State.Unloaded || State == State.Unavailable || State == State.Failed)
             {
                 Load(PrepareOpen);
                 State = State.Attempting;

@@ -126,11 +126,12 @@ namespace Bravatec.Xamarin.Forms
 
         /// <summary>
         /// Sends the request; when the reply (or a failure) is in, the callback runs on a
-        /// background thread with the result (an exception the callback lets out is dropped).
+        /// background thread with the result (an exception the callback lets out is dropped). The
+        /// result's AsyncState is the address asked.
         /// </summary>
         private static IAsyncResult Send(HttpRequestMessage request, AsyncCallback callback)
         {
-            Task<JObject> t_Reply = ReadReplyAsync(request);
+            Task<JObject> t_Reply = ReadReplyAsync(request).ContinueWith((t, s) => t.GetAwaiter().GetResult(), request.RequestUri.ToString(), TaskScheduler.Default);
             if (callback != null)
             {
                 t_Reply.ContinueWith(t => callback(t), TaskScheduler.Default);

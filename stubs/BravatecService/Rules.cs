@@ -17,7 +17,8 @@ namespace BravatecService
         SignIn,
         /// <summary>Who the session is: {MultiUserId, SingleId} of its Sessions row.</summary>
         Session,
-        /// <summary>The rows whose columns equal the given parameters.</summary>
+        /// <summary>The rows whose columns equal the given parameters (searched, sorted and paged,
+        /// or one field of the first, when the rule says so).</summary>
         Read,
         /// <summary>Insert a row from the parameters, or update the row whose id column equals the
         /// id parameter; returns the row with NewId and Value set to its id.</summary>
@@ -63,6 +64,27 @@ namespace BravatecService
 
         /// <summary>True when the call is answered without a session (asked before sign-in).</summary>
         public bool Open { get; private set; }
+
+        /// <summary>Columns that the rows a Read or Mark matches must equal, whatever the parameters (Where).</summary>
+        public Dictionary<string, JToken> Wheres { get; } = new Dictionary<string, JToken>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The parameter whose text a Read's rows must contain in SearchColumns (Search).</summary>
+        public string SearchParam { get; private set; }
+
+        /// <summary>The columns a Search looks in.</summary>
+        public string[] SearchColumns { get; private set; }
+
+        /// <summary>The parameter that picks a Read's order (Sort).</summary>
+        public string SortParam { get; private set; }
+
+        /// <summary>The orders by the SortParam's value: columns, each with " desc" when descending.</summary>
+        public Dictionary<string, string[]> Sorts { get; } = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The parameters giving the first and last row (from 1) that a Read returns (Page).</summary>
+        public string[] PageParams { get; private set; }
+
+        /// <summary>The column whose value a Read returns, of its first row, in place of the rows (Field).</summary>
+        public string FieldColumn { get; private set; }
         #endregion
 
         #region Building
@@ -104,6 +126,54 @@ namespace BravatecService
             return this;
         }
 
+        /// <summary>A column that the rows a Read or Mark matches must equal.</summary>
+        public Rule Where(string column, object value)
+        {
+            Wheres[column] = JToken.FromObject(value);
+            return this;
+        }
+
+        /// <summary>A Read keeps the rows whose columns, joined by spaces, contain the parameter's
+        /// text (any case); an empty text keeps all.</summary>
+        public Rule Search(string param, params string[] columns)
+        {
+            SearchParam = param;
+            SearchColumns = columns;
+            return this;
+        }
+
+        /// <summary>A Read orders its rows by the columns ("Column" or "Column desc") when the
+        /// parameter has the value.</summary>
+        public Rule Sort(string param, string value, params string[] columns)
+        {
+            SortParam = param;
+            Sorts[value] = columns;
+            return this;
+        }
+
+        /// <summary>A Read returns the rows from the first parameter's row to the second's
+        /// (counted from 1, both included).</summary>
+        public Rule Page(string fromParam, string toParam)
+        {
+            PageParams = new[] { fromParam, toParam };
+            return this;
+        }
+
+        /// <summary>A Read returns the column's value of its first row (null when none).</summary>
+        public Rule Field(string column)
+        {
+            FieldColumn = column;
+            return this;
+        }
+
+        /// <summary>True when the parameter steers a Search, Sort or Page rather than naming a column.</summary>
+        public bool Steers(string param)
+        {
+            return string.Equals(param, SearchParam, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(param, SortParam, StringComparison.OrdinalIgnoreCase)
+                || (PageParams != null && PageParams.Contains(param, StringComparer.OrdinalIgnoreCase));
+        }
+
         /// <summary>The column a parameter stands for (its own name unless mapped).</summary>
         public string ColumnOf(string param)
         {
@@ -136,7 +206,7 @@ namespace BravatecService
             new Rule("Get_EventTrainer", Act.Read, "EventTrainer"),
             new Rule("CheckMultiUserFeatures", Act.Read, "Features"),
             new Rule("Get_MultiUser_Notification_Bubble_Counts", Act.Read, "NotificationBubble"),
-            new Rule("Get_Generic_Configuration", Act.Read, "Generic_Configuration"),
+            new Rule("Get_Generic_Configuration", Act.Read, "Generic_Configuration").Map("Parent_Id_List", "Parent_Id"),
 
             // Session-wide calls (DataManager)
             new Rule("RecordActivity", Act.Save, "ActivityLog"),
@@ -162,7 +232,7 @@ namespace BravatecService
             new Rule("InsertUpdateEventBookingPending", Act.Save, "EventPendingBooking"),
             new Rule("GeocodePostcode", Act.Read, "Locations"),
             new Rule("GetDocuments", Act.Read, "Documents"),
-            new Rule("Get_Documents", Act.Read, "Documents"),
+            new Rule("Get_Documents", Act.Read, "Documents").Map("IdList", "ItemId"),
             new Rule("GetMultiUsers", Act.Read, "MultiUser"),
             new Rule("GetSites", Act.Read, "Sites"),
             new Rule("GetPositionsUsedAtMulti", Act.Read, "Position"),
@@ -235,6 +305,52 @@ namespace BravatecService
             new Rule("Search_MultiUsers_Summary", Act.Read, "MultiUser"),
             new Rule("GetDivisions", Act.Read, "Divisions"),
             new Rule("GetRoles", Act.Read, "Roles"),
+            // Stats, training record and certificates (issue 21: Stats, StatsIndividual,
+            // StatsIndividualDetail, StatsHierarchy, StatsDescendants, StatsSites,
+            // StatsTrainingRecord, StatsCertificates, StatsProfile, TrainingRecordAddEdit). The
+            // stats queries page, search and sort as the device asks; a descendant stats row
+            // carries the MultiUserId it is listed under (HierarchyMultiUserId, the person's own
+            // among them), a site stats row the MultiUserId it is shown to. A training record's
+            // ProductId is its TrainingRecordId; a profile picture is the user's configuration
+            // row of table 2, key 167. Course resets are kept as asked.
+            new Rule("singleuserstatsquery", Act.Read, "SingleUserStats"),
+            new Rule("CombinedMultiUserStatsQuery", Act.Read, "MultiUserStats"),
+            new Rule("GetUserImageByMultiUserId", Act.Read, "Images").Field("Bytes"),
+            new Rule("dynamicmobilehierarchystatsquery", Act.Read, "HierarchyStats").Map("MultiUserId", "HierarchyMultiUserId").Search("InFilter", "Firstname", "Surname", "Position").Page("RowFrom", "RowTo")
+                .Sort("SortMode", "", "Surname", "Firstname").Sort("SortMode", "passed", "CompletePercentage desc", "FailPercentage desc", "PartCompletePercentage desc", "Surname")
+                .Sort("SortMode", "failed", "FailPercentage desc", "PartCompletePercentage desc", "CompletePercentage desc", "Surname").Sort("SortMode", "incomplete", "PartCompletePercentage desc", "CompletePercentage desc", "FailPercentage desc", "Surname")
+                .Sort("SortMode", "notstarted", "NotStartedPercentage desc", "CompletePercentage desc", "FailPercentage desc", "Surname"),
+            new Rule("dynamicmobilesitehierarchystatsquery", Act.Read, "SiteHierarchyStats").Search("InFilter", "Sitename").Page("RowFrom", "RowTo")
+                .Sort("SortMode", "", "Sitename").Sort("SortMode", "passed", "CompletePercentage desc", "FailPercentage desc", "PartCompletePercentage desc", "Sitename")
+                .Sort("SortMode", "failed", "FailPercentage desc", "PartCompletePercentage desc", "CompletePercentage desc", "Sitename").Sort("SortMode", "incomplete", "PartCompletePercentage desc", "CompletePercentage desc", "FailPercentage desc", "Sitename")
+                .Sort("SortMode", "notstarted", "NotStartedPercentage desc", "CompletePercentage desc", "FailPercentage desc", "Sitename"),
+            new Rule("ScormCourseReset", Act.Save, "CourseResets").Id("CourseResetId"),
+            new Rule("Reset_Failed_Course", Act.Save, "CourseResets").Id("CourseResetId"),
+            new Rule("Reset_Failed_Custom_Course", Act.Save, "CourseResets").Id("CourseResetId"),
+            new Rule("TrainingRecordStatsQuery", Act.Read, "TrainingRecords"),
+            new Rule("GetTrainingRecord", Act.Read, "TrainingRecords").Map("TrainingRecordId", "ProductId"),
+            new Rule("Get_TrainingRecordDocuments", Act.Read, "TrainingRecordDocuments"),
+            new Rule("Get_News_Item", Act.Read, "News").Map("Id", "NewsId"),
+            new Rule("GetMultiUserCerts", Act.Read, "MultiUserCerts"),
+            new Rule("GetSingleUserPassDates", Act.Read, "SingleUserPassDates"),
+            new Rule("CheckCourseHasOnlineCertificate", Act.Read, "OnlineCertificates"),
+            new Rule("GetUserProfilePicId", Act.Read, "Generic_Configuration").Map("MultiUserId", "Parent_Id").Where("Generic_Configuration_Table_Id", 2).Where("Generic_Configuration_Key_Id", 167),
+            new Rule("GetAuditTrailProfileSummary", Act.Read, "AuditTrail"),
+            // Miles, prizes, leaderboards and the reward card (issue 22: PointsHub, PointsGift,
+            // PointProfile, PointActivity, PointPrizeMenu, PointPrizes, PointLeaders, RewardCard,
+            // Achievements). The league table holds each earner's miles by points type (Parent_Id:
+            // a MultiUserId in table 2, a SiteId in table 50); the points given or redeemed and
+            // their earners are kept in their own tables. A card's photo is an Images row's bytes.
+            new Rule("Get_Generic_League_Point_Table", Act.Read, "Generic_League_Point_Table"),
+            new Rule("Get_Multiusers", Act.Read, "MultiUser"),
+            new Rule("Create_Generic_League_Point", Act.Save, "Generic_League_Point"),
+            new Rule("Create_Generic_League_Point_Earner", Act.Save, "Generic_League_Point_Earner"),
+            new Rule("Get_Generic_Period", Act.Read, "Generic_Period"),
+            new Rule("Get_Generic_League_Point", Act.Read, "Generic_League_Point"),
+            new Rule("Get_Staff_Discount_Card", Act.Read, "Staff_Discount_Card"),
+            new Rule("GetImageById", Act.Read, "Images").Map("ImageId", "Id").Field("Bytes"),
+            new Rule("Mark_Staff_Discount_Card_Lost", Act.Mark, "Staff_Discount_Card").Set("Card_Type", "LOST"),
+            new Rule("Get_Generic_Achievement", Act.Read, "Generic_Achievement"),
         };
 
         /// <summary>

@@ -102,6 +102,9 @@ namespace BravatecService
 
                 using (HttpListenerResponse t_Response = t_Context.Response)
                 {
+                    // Each connection carries one request: the listener may close a kept-alive
+                    // connection that the client has begun to reuse, and the request is lost.
+                    t_Response.KeepAlive = false;
                     try
                     {
                         lock (Tables)
@@ -211,7 +214,7 @@ namespace BravatecService
                     JObject o_Session = Table(rule.Table).First(r => (string)r["Session"] == session);
                     return new JObject { ["MultiUserId"] = o_Session["MultiUserId"], ["SingleId"] = o_Session["SingleId"] };
                 case Act.Read:
-                    return new JArray(Match(rule, parameters).Select(r => r.DeepClone()));
+                    return Read(rule, parameters);
                 case Act.Save:
                     return Save(rule, parameters);
                 case Act.Mark:
@@ -237,6 +240,50 @@ namespace BravatecService
                         ["Value"] = Address + "/files/" + Uri.EscapeDataString((string)parameters["ContainerName"]) + "/" + Uri.EscapeDataString((string)parameters["FileName"])
                     };
             }
+        }
+
+        /// <summary>
+        /// The matching rows, searched, sorted and paged as the rule says, or the rule's field of
+        /// the first of them.
+        /// </summary>
+        private JToken Read(Rule rule, JObject parameters)
+        {
+            IEnumerable<JObject> l_Rows = Match(rule, parameters);
+            if (rule.SearchParam != null)
+            {
+                string s_Text = Text(parameters.GetValue(rule.SearchParam, StringComparison.OrdinalIgnoreCase)) ?? "";
+                l_Rows = l_Rows.Where(r => string.Join(" ", rule.SearchColumns.Select(c => Text(Column(r, c)))).IndexOf(s_Text, StringComparison.OrdinalIgnoreCase) >= 0);
+            }
+
+            string[] sa_Order;
+            if (rule.SortParam != null && rule.Sorts.TryGetValue(Text(parameters.GetValue(rule.SortParam, StringComparison.OrdinalIgnoreCase)) ?? "", out sa_Order))
+            {
+                IOrderedEnumerable<JObject> l_Sorted = l_Rows.OrderBy(r => 0);
+                foreach (string s_Order in sa_Order)
+                {
+                    string s_Column = s_Order.Split(' ')[0];
+                    l_Sorted = s_Order.EndsWith(" desc", StringComparison.OrdinalIgnoreCase)
+                        ? l_Sorted.ThenByDescending(r => Column(r, s_Column), new ValueComparer())
+                        : l_Sorted.ThenBy(r => Column(r, s_Column), new ValueComparer());
+                }
+
+                l_Rows = l_Sorted;
+            }
+
+            if (rule.PageParams != null)
+            {
+                int i_From = (int?)parameters.GetValue(rule.PageParams[0], StringComparison.OrdinalIgnoreCase) ?? 1;
+                int i_To = (int?)parameters.GetValue(rule.PageParams[1], StringComparison.OrdinalIgnoreCase) ?? int.MaxValue;
+                l_Rows = l_Rows.Skip(i_From - 1).Take(i_To - i_From + 1);
+            }
+
+            if (rule.FieldColumn != null)
+            {
+                JObject o_First = l_Rows.FirstOrDefault();
+                return o_First == null ? JValue.CreateNull() : Column(o_First, rule.FieldColumn)?.DeepClone();
+            }
+
+            return new JArray(l_Rows.Select(r => r.DeepClone()));
         }
 
         private JToken SignIn(Rule rule, JObject parameters)
@@ -335,16 +382,18 @@ namespace BravatecService
         }
 
         /// <summary>
-        /// The rows whose columns equal the given parameters. A null parameter, or one naming a
-        /// column that no row of the table has, does not filter; a list matches any of its values.
+        /// The rows whose columns equal the given parameters and the rule's Where columns. A null
+        /// parameter, one naming a column that no row of the table has, or one that steers a
+        /// search, sort or page, does not filter; a list matches any of its values.
         /// </summary>
         private IEnumerable<JObject> Match(Rule rule, JObject parameters)
         {
             List<JObject> l_Table = Table(rule.Table);
             var l_Filters = parameters.Properties()
-                .Where(p => p.Value.Type != JTokenType.Null)
+                .Where(p => p.Value.Type != JTokenType.Null && !rule.Steers(p.Name))
                 .Select(p => new { Column = rule.ColumnOf(p.Name), p.Value })
                 .Where(f => l_Table.Any(r => Column(r, f.Column) != null))
+                .Concat(rule.Wheres.Select(w => new { Column = w.Key, w.Value }))
                 .ToList();
 
             return l_Table.Where(r => l_Filters.All(f => Same(Column(r, f.Column), f.Value)));
@@ -363,6 +412,22 @@ namespace BravatecService
 
             string s_Column = Text(column);
             return s_Column != null && string.Equals(s_Column, Text(value), StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>Orders column values as SQL would: numbers by value, text in any case, nulls first.</summary>
+        private class ValueComparer : IComparer<JToken>
+        {
+            public int Compare(JToken x, JToken y)
+            {
+                string s_X = Text(x), s_Y = Text(y);
+                double d_X, d_Y;
+                if (s_X == null || s_Y == null)
+                    return (s_X == null ? 0 : 1) - (s_Y == null ? 0 : 1);
+                if (double.TryParse(s_X, NumberStyles.Float, CultureInfo.InvariantCulture, out d_X) && double.TryParse(s_Y, NumberStyles.Float, CultureInfo.InvariantCulture, out d_Y))
+                    return d_X.CompareTo(d_Y);
+
+                return string.Compare(s_X, s_Y, StringComparison.OrdinalIgnoreCase);
+            }
         }
 
         private static string Text(JToken value)
