@@ -57,10 +57,10 @@ namespace GarteNo.Tests
             ],
             ""TrainingRecords"": [
                 { ""MultiUserId"": 30001, ""ProductId"": 101, ""Description"": ""Food Hygiene"", ""Supplier"": ""*BRAVATEC e-Learning"", ""StartDate"": ""20240401"", ""EndDate"": ""20240402"", ""Outcome"": ""Pass"" },
-                { ""MultiUserId"": 30001, ""ProductId"": 201, ""Description"": ""Kitchen Guide"", ""Supplier"": ""*BRAVATEC e-Learning Resource"", ""StartDate"": ""20240315"", ""EndDate"": ""20240315"", ""Outcome"": ""Viewed"" },
+                { ""MultiUserId"": 30001, ""ProductId"": 9201, ""Description"": ""Kitchen Guide"", ""Supplier"": ""*BRAVATEC e-Learning Resource"", ""StartDate"": ""20240315"", ""EndDate"": ""20240315"", ""Outcome"": ""Viewed"" },
                 { ""MultiUserId"": 30001, ""ProductId"": 901, ""Description"": ""First Aid at Work"", ""Supplier"": ""St John Ambulance"", ""StartDate"": ""2024-02-12T00:00:00"", ""EndDate"": ""2024-02-14T00:00:00"", ""Outcome"": ""Pass"", ""Department"": ""Kitchen"", ""Location"": ""York"", ""Comments"": ""Three days"" }
             ],
-            ""Resources"": [ { ""ResourceId"": 201, ""ResourceCategoryId"": 11, ""Description"": ""Kitchen Guide"", ""FileName"": ""kitchen-guide.pdf"", ""ResourceType"": ""pdf"" } ],
+            ""Resources"": [ { ""ResourceId"": 9201, ""ResourceCategoryId"": 11, ""Description"": ""Kitchen Guide"", ""FileName"": ""kitchen-guide.pdf"", ""ResourceType"": ""pdf"" } ],
             ""TrainingRecordDocuments"": [ { ""MultiUserId"": 30001, ""TrainingRecordId"": 901, ""DocumentType"": ""TrainingRecord"" } ],
             ""Documents"": [ { ""DocumentId"": 5, ""DocumentType"": ""TrainingRecord"", ""ItemId"": 901, ""MultiUserId"": 30001, ""FileName"": ""first-aid.pdf"", ""Active"": 1 } ],
             ""MultiUserCerts"": [
@@ -323,9 +323,11 @@ namespace GarteNo.Tests
 
                 Assert.Contains("open uri: " + app.Service.Address + "/files/documents/5_first-aid.pdf", app.Screen);
 
+                // The resource's id (9201) is this class's own: ResourceManager keeps each id's resource for the
+                // app's life, and the tests share one app.
                 app.Run("tap " + app.Item("Kitchen Guide"));
 
-                Assert.Contains("open uri: " + app.Service.Address + "/files/resources/201_kitchen-guide.pdf", app.Screen);
+                Assert.Contains("open uri: " + app.Service.Address + "/files/resources/9201_kitchen-guide.pdf", app.Screen);
             }
         }
 

@@ -131,7 +131,7 @@ namespace Bravatec.Xamarin.Forms
         /// </summary>
         private static IAsyncResult Send(HttpRequestMessage request, AsyncCallback callback)
         {
-            Task<JObject> t_Reply = ReadReplyAsync(request).ContinueWith((t, s) => t.GetAwaiter().GetResult(), request.RequestUri.ToString(), TaskScheduler.Default);
+            Task<JObject> t_Reply = ReadReplyAsync(request).ContinueWith((t, s) => t.GetAwaiter().GetResult(), request.RequestUri.ToString(), CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
             if (callback != null)
             {
                 t_Reply.ContinueWith(t => callback(t), TaskScheduler.Default);
