@@ -119,7 +119,7 @@ namespace Xamarin.Forms.Platform.Android
         #region Settling
         /// <summary>
         /// Runs queued work and due timers until the app is idle: nothing queued, no HTTP request in flight,
-        /// nothing posted for the quiet period, and no timer due within the horizon (the clock is moved to the
+        /// nothing posted and no more background work waiting or running than before for the quiet period, and no timer due within the horizon (the clock is moved to the
         /// next timer when only timers are left). refresh runs when the queue has emptied after work, and again
         /// while it reports a change; errors get the exceptions the work throws. Gives up after maxWait of real
         /// time. Called within Within.
@@ -127,6 +127,7 @@ namespace Xamarin.Forms.Platform.Android
         internal static void Settle(Func<bool> refresh, Action<Exception> errors, TimeSpan quiet, TimeSpan horizon, TimeSpan maxWait)
         {
             long i_End = Now + (long)horizon.TotalMilliseconds;
+            int i_BusyBefore = BusyWorkers();
             Stopwatch sw_Waited = Stopwatch.StartNew();
             bool b_Ran = true;
             while (sw_Waited.Elapsed < maxWait)
@@ -146,7 +147,9 @@ namespace Xamarin.Forms.Platform.Android
                     are_Posted.WaitOne(20);
                     continue;
                 }
-                if (are_Posted.WaitOne(quiet))
+                // Background work waiting or running (an HTTP reply's callback) counts as activity too: it
+                // may yet post work or start another request.
+                if (are_Posted.WaitOne(quiet) || ThreadPool.PendingWorkItemCount > 0 || BusyWorkers() > i_BusyBefore)
                 {
                     continue;
                 }
@@ -161,6 +164,17 @@ namespace Xamarin.Forms.Platform.Android
                     Interlocked.Add(ref i_SkippedMs, i_Skip);
                 }
             }
+        }
+
+        /// <summary>
+        /// How many thread-pool workers are running work now.
+        /// </summary>
+        private static int BusyWorkers()
+        {
+            int i_Available, i_Io, i_Max;
+            ThreadPool.GetAvailableThreads(out i_Available, out i_Io);
+            ThreadPool.GetMaxThreads(out i_Max, out i_Io);
+            return i_Max - i_Available;
         }
 
         /// <summary>
