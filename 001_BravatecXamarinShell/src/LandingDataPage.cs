@@ -76,8 +76,14 @@ namespace Bravatec.Xamarin.Shell
             switch (pageType)
             {
                 case LandingPageType.List:
+                case LandingPageType.GridViewImages:
                     return BuildListPage();
                 case LandingPageType.TextImage:
+                case LandingPageType.Text:
+                case LandingPageType.Info:
+                case LandingPageType.RichText:
+                case LandingPageType.Page:
+                case LandingPageType.TextListItemsBottomButton:
                     return BuildTextImagePage();
                 case LandingPageType.SiteFinder:
                     return BuildSiteFinderPage();
@@ -107,7 +113,7 @@ namespace Bravatec.Xamarin.Shell
 
                 dm.DataAccess.GetData("Authenticate", new List<Param> {
                                                              new Param("Username", "guestuser"),
-                                                             new Param("Password", "<guest-password>"),
+                                                             new Param("Password", "gupass"),
                                                              new Param("DeviceIdentifier", s_DeviceIdentifier),
                                                              new Param("DeviceType", Device.OS.ToString()),
                                                              new Param("ApplicationId", dm.Options.ApplicationId),
