@@ -106,57 +106,57 @@ namespace Bravatec.Xamarin.Forms
 
     /// <summary>
     /// Generic configuration keys of the menu tiles; callers cast them to int and compare them with
-    /// Generic_Configuration.Generic_Configuration_Key_Id. The values sit apart from the keys the
-    /// screens write as numbers (87 to 852).
+    /// Generic_Configuration.Generic_Configuration_Key_Id. Each is the key the other menu layouts
+    /// write as a number for the same tile (e.g. Courses 427).
     /// </summary>
     public enum GenericKeys
     {
         /// <summary>Appraisals tile.</summary>
-        Appraisals = 1001,
+        Appraisals = 415,
         /// <summary>Authorisations tile.</summary>
-        Authorisations = 1002,
+        Authorisations = 436,
         /// <summary>Career pathway tile.</summary>
-        CareerPathway = 1003,
+        CareerPathway = 445,
         /// <summary>Certificates tile.</summary>
-        Certificates = 1004,
+        Certificates = 437,
         /// <summary>Dashboard tile.</summary>
-        Dashboard = 1005,
+        Dashboard = 188,
         /// <summary>Emotions tile.</summary>
-        Emotions = 1006,
+        Emotions = 232,
         /// <summary>Events tile.</summary>
-        Events = 1007,
+        Events = 215,
         /// <summary>Incidents tile.</summary>
-        Incidents = 1008,
+        Incidents = 435,
         /// <summary>Messages tile.</summary>
-        Messages = 1009,
+        Messages = 428,
         /// <summary>Bookshelf tile.</summary>
-        MyBookshelf = 1010,
+        MyBookshelf = 431,
         /// <summary>Courses tile.</summary>
-        MyCourses = 1011,
+        MyCourses = 427,
         /// <summary>My events tile.</summary>
-        MyEvents = 1012,
+        MyEvents = 769,
         /// <summary>News tile.</summary>
-        News = 1013,
+        News = 432,
         /// <summary>Reward card tile.</summary>
-        RewardCard = 1014,
+        RewardCard = 386,
         /// <summary>Rota tile.</summary>
-        Rota = 1015,
+        Rota = 230,
         /// <summary>Site statistics tile.</summary>
-        SiteStatistics = 1016,
+        SiteStatistics = 430,
         /// <summary>Social learning tile.</summary>
-        SocialLearning = 1017,
+        SocialLearning = 179,
         /// <summary>Statistics tile.</summary>
-        Statistics = 1018,
+        Statistics = 429,
         /// <summary>Surveys tile.</summary>
-        Surveys = 1019,
+        Surveys = 278,
         /// <summary>Task sheet tile.</summary>
-        TaskSheet = 1020,
+        TaskSheet = 240,
         /// <summary>Training record tile.</summary>
-        TrainingRecord = 1021,
+        TrainingRecord = 433,
         /// <summary>User profile tile.</summary>
-        UserProfile = 1022,
+        UserProfile = 438,
         /// <summary>Videos tile.</summary>
-        Videos = 1023
+        Videos = 434
     }
 
     /// <summary>

@@ -90,10 +90,9 @@ namespace Bravatec.Xamarin.Shell.Menu
                             return;
                         }
 
-                        // The private dataManager property is checked here, not the DataManager
-                        // property used elsewhere. Without a multi-user account, the menu renders
-                        // with no email check.
-                        if (dataManager == null || !IsMulitUser())
+                        // Without a session or a multi-user account, the menu renders with no
+                        // email check.
+                        if (DataManager == null || !IsMulitUser())
                         {
                             RenderMenu(e.Menu);
                             return;

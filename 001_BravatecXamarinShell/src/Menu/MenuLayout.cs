@@ -22,6 +22,8 @@ namespace Bravatec.Xamarin.Shell.Menu
                     return new TwoGridSeperator(options);
                 case MenuLayouts.TwoGridButterfly:
                     return new TwoGridButterfly(options);
+                case MenuLayouts.PrilevioLayout:
+                    return new PrilevioLayout(options);
 
             }
 
