@@ -33,7 +33,9 @@ namespace BravatecService
         Upload,
         /// <summary>The address the stand-in serves ContainerName/FileName of its upload folder at;
         /// returns {Value: url}.</summary>
-        FileUrl
+        FileUrl,
+        /// <summary>How many rows match the given parameters; returns {Value: count}.</summary>
+        Count
     }
 
     /// <summary>
@@ -63,6 +65,10 @@ namespace BravatecService
 
         /// <summary>True when the call is answered without a session (asked before sign-in).</summary>
         public bool Open { get; private set; }
+
+        /// <summary>The latitude, longitude and row-count parameters of a Read that returns the rows
+        /// nearest a point (see Nearest), or null.</summary>
+        public string[] NearestParams { get; private set; }
         #endregion
 
         #region Building
@@ -101,6 +107,17 @@ namespace BravatecService
         public Rule WithoutSession()
         {
             Open = true;
+            return this;
+        }
+
+        /// <summary>
+        /// Read: the matching rows that have a Latitude and Longitude, nearest the point in the lat and
+        /// long parameters first, each with its Distance from it in miles; at most as many as the count
+        /// parameter.
+        /// </summary>
+        public Rule Nearest(string latParam, string longParam, string countParam)
+        {
+            NearestParams = new[] { latParam, longParam, countParam };
             return this;
         }
 
@@ -235,6 +252,24 @@ namespace BravatecService
             new Rule("Search_MultiUsers_Summary", Act.Read, "MultiUser"),
             new Rule("GetDivisions", Act.Read, "Divisions"),
             new Rule("GetRoles", Act.Read, "Roles"),
+            // Start, landing page and sign-in (issue 11): the site finder and its review survey
+            // (LandingDataPage, SiteFinderList, FeedbackSurvey: a company's sites are the Multi rows
+            // whose Parent_MultiId is the company), registration and adding a company
+            // (RegistrationPage, AddSitePage: "MultiUser" puts the new account under its ancestor in
+            // the hierarchy), and the notification e-mail (BaseMenuData, PersonalDetails).
+            new Rule("GetNearestSites", Act.Read, "Multi").Map("MultiId", "Parent_MultiId").Nearest("Lat", "Long", "RowsToReturn"),
+            new Rule("Insert_Generic_SurveyAssign", Act.Save, "SurveyAssign").Id("SurveyAssignId").Set("Status", "Not Started"),
+            new Rule("Create_Generic_Link", Act.Save, "GenericLink"),
+            new Rule("Get_Generic_SurveySection", Act.Read, "SurveySections"),
+            new Rule("Get_Generic_SurveyQuestion", Act.Read, "SurveyQuestions"),
+            new Rule("Insert_Generic_SurveyAnswer", Act.Save, "SurveyAnswers"),
+            new Rule("Submit_Generic_SurveyAssign", Act.Mark, "SurveyAssign").Set("Status", "Submitted"),
+            new Rule("Does_Username_Exist", Act.Count, "MultiUser"),
+            new Rule("Create_Multiusers", Act.Save, "MultiUser").Id("MultiUserId"),
+            new Rule("MultiUser", Act.Save, "Hierarchy").Id("HierarchyId").Map("Ancestor", "ParentMultiUserId"),
+            new Rule("Create_Multi", Act.Save, "Multi").Id("MultiId"),
+            new Rule("Get_MultiUsers_Notification_Email_Address", Act.Read, "NotificationEmails"),
+            new Rule("Set_MultiUsers_Notification_Email_Address", Act.Save, "NotificationEmails").Id("MultiUserId"),
         };
 
         /// <summary>

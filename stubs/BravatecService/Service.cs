@@ -211,7 +211,9 @@ namespace BravatecService
                     JObject o_Session = Table(rule.Table).First(r => (string)r["Session"] == session);
                     return new JObject { ["MultiUserId"] = o_Session["MultiUserId"], ["SingleId"] = o_Session["SingleId"] };
                 case Act.Read:
-                    return new JArray(Match(rule, parameters).Select(r => r.DeepClone()));
+                    return rule.NearestParams == null ? new JArray(Match(rule, parameters).Select(r => r.DeepClone())) : Nearest(rule, parameters);
+                case Act.Count:
+                    return new JObject { ["Value"] = Match(rule, parameters).Count() };
                 case Act.Save:
                     return Save(rule, parameters);
                 case Act.Mark:
@@ -287,6 +289,28 @@ namespace BravatecService
             if (o_Result["Id"] == null)
                 o_Result["Id"] = t_Id;
             return o_Result;
+        }
+
+        /// <summary>
+        /// The matching rows with a position, nearest the parameters' point first, each with its
+        /// Distance in miles (great-circle), at most the count parameter's number of rows.
+        /// </summary>
+        private JToken Nearest(Rule rule, JObject parameters)
+        {
+            double d_Lat = double.Parse(Text(parameters[rule.NearestParams[0]]), CultureInfo.InvariantCulture) * Math.PI / 180;
+            double d_Long = double.Parse(Text(parameters[rule.NearestParams[1]]), CultureInfo.InvariantCulture) * Math.PI / 180;
+            JArray l_Rows = new JArray();
+            foreach (JObject o_Row in Match(rule, parameters).Where(r => Text(Column(r, "Latitude")) != null && Text(Column(r, "Longitude")) != null))
+            {
+                double d_RowLat = (double)Column(o_Row, "Latitude") * Math.PI / 180;
+                double d_RowLong = (double)Column(o_Row, "Longitude") * Math.PI / 180;
+                double d_Haversine = Math.Pow(Math.Sin((d_RowLat - d_Lat) / 2), 2) + Math.Cos(d_Lat) * Math.Cos(d_RowLat) * Math.Pow(Math.Sin((d_RowLong - d_Long) / 2), 2);
+                JObject o_Near = (JObject)o_Row.DeepClone();
+                o_Near["Distance"] = 2 * 3958.8 * Math.Asin(Math.Sqrt(d_Haversine));
+                l_Rows.Add(o_Near);
+            }
+
+            return new JArray(l_Rows.OrderBy(r => (double)r["Distance"]).Take((int?)parameters[rule.NearestParams[2]] ?? l_Rows.Count));
         }
 
         private JToken Upload(JObject parameters)
