@@ -1,8 +1,9 @@
 // Stand-in for the Xamarin.Forms.Maps package (namespace Xamarin.Forms.Maps), which no package registry
-// here serves. A Map is a Xamarin.Forms View that keeps its pins, the region it was last moved to and its
-// settings; with no map renderer here nothing draws it.
+// here serves. A Map is a Xamarin.Forms view that keeps its pins, the region it was last moved to and its
+// settings; with no map renderer here it shows each pin as a line that a tap on raises the pin's Clicked.
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 
 namespace Xamarin.Forms.Maps
 {
@@ -158,8 +159,18 @@ namespace Xamarin.Forms.Maps
     /// <summary>
     /// A map view holding pins.
     /// </summary>
-    public class Map : View
+    public class Map : ContentView
     {
+        #region Ctor
+        /// <summary>
+        /// An empty map; the pins added later show as lines.
+        /// </summary>
+        public Map()
+        {
+            ((ObservableCollection<Pin>)Pins).CollectionChanged += (sender, e) => ShowPins();
+        }
+        #endregion
+
         #region Members
         /// <summary>Whether the user can move the map.</summary>
         public bool HasScrollEnabled { get; set; }
@@ -174,7 +185,7 @@ namespace Xamarin.Forms.Maps
         public MapType MapType { get; set; }
 
         /// <summary>The pins on the map.</summary>
-        public IList<Pin> Pins { get; } = new List<Pin>();
+        public IList<Pin> Pins { get; } = new ObservableCollection<Pin>();
 
         /// <summary>The region the map was last moved to (null before the first move).</summary>
         public MapSpan VisibleRegion { get; private set; }
@@ -183,6 +194,21 @@ namespace Xamarin.Forms.Maps
         public void MoveToRegion(MapSpan mapSpan)
         {
             VisibleRegion = mapSpan;
+        }
+
+        /// <summary>
+        /// Shows each pin as "pin: label | address"; a tap on the line taps the pin.
+        /// </summary>
+        private void ShowPins()
+        {
+            StackLayout sl_Pins = new StackLayout();
+            foreach (Pin p in Pins)
+            {
+                TapGestureRecognizer tgr_Pin = new TapGestureRecognizer();
+                tgr_Pin.Tapped += (sender, e) => p.SendTap();
+                sl_Pins.Children.Add(new Label { Text = "pin: " + p.Label + " | " + p.Address, GestureRecognizers = { tgr_Pin } });
+            }
+            Content = sl_Pins;
         }
         #endregion
     }
