@@ -102,6 +102,9 @@ namespace BravatecService
 
                 using (HttpListenerResponse t_Response = t_Context.Response)
                 {
+                    // Each reply closes its connection: the listener can drop a kept-alive one
+                    // just as the client sends its next request on it.
+                    t_Response.KeepAlive = false;
                     try
                     {
                         lock (Tables)
