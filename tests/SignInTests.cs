@@ -125,9 +125,9 @@ namespace GarteNo.Tests
         }
 
         /// <summary>Runs the command on the item whose line holds the text.</summary>
-        private static string Use(AppHarness app, string verb, string text, string argument = null)
+        private static string Use(AppHarness app, string verb, string text, string argument = null, string until = null)
         {
-            return Do(app, verb + " " + app.Item(text) + (argument == null ? "" : " " + argument));
+            return Do(app, verb + " " + app.Item(text) + (argument == null ? "" : " " + argument), until);
         }
 
         /// <summary>
@@ -138,7 +138,8 @@ namespace GarteNo.Tests
         private static string Do(AppHarness app, string command, string until = null)
         {
             app.Run(command);
-            for (int i = 0; i < 50 && (app.Screen.Contains("(busy)") || (until != null && !app.Screen.Contains(until))); i++)
+            System.Diagnostics.Stopwatch sw_Waited = System.Diagnostics.Stopwatch.StartNew();
+            while (sw_Waited.Elapsed.TotalSeconds < 30 && (app.Screen.Contains("(busy)") || (until != null && !app.Screen.Contains(until))))
             {
                 app.Run("show");
             }
@@ -159,11 +160,11 @@ namespace GarteNo.Tests
                 Do(app, "type " + item + " " + text);
         }
 
-        /// <summary>Runs work on the main thread, as the app's own callbacks run, and shows the screen.</summary>
-        private static string OnMainThread(AppHarness app, Action work)
+        /// <summary>Runs work on the main thread, as the app's callbacks run; shows the screen (once it holds until).</summary>
+        private static string OnMainThread(AppHarness app, Action work, string until = null)
         {
             Device.BeginInvokeOnMainThread(work);
-            return Do(app, "show");
+            return Do(app, "show", until);
         }
 
         /// <summary>Which of the given tile captions the screen shows (as a line or an item's text).</summary>
@@ -401,7 +402,7 @@ namespace GarteNo.Tests
                 Do(app, "type " + app.Item("editor") + " Lovely lunch");
                 Use(app, "tap", "\"Yes\"");
                 Do(app, "type " + app.Item("entry") + " Sam");
-                Use(app, "tap", "Submit");
+                Use(app, "tap", "Submit", until: "Thank you");
 
                 Assert.Contains("Your comments will be fed back to the company", app.Screen);
                 JObject o_Assign = Rows(app, "SurveyAssign").Single();
@@ -447,23 +448,26 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-remember: with Remember me the next launch signs in by itself.</summary>
-        [Fact]
-        public void RememberMeSignsInOnTheNextLaunch()
+        /// <summary>J-remember: with Remember me the next launch signs in by itself; without, it does not.</summary>
+        [Theory]
+        [InlineData(true, "amy", "== (Menu) ==", 2)]
+        [InlineData(false, "", "== (Landing) ==", 1)]
+        public void RememberMeSignsInOnTheNextLaunch(bool remember, string saved, string screen, int sessions)
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
                 Do(app, "tap " + app.Item("Log In"));
                 Use(app, "type", "Username", "amy");
                 Use(app, "type", "Password", "amypass");
-                Use(app, "toggle", "switch");
+                if (remember)
+                    Use(app, "toggle", "switch");
                 Use(app, "tap", "Sign in");
-                Assert.Equal("amy", Settings.Load("BRAVATECMobileConsoleUsername"));
+                Assert.Equal(saved, Settings.Load("BRAVATECMobileConsoleUsername"));
 
                 new MainActivity().Launch();
 
-                Assert.StartsWith("== (Menu) ==", Do(app, "show"));
-                Assert.Equal(2, Rows(app, "Sessions").Count);
+                Assert.StartsWith(screen, Do(app, "show", screen));
+                Assert.Equal(sessions, Rows(app, "Sessions").Count);
             }
         }
 
@@ -485,7 +489,13 @@ namespace GarteNo.Tests
 
                 new MainActivity().Launch();
 
-                Assert.StartsWith("== (Landing) ==", Do(app, "show"));
+                System.Diagnostics.Stopwatch sw_Waited = System.Diagnostics.Stopwatch.StartNew();
+                while (sw_Waited.Elapsed.TotalSeconds < 30 && Settings.Load("BRAVATECMobileConsoleUsername") != "")
+                {
+                    Do(app, "show");
+                }
+
+                Assert.StartsWith("== (Landing) ==", app.Screen);
                 Assert.Equal("", Settings.Load("BRAVATECMobileConsoleUsername"));
                 Assert.True(string.IsNullOrEmpty(Settings.LoadPassword("amy")));
             }
@@ -597,7 +607,7 @@ namespace GarteNo.Tests
                 Do(app, "type 5 amy.stone@example.com");
                 Do(app, "type 7 secret1");
                 Do(app, "type 8 secret1");
-                Use(app, "tap", "Register");
+                Use(app, "tap", "Register", until: "-- alert: Welcome --");
 
                 Assert.Contains("-- alert: Welcome --", app.Screen);
                 JObject o_User = Rows(app, "MultiUser").Single(r => (string)r["UserName"] == "amy.stone@example.com");
@@ -632,7 +642,7 @@ namespace GarteNo.Tests
                 Type(app, 5, email);
                 Type(app, 7, password);
                 Type(app, 8, confirm);
-                Use(app, "tap", "Register");
+                Use(app, "tap", "Register", until: message);
 
                 Assert.Contains(message, app.Screen);
                 Assert.Equal(10, Rows(app, "MultiUser").Count);
@@ -649,7 +659,7 @@ namespace GarteNo.Tests
                 Use(app, "type", "Company Name", "Hill Farm Care");
                 Use(app, "type", "1st line of Address", "2 Hill Lane");
                 Use(app, "type", "Post Code", "HX1 1AA");
-                Use(app, "tap", "Add Company");
+                Use(app, "tap", "Add Company", until: "Successfully added");
 
                 Assert.Contains("Successfully added Hill Farm Care as a company.", app.Screen);
                 Assert.Contains("Oak Lodge Nursing | Hill Farm Care > Hill Farm Care", app.Screen);
@@ -703,7 +713,7 @@ namespace GarteNo.Tests
                     app.Service.Dispose();
                 }
 
-                OnMainThread(app, () => Application.Current.SendResume());
+                OnMainThread(app, () => Application.Current.SendResume(), message);
 
                 Assert.Contains(message, app.Screen);
                 Do(app, "answer " + answer);
@@ -729,7 +739,7 @@ namespace GarteNo.Tests
                 }
                 bool b_Launched = false;
 
-                OnMainThread(app, () => BaseMenuData.HandleResume(DateTime.Now.AddMinutes(-minutesAway), () => b_Launched = true));
+                OnMainThread(app, () => BaseMenuData.HandleResume(DateTime.Now.AddMinutes(-minutesAway), () => b_Launched = true), "\n" + newsCount + "\n");
 
                 Assert.Equal(relaunched, b_Launched);
                 string[] sa_Lines = app.Screen.Split('\n').Select(s => s.TrimEnd('\r')).ToArray();
@@ -785,7 +795,7 @@ namespace GarteNo.Tests
 
                 Use(app, "type", "entry", email);
                 Use(app, "tap", "Save");
-                Do(app, "answer Yes");
+                Do(app, "answer Yes", screen);
 
                 Assert.StartsWith(screen, app.Screen);
                 Assert.Equal(stored, (string)Rows(app, "NotificationEmails").Single()["Email_Address"]);
@@ -804,7 +814,7 @@ namespace GarteNo.Tests
                 Use(app, "tap", "Sign Out");
                 Assert.Contains("-- alert: Log out --", app.Screen);
 
-                Do(app, "answer " + answer);
+                Do(app, "answer " + answer, screen);
 
                 Assert.StartsWith(screen, app.Screen);
                 Assert.Equal(logged, Rows(app, "ActivityLog").Count(r => (int)r["ActivityId"] == 11));
@@ -827,7 +837,7 @@ namespace GarteNo.Tests
                 Use(app, "type", "Password", "gupass");
                 if (remember)
                     Use(app, "toggle", "switch");
-                Use(app, "tap", "Sign in");
+                Use(app, "tap", "Sign in", until: "\n3\n");
 
                 string[] sa_Lines = app.Screen.Split('\n').Select(s => s.TrimEnd('\r')).ToArray();
                 Assert.Equal("99+", sa_Lines[Array.IndexOf(sa_Lines, "News") - 1]);
