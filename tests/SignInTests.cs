@@ -77,8 +77,8 @@ namespace GarteNo.Tests
                 { ""MultiId"": 7202, ""CompanyName"": ""Oak Lodge Nursing"", ""Address1"": ""14 Oak Avenue"", ""Postcode"": ""YO24 1AB"", ""Parent_MultiId"": 79778 }
             ],
             ""Locations"": [ { ""Postcode"": ""York"", ""Latitude"": 53.959, ""Longitude"": -1.0815, ""Altitude"": 0 } ],
-            ""SurveySections"": [ { ""Id"": 1, ""SurveyId"": 3633, ""Order"": 1, ""Title"": ""Your visit"" } ],
-            ""SurveyQuestions"": [
+            ""Generic_SurveySection"": [ { ""Id"": 1, ""SurveyId"": 3633, ""Order"": 1, ""Title"": ""Your visit"" } ],
+            ""Generic_SurveyQuestion"": [
                 { ""Id"": 11, ""SurveyId"": 3633, ""SectionId"": 1, ""QuestionOrder"": 1, ""QuestionTypeId"": 1, ""QuestionDescription"": ""How was your visit?"", ""QuestionParameters"": ""Max:500;"" },
                 { ""Id"": 12, ""SurveyId"": 3633, ""SectionId"": 1, ""QuestionOrder"": 2, ""QuestionTypeId"": 5, ""QuestionDescription"": ""Would you recommend this site?"", ""QuestionParameters"": ""A:Yes~1;B:No~0;"" },
                 { ""Id"": 13, ""SurveyId"": 3633, ""SectionId"": 1, ""QuestionOrder"": 3, ""QuestionTypeId"": 1, ""QuestionDescription"": ""Your first name"", ""QuestionParameters"": ""Max:50;"" }
@@ -334,8 +334,8 @@ namespace GarteNo.Tests
                 Use(app, "type", "Search Postcode/Town", "York");
                 Use(app, "tap", "Search.png");
 
-                Assert.Contains("pin: Harrogate Cafe | 21 Parliament Street - Write a Review", app.Screen);
-                Assert.Contains("pin: Leeds Kitchen | 3 Call Lane - Write a Review", app.Screen);
+                Assert.Contains("pin: Harrogate Cafe", app.Screen);
+                Assert.Contains("pin: Leeds Kitchen", app.Screen);
                 Use(app, "tap", "pin: York Bistro");
                 Assert.StartsWith("== (SiteFinderList) ==", app.Screen);
                 Assert.Contains("0.17 miles away", app.Screen);
@@ -405,12 +405,12 @@ namespace GarteNo.Tests
                 Use(app, "tap", "Submit", until: "Thank you");
 
                 Assert.Contains("Your comments will be fed back to the company", app.Screen);
-                JObject o_Assign = Rows(app, "SurveyAssign").Single();
+                JObject o_Assign = Rows(app, "Generic_SurveyAssign").Single();
                 Assert.Equal("Submitted", (string)o_Assign["Status"]);
                 JObject o_Link = Rows(app, "GenericLink").Single();
                 Assert.Equal(7102, (int)o_Link["Link_Id"]);
                 Assert.Equal((int)o_Assign["SurveyAssignId"], (int)o_Link["Object_Id"]);
-                Assert.Equal(new[] { "Lovely lunch", "Yes", "Sam" }, Rows(app, "SurveyAnswers").OrderBy(r => (int)r["SurveyQuestionId"]).Select(r => (string)r["Answer"]));
+                Assert.Equal(new[] { "Lovely lunch", "Yes", "Sam" }, Rows(app, "Generic_SurveyAnswer").OrderBy(r => (int)r["SurveyQuestionId"]).Select(r => (string)r["Answer"]));
                 Do(app, "answer OK");
                 Assert.StartsWith("== (Landing) ==", app.Screen);
             }
@@ -426,8 +426,8 @@ namespace GarteNo.Tests
                 Use(app, "tap", "Submit");
 
                 Assert.Contains("Fill in all the fields", app.Screen);
-                Assert.Empty(Rows(app, "SurveyAnswers"));
-                Assert.Equal("Not Started", (string)Rows(app, "SurveyAssign").Single()["Status"]);
+                Assert.Empty(Rows(app, "Generic_SurveyAnswer"));
+                Assert.Equal("Not Started", (string)Rows(app, "Generic_SurveyAssign").Single()["Status"]);
             }
         }
         #endregion

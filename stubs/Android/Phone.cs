@@ -6,11 +6,12 @@
 // ScrollToAsync, and web views report Navigated once their source is loaded.
 //
 // Screen: the title, then each visible element in tree order: labels' text, "[n]" before what can be used
-// (buttons, entries, editors, search bars, switches, check boxes, pickers, date pickers, list rows, views with a
-// tap gesture), images by source, web views by address or the start of their html, the open alert or action
-// sheet, the activity's overlay, and notices ("open uri: ...", errors the app threw on the main thread).
+// (buttons, entries, editors, search bars, switches, check boxes, pickers, date pickers, list rows and the views
+// with a tap gesture in them, map pins, views with a tap gesture), images by source, web views by address or the
+// start of their html, the open alert or action sheet, the activity's overlay, and notices ("open uri: ...", errors
+// the app threw on the main thread).
 // Commands: tap n (click, tap, row tap; on an entry/editor it presses return, on a search bar search),
-// type n text, toggle n, pick n item, date n yyyy-mm-dd, answer button, back, show, quit.
+// type n text, toggle n, pick n item, date n yyyy-mm-dd, slide n value, answer button, back, show, quit.
 // After each command the main thread runs until the app is idle (see MainThread.Settle), then the screen shows.
 using System;
 using System.Collections.Generic;
@@ -113,10 +114,11 @@ namespace Xamarin.Forms.Platform.Android
                 case "toggle":
                 case "pick":
                 case "date":
+                case "slide":
                     Use(verb, parts.Length > 1 ? parts[1] : "", parts.Length > 2 ? parts[2] : "");
                     break;
                 default:
-                    Notice("unknown command: " + command.Trim() + " (tap n, type n text, toggle n, pick n item, date n yyyy-mm-dd, answer button, back, show, quit)");
+                    Notice("unknown command: " + command.Trim() + " (tap n, type n text, toggle n, pick n item, date n yyyy-mm-dd, slide n value, answer button, back, show, quit)");
                     break;
             }
         }
@@ -246,6 +248,16 @@ namespace Xamarin.Forms.Platform.Android
                 ((DatePicker)o_Item).Date = dt_Date;
                 Focus(ve_Item, false);
             }
+            else if (verb == "slide" && o_Item is Slider)
+            {
+                double d_Value;
+                if (!double.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out d_Value))
+                {
+                    Notice("slide wants a number");
+                    return;
+                }
+                ((Slider)o_Item).Value = d_Value;
+            }
             else
             {
                 Notice("[" + number + "] can't be used with " + verb);
@@ -269,6 +281,10 @@ namespace Xamarin.Forms.Platform.Android
             else if (item is ImageButton)
             {
                 ((ImageButton)item).SendClicked();
+            }
+            else if (item is Maps.Pin)
+            {
+                ((Maps.Pin)item).SendTap();
             }
             else if (item is Switch)
             {
@@ -299,8 +315,8 @@ namespace Xamarin.Forms.Platform.Android
             }
             else
             {
-                // Pickers and date pickers open their choice on a tap: pick n item / date n yyyy-mm-dd choose.
-                Notice("use pick or date on it");
+                // Pickers, date pickers and sliders take their value by pick n item / date n yyyy-mm-dd / slide n value.
+                Notice("use pick, date or slide on it");
             }
         }
 
@@ -613,6 +629,17 @@ namespace Xamarin.Forms.Platform.Android
                     {
                         Cell c = lv.TemplatedItems[i];
                         Item(new Row { lv_List = lv, i_Index = i, c_Cell = c }, "row: " + CellText(c), sb);
+                        if (c is ViewCell && ((ViewCell)c).View != null)
+                        {
+                            WriteRowTaps(((ViewCell)c).View, sb);
+                        }
+                    }
+                }
+                if (element is Maps.Map)
+                {
+                    foreach (Maps.Pin p in ((Maps.Map)element).Pins.ToList())
+                    {
+                        Item(p, "pin: " + OneLine(p.Label), sb);
                     }
                 }
                 return;
@@ -627,6 +654,26 @@ namespace Xamarin.Forms.Platform.Android
                 Item(element, "tap:", sb);
             }
             WriteChildren(element, sb);
+        }
+
+        /// <summary>
+        /// The views with a tap gesture inside a list row (an icon at its end ...), each as an item of its own.
+        /// </summary>
+        private static void WriteRowTaps(Element element, StringBuilder sb)
+        {
+            foreach (Element e in ((IElementController)element).LogicalChildren)
+            {
+                VisualElement ve = e as VisualElement;
+                if (ve == null || !ve.IsVisible)
+                {
+                    continue;
+                }
+                if (e is View && Taps((View)e).Any())
+                {
+                    Item(e, "row tap: " + Texts(e.Parent ?? e), sb);
+                }
+                WriteRowTaps(e, sb);
+            }
         }
 
         private static void Item(object item, string text, StringBuilder sb)
@@ -687,6 +734,11 @@ namespace Xamarin.Forms.Platform.Android
             {
                 return "date: " + ((DatePicker)e).Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
             }
+            if (e is Slider)
+            {
+                Slider sl = (Slider)e;
+                return "slider " + sl.Minimum.ToString(CultureInfo.InvariantCulture) + ".." + sl.Maximum.ToString(CultureInfo.InvariantCulture) + ": " + sl.Value.ToString(CultureInfo.InvariantCulture);
+            }
             if (e is TimePicker)
             {
                 return "time: " + ((TimePicker)e).Time.ToString(@"hh\:mm", CultureInfo.InvariantCulture);
@@ -705,7 +757,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 return ((ActivityIndicator)e).IsRunning ? "(busy)" : "";
             }
-            if (e is ListView)
+            if (e is ListView || e is Maps.Map)
             {
                 return "";
             }
@@ -714,7 +766,7 @@ namespace Xamarin.Forms.Platform.Android
 
         private static bool IsUsable(Element e)
         {
-            return e is Button || e is ImageButton || e is InputView || e is Switch || e is CheckBox || e is Picker || e is DatePicker;
+            return e is Button || e is ImageButton || e is InputView || e is Switch || e is CheckBox || e is Picker || e is DatePicker || e is Slider;
         }
 
         private static bool HasUsable(Element element)

@@ -26,14 +26,23 @@ namespace BravatecService
         /// {Value: how many}.</summary>
         Mark,
         /// <summary>Single sign-on: a new token, remembered with the session in the table;
-        /// returns {Value: token}.</summary>
+        /// returns {Value: token}, the token also under the rule's id column.</summary>
         Sso,
         /// <summary>Write a chunk (BytesBase64String, ChunkNo) of the file Id.Extension in the
-        /// upload folder's Container; returns {Value: "Success"}.</summary>
+        /// upload folder's Container, or add it to the file FileName when the call names one;
+        /// returns {Value: "Success"}.</summary>
         Upload,
-        /// <summary>The address the stand-in serves ContainerName/FileName of its upload folder at;
-        /// returns {Value: url}.</summary>
+        /// <summary>The address the stand-in serves ContainerName/FileName of its upload folder at, or
+        /// the file Id.Extension that Upload wrote in the rule's ContainerName (Set); parameters are
+        /// read under the names they map to. With a table, the row whose id column equals Id keeps
+        /// the address in the column that Value maps to. Returns {Value: url}.</summary>
         FileUrl,
+        /// <summary>A media handler (GET ?SSO=token): serves the uploaded file that the token's
+        /// row in the table names by its Key ("...;container;id"): the file id.* of that container
+        /// in the upload folder.</summary>
+        Media,
+        /// <summary>Remove the rows that match the parameters; returns {Value: how many}.</summary>
+        Delete,
         /// <summary>How many rows match the given parameters; returns {Value: count}.</summary>
         Count
     }
@@ -45,6 +54,7 @@ namespace BravatecService
     {
         #region Fields
         private readonly Dictionary<string, string> d_Columns = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, string[]> d_AnyColumns = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
         #endregion
 
         #region Properties
@@ -65,6 +75,18 @@ namespace BravatecService
 
         /// <summary>True when the call is answered without a session (asked before sign-in).</summary>
         public bool Open { get; private set; }
+
+        /// <summary>The parameter whose text a Read's rows must contain in SearchColumns (Search).</summary>
+        public string SearchParam { get; private set; }
+
+        /// <summary>The columns a Search looks in.</summary>
+        public string[] SearchColumns { get; private set; }
+
+        /// <summary>The columns that Save fills from a row of another table (From).</summary>
+        public List<Lookup> Froms { get; } = new List<Lookup>();
+
+        /// <summary>The rule run after this one with the same parameters (Then).</summary>
+        public Rule Next { get; private set; }
 
         /// <summary>The latitude, longitude and row-count parameters of a Read that returns the rows
         /// nearest a point (see Nearest), or null.</summary>
@@ -96,10 +118,19 @@ namespace BravatecService
             return this;
         }
 
-        /// <summary>A column that Mark sets (and Save stores) to a fixed value.</summary>
+        /// <summary>A column that Mark sets (and Save stores) to a fixed value; in a text value,
+        /// {name} stands for the parameter's value and {Address} for the stand-in's address.</summary>
         public Rule Set(string column, object value)
         {
             Sets[column] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
+            return this;
+        }
+
+        /// <summary>Matches the parameter against any of the columns: a row passes when one of them
+        /// equals it.</summary>
+        public Rule MatchAny(string param, params string[] columns)
+        {
+            d_AnyColumns[param] = columns;
             return this;
         }
 
@@ -121,6 +152,37 @@ namespace BravatecService
             return this;
         }
 
+        /// <summary>The columns a parameter is matched against (MatchAny's, else its one column).</summary>
+        public string[] ColumnsOf(string param)
+        {
+            string[] sa_Columns;
+            return d_AnyColumns.TryGetValue(param, out sa_Columns) ? sa_Columns : new[] { ColumnOf(param) };
+        }
+
+        /// <summary>A Read keeps the rows whose columns, joined by spaces, contain the parameter's
+        /// text (any case); an empty or missing text keeps all.</summary>
+        public Rule Search(string param, params string[] columns)
+        {
+            SearchParam = param;
+            SearchColumns = columns;
+            return this;
+        }
+
+        /// <summary>Save stores in column the values of columns (joined by spaces) of the row of
+        /// table whose keyColumn equals the parameter param.</summary>
+        public Rule From(string column, string table, string param, string keyColumn, params string[] columns)
+        {
+            Froms.Add(new Lookup { Column = column, Table = table, Param = param, KeyColumn = keyColumn, Columns = columns });
+            return this;
+        }
+
+        /// <summary>Runs another rule (with no name of its own) after this one, with the same parameters.</summary>
+        public Rule Then(Rule next)
+        {
+            Next = next;
+            return this;
+        }
+
         /// <summary>The column a parameter stands for (its own name unless mapped).</summary>
         public string ColumnOf(string param)
         {
@@ -128,6 +190,25 @@ namespace BravatecService
             return d_Columns.TryGetValue(param, out s_Column) ? s_Column : param;
         }
         #endregion
+
+        /// <summary>A column that Save fills from a row of another table.</summary>
+        public class Lookup
+        {
+            /// <summary>The column filled.</summary>
+            public string Column { get; set; }
+
+            /// <summary>The table looked in.</summary>
+            public string Table { get; set; }
+
+            /// <summary>The parameter holding the key.</summary>
+            public string Param { get; set; }
+
+            /// <summary>The table's column the key must equal.</summary>
+            public string KeyColumn { get; set; }
+
+            /// <summary>The columns whose values are taken.</summary>
+            public string[] Columns { get; set; }
+        }
     }
 
     /// <summary>
@@ -174,8 +255,8 @@ namespace BravatecService
             new Rule("GetEventCourseNames", Act.Read, "EventCourseNames"),
             new Rule("GetEventBookings", Act.Read, "EventBooking"),
             new Rule("Create_EventBooking", Act.Save, "EventBooking").Id("EventBookingId"),
-            new Rule("NotAttendingEvent", Act.Mark, "EventBooking").Set("NotAttendingReason", "Not attending"),
-            new Rule("GetEventBookingPending", Act.Read, "EventPendingBooking"),
+            new Rule("NotAttendingEvent", Act.Mark, "EventBooking").Set("NotAttendingReason", "{Reason}"),
+            new Rule("GetEventBookingPending", Act.Read, "EventPendingBooking").MatchAny("MultiUserId", "MultiUserId", "ManagerMultiUserId"),
             new Rule("InsertUpdateEventBookingPending", Act.Save, "EventPendingBooking"),
             new Rule("GeocodePostcode", Act.Read, "Locations"),
             new Rule("GetDocuments", Act.Read, "Documents"),
@@ -213,8 +294,6 @@ namespace BravatecService
             new Rule("MarkAuthorisationAsNA", Act.Mark, "AuthorisationAssigns").Set("NA", 1).Set("SelfAuthDate", null),
             new Rule("UnMarkAuthorisationAsNA", Act.Mark, "AuthorisationAssigns").Set("NA", 0),
             new Rule("UpdateAuthorisationAssignEmployeeComments", Act.Save, "AuthorisationAssigns").Id("AuthorisationAssignId").Map("Comments", "EmployeeComments"),
-            new Rule("ManagerAuthorisation", Act.Mark, "AuthorisationAssigns").Map("MultiUserId", "ManagerMultiUserId").Set("AuthorisedDate", DateTime.Today),
-            new Rule("CancelManagerAuthorisation", Act.Mark, "AuthorisationAssigns").Map("MultiUserId", "ManagerMultiUserId").Set("AuthorisedDate", null),
             new Rule("Authorise_Pathway_Group", Act.Mark, "AuthorisationAssigns").Set("Status", "Authorised"),
             // Get_Pathway's Id 0 asks for every pathway: it is read against a column the rows
             // don't have, so it doesn't filter. The pathway tables' rows carry their Pathway_Id.
@@ -243,27 +322,70 @@ namespace BravatecService
             new Rule("GetAzureNews", Act.Read, "News"),
             new Rule("Get_Generic_Link", Act.Read, "GenericLink"),
             new Rule("MarkNewsRead", Act.Mark, "News").Set("HasRead", 1),
-            new Rule("CreateNews", Act.Save, "News").Id("NewsId"),
-            new Rule("EndNewsUpload", Act.Mark, "News").Map("Id", "NewsId"),
-            new Rule("GetMultiUserMessages", Act.Read, "Messages"),
+            new Rule("CreateNews", Act.Save, "News").Id("NewsId").Set("CreateDate", DateTime.Today),
+            new Rule("EndNewsUpload", Act.Mark, "News").Map("Id", "NewsId").Set("Active", 1).Set("NewsContent", "{Address}/files/newsmedia/{Id}.{FileExtension}"),
+            new Rule("GetMultiUserMessages", Act.Read, "Messages").MatchAny("MultiUserId", "MultiUserId", "CreateId"),
             new Rule("MarkMessageRead", Act.Mark, "Messages").Set("HasRead", 1),
             new Rule("Get_MessageAssign", Act.Read, "MessageAssign"),
-            new Rule("SendMessage", Act.Save, "Messages").Id("MessageId").Map("FromMultiUserId", "CreateId").Map("ToMultiUserId", "MultiUserId").Map("Title", "MessageTitle").Map("Body", "HtmlContent").Set("Creator", "").Set("Recipients", "").Set("HasRead", 0),
-            new Rule("Search_MultiUsers_Summary", Act.Read, "MultiUser"),
+            new Rule("SendMessage", Act.Save, "Messages").Id("MessageId").Map("FromMultiUserId", "CreateId").Map("ToMultiUserId", "MultiUserId").Map("Title", "MessageTitle").Map("Body", "HtmlContent").From("Creator", "MultiUser", "FromMultiUserId", "MultiUserId", "Firstname", "Surname").From("Recipients", "MultiUser", "ToMultiUserId", "MultiUserId", "Firstname", "Surname").Set("CreateDate", DateTime.Today).Set("HasRead", 0),
+            new Rule("Search_MultiUsers_Summary", Act.Read, "MultiUser").Search("SearchTerm", "Firstname", "Surname"),
             new Rule("GetDivisions", Act.Read, "Divisions"),
             new Rule("GetRoles", Act.Read, "Roles"),
-            // Start, landing page and sign-in (issue 11): the site finder and its review survey
-            // (LandingDataPage, SiteFinderList, FeedbackSurvey: a company's sites are the Multi rows
-            // whose Parent_MultiId is the company), registration and adding a company
+            // Videos, playlists and "How To" uploads (issue 15: Videos, VideosPlaylist,
+            // VideosPlaylistItems, HowToVideoUpload). Get_Generic_Permission's rows are the objects
+            // of a type (TypeId 5: playlists) that a user may see.
+            new Rule("GetVideos", Act.Read, "Videos"),
+            new Rule("Get_Generic_Permission", Act.Read, "Generic_Permission"),
+            new Rule("GetPlaylistItems", Act.Read, "PlaylistItems"),
+            new Rule("StartHowToUserUpload", Act.Save, "HowToUploads"),
+            new Rule("EndHowToUserUpload", Act.Mark, "HowToUploads"),
+            // The GarteNo menu and news (issues 12, 13): the menu's single sign-on GETs
+            // (BaseUri + IlpSSOUri / MyPlansSSOUri / MyPlansSSONoGoalUri, session in the query)
+            new Rule("ILP", Act.Sso, "SsoTokens"),
+            new Rule("MyPlans", Act.Sso, "SsoTokens"),
+            new Rule("MyPlansNoGoal", Act.Sso, "SsoTokens"),
+            // News (NewsView, NewsLikesPage, NewsListViewItem, NewsCommentsPage): the media handler's
+            // token and the handler (under the service's address), likes and comments
+            new Rule("Insert_SSO", Act.Sso, "SsoTokens").Id("Session_Guid"),
+            new Rule("handlers/AzureMedia.ashx", Act.Media, "SsoTokens").WithoutSession(),
+            new Rule("GetNewsLikes", Act.Read, "NewsLikes"),
+            new Rule("AddNewsLike", Act.Save, "NewsLikes").Set("LikeDate", DateTime.Today),
+            new Rule("GetNewsComments", Act.Read, "NewsComments"),
+            new Rule("Create_NewsComments", Act.Save, "NewsComments").Id("NewsCommentsId"),
+            // Events, bookings, the trainer register and chunks (issue 16): the e-mails the
+            // bookings send; incidents (issue 19): a company's sites, a site's incidents (by the
+            // site's MultiUserId), their extra answers, and the photos uploaded to them (kept in
+            // the upload folder's "documents" container, tied to the incident by ItemId)
+            new Rule("Send_Mail", Act.Save, "Mail").Id("Mail_Id"),
+            new Rule("GetIncidentSites", Act.Read, "Sites"),
+            new Rule("GetIncidents", Act.Read, "Incidents"),
+            new Rule("InsertUpdateIncident", Act.Save, "Incidents").Id("IncidentId"),
+            new Rule("GetIncidentExtras", Act.Read, "IncidentExtras"),
+            new Rule("InsertUpdateIncidentExtra", Act.Save, "IncidentExtras"),
+            new Rule("GetAzureIncidentDocuments", Act.Read, "Documents").Map("IncidentId", "ItemId"),
+            new Rule("InsertDocument", Act.Save, "Documents").Id("DocumentId"),
+            new Rule("EndDocumentUpload", Act.FileUrl, "Documents").Id("DocumentId").Map("FileExtension", "Extension").Map("Value", "AzureUrl").Set("ContainerName", "documents"),
+            // Messages, surveys and authorisations (issues 14, 17, 20). A message row is the copy
+            // its recipient (MultiUserId) reads, and its sender (CreateId) reads it as sent;
+            // deleting a message removes the user's own copy. An answer makes its assignment
+            // Part Complete, the submit makes it Submitted.
+            new Rule("Archive_Message_Assign", Act.Delete, "Messages"),
+            new Rule("Get_Generic_Surveys", Act.Read, "Generic_Survey"),
+            new Rule("Get_Generic_SurveyStatus", Act.Read, "Generic_SurveyAssign"),
+            new Rule("Get_Generic_SurveySection", Act.Read, "Generic_SurveySection"),
+            new Rule("Get_Generic_SurveyQuestion", Act.Read, "Generic_SurveyQuestion"),
+            new Rule("Get_Generic_SurveyAnswer", Act.Read, "Generic_SurveyAnswer"),
+            new Rule("Insert_Generic_SurveyAnswer", Act.Save, "Generic_SurveyAnswer").Set("CreateDate", DateTime.Today).Then(new Rule(null, Act.Mark, "Generic_SurveyAssign").Set("Status", "Part Complete")),
+            new Rule("Submit_Generic_SurveyAssign", Act.Mark, "Generic_SurveyAssign").Set("Status", "Submitted"),
+            new Rule("Insert_Generic_SurveyAssign", Act.Save, "Generic_SurveyAssign").Id("SurveyAssignId").From("Title", "Generic_Survey", "SurveyId", "Id", "Title").From("LiveStartDate", "Generic_Survey", "SurveyId", "Id", "LiveStartDate").From("LiveEndDate", "Generic_Survey", "SurveyId", "Id", "LiveEndDate").Set("CreateDate", DateTime.Today).Set("Status", "Not Started"),
+            // Start, landing page and sign-in (issue 11): the site finder and the link of its review
+            // survey to the site (LandingDataPage, SiteFinderList: a company's sites are the Multi rows
+            // whose Parent_MultiId is the company; the survey itself uses the surveys' rules above),
+            // registration and adding a company
             // (RegistrationPage, AddSitePage: "MultiUser" puts the new account under its ancestor in
             // the hierarchy), and the notification e-mail (BaseMenuData, PersonalDetails).
             new Rule("GetNearestSites", Act.Read, "Multi").Map("MultiId", "Parent_MultiId").Nearest("Lat", "Long", "RowsToReturn"),
-            new Rule("Insert_Generic_SurveyAssign", Act.Save, "SurveyAssign").Id("SurveyAssignId").Set("Status", "Not Started"),
             new Rule("Create_Generic_Link", Act.Save, "GenericLink"),
-            new Rule("Get_Generic_SurveySection", Act.Read, "SurveySections"),
-            new Rule("Get_Generic_SurveyQuestion", Act.Read, "SurveyQuestions"),
-            new Rule("Insert_Generic_SurveyAnswer", Act.Save, "SurveyAnswers"),
-            new Rule("Submit_Generic_SurveyAssign", Act.Mark, "SurveyAssign").Set("Status", "Submitted"),
             new Rule("Does_Username_Exist", Act.Count, "MultiUser"),
             new Rule("Create_Multiusers", Act.Save, "MultiUser").Id("MultiUserId"),
             new Rule("MultiUser", Act.Save, "Hierarchy").Id("HierarchyId").Map("Ancestor", "ParentMultiUserId"),
