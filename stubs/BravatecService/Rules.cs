@@ -43,7 +43,9 @@ namespace BravatecService
         /// in the upload folder.</summary>
         Media,
         /// <summary>Remove the rows that match the parameters; returns {Value: how many}.</summary>
-        Delete
+        Delete,
+        /// <summary>How many rows match the given parameters; returns {Value: count}.</summary>
+        Count
     }
 
     /// <summary>
@@ -107,6 +109,10 @@ namespace BravatecService
 
         /// <summary>The column whose value a Read returns, of its first row, in place of the rows (Field).</summary>
         public string FieldColumn { get; private set; }
+
+        /// <summary>The latitude, longitude and row-count parameters of a Read that returns the rows
+        /// nearest a point (see Nearest), or null.</summary>
+        public string[] NearestParams { get; private set; }
         #endregion
 
         #region Building
@@ -163,6 +169,17 @@ namespace BravatecService
         public Rule WithoutSession()
         {
             Open = true;
+            return this;
+        }
+
+        /// <summary>
+        /// Read: the matching rows that have a Latitude and Longitude, nearest the point in the lat and
+        /// long parameters first, each with its Distance from it in miles; at most as many as the count
+        /// parameter.
+        /// </summary>
+        public Rule Nearest(string latParam, string longParam, string countParam)
+        {
+            NearestParams = new[] { latParam, longParam, countParam };
             return this;
         }
 
@@ -487,6 +504,20 @@ namespace BravatecService
             new Rule("GetImageById", Act.Read, "Images").Map("ImageId", "Id").Field("Bytes"),
             new Rule("Mark_Staff_Discount_Card_Lost", Act.Mark, "Staff_Discount_Card").Set("Card_Type", "LOST"),
             new Rule("Get_Generic_Achievement", Act.Read, "Generic_Achievement"),
+            // Start, landing page and sign-in (issue 11): the site finder and the link of its review
+            // survey to the site (LandingDataPage, SiteFinderList: a company's sites are the Multi rows
+            // whose Parent_MultiId is the company; the survey itself uses the surveys' rules above),
+            // registration and adding a company
+            // (RegistrationPage, AddSitePage: "MultiUser" puts the new account under its ancestor in
+            // the hierarchy), and the notification e-mail (BaseMenuData, PersonalDetails).
+            new Rule("GetNearestSites", Act.Read, "Multi").Map("MultiId", "Parent_MultiId").Nearest("Lat", "Long", "RowsToReturn"),
+            new Rule("Create_Generic_Link", Act.Save, "GenericLink"),
+            new Rule("Does_Username_Exist", Act.Count, "MultiUser"),
+            new Rule("Create_Multiusers", Act.Save, "MultiUser").Id("MultiUserId"),
+            new Rule("MultiUser", Act.Save, "Hierarchy").Id("HierarchyId").Map("Ancestor", "ParentMultiUserId"),
+            new Rule("Create_Multi", Act.Save, "Multi").Id("MultiId"),
+            new Rule("Get_MultiUsers_Notification_Email_Address", Act.Read, "NotificationEmails"),
+            new Rule("Set_MultiUsers_Notification_Email_Address", Act.Save, "NotificationEmails").Id("MultiUserId"),
         };
 
         /// <summary>
