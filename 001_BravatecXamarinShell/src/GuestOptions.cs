@@ -24,6 +24,7 @@ namespace Bravatec.Xamarin.Shell
 		{
 			ApplicationId = 71;
 			VersionLabelText = "Guest Version";
+			BrandingName = "BRAVATEC";
 			SampleAppView = true;
 
 			if (type != null)

@@ -316,7 +316,7 @@ namespace Bravatec.Xamarin.Shell
 					vp.Order=iOrder;
 				}
 			}
-			products.AddRange(DataManager.l_PathwayValidProducts.Where(o=>o.Order==0).OrderBy(o => o.Order));
+			products.AddRange(DataManager.l_PathwayValidProducts.Where(o=>o.Order!=0).OrderBy(o => o.Order));
 			foreach (ValidProduct vp in products.Where(w => w.Order != 0).OrderBy(o => o.Order))
 			{
 				ProductsUsed pu = DataManager.l_ProductsUsed.FirstOrDefault(f => f.ProductId == vp.ProductId && f.CustomCourseId == vp.CustomCourseId);
@@ -538,7 +538,7 @@ namespace Bravatec.Xamarin.Shell
 							{
 								_isNavigating = true;
 								List<Generic_Dependency> gd = DataManager.l_PathwayDependencies.Where(w => w.Item_Type == "PathwayItem" && w.Item_Id == pi.Id).ToList();
-								LoopThroughDependencies(gd, vp.Type, vp,pu , pi, g);
+								LoopThroughDependencies(gd, "Course", vp,pu , pi, g);
 							}
 						})
 					};

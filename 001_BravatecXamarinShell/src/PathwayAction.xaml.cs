@@ -239,7 +239,7 @@ namespace Bravatec.Xamarin.Shell
                                     AuthoriseUser au = new AuthoriseUser(this, assignId);
                                     au.pg_PathwayGroup = pg_PathwayGroup;
                                     au.pa_PathwayAssign = System.Linq.Enumerable.FirstOrDefault(pg_PathwayGroup.l_PathwayAssigns, where => where.Id == assignId);
-                                    ((ContentPage)p_ParentPage).Navigation.PushAsync(au);
+                                    ((Page)p_ParentPage).Navigation.PushAsync(au);
                                 }
                             };
 

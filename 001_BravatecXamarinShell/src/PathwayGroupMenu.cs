@@ -131,9 +131,9 @@ namespace Bravatec.Xamarin.Shell
 					new Param ("Id", null),
 					new Param ("Object_Type_Id_List", "Object_Type_Id_List", o.ToArray ())
 				});
-				// The result is read with the same GetList call used elsewhere; its return value
-				// is not kept here.
-				dm.DataAccess.GetList<Generic_Dependency> (res, true);
+				// The dependencies are kept for the pathway pages, which check an item's
+				// dependencies before it opens.
+				dm.l_PathwayDependencies = dm.DataAccess.GetList<Generic_Dependency> (res, true);
 
 				CreateTiles (l_Groups);
 			});
@@ -430,6 +430,7 @@ namespace Bravatec.Xamarin.Shell
 																			i_TypesCalled++;
 																			break;
 																		case "Navigate New Window":
+																		case "NavigateNewWindowWithSSO":
 																			i_TypesCalled++;
 																			break;
 																		case "Generic Survey":
