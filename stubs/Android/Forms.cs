@@ -26,12 +26,13 @@ namespace Xamarin.Forms
 
         /// <summary>
         /// Installs the platform, with the calling thread as the main thread: Android, a phone, the main
-        /// thread's queue and timers, the system resources, Application.Properties' store, and the
+        /// thread's queue and timers (empty), the system resources, Application.Properties' store, and the
         /// DependencyService implementations the app's assemblies declare.
         /// </summary>
         public static void Init(Context activity, Bundle bundle)
         {
             MainThread.Enter();
+            MainThread.Reset();
             Context = activity;
             Device.SetIdiom(TargetIdiom.Phone);
             Device.PlatformServices = new AndroidPlatformServices();

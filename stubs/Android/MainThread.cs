@@ -61,6 +61,18 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
+        /// Empties the queue and drops the timers, as a new process starts without those of the last.
+        /// </summary>
+        internal static void Reset()
+        {
+            lock (o_Lock)
+            {
+                l_Posted.Clear();
+                l_Timers.Clear();
+            }
+        }
+
+        /// <summary>
         /// Runs work as the main thread, with the queue as the thread's synchronization context while it runs
         /// (the caller's context, e.g. a test runner's, is put back after).
         /// </summary>

@@ -6,9 +6,10 @@
 // ScrollToAsync, and web views report Navigated once their source is loaded.
 //
 // Screen: the title, then each visible element in tree order: labels' text, "[n]" before what can be used
-// (buttons, entries, editors, search bars, switches, check boxes, pickers, date pickers, list rows, views with a
-// tap gesture), images by source, web views by address or the start of their html, the open alert or action
-// sheet, the activity's overlay, and notices ("open uri: ...", errors the app threw on the main thread).
+// (buttons, entries, editors, search bars, switches, check boxes, pickers, date pickers, list rows and the
+// controls inside a row, views with a tap gesture), images by source, web views by address or the start of their
+// html, the open alert or action sheet, the activity's overlay, and notices ("open uri: ...", errors the app threw
+// on the main thread).
 // Commands: tap n (click, tap, row tap; on an entry/editor it presses return, on a search bar search),
 // type n text, toggle n, pick n item, date n yyyy-mm-dd, answer button, back, show, quit.
 // After each command the main thread runs until the app is idle (see MainThread.Settle), then the screen shows.
@@ -613,6 +614,10 @@ namespace Xamarin.Forms.Platform.Android
                     {
                         Cell c = lv.TemplatedItems[i];
                         Item(new Row { lv_List = lv, i_Index = i, c_Cell = c }, "row: " + CellText(c), sb);
+                        if (c is ViewCell && ((ViewCell)c).View != null)
+                        {
+                            WriteControls(((ViewCell)c).View, sb);
+                        }
                     }
                 }
                 return;
@@ -627,6 +632,24 @@ namespace Xamarin.Forms.Platform.Android
                 Item(element, "tap:", sb);
             }
             WriteChildren(element, sb);
+        }
+
+        /// <summary>
+        /// The controls inside a list row (entries, pickers, switches ...), each usable on its own as on a phone.
+        /// </summary>
+        private static void WriteControls(Element element, StringBuilder sb)
+        {
+            foreach (Element e in ((IElementController)element).LogicalChildren.Where(e => e is VisualElement && ((VisualElement)e).IsVisible).ToList())
+            {
+                if (IsUsable(e))
+                {
+                    Item(e, "  " + Describe(e), sb);
+                }
+                else
+                {
+                    WriteControls(e, sb);
+                }
+            }
         }
 
         private static void Item(object item, string text, StringBuilder sb)
