@@ -545,8 +545,9 @@ namespace Bravatec.Xamarin.Shell
 		public string GetRandomPlaceholderImage()
 		{
 			// Next(0, 2) returns 0 or 1 to choose the folder, and Next(0, 99) returns 0 to 98 for
-			// the file number.
-			return "https://randomuser.me/api/portraits/" + (random.Next(0, 2) == 1 ? "women" : "men") + "/" + random.Next(0, 99) + ".jpg";
+			// the file number. The portraits' address is the setting BRAVATEC_PORTRAITS_URL, the
+			// portrait site when unset.
+			return (Environment.GetEnvironmentVariable("BRAVATEC_PORTRAITS_URL") ?? "https://randomuser.me/api/portraits/") + (random.Next(0, 2) == 1 ? "women" : "men") + "/" + random.Next(0, 99) + ".jpg";
 		}
 
 		public void TabSelectEvent(object sender, EventArgs e)

@@ -34,6 +34,12 @@ namespace Launcher
                 {
                     Environment.SetEnvironmentVariable("BRAVATEC_DASHBOARD_URL", Environment.GetEnvironmentVariable("BRAVATEC_SERVICE_URL").TrimEnd('/') + "/static/dataApp.json");
                 }
+                if (Unset("BRAVATEC_PORTRAITS_URL"))
+                {
+                    // Every portrait name the Emotions page asks for ("men/41.jpg") falls in the query of
+                    // the one portrait the service stand-in serves.
+                    Environment.SetEnvironmentVariable("BRAVATEC_PORTRAITS_URL", Environment.GetEnvironmentVariable("BRAVATEC_SERVICE_URL").TrimEnd('/') + "/static/portrait.png?name=");
+                }
                 new MainActivity().Launch();
                 Phone.RunConsole();
             }
