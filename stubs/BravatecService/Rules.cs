@@ -31,7 +31,8 @@ namespace BravatecService
         /// <summary>Write a chunk (BytesBase64String, ChunkNo) of the file Id.Extension in the
         /// upload folder's Container; returns {Value: "Success"}.</summary>
         Upload,
-        /// <summary>The address the stand-in serves ContainerName/FileName of its upload folder at;
+        /// <summary>The address the stand-in serves ContainerName/FileName of its upload folder at
+        /// (either may be the rule's Set, where {name} stands for the parameter's value);
         /// returns {Value: url}.</summary>
         FileUrl
     }
@@ -63,6 +64,9 @@ namespace BravatecService
 
         /// <summary>True when the call is answered without a session (asked before sign-in).</summary>
         public bool Open { get; private set; }
+
+        /// <summary>Columns that the rows a Read or Mark matches must equal, whatever the parameters (Where).</summary>
+        public Dictionary<string, JToken> Wheres { get; } = new Dictionary<string, JToken>(StringComparer.OrdinalIgnoreCase);
         #endregion
 
         #region Building
@@ -94,6 +98,13 @@ namespace BravatecService
         public Rule Set(string column, object value)
         {
             Sets[column] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
+            return this;
+        }
+
+        /// <summary>A column that the rows a Read or Mark matches must equal.</summary>
+        public Rule Where(string column, object value)
+        {
+            Wheres[column] = JToken.FromObject(value);
             return this;
         }
 
@@ -235,6 +246,22 @@ namespace BravatecService
             new Rule("Search_MultiUsers_Summary", Act.Read, "MultiUser"),
             new Rule("GetDivisions", Act.Read, "Divisions"),
             new Rule("GetRoles", Act.Read, "Roles"),
+            // Career pathways, task sheets, the user profile and the other screens (issues 23, 24:
+            // BaseMenuData.GetPathwayData, PathwayGenericFolder, PathwayAction, Congratulations,
+            // UserProfile, Achievements, TrainingRecordAddEdit). A profile picture is the user's
+            // configuration row of table 2, key 167, its file userprofilepics/{id}.jpg; a biography
+            // is key 221; a user's site is their SiteMulti row.
+            new Rule("GetMultiUserEventsPassed", Act.Read, "EventCoursesPassed"),
+            new Rule("Get_Generic_SurveyStatus", Act.Read, "Generic_SurveyAssign"),
+            new Rule("Create_Generic_Link", Act.Save, "GenericLink"),
+            new Rule("GetUserProfilePicId", Act.Read, "Generic_Configuration").Map("MultiUserId", "Parent_Id").Where("Generic_Configuration_Table_Id", 2).Where("Generic_Configuration_Key_Id", 167),
+            new Rule("GetAuditTrailProfileSummary", Act.Read, "AuditTrail"),
+            new Rule("GetSiteMulti", Act.Read, "SiteMulti"),
+            new Rule("Create_Generic_Configuration", Act.Save, "Generic_Configuration"),
+            new Rule("Update_Generic_Configuration", Act.Save, "Generic_Configuration"),
+            new Rule("EndUserProfilePicUpload", Act.FileUrl, null).Set("ContainerName", "userprofilepics").Set("FileName", "{Id}.jpg"),
+            new Rule("Get_Generic_Achievement", Act.Read, "Generic_Achievement"),
+            new Rule("GetTrainingRecord", Act.Read, "TrainingRecords").Map("TrainingRecordId", "ProductId"),
         };
 
         /// <summary>

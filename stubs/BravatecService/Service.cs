@@ -12,6 +12,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -102,6 +103,9 @@ namespace BravatecService
 
                 using (HttpListenerResponse t_Response = t_Context.Response)
                 {
+                    // Each connection carries one request: the listener may close a kept-alive
+                    // connection that the client has begun to reuse, and the request is lost.
+                    t_Response.KeepAlive = false;
                     try
                     {
                         lock (Tables)
@@ -234,9 +238,22 @@ namespace BravatecService
                 default:
                     return new JObject
                     {
-                        ["Value"] = Address + "/files/" + Uri.EscapeDataString((string)parameters["ContainerName"]) + "/" + Uri.EscapeDataString((string)parameters["FileName"])
+                        ["Value"] = Address + "/files/" + Uri.EscapeDataString(FileUrlPart(rule, parameters, "ContainerName")) + "/" + Uri.EscapeDataString(FileUrlPart(rule, parameters, "FileName"))
                     };
             }
+        }
+
+        /// <summary>
+        /// A part of a FileUrl: the parameter, else the rule's Set with {name} filled from the
+        /// parameters.
+        /// </summary>
+        private static string FileUrlPart(Rule rule, JObject parameters, string name)
+        {
+            JToken t_Set;
+            if (parameters[name] != null || !rule.Sets.TryGetValue(name, out t_Set))
+                return (string)parameters[name];
+
+            return Regex.Replace((string)t_Set, @"\{(\w+)\}", m => Text(parameters.GetValue(m.Groups[1].Value, StringComparison.OrdinalIgnoreCase)) ?? "");
         }
 
         private JToken SignIn(Rule rule, JObject parameters)
@@ -335,8 +352,9 @@ namespace BravatecService
         }
 
         /// <summary>
-        /// The rows whose columns equal the given parameters. A null parameter, or one naming a
-        /// column that no row of the table has, does not filter; a list matches any of its values.
+        /// The rows whose columns equal the given parameters and the rule's Where columns. A null
+        /// parameter, or one naming a column that no row of the table has, does not filter; a list
+        /// matches any of its values.
         /// </summary>
         private IEnumerable<JObject> Match(Rule rule, JObject parameters)
         {
@@ -345,6 +363,7 @@ namespace BravatecService
                 .Where(p => p.Value.Type != JTokenType.Null)
                 .Select(p => new { Column = rule.ColumnOf(p.Name), p.Value })
                 .Where(f => l_Table.Any(r => Column(r, f.Column) != null))
+                .Concat(rule.Wheres.Select(w => new { Column = w.Key, w.Value }))
                 .ToList();
 
             return l_Table.Where(r => l_Filters.All(f => Same(Column(r, f.Column), f.Value)));
