@@ -279,6 +279,32 @@ namespace GarteNo.Tests
             }
         }
 
+        /// <summary>
+        /// J-profile-view's check: a liker on a news item's likes page opens their profile, but not
+        /// for the company that hides personal profiles (multi 88555).
+        /// </summary>
+        [Theory]
+        [InlineData(5002, true)]
+        [InlineData(88555, false)]
+        public void NewsLikersOpenTheirProfileUnlessProfilesAreHidden(int multiId, bool opens)
+        {
+            JObject o_Data = JObject.Parse(s_Data);
+            o_Data["MultiUser"][0]["MultiId"] = multiId;
+            o_Data["NewsLikes"] = JArray.Parse(@"[ { ""Id"": 1, ""NewsId"": 1, ""MultiUserId"": 10003, ""Liker"": ""Sam Price"", ""LikeDate"": ""2024-06-03T10:00:00"" } ]");
+
+            using (AppHarness app = SignIn(o_Data.ToString(), "guestuser", "gupass"))
+            {
+                Open(app, dm => new NewsLikesPage(dm, null, null, new NewsWithReadFlag { NewsId = 1, NewsTitle = "Summer menu" }));
+                WaitFor(app, "Sam Price");
+                string[] sa_Lines = app.Screen.Split('\n');
+                string s_Liker = sa_Lines.Take(Array.FindIndex(sa_Lines, l => l.Contains("Sam Price"))).Last(l => Regex.IsMatch(l, @"^\[\d+\] *$"));
+                app.Run("tap " + Regex.Match(s_Liker, @"\d+").Value);
+                Settle(app);
+
+                Assert.Equal(opens, app.Screen.Contains("Sam's User Profile"));
+            }
+        }
+
         #endregion
 
         #region Dashboard, emotions, rotas
@@ -316,8 +342,8 @@ namespace GarteNo.Tests
 
         /// <summary>
         /// J-emotions: the page analyses a portrait (BRAVATEC_PORTRAITS_URL) with the cognitive
-        /// services (BRAVATEC_COGNITIVE_URL) and records each answer (activity 60); a link is analysed,
-        /// a bad link refused, and with no camera the user is told.
+        /// services (BRAVATEC_COGNITIVE_URL) and records each answer (activity 60); a link and a picked
+        /// picture are analysed, a bad link refused, and with no camera the user is told.
         /// </summary>
         [Fact]
         public void AnalysesPicturesForEmotionsAndContent()
@@ -346,6 +372,13 @@ namespace GarteNo.Tests
                 WaitFor(app, "row: Anger");
                 Assert.Equal(4, app.Service.Tables["ActivityLog"].Count(r => (int)r["ActivityId"] == 60));
 
+                Environment.SetEnvironmentVariable("BRAVATEC_MEDIA_FILE", Path.Combine(AppContext.BaseDirectory, "portrait.png"));
+                Tap(app, "Select");
+                app.Run("answer Gallery");
+                Settle(app);
+                Assert.Equal(6, app.Service.Tables["ActivityLog"].Count(r => (int)r["ActivityId"] == 60));
+
+                Environment.SetEnvironmentVariable("BRAVATEC_MEDIA_FILE", null);
                 Tap(app, "Select");
                 app.Run("answer Take photo");
                 WaitFor(app, "Cannot access device camera");
@@ -354,6 +387,7 @@ namespace GarteNo.Tests
             {
                 Environment.SetEnvironmentVariable("BRAVATEC_COGNITIVE_URL", null);
                 Environment.SetEnvironmentVariable("BRAVATEC_PORTRAITS_URL", null);
+                Environment.SetEnvironmentVariable("BRAVATEC_MEDIA_FILE", null);
             }
         }
 

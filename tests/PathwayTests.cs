@@ -150,6 +150,31 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
+        /// J-pathway-load: opened straight in (key 509), a pathway of one group with one folder loads
+        /// what its items' kinds need and opens the folder's pages.
+        /// </summary>
+        [Fact]
+        public void Config509OpensTheOnlyFolderOfTheOnlyGroup()
+        {
+            JObject o_Data = JObject.Parse(s_Data);
+            ((JArray)o_Data["Generic_Configuration"]).Add(Config(509, "1"));
+            ((JArray)o_Data["Pathway"]).Last.Remove();
+            ((JArray)o_Data["Pathway_Group"]).Last.Remove();
+            o_Data["Pathway_Folder"] = new JArray(o_Data["Pathway_Folder"].First);
+
+            using (AppHarness app = SignIn(o_Data.ToString()))
+            {
+                TapTile(app, "Career Pathway");
+
+                WaitFor(app, "(PathwayAction)");
+                WaitFor(app, "Taking Orders");
+                Tap(app, "Table Settings");
+                WaitFor(app, "== Table Settings");
+                Assert.Equal(207, (int)app.Service.Tables["ResourcesViewed"].Single()["ResourceId"]);
+            }
+        }
+
+        /// <summary>
         /// J-pathway-load: with key 546 set, a user in exactly one of several groups sees that group's
         /// folders under its root folder; in none or several, "Your account hasn't been allocated
         /// correctly".

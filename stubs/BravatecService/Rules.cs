@@ -248,9 +248,9 @@ namespace BravatecService
             new Rule("GetRoles", Act.Read, "Roles"),
             // Career pathways, task sheets, the user profile and the other screens (issues 23, 24:
             // BaseMenuData.GetPathwayData, PathwayGenericFolder, PathwayAction, Congratulations,
-            // UserProfile, Achievements, TrainingRecordAddEdit). A profile picture is the user's
-            // configuration row of table 2, key 167, its file userprofilepics/{id}.jpg; a biography
-            // is key 221; a user's site is their SiteMulti row.
+            // UserProfile, NewsLikesPage, Achievements, TrainingRecordAddEdit). A profile picture is
+            // the user's configuration row of table 2, key 167, its file userprofilepics/{id}.jpg; a
+            // biography is key 221; a user's site is their SiteMulti row.
             new Rule("GetMultiUserEventsPassed", Act.Read, "EventCoursesPassed"),
             new Rule("Get_Generic_SurveyStatus", Act.Read, "Generic_SurveyAssign"),
             new Rule("Create_Generic_Link", Act.Save, "GenericLink"),
@@ -262,6 +262,7 @@ namespace BravatecService
             new Rule("EndUserProfilePicUpload", Act.FileUrl, null).Set("ContainerName", "userprofilepics").Set("FileName", "{Id}.jpg"),
             new Rule("Get_Generic_Achievement", Act.Read, "Generic_Achievement"),
             new Rule("GetTrainingRecord", Act.Read, "TrainingRecords").Map("TrainingRecordId", "ProductId"),
+            new Rule("GetNewsLikes", Act.Read, "NewsLikes"),
         };
 
         /// <summary>
