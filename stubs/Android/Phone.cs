@@ -6,12 +6,12 @@
 // ScrollToAsync, and web views report Navigated once their source is loaded.
 //
 // Screen: the title, then each visible element in tree order: labels' text, "[n]" before what can be used
-// (buttons, entries, editors, search bars, switches, check boxes, pickers, date pickers, list rows and the
-// controls inside a row, views with a tap gesture), images by source, web views by address or the start of their
-// html, the open alert or action sheet, the activity's overlay, and notices ("open uri: ...", errors the app threw
-// on the main thread).
+// (buttons, entries, editors, search bars, switches, check boxes, pickers, date pickers, list rows and the controls
+// and views with a tap gesture in them, map pins, views with a tap gesture), images by source, web views by address
+// or the start of their html, the open alert or action sheet, the activity's overlay, and notices ("open uri: ...",
+// errors the app threw on the main thread).
 // Commands: tap n (click, tap, row tap; on an entry/editor it presses return, on a search bar search),
-// type n text, toggle n, pick n item, date n yyyy-mm-dd, answer button, back, show, quit.
+// type n text, toggle n, pick n item, date n yyyy-mm-dd, slide n value, answer button, back, show, quit.
 // After each command the main thread runs until the app is idle (see MainThread.Settle), then the screen shows.
 using System;
 using System.Collections.Generic;
@@ -114,10 +114,11 @@ namespace Xamarin.Forms.Platform.Android
                 case "toggle":
                 case "pick":
                 case "date":
+                case "slide":
                     Use(verb, parts.Length > 1 ? parts[1] : "", parts.Length > 2 ? parts[2] : "");
                     break;
                 default:
-                    Notice("unknown command: " + command.Trim() + " (tap n, type n text, toggle n, pick n item, date n yyyy-mm-dd, answer button, back, show, quit)");
+                    Notice("unknown command: " + command.Trim() + " (tap n, type n text, toggle n, pick n item, date n yyyy-mm-dd, slide n value, answer button, back, show, quit)");
                     break;
             }
         }
@@ -247,6 +248,16 @@ namespace Xamarin.Forms.Platform.Android
                 ((DatePicker)o_Item).Date = dt_Date;
                 Focus(ve_Item, false);
             }
+            else if (verb == "slide" && o_Item is Slider)
+            {
+                double d_Value;
+                if (!double.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out d_Value))
+                {
+                    Notice("slide wants a number");
+                    return;
+                }
+                ((Slider)o_Item).Value = d_Value;
+            }
             else
             {
                 Notice("[" + number + "] can't be used with " + verb);
@@ -260,8 +271,17 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (item is Row)
             {
+                // A finger on a row whose view has a tap gesture is taken by the gesture.
                 Row r = (Row)item;
-                r.lv_List.NotifyRowTapped(r.i_Index, r.c_Cell);
+                View v_Cell = r.c_Cell is ViewCell ? ((ViewCell)r.c_Cell).View : null;
+                if (v_Cell != null && Taps(v_Cell).Any())
+                {
+                    Tap(v_Cell);
+                }
+                else
+                {
+                    r.lv_List.NotifyRowTapped(r.i_Index, r.c_Cell);
+                }
             }
             else if (item is Button)
             {
@@ -270,6 +290,10 @@ namespace Xamarin.Forms.Platform.Android
             else if (item is ImageButton)
             {
                 ((ImageButton)item).SendClicked();
+            }
+            else if (item is Maps.Pin)
+            {
+                ((Maps.Pin)item).SendTap();
             }
             else if (item is Switch)
             {
@@ -300,8 +324,8 @@ namespace Xamarin.Forms.Platform.Android
             }
             else
             {
-                // Pickers and date pickers open their choice on a tap: pick n item / date n yyyy-mm-dd choose.
-                Notice("use pick or date on it");
+                // Pickers, date pickers and sliders take their value by pick n item / date n yyyy-mm-dd / slide n value.
+                Notice("use pick, date or slide on it");
             }
         }
 
@@ -616,8 +640,15 @@ namespace Xamarin.Forms.Platform.Android
                         Item(new Row { lv_List = lv, i_Index = i, c_Cell = c }, "row: " + CellText(c), sb);
                         if (c is ViewCell && ((ViewCell)c).View != null)
                         {
-                            WriteControls(((ViewCell)c).View, sb);
+                            WriteRowTaps(((ViewCell)c).View, sb);
                         }
+                    }
+                }
+                if (element is Maps.Map)
+                {
+                    foreach (Maps.Pin p in ((Maps.Map)element).Pins.ToList())
+                    {
+                        Item(p, "pin: " + OneLine(p.Label), sb);
                     }
                 }
                 return;
@@ -635,20 +666,28 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// The controls inside a list row (entries, pickers, switches ...), each usable on its own as on a phone.
+        /// The controls (entries, pickers, switches ...) and the views with a tap gesture inside a list row (an icon
+        /// at its end ...), each as an item of its own, usable as on a phone.
         /// </summary>
-        private static void WriteControls(Element element, StringBuilder sb)
+        private static void WriteRowTaps(Element element, StringBuilder sb)
         {
-            foreach (Element e in ((IElementController)element).LogicalChildren.Where(e => e is VisualElement && ((VisualElement)e).IsVisible).ToList())
+            foreach (Element e in ((IElementController)element).LogicalChildren)
             {
+                VisualElement ve = e as VisualElement;
+                if (ve == null || !ve.IsVisible)
+                {
+                    continue;
+                }
                 if (IsUsable(e))
                 {
                     Item(e, "  " + Describe(e), sb);
+                    continue;
                 }
-                else
+                if (e is View && Taps((View)e).Any())
                 {
-                    WriteControls(e, sb);
+                    Item(e, "row tap: " + Texts(e.Parent ?? e), sb);
                 }
+                WriteRowTaps(e, sb);
             }
         }
 
@@ -710,6 +749,11 @@ namespace Xamarin.Forms.Platform.Android
             {
                 return "date: " + ((DatePicker)e).Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
             }
+            if (e is Slider)
+            {
+                Slider sl = (Slider)e;
+                return "slider " + sl.Minimum.ToString(CultureInfo.InvariantCulture) + ".." + sl.Maximum.ToString(CultureInfo.InvariantCulture) + ": " + sl.Value.ToString(CultureInfo.InvariantCulture);
+            }
             if (e is TimePicker)
             {
                 return "time: " + ((TimePicker)e).Time.ToString(@"hh\:mm", CultureInfo.InvariantCulture);
@@ -728,7 +772,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 return ((ActivityIndicator)e).IsRunning ? "(busy)" : "";
             }
-            if (e is ListView)
+            if (e is ListView || e is Maps.Map)
             {
                 return "";
             }
@@ -737,7 +781,7 @@ namespace Xamarin.Forms.Platform.Android
 
         private static bool IsUsable(Element e)
         {
-            return e is Button || e is ImageButton || e is InputView || e is Switch || e is CheckBox || e is Picker || e is DatePicker;
+            return e is Button || e is ImageButton || e is InputView || e is Switch || e is CheckBox || e is Picker || e is DatePicker || e is Slider;
         }
 
         private static bool HasUsable(Element element)

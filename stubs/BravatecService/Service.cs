@@ -1,7 +1,8 @@
 // Stand-in for the maker's web service, which can't be had here. It answers DataAccess on
 // 127.0.0.1: POST /{name} with {"Session": id, "Params": {...}} (procedures, data methods, stats
-// queries), GET /{path}?name=value (single sign-on URIs), GET /files/{container}/{file} (uploads),
-// GET /static/{file} (files beside the program, e.g. the dashboards' dataApp.json).
+// queries), GET /{path}?name=value (single sign-on URIs), GET /{media handler}?SSO=token (uploaded
+// media), GET /files/{container}/{file} (uploads), GET /static/{file} (files beside the program,
+// e.g. the dashboards' dataApp.json).
 // Replies are {"Result": ...} or {"Error": message}. Everything is computed from the tables of its
 // data file and the request, by the rules in Rules.cs.
 using System;
@@ -103,8 +104,8 @@ namespace BravatecService
 
                 using (HttpListenerResponse t_Response = t_Context.Response)
                 {
-                    // Each connection carries one request: the listener may close a kept-alive
-                    // connection that the client has begun to reuse, and the request is lost.
+                    // Each reply closes its connection: the listener drops a kept-alive connection
+                    // that is used again while another one opens, and the caller then gets no reply.
                     t_Response.KeepAlive = false;
                     try
                     {
@@ -137,6 +138,13 @@ namespace BravatecService
             if (request.HttpMethod == "GET" && s_Path.StartsWith("static/", StringComparison.Ordinal))
             {
                 ServeFile(AppContext.BaseDirectory, s_Path.Substring("static/".Length), response);
+                return;
+            }
+
+            Rule r_Media = Rules.Find(s_Path);
+            if (request.HttpMethod == "GET" && r_Media != null && r_Media.Action == Act.Media)
+            {
+                ServeMedia(r_Media, request.QueryString["SSO"], response);
                 return;
             }
 
@@ -190,7 +198,10 @@ namespace BravatecService
 
             try
             {
-                return new JObject { ["Result"] = Run(r_Rule, session, o_Params) };
+                JToken t_Result = Run(r_Rule, session, o_Params);
+                for (Rule r_Next = r_Rule.Next; r_Next != null; r_Next = r_Next.Next)
+                    Run(r_Next, session, o_Params);
+                return new JObject { ["Result"] = t_Result };
             }
             catch (Exception ex)
             {
@@ -215,7 +226,16 @@ namespace BravatecService
                     JObject o_Session = Table(rule.Table).First(r => (string)r["Session"] == session);
                     return new JObject { ["MultiUserId"] = o_Session["MultiUserId"], ["SingleId"] = o_Session["SingleId"] };
                 case Act.Read:
-                    return new JArray(Match(rule, parameters).Select(r => r.DeepClone()));
+                    IEnumerable<JObject> l_Read = Match(rule, parameters).Where(r => Found(rule, r, parameters) && rule.Sets.All(kvp => Same(Column(r, kvp.Key), kvp.Value)));
+                    if (rule.CountByColumn != null)
+                    {
+                        return new JArray(l_Read.GroupBy(r => Text(Column(r, rule.CountByColumn))).Select(g => new JObject
+                        {
+                            [rule.CountByColumn] = Column(g.First(), rule.CountByColumn),
+                            [rule.CountColumn] = g.Count()
+                        }));
+                    }
+                    return new JArray(l_Read.Select(r => r.DeepClone()));
                 case Act.Save:
                     return Save(rule, parameters);
                 case Act.Mark:
@@ -223,7 +243,7 @@ namespace BravatecService
                     foreach (JObject o_Row in l_Rows)
                     {
                         foreach (KeyValuePair<string, JToken> kvp in rule.Sets)
-                            o_Row[kvp.Key] = kvp.Value.DeepClone();
+                            o_Row[kvp.Key] = Fill(kvp.Value, parameters);
                     }
                     return new JObject { ["Value"] = l_Rows.Count };
                 case Act.Sso:
@@ -232,28 +252,32 @@ namespace BravatecService
                     foreach (JProperty p in parameters.Properties().Where(p => p.Name != "Password"))
                         o_Token[p.Name] = p.Value;
                     Table(rule.Table).Add(o_Token);
-                    return new JObject { ["Value"] = s_Token };
+                    return new JObject { ["Value"] = s_Token, [rule.IdColumn] = s_Token };
                 case Act.Upload:
                     return Upload(parameters);
+                case Act.Delete:
+                    List<JObject> l_Gone = Match(rule, parameters).ToList();
+                    Table(rule.Table).RemoveAll(l_Gone.Contains);
+                    return new JObject { ["Value"] = l_Gone.Count };
                 default:
-                    return new JObject
-                    {
-                        ["Value"] = Address + "/files/" + Uri.EscapeDataString(FileUrlPart(rule, parameters, "ContainerName")) + "/" + Uri.EscapeDataString(FileUrlPart(rule, parameters, "FileName"))
-                    };
+                    return FileUrl(rule, parameters);
             }
         }
 
-        /// <summary>
-        /// A part of a FileUrl: the parameter, else the rule's Set with {name} filled from the
-        /// parameters.
-        /// </summary>
-        private static string FileUrlPart(Rule rule, JObject parameters, string name)
+        private JToken FileUrl(Rule rule, JObject parameters)
         {
-            JToken t_Set;
-            if (parameters[name] != null || !rule.Sets.TryGetValue(name, out t_Set))
-                return (string)parameters[name];
+            JObject o_Params = new JObject();
+            foreach (JProperty p in parameters.Properties())
+                o_Params[rule.ColumnOf(p.Name)] = p.Value;
+            string s_Container = (string)(o_Params["ContainerName"] ?? rule.Sets["ContainerName"]);
+            JToken t_Extension;
+            string s_File = (string)o_Params["FileName"] ?? (string)o_Params["Id"] + "." + (string)(o_Params["Extension"] ?? (rule.Sets.TryGetValue("Extension", out t_Extension) ? t_Extension : null));
+            string s_Url = Address + "/files/" + Uri.EscapeDataString(s_Container) + "/" + Uri.EscapeDataString(s_File);
 
-            return Regex.Replace((string)t_Set, @"\{(\w+)\}", m => Text(parameters.GetValue(m.Groups[1].Value, StringComparison.OrdinalIgnoreCase)) ?? "");
+            JObject o_Row = rule.Table == null ? null : Table(rule.Table).FirstOrDefault(r => Same(Column(r, rule.IdColumn), o_Params["Id"]));
+            if (o_Row != null)
+                o_Row[rule.ColumnOf("Value")] = s_Url;
+            return new JObject { ["Value"] = s_Url };
         }
 
         private JToken SignIn(Rule rule, JObject parameters)
@@ -294,8 +318,10 @@ namespace BravatecService
 
             foreach (JProperty p in parameters.Properties().Where(p => p != p_Id))
                 o_Row[rule.ColumnOf(p.Name)] = p.Value;
+            foreach (Rule.Lookup lk in rule.Froms)
+                o_Row[lk.Column] = Find(lk, parameters);
             foreach (KeyValuePair<string, JToken> kvp in rule.Sets)
-                o_Row[kvp.Key] = kvp.Value.DeepClone();
+                o_Row[kvp.Key] = Fill(kvp.Value, parameters);
 
             JObject o_Result = (JObject)o_Row.DeepClone();
             JToken t_Id = Column(o_Row, rule.IdColumn);
@@ -306,18 +332,63 @@ namespace BravatecService
             return o_Result;
         }
 
+        /// <summary>
+        /// The value a From lookup gives: the column's value of the matching row, or the values of
+        /// its columns joined by spaces; null when no row matches.
+        /// </summary>
+        private JToken Find(Rule.Lookup lookup, JObject parameters)
+        {
+            JToken t_Key = parameters.GetValue(lookup.Param, StringComparison.OrdinalIgnoreCase);
+            JObject o_Found = Table(lookup.Table).FirstOrDefault(r => Same(Column(r, lookup.KeyColumn), t_Key));
+            if (o_Found == null)
+                return JValue.CreateNull();
+            if (lookup.Columns.Length == 1)
+                return Column(o_Found, lookup.Columns[0])?.DeepClone() ?? JValue.CreateNull();
+
+            return string.Join(" ", lookup.Columns.Select(c => Text(Column(o_Found, c))).Where(t => t != null));
+        }
+
+        /// <summary>True when the rule has no Search, or the row's search columns hold its text.</summary>
+        private static bool Found(Rule rule, JObject row, JObject parameters)
+        {
+            if (rule.SearchParam == null)
+                return true;
+
+            string s_Text = Text(parameters.GetValue(rule.SearchParam, StringComparison.OrdinalIgnoreCase)) ?? "";
+            return string.Join(" ", rule.SearchColumns.Select(c => Text(Column(row, c)))).IndexOf(s_Text, StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
         private JToken Upload(JObject parameters)
         {
-            string s_Folder = Path.Combine(UploadFolder, (string)parameters["Container"]);
+            // A part named only by FileName (no container, no part number) is added to that file.
+            string s_Folder = Path.Combine(UploadFolder, (string)parameters["Container"] ?? "");
             Directory.CreateDirectory(s_Folder);
-            string s_File = Path.Combine(s_Folder, (string)parameters["Id"] + "." + (string)parameters["Extension"]);
+            string s_File = Path.Combine(s_Folder, (string)parameters["FileName"] ?? (string)parameters["Id"] + "." + (string)parameters["Extension"]);
             byte[] b_Chunk = Convert.FromBase64String((string)parameters["BytesBase64String"]);
-            using (FileStream fs = new FileStream(s_File, (int)parameters["ChunkNo"] <= 1 ? FileMode.Create : FileMode.Append))
+            using (FileStream fs = new FileStream(s_File, (int?)parameters["ChunkNo"] <= 1 ? FileMode.Create : FileMode.Append))
             {
                 fs.Write(b_Chunk, 0, b_Chunk.Length);
             }
 
             return new JObject { ["Value"] = "Success" };
+        }
+
+        /// <summary>A rule's set value, its {name} and {Address} filled from the request.</summary>
+        private JToken Fill(JToken value, JObject parameters)
+        {
+            if (value.Type != JTokenType.String)
+                return value.DeepClone();
+
+            return Regex.Replace((string)value, @"\{(\w+)\}", m => m.Groups[1].Value == "Address" ? Address : Text(parameters.GetValue(m.Groups[1].Value, StringComparison.OrdinalIgnoreCase)) ?? "");
+        }
+
+        private void ServeMedia(Rule rule, string token, HttpListenerResponse response)
+        {
+            JObject o_Token = Table(rule.Table).FirstOrDefault(r => (string)r["Token"] == token);
+            string[] sa_Key = ((string)o_Token?["Key"] ?? "").Split(';');
+            string s_Folder = Path.Combine(UploadFolder, sa_Key.Length < 2 ? "" : sa_Key[sa_Key.Length - 2]);
+            string s_File = sa_Key.Length < 2 || !Directory.Exists(s_Folder) ? null : Directory.GetFiles(s_Folder, sa_Key[sa_Key.Length - 1] + ".*").FirstOrDefault();
+            ServeFile(UploadFolder, s_File == null ? "" : Path.GetRelativePath(UploadFolder, s_File), response);
         }
 
         private void ServeFile(string folder, string relativePath, HttpListenerResponse response)
@@ -352,21 +423,20 @@ namespace BravatecService
         }
 
         /// <summary>
-        /// The rows whose columns equal the given parameters and the rule's Where columns. A null
-        /// parameter, or one naming a column that no row of the table has, does not filter; a list
-        /// matches any of its values.
+        /// The rows whose columns equal the given parameters. A null parameter, or one naming a
+        /// column that no row of the table has, does not filter; a list matches any of its values,
+        /// and a parameter the rule matches against several columns (MatchAny) any of them.
         /// </summary>
         private IEnumerable<JObject> Match(Rule rule, JObject parameters)
         {
             List<JObject> l_Table = Table(rule.Table);
             var l_Filters = parameters.Properties()
                 .Where(p => p.Value.Type != JTokenType.Null)
-                .Select(p => new { Column = rule.ColumnOf(p.Name), p.Value })
-                .Where(f => l_Table.Any(r => Column(r, f.Column) != null))
-                .Concat(rule.Wheres.Select(w => new { Column = w.Key, w.Value }))
+                .Select(p => new { Columns = rule.ColumnsOf(p.Name), p.Value })
+                .Where(f => l_Table.Any(r => f.Columns.Any(c => Column(r, c) != null)))
                 .ToList();
 
-            return l_Table.Where(r => l_Filters.All(f => Same(Column(r, f.Column), f.Value)));
+            return l_Table.Where(r => l_Filters.All(f => f.Columns.Any(c => Same(Column(r, c), f.Value))));
         }
 
         private static JToken Column(JObject row, string column)
