@@ -6,10 +6,10 @@
 // ScrollToAsync, and web views report Navigated once their source is loaded.
 //
 // Screen: the title, then each visible element in tree order: labels' text, "[n]" before what can be used
-// (buttons, entries, editors, search bars, switches, check boxes, pickers, date pickers, list rows and the views
-// with a tap gesture in them, map pins, views with a tap gesture), images by source, web views by address or the
-// start of their html, the open alert or action sheet, the activity's overlay, and notices ("open uri: ...", errors
-// the app threw on the main thread).
+// (buttons, entries, editors, search bars, switches, check boxes, pickers, date pickers, list rows and the controls
+// and views with a tap gesture in them, map pins, views with a tap gesture), images by source, web views by address
+// or the start of their html, the open alert or action sheet, the activity's overlay, and notices ("open uri: ...",
+// errors the app threw on the main thread).
 // Commands: tap n (click, tap, row tap; on an entry/editor it presses return, on a search bar search),
 // type n text, toggle n, pick n item, date n yyyy-mm-dd, slide n value, answer button, back, show, quit.
 // After each command the main thread runs until the app is idle (see MainThread.Settle), then the screen shows.
@@ -666,7 +666,8 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// The views with a tap gesture inside a list row (an icon at its end ...), each as an item of its own.
+        /// The controls (entries, pickers, switches ...) and the views with a tap gesture inside a list row (an icon
+        /// at its end ...), each as an item of its own, usable as on a phone.
         /// </summary>
         private static void WriteRowTaps(Element element, StringBuilder sb)
         {
@@ -675,6 +676,11 @@ namespace Xamarin.Forms.Platform.Android
                 VisualElement ve = e as VisualElement;
                 if (ve == null || !ve.IsVisible)
                 {
+                    continue;
+                }
+                if (IsUsable(e))
+                {
+                    Item(e, "  " + Describe(e), sb);
                     continue;
                 }
                 if (e is View && Taps((View)e).Any())

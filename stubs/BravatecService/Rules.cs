@@ -34,9 +34,10 @@ namespace BravatecService
         /// returns {Value: "Success"}.</summary>
         Upload,
         /// <summary>The address the stand-in serves ContainerName/FileName of its upload folder at, or
-        /// the file Id.Extension that Upload wrote in the rule's ContainerName (Set); parameters are
-        /// read under the names they map to. With a table, the row whose id column equals Id keeps
-        /// the address in the column that Value maps to. Returns {Value: url}.</summary>
+        /// the file Id.Extension that Upload wrote in the rule's ContainerName (Set; the Extension
+        /// may be a Set too); parameters are read under the names they map to. With a table, the row
+        /// whose id column equals Id keeps the address in the column that Value maps to. Returns
+        /// {Value: url}.</summary>
         FileUrl,
         /// <summary>A media handler (GET ?SSO=token): serves the uploaded file that the token's
         /// row in the table names by its Key ("...;container;id"): the file id.* of that container
@@ -518,6 +519,14 @@ namespace BravatecService
             new Rule("Create_Multi", Act.Save, "Multi").Id("MultiId"),
             new Rule("Get_MultiUsers_Notification_Email_Address", Act.Read, "NotificationEmails"),
             new Rule("Set_MultiUsers_Notification_Email_Address", Act.Save, "NotificationEmails").Id("MultiUserId"),
+            // Career pathways, task sheets, the user profile and the other screens (issues 23, 24:
+            // BaseMenuData.GetPathwayData, PathwayGenericFolder, PathwayAction, Congratulations,
+            // UserProfile, Achievements, TrainingRecordAddEdit). A profile picture is the user's
+            // configuration row of table 2, key 167 (its Value the picture's address once uploaded),
+            // its file userprofilepics/{id}.jpg; a user's site is their SiteMulti row.
+            new Rule("GetMultiUserEventsPassed", Act.Read, "EventCoursesPassed"),
+            new Rule("GetSiteMulti", Act.Read, "SiteMulti"),
+            new Rule("EndUserProfilePicUpload", Act.FileUrl, "Generic_Configuration").Set("ContainerName", "userprofilepics").Set("Extension", "jpg"),
         };
 
         /// <summary>

@@ -263,7 +263,8 @@ namespace BravatecService
             foreach (JProperty p in parameters.Properties())
                 o_Params[rule.ColumnOf(p.Name)] = p.Value;
             string s_Container = (string)(o_Params["ContainerName"] ?? rule.Sets["ContainerName"]);
-            string s_File = (string)o_Params["FileName"] ?? (string)o_Params["Id"] + "." + (string)o_Params["Extension"];
+            JToken t_Extension;
+            string s_File = (string)o_Params["FileName"] ?? (string)o_Params["Id"] + "." + (string)(o_Params["Extension"] ?? (rule.Sets.TryGetValue("Extension", out t_Extension) ? t_Extension : null));
             string s_Url = Address + "/files/" + Uri.EscapeDataString(s_Container) + "/" + Uri.EscapeDataString(s_File);
 
             JObject o_Row = rule.Table == null ? null : Table(rule.Table).FirstOrDefault(r => Same(Column(r, rule.IdColumn), o_Params["Id"]));
