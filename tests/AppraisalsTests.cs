@@ -116,25 +116,6 @@ namespace GarteNo.Tests
             return o_Data.ToString();
         }
 
-        /// <summary>Taps the guest menu's tile: the last "tap:" item before the line of its name.</summary>
-        private static string TapTile(AppHarness app, string name)
-        {
-            string s_Tap = null;
-            foreach (string s_Line in app.Screen.Split('\n').Select(s => s.TrimEnd('\r')))
-            {
-                Match m = Regex.Match(s_Line, @"^\[(\d+)\] tap:");
-                if (m.Success)
-                {
-                    s_Tap = m.Groups[1].Value;
-                }
-                if (s_Line == name)
-                {
-                    break;
-                }
-            }
-            return app.Run("tap " + s_Tap);
-        }
-
         /// <summary>The number of the nth item holding text after the first line holding the anchor.</summary>
         private static int ItemAfter(AppHarness app, string anchor, string text, int nth = 1)
         {
@@ -162,7 +143,7 @@ namespace GarteNo.Tests
         private static AppHarness OpenReview(string section, string data = null)
         {
             AppHarness app = Start(data);
-            TapTile(app, "Appraisals");
+            app.Run("tap " + app.Tile("Appraisals"));
             Do(app, "tap", "Annual Review 2024");
             Do(app, "tap", section);
             return app;
@@ -176,7 +157,7 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = Start())
             {
-                TapTile(app, "Appraisals");
+                app.Run("tap " + app.Tile("Appraisals"));
 
                 Assert.Contains("(UserAppraisals)", app.Screen);
                 string[] sa_Cards = app.Screen.Split('\n').Where(s => s.Contains("| Assigned:")).ToArray();
@@ -198,7 +179,7 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = Start(Data(o => ((JArray)o["AppraisalAssignView"]).Clear())))
             {
-                TapTile(app, "Appraisals");
+                app.Run("tap " + app.Tile("Appraisals"));
 
                 Assert.Contains("No Appraisals", app.Screen);
             }
@@ -396,7 +377,7 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = Start())
             {
-                TapTile(app, "Appraisals");
+                app.Run("tap " + app.Tile("Appraisals"));
                 Do(app, "tap", "Staff Appraisals");
 
                 Assert.Contains("Nia Cole | Assigned: 02/05/2024", app.Screen);
@@ -428,7 +409,7 @@ namespace GarteNo.Tests
             string s_Data = Data(o => ((JArray)o["AppraisalAnswers"]).Add(JObject.Parse("{ 'AppraisalAnswerId': 21, 'AppraisalAssignId': 6, 'AppraisalQuestionId': 111, 'MultiUserId': 10002, 'AnswerValue': '4', 'Comments': 'Spotless, every day.' }")));
             using (AppHarness app = Start(s_Data))
             {
-                TapTile(app, "Appraisals");
+                app.Run("tap " + app.Tile("Appraisals"));
                 Do(app, "tap", "Staff Appraisals");
                 Do(app, "tap", "Nia Cole");
                 Do(app, "tap", "Annual Review 2024");
@@ -451,7 +432,7 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = Start())
             {
-                TapTile(app, "Appraisals");
+                app.Run("tap " + app.Tile("Appraisals"));
                 Do(app, "tap", "360 Review 2024");
 
                 Assert.Contains("360 Form Menu (Form360)", app.Screen);
@@ -467,7 +448,7 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = Start())
             {
-                TapTile(app, "Appraisals");
+                app.Run("tap " + app.Tile("Appraisals"));
                 Do(app, "tap", "360 Review 2024");
                 Do(app, "tap", "Appraiser List");
                 Assert.Contains("Currently: 2", app.Screen);
@@ -499,7 +480,7 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = Start())
             {
-                TapTile(app, "Appraisals");
+                app.Run("tap " + app.Tile("Appraisals"));
                 Do(app, "tap", "360 Review 2024");
                 Do(app, "tap", "Appraiser List");
                 Do(app, "tap", "Add Appraiser");
@@ -522,7 +503,7 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = Start())
             {
-                TapTile(app, "Appraisals");
+                app.Run("tap " + app.Tile("Appraisals"));
                 Do(app, "tap", "Staff Appraisals");
                 Do(app, "tap", "Nia Cole");
                 Do(app, "tap", "360 Review 2024");
@@ -546,7 +527,7 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = Start())
             {
-                TapTile(app, "Appraisals");
+                app.Run("tap " + app.Tile("Appraisals"));
                 Do(app, "tap", "Staff Appraisals");
                 Do(app, "tap", "Nia Cole");
                 Do(app, "tap", "360 Review 2024");

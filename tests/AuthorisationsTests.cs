@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -55,11 +54,11 @@ namespace GarteNo.Tests
                 Assert.DoesNotContain("Cleaning", app.Screen);
 
                 app.Run("tap " + app.Item("Food Safety"));
-                Until(app, s => s.Contains("Temperature probes"));
+                app.Until(s => s.Contains("Temperature probes"));
                 Assert.Contains("[1] Cleaning\nTemperature probes\nSelf authorised 10/06/2024\n[2] switch: off\n[3] switch: on\n", app.Screen.Replace("\r", ""));
 
                 app.Run("tap " + app.Item("Cleaning"));
-                Assert.Contains("Deep cleaning\nN/A\n[1] switch: on\n[2] switch: off\n", Until(app, s => s.Contains("Deep cleaning")).Replace("\r", ""));
+                Assert.Contains("Deep cleaning\nN/A\n[1] switch: on\n[2] switch: off\n", app.Until(s => s.Contains("Deep cleaning")).Replace("\r", ""));
             }
         }
 
@@ -97,7 +96,7 @@ namespace GarteNo.Tests
             {
                 OpenAuthorisations(app);
                 app.Run("tap " + app.Item("Front of House"));
-                Until(app, s => s.Contains("Greeting guests"));
+                app.Until(s => s.Contains("Greeting guests"));
 
                 app.Run("type " + app.Item("Comments") + " Shown by Priya");
                 app.Run("toggle " + (app.Item("Comments") + 2));
@@ -126,7 +125,7 @@ namespace GarteNo.Tests
             {
                 OpenAuthorisations(app);
                 app.Run("tap " + app.Item("Food Safety"));
-                Until(app, s => s.Contains("Temperature probes"));
+                app.Until(s => s.Contains("Temperature probes"));
 
                 app.Run("toggle 2");
 
@@ -155,13 +154,13 @@ namespace GarteNo.Tests
                 OpenAuthorisations(app);
 
                 app.Run("tap " + app.Item("Staff Authorisations"));
-                Assert.Contains("[2] Dan Cole\n[3] Priya Shah\n", Until(app, s => s.Contains("Priya Shah")).Replace("\r", ""));
+                Assert.Contains("[2] Dan Cole\n[3] Priya Shah\n", app.Until(s => s.Contains("Priya Shah")).Replace("\r", ""));
 
                 app.Run("tap " + app.Item("Priya Shah"));
-                Assert.Contains("[1] Front of House\n[2] Food Safety\n", Until(app, s => s.Contains("(StaffAuthorisations)")).Replace("\r", ""));
+                Assert.Contains("[1] Front of House\n[2] Food Safety\n", app.Until(s => s.Contains("(StaffAuthorisations)")).Replace("\r", ""));
                 app.Run("tap " + app.Item("Food Safety"));
 
-                Assert.Contains("Temperature probes\nAuthorised 12/06/2024\n", Until(app, s => s.Contains("Temperature probes")).Replace("\r", ""));
+                Assert.Contains("Temperature probes\nAuthorised 12/06/2024\n", app.Until(s => s.Contains("Temperature probes")).Replace("\r", ""));
                 Assert.DoesNotContain("switch", app.Screen);
             }
         }
@@ -183,7 +182,7 @@ namespace GarteNo.Tests
 
                 app.Run("tap " + app.Item("Staff Authorisations"));
 
-                Assert.Contains("No Staff Authorisations", Until(app, s => s.Contains("No Staff Authorisations")));
+                Assert.Contains("No Staff Authorisations", app.Until(s => s.Contains("No Staff Authorisations")));
             }
         }
         #endregion
@@ -195,9 +194,9 @@ namespace GarteNo.Tests
         private static void OpenAuthorisations(AppHarness app, string text = "Food Safety")
         {
             app.SignIn("guestuser", "gupass");
-            Until(app, s => s.Contains("(Menu)") && s.Contains("Authorisations"));
-            app.Run("tap " + Tile(app.Screen, "Authorisations"));
-            Until(app, s => s.Contains(text));
+            app.Until(s => s.Contains("(Menu)") && s.Contains("Authorisations"));
+            app.Run("tap " + app.Tile("Authorisations"));
+            app.Until(s => s.Contains(text));
         }
 
         /// <summary>
@@ -218,30 +217,6 @@ namespace GarteNo.Tests
             }
 
             return o_Assign;
-        }
-
-        /// <summary>
-        /// The number of the menu tile titled text: the tap line above its title.
-        /// </summary>
-        private static int Tile(string screen, string text)
-        {
-            List<string> l_Lines = screen.Split('\n').Select(s => s.TrimEnd('\r')).ToList();
-            string s_Tap = l_Lines.Take(l_Lines.IndexOf(text)).Last(s => s.EndsWith("] tap:"));
-            return int.Parse(s_Tap.Substring(1, s_Tap.IndexOf(']') - 1));
-        }
-
-        /// <summary>
-        /// Shows the screen again (for up to ten seconds) until it meets the condition; returns the screen.
-        /// </summary>
-        private static string Until(AppHarness app, Func<string, bool> condition)
-        {
-            for (int i = 0; i < 20 && !condition(app.Screen); i++)
-            {
-                System.Threading.Thread.Sleep(500);
-                app.Run("show");
-            }
-
-            return app.Screen;
         }
         #endregion
     }

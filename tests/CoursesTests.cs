@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Bravatec.Xamarin.Forms;
 using Bravatec.Xamarin.Shell;
-using Bravatec.Xamarin.Shell.Menu;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xunit;
@@ -81,22 +80,22 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                SignInAsGuest(app);
-                Tile(app, "Courses");
+                app.SignInAsGuest();
+                app.Run("tap " + app.Tile("Courses"));
 
-                Shows(app, "(CoursesMenu)");
-                Shows(app, "ECL\n");
-                Shows(app, "Thor Cluster");
-                Shows(app, "50%");
-                Shows(app, "1 Complete");
+                app.Shows("(CoursesMenu)");
+                app.Shows("ECL\n");
+                app.Shows("Thor Cluster");
+                app.Shows("50%");
+                app.Shows("1 Complete");
 
                 app.Run("tap " + NumberBelow(app, "ECL"));
-                Shows(app, "(MIRIVOCourses)");
-                Shows(app, "Food Hygiene");
-                Shows(app, "Manual Handling");
+                app.Shows("(MIRIVOCourses)");
+                app.Shows("Food Hygiene");
+                app.Shows("Manual Handling");
 
                 app.Run("type " + app.Item("Search") + " aller");
-                Shows(app, "Allergen Awareness");
+                app.Shows("Allergen Awareness");
                 Assert.DoesNotContain("Food Hygiene", app.Screen);
             }
         }
@@ -112,18 +111,18 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data.Replace(@"""CurrentStatus"": ""Incomplete""", @"""CurrentStatus"": """ + s_Status + @"""")))
             {
-                SignInAsGuest(app);
-                Tile(app, "Courses");
+                app.SignInAsGuest();
+                app.Run("tap " + app.Tile("Courses"));
                 app.Run("tap " + NumberBelow(app, "Thor Cluster"));
 
                 if (b_Opens)
                 {
-                    Shows(app, "(MIRIVOCourses)");
+                    app.Shows("(MIRIVOCourses)");
                 }
                 else
                 {
-                    Shows(app, "Please complete the ECL category before progressing onto this one.");
-                    Shows(app, "(CoursesMenu)");
+                    app.Shows("Please complete the ECL category before progressing onto this one.");
+                    app.Shows("(CoursesMenu)");
                 }
             }
         }
@@ -139,21 +138,21 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                SignInAsGuest(app);
-                Tile(app, "Courses");
+                app.SignInAsGuest();
+                app.Run("tap " + app.Tile("Courses"));
                 app.Run("tap " + NumberBelow(app, "ECL"));
                 app.Run("tap " + app.Item("Resume"));
 
-                Shows(app, "Allergen Awareness (CourseViewer)");
+                app.Shows("Allergen Awareness (CourseViewer)");
                 JObject o_Token = Rows(app, "SsoTokens").Single();
                 Assert.Equal("102-0-30002", (string)o_Token["Key"]);
                 Assert.Equal("Launch Course inside app - Android", (string)o_Token["Guid"]);
-                Shows(app, "web: /course/squirrel.aspx?sso=" + (string)o_Token["Token"]);
+                app.Shows("web: /course/squirrel.aspx?sso=" + (string)o_Token["Token"]);
 
                 app.Run("back");
                 app.Run("back");
 
-                Shows(app, "(CoursesMenu)");
+                app.Shows("(CoursesMenu)");
             }
         }
 
@@ -169,12 +168,12 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data.Replace("2-103,104", "2-0,0").Replace("1-101,102", s_Category)))
             {
-                SignInAsGuest(app);
-                Tile(app, "Courses");
+                app.SignInAsGuest();
+                app.Run("tap " + app.Tile("Courses"));
                 app.Run("tap " + NumberBelow(app, "ECL"));
                 app.Run("tap " + NumberBelow(app, s_Course));
 
-                Shows(app, s_Shown);
+                app.Shows(s_Shown);
                 Assert.Equal(s_Shown.StartsWith("web:") ? 1 : 0, Rows(app, "SsoTokens").Count);
             }
         }
@@ -191,20 +190,20 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                SignInAsGuest(app);
-                Tile(app, "Courses");
+                app.SignInAsGuest();
+                app.Run("tap " + app.Tile("Courses"));
                 app.Run("tap " + NumberBelow(app, "ECL"));
-                using (new Connection(s_Connection))
+                using (app.Connection(s_Connection))
                 {
                     app.Run("tap " + app.Item("Resume"));
                     if (s_Answer != null)
                     {
-                        Shows(app, "We recommend courses are taken on a WiFi connection");
+                        app.Shows("We recommend courses are taken on a WiFi connection");
                         app.Run("answer " + s_Answer);
                     }
                 }
 
-                Shows(app, s_Shown);
+                app.Shows(s_Shown);
                 Assert.Equal(i_Tokens, Rows(app, "SsoTokens").Count);
             }
         }
@@ -220,20 +219,21 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                SignInWithOptions(app, b_Check ? new OfflineCheckOptions() : new StaffOptions());
-                using (new Connection("no connection"))
+                app.SignIn(b_Check ? new OfflineCheckOptions() : new StaffOptions(), "ava", "avapass");
+                app.Until(s => s.Contains("(Menu)"));
+                using (app.Connection("no connection"))
                 {
-                    Tile(app, "Courses");
+                    app.Run("tap " + app.Tile("Courses"));
                 }
 
                 if (b_Check)
                 {
-                    Shows(app, "You must have an internet connection to use Courses");
+                    app.Shows("You must have an internet connection to use Courses");
                     Assert.DoesNotContain("(CoursesMenu)", app.Screen);
                 }
                 else
                 {
-                    Shows(app, "(CoursesMenu)");
+                    app.Shows("(CoursesMenu)");
                 }
             }
         }
@@ -247,8 +247,9 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                SignInWithOptions(app, new ConsoleOptions());
-                Tile(app, "Courses");
+                app.SignIn(new ConsoleOptions(), "ava", "avapass");
+                app.Until(s => s.Contains("(Menu)"));
+                app.Run("tap " + app.Tile("Courses"));
                 for (int i = 0; i < 20 && !app.Screen.Contains("web:"); i++)
                 {
                     System.Threading.Thread.Sleep(100);
@@ -257,8 +258,8 @@ namespace GarteNo.Tests
 
                 JObject o_Token = Rows(app, "SsoTokens").Single();
                 Assert.Equal("30003", (string)o_Token["Key"]);
-                Shows(app, "(CoursesWebViewPage)");
-                Shows(app, "web: https://console.example/?SSO=" + (string)o_Token["Token"]);
+                app.Shows("(CoursesWebViewPage)");
+                app.Shows("web: https://console.example/?SSO=" + (string)o_Token["Token"]);
             }
         }
 
@@ -275,24 +276,24 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                SignInAsGuest(app);
-                Tile(app, "Bookshelf");
-                Shows(app, "row: Food Safety | Category");
-                Shows(app, "row: Front of House | Category");
+                app.SignInAsGuest();
+                app.Run("tap " + app.Tile("Bookshelf"));
+                app.Shows("row: Food Safety | Category");
+                app.Shows("row: Front of House | Category");
                 Assert.DoesNotContain("Allergens", app.Screen);
 
                 app.Run("tap " + app.Item("Food Safety"));
-                Shows(app, "Food Safety (Bookshelf)");
-                Shows(app, "row: Allergens | Category");
-                Shows(app, "row: Cleaning Guide | PDF Document");
-                Shows(app, "row: Handwashing Steps | Web Link");
-                Shows(app, "row: Knife Safety | Video");
+                app.Shows("Food Safety (Bookshelf)");
+                app.Shows("row: Allergens | Category");
+                app.Shows("row: Cleaning Guide | PDF Document");
+                app.Shows("row: Handwashing Steps | Web Link");
+                app.Shows("row: Knife Safety | Video");
 
                 app.Run("type " + app.Item("Search") + " knife");
-                Shows(app, "Knife Safety");
+                app.Shows("Knife Safety");
                 Assert.DoesNotContain("Cleaning Guide", app.Screen);
                 app.Run("type " + app.Item("Search") + " nothing like it");
-                Shows(app, "No items");
+                app.Shows("No items");
             }
         }
 
@@ -310,8 +311,8 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                SignInAsGuest(app);
-                Tile(app, "Bookshelf");
+                app.SignInAsGuest();
+                app.Run("tap " + app.Tile("Bookshelf"));
                 app.Run("tap " + app.Item("Food Safety"));
                 if (s_Resource == "Allergen Chart")
                 {
@@ -319,7 +320,7 @@ namespace GarteNo.Tests
                 }
                 app.Run("tap " + app.Item(s_Resource));
 
-                Shows(app, string.Format(s_Shown, app.Service.Address));
+                app.Shows(string.Format(s_Shown, app.Service.Address));
                 Assert.Equal(i_Viewed, Rows(app, "ResourcesViewed").Count(r => (int)r["MultiUserId"] == 30002 && (int)r["ResourceId"] == 204));
             }
         }
@@ -337,23 +338,23 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                SignInAsGuest(app);
-                Tile(app, "Videos");
-                Shows(app, "[4] Hand Washing\n[5] Knife Skills\n");
+                app.SignInAsGuest();
+                app.Run("tap " + app.Tile("Videos"));
+                app.Shows("[4] Hand Washing\n[5] Knife Skills\n");
                 Assert.DoesNotContain("still", app.Screen);
                 app.Run("type " + app.Item("Search") + " wash");
                 Assert.DoesNotContain("Knife Skills", app.Screen);
                 app.Run("type " + app.Item("Search") + " zzz");
-                Shows(app, "No videos");
+                app.Shows("No videos");
 
                 app.Run("tap " + app.Item("Playlists"));
-                Shows(app, "row: Kitchen Basics");
+                app.Shows("row: Kitchen Basics");
                 Assert.DoesNotContain("Welcoming Guests", app.Screen);
                 app.Run("tap " + app.Item("Front of House"));
-                Shows(app, "Front of House (VideosPlaylist)");
+                app.Shows("Front of House (VideosPlaylist)");
                 app.Run("tap " + app.Item("Welcoming Guests"));
-                Shows(app, "Welcoming Guests (VideosPlaylistItems)");
-                Shows(app, "Greeting at the door");
+                app.Shows("Welcoming Guests (VideosPlaylistItems)");
+                app.Shows("Greeting at the door");
             }
         }
 
@@ -365,11 +366,11 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(With("Videos", @"[ { ""ResourceId"": 219, ""Description"": ""still"", ""FileName"": ""a.jpg"", ""ResourceType"": ""Thumbnail"" } ]", "Generic_Permission", "[]")))
             {
-                SignInAsGuest(app);
-                Tile(app, "Videos");
-                Shows(app, "No items");
+                app.SignInAsGuest();
+                app.Run("tap " + app.Tile("Videos"));
+                app.Shows("No items");
                 app.Run("tap " + app.Item("Playlists"));
-                Shows(app, "No items");
+                app.Shows("No items");
             }
         }
 
@@ -384,8 +385,8 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                SignInAsGuest(app);
-                Tile(app, "Videos");
+                app.SignInAsGuest();
+                app.Run("tap " + app.Tile("Videos"));
                 if (s_Playlist != null)
                 {
                     app.Run("tap " + app.Item("Playlists"));
@@ -394,7 +395,7 @@ namespace GarteNo.Tests
                 }
                 app.Run("tap " + app.Item(s_Video));
 
-                Shows(app, s_Video + " (VideoPlayer) ==\nweb: " + string.Format(s_Url, app.Service.Address));
+                app.Shows(s_Video + " (VideoPlayer) ==\nweb: " + string.Format(s_Url, app.Service.Address));
                 Assert.Equal(i_Viewed, Rows(app, "ResourcesViewed").Count);
                 VideoPlayer vp_Player = (VideoPlayer)Application.Current.MainPage.Navigation.NavigationStack.Last();
                 app.Run("back");
@@ -419,7 +420,8 @@ namespace GarteNo.Tests
                 string s_Stored = Path.Combine(app.Service.UploadFolder, "resources", "211_knife skills.mp4");
                 Directory.CreateDirectory(Path.GetDirectoryName(s_Stored));
                 File.WriteAllBytes(s_Stored, new byte[] { 1, 2, 3, 4 });
-                SignInWithOptions(app, new StaffOptions());
+                app.SignIn(new StaffOptions(), "ava", "avapass");
+                app.Until(s => s.Contains("(Menu)"));
                 string s_Saved = Path.Combine(DependencyService.Get<IDevice>().GetLocalGalleryPath(), "knifeskills.mp4");
                 if (b_Exists)
                 {
@@ -430,18 +432,18 @@ namespace GarteNo.Tests
                 Environment.SetEnvironmentVariable("BRAVATEC_DENY_PERMISSIONS", s_Denied);
                 try
                 {
-                    Tile(app, "Videos");
+                    app.Run("tap " + app.Tile("Videos"));
                     app.Run("tap " + app.Item("Knife Skills"));
-                    Shows(app, "What would you like to do?");
+                    app.Shows("What would you like to do?");
                     app.Run("answer " + s_Action);
                     if (s_Denied != null)
                     {
-                        Shows(app, "This app requires access to storage in order to download files");
+                        app.Shows("This app requires access to storage in order to download files");
                         app.Run("answer OK");
                     }
                     if (s_Overwrite != null)
                     {
-                        Shows(app, "A file with the same name already exists");
+                        app.Shows("A file with the same name already exists");
                         app.Run("answer " + s_Overwrite);
                     }
                     for (int i = 0; i < 20 && !app.Screen.Contains(s_Shown); i++)
@@ -455,7 +457,7 @@ namespace GarteNo.Tests
                     Environment.SetEnvironmentVariable("BRAVATEC_DENY_PERMISSIONS", null);
                 }
 
-                Shows(app, s_Shown);
+                app.Shows(s_Shown);
                 Assert.Equal(b_Saved, File.Exists(s_Saved) && File.ReadAllBytes(s_Saved).Length == 4);
             }
         }
@@ -475,12 +477,13 @@ namespace GarteNo.Tests
                 Environment.SetEnvironmentVariable("BRAVATEC_VIDEO_FILE", s_Video);
                 try
                 {
-                    SignInWithOptions(app, new StaffOptions());
-                    Tile(app, "Videos");
+                    app.SignIn(new StaffOptions(), "ava", "avapass");
+                    app.Until(s => s.Contains("(Menu)"));
+                    app.Run("tap " + app.Tile("Videos"));
                     app.Run("tap " + app.Item("Upload Video"));
-                    Shows(app, "(HowToVideoUpload)");
+                    app.Shows("(HowToVideoUpload)");
                     app.Run("tap " + app.Item("Select Video"));
-                    Shows(app, "Video Selected");
+                    app.Shows("Video Selected");
                     app.Run("type " + app.Item("Title") + " Folding napkins");
                     app.Run("tap " + app.Item("Upload"));
                 }
@@ -489,8 +492,8 @@ namespace GarteNo.Tests
                     Environment.SetEnvironmentVariable("BRAVATEC_VIDEO_FILE", null);
                 }
 
-                Shows(app, "Your video has been submitted for approval");
-                Shows(app, "(Videos)");
+                app.Shows("Your video has been submitted for approval");
+                app.Shows("(Videos)");
                 JObject o_Upload = Rows(app, "HowToUploads").Single();
                 Assert.Equal("Folding napkins", (string)o_Upload["Title"]);
                 Assert.Equal(ba_Video, File.ReadAllBytes(Path.Combine(app.Service.UploadFolder, (int)o_Upload["Id"] + ".mp4")));
@@ -513,8 +516,9 @@ namespace GarteNo.Tests
                 Environment.SetEnvironmentVariable("BRAVATEC_VIDEO_FILE", b_Video ? s_Video : null);
                 try
                 {
-                    SignInWithOptions(app, new StaffOptions());
-                    Tile(app, "Videos");
+                    app.SignIn(new StaffOptions(), "ava", "avapass");
+                    app.Until(s => s.Contains("(Menu)"));
+                    app.Run("tap " + app.Tile("Videos"));
                     if (i_Admin == 0)
                     {
                         Assert.DoesNotContain("Upload Video", app.Screen);
@@ -532,7 +536,7 @@ namespace GarteNo.Tests
                     Environment.SetEnvironmentVariable("BRAVATEC_VIDEO_FILE", null);
                 }
 
-                Shows(app, s_Shown);
+                app.Shows(s_Shown);
                 Assert.Empty(Rows(app, "HowToUploads"));
             }
         }
@@ -586,78 +590,6 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// The phone's connection for the while: the phone's settings manager, reporting the given connection.
-        /// </summary>
-        private sealed class Connection : ISettingsManager, IDisposable
-        {
-            private static readonly ISettingsManager s_Phone = new Bravatec.Xamarin.Shell.Droid.SettingsManager();
-            private static string s_Status;
-
-            public Connection()
-            {
-            }
-
-            public Connection(string status)
-            {
-                s_Status = status;
-                DependencyService.Register<ISettingsManager, Connection>();
-            }
-
-            public void Dispose()
-            {
-                DependencyService.Register<ISettingsManager, Bravatec.Xamarin.Shell.Droid.SettingsManager>();
-            }
-
-            public string InternetConnectionStatus() => s_Status;
-            public void Save(string key, string value) => s_Phone.Save(key, value);
-            public string Load(string key) => s_Phone.Load(key);
-            public void SavePassword(string key, string password) => s_Phone.SavePassword(key, password);
-            public string LoadPassword(string key) => s_Phone.LoadPassword(key);
-            public void SetSleepMode(bool keepAwake) => s_Phone.SetSleepMode(keepAwake);
-            public Xamarin.Forms.Maps.Position GetCurrentLocation() => s_Phone.GetCurrentLocation();
-            public MediaPicker InitMediaPicker() => s_Phone.InitMediaPicker();
-            public MediaPicker InitMediaPicker_video() => s_Phone.InitMediaPicker_video();
-        }
-
-        private static void SignInAsGuest(AppHarness app)
-        {
-            app.SignIn("guestuser", "gupass");
-            Settle(app, "Guest Version");
-        }
-
-        /// <summary>
-        /// Starts again from the login page under the brand's options (the program's own entry) and signs Ava in.
-        /// </summary>
-        private static void SignInWithOptions(AppHarness app, Bravatec.Xamarin.Shell.Options options)
-        {
-            Device.BeginInvokeOnMainThread(() => BaseMenuData.Logout(options));
-            app.Run("show");
-            app.Run("type " + app.Item("Username") + " ava");
-            app.Run("type " + app.Item("Password") + " avapass");
-            app.Run("tap " + app.Item("Sign in"));
-            Settle(app, "(Menu)");
-        }
-
-        private static void Settle(AppHarness app, string text)
-        {
-            for (int i = 0; i < 20 && !app.Screen.Contains(text); i++)
-            {
-                app.Run("show");
-            }
-        }
-
-        /// <summary>
-        /// Taps the menu tile labelled name (the tappable view just above its label).
-        /// </summary>
-        private static void Tile(AppHarness app, string name)
-        {
-            List<string> l_Lines = Text(app).Split('\n').ToList();
-            int i_Label = l_Lines.IndexOf(name);
-            string s_Tap = l_Lines.Take(i_Label).Last(l => l.EndsWith("] tap:"));
-            app.Run("tap " + s_Tap.Substring(1, s_Tap.IndexOf(']') - 1));
-        }
-
-        /// <summary>
         /// The number of the first usable item below the line that reads text (a category's card, a course's
         /// button).
         /// </summary>
@@ -679,11 +611,6 @@ namespace GarteNo.Tests
                 o_Data[tablesAndRows[i]] = JArray.Parse(tablesAndRows[i + 1]);
             }
             return o_Data.ToString();
-        }
-
-        private static void Shows(AppHarness app, string text)
-        {
-            Assert.True(Text(app).Contains(text), "Not on the screen: " + text + "\n" + app.Screen);
         }
 
         private static string Text(AppHarness app)

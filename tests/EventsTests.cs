@@ -117,7 +117,7 @@ namespace GarteNo.Tests
                     app.Service.Tables["Users"].Add(JObject.Parse(@"{ ""Username"": ""cara"", ""Password"": ""carapass"", ""MultiUserId"": 30002 }"));
                 }
                 SignIn(app, "cara", "carapass");
-                app.Run("tap " + Tile(app.Screen, "Events"));
+                app.Run("tap " + app.Tile("Events"));
 
                 Assert.Contains("== Course Bookings (Events) ==", app.Screen);
                 Assert.Contains("image: Bravatec.Xamarin.Shell.Images.coming_soon1.png", app.Screen);
@@ -147,7 +147,7 @@ namespace GarteNo.Tests
                 Assert.Contains("-- action sheet: Choose --", app.Screen);
                 app.Run("answer 10). PDF Document");
 
-                Until(app, s => s.Contains("open uri:"));
+                app.Until(s => s.Contains("open uri:"));
                 Assert.Contains("open uri: " + app.Service.Address + "/files/documents/10_sheet10.pdf", app.Screen);
             }
         }
@@ -250,7 +250,7 @@ namespace GarteNo.Tests
                 app.Run("tap " + app.Item("button \"Request Place\""));
                 app.Run("pick " + app.Item("picker") + " Ann Baker");
                 app.Run("tap " + app.Item("Submit"));
-                Until(app, s => s.Contains("-- alert: Request sent --"));
+                app.Until(s => s.Contains("-- alert: Request sent --"));
 
                 Assert.Contains("Your request has gone to your line manager", app.Screen);
                 JObject o_Request = app.Service.Tables["EventPendingBooking"].Single();
@@ -258,7 +258,7 @@ namespace GarteNo.Tests
                 Assert.Equal(30002, (int)o_Request["MultiUserId"]);
                 Assert.Equal(30010, (int)o_Request["ManagerMultiUserId"]);
                 Assert.Equal(30010, (int)app.Service.Tables["Messages"].Single()["MultiUserId"]);
-                Until(app, s => app.Service.Tables["Mail"].Count > 0);
+                app.Until(s => app.Service.Tables["Mail"].Count > 0);
                 Assert.Equal("ann@example.com", (string)app.Service.Tables["Mail"].Single()["To_Addresses"]);
             }
 
@@ -294,10 +294,10 @@ namespace GarteNo.Tests
 
                 app.Run("tap " + app.Item("button \"Request Place\""));
                 app.Run("type " + app.Item("Search Manager") + " Dan");
-                Until(app, s => s.Contains("row: Dan Ellis"));
+                app.Until(s => s.Contains("row: Dan Ellis"));
                 app.Run("tap " + app.Item("row: Dan Ellis"));
                 app.Run("tap " + app.Item("Submit"));
-                Until(app, s => s.Contains("-- alert: Request sent --"));
+                app.Until(s => s.Contains("-- alert: Request sent --"));
 
                 Assert.Equal(30013, (int)app.Service.Tables["EventPendingBooking"].Single()["ManagerMultiUserId"]);
                 Assert.Equal(30013, (int)app.Service.Tables["Messages"].Single()["MultiUserId"]);
@@ -328,10 +328,10 @@ namespace GarteNo.Tests
 
                 app.Run("tap " + app.Item("button \"Book Staff\""));
                 app.Run("type " + app.Item("Search Staff") + " " + staff.Substring(0, 3));
-                Until(app, s => s.Contains("row: " + staff));
+                app.Until(s => s.Contains("row: " + staff));
                 app.Run("tap " + app.Item("row: " + staff));
                 app.Run("tap " + app.Item("Submit"));
-                Until(app, s => s.Contains("-- alert: "));
+                app.Until(s => s.Contains("-- alert: "));
 
                 Assert.Contains("-- alert: " + alert + " --", app.Screen);
                 if (alert == "Request sent")
@@ -372,7 +372,7 @@ namespace GarteNo.Tests
                     app.Run("type " + app.Item("editor") + " " + reason);
                 }
                 app.Run("tap " + app.Item("Submit Reason"));
-                Until(app, s => s.Contains("-- alert: Notice --"));
+                app.Until(s => s.Contains("-- alert: Notice --"));
                 app.Run("answer OK");
 
                 Assert.Contains("(Menu)", app.Screen);
@@ -403,12 +403,12 @@ namespace GarteNo.Tests
                 Assert.Contains("Cara Dale - Fire Marshal Training (01/05/30)", app.Screen);
                 Assert.DoesNotContain("button \"Submit\"", app.Screen);
 
-                List<int> l_Approve = Numbers(app, "button \"Approve\"");
-                List<int> l_Decline = Numbers(app, "button \"Decline\"");
+                List<int> l_Approve = app.Numbers("button \"Approve\"");
+                List<int> l_Decline = app.Numbers("button \"Decline\"");
                 app.Run("tap " + l_Approve[0]);
                 app.Run("tap " + l_Decline[1]);
                 app.Run("tap " + app.Item("button \"Submit\""));
-                Until(app, s => s.Contains("-- alert: Success --"));
+                app.Until(s => s.Contains("-- alert: Success --"));
 
                 Assert.Contains("Your Pending Events have been actioned", app.Screen);
                 List<JObject> l_Pending = app.Service.Tables["EventPendingBooking"];
@@ -438,14 +438,14 @@ namespace GarteNo.Tests
             using (AppHarness app = new AppHarness(s_Data))
             {
                 AddTrainerEvents(app);
-                SignInGuest(app);
-                app.Run("tap " + Tile(app.Screen, "Trainer"));
-                Until(app, s => s.Contains("] row: "));
+                app.SignInAsGuest();
+                app.Run("tap " + app.Tile("Trainer"));
+                app.Until(s => s.Contains("] row: "));
                 Assert.DoesNotContain("York", app.Screen);
 
                 OpenRow(app, "row: ", "Ben Cole");
                 Assert.Contains("[1] Register", app.Screen);
-                List<int> l_Radios = Numbers(app, "radio.png");
+                List<int> l_Radios = app.Numbers("radio.png");
                 app.Run("tap " + l_Radios[0]);
                 app.Run("tap " + l_Radios[3]);
 
@@ -475,15 +475,15 @@ namespace GarteNo.Tests
             using (AppHarness app = new AppHarness(s_Data))
             {
                 AddTrainerEvents(app);
-                SignInGuest(app);
-                app.Run("tap " + Tile(app.Screen, "Trainer"));
-                Until(app, s => s.Contains("] row: "));
+                app.SignInAsGuest();
+                app.Run("tap " + app.Tile("Trainer"));
+                app.Until(s => s.Contains("] row: "));
 
                 app.Run("tap " + app.Item("Last 0 Days"));
                 OpenRow(app, "row: ", "Ben Cole");
                 Assert.Contains("Pass", app.Screen);
                 Assert.DoesNotContain("Cara Dale", app.Screen);
-                app.Run("tap " + Numbers(app, "radio.png")[0]);
+                app.Run("tap " + app.Numbers("radio.png")[0]);
                 Assert.Equal(1, (int)Booking(app, 30011, 2002)["Passed"]);
                 Assert.Equal(0, (int)Booking(app, 30011, 2002)["Failed"]);
 
@@ -507,14 +507,14 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                SignInGuest(app);
+                app.SignInAsGuest();
                 Device.BeginInvokeOnMainThread(() => BaseMenuData.GenerateButtonClicks("Chunks", (BaseMenuData)Bravatec.Xamarin.Forms.Menu.Menu.MostRecentMenu.MenuData)[0](null, EventArgs.Empty));
-                Until(app, s => s.Contains("(Chunks)") && s.Contains("picker"));
+                app.Until(s => s.Contains("(Chunks)") && s.Contains("picker"));
                 app.Run("pick " + app.Item("picker") + " Barista Basics - 6 Jan 2020 09:00");
                 Assert.Contains("entry \"\": 0", app.Screen);
 
                 app.Run("tap " + app.Item("Select Attendees"));
-                Until(app, s => s.Contains("row: Ben Cole"));
+                app.Until(s => s.Contains("row: Ben Cole"));
                 app.Run("tap " + app.Item("button \"Add\""));
                 Assert.Contains("Please select an employee!", app.Screen);
                 app.Run("answer Close");
@@ -534,7 +534,7 @@ namespace GarteNo.Tests
                 app.Run("tap " + app.Item("Confirm"));
                 Assert.Contains("entry \"\": 1", app.Screen);
                 app.Run("tap " + app.Item("button \"Submit\""));
-                Until(app, s => s.Contains("-- alert: Success --"));
+                app.Until(s => s.Contains("-- alert: Success --"));
 
                 JObject o_Booking = Booking(app, 30011, 1005);
                 Assert.Equal(1, (int)o_Booking["Attended"]);
@@ -626,15 +626,6 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// Signs in as the guest (the shell's menu).
-        /// </summary>
-        private static void SignInGuest(AppHarness app)
-        {
-            app.SignIn("guestuser", "gupass");
-            Until(app, s => s.Contains("(Menu)") && s.Contains("Guest Version"));
-        }
-
-        /// <summary>
         /// Signs in on the Login page.
         /// </summary>
         private static void SignIn(AppHarness app, string username, string password)
@@ -646,7 +637,7 @@ namespace GarteNo.Tests
             app.Run("type " + app.Item("Username") + " " + username);
             app.Run("type " + app.Item("Password") + " " + password);
             app.Run("tap " + app.Item("Sign in"));
-            Until(app, s => s.Contains("(Menu)"));
+            app.Until(s => s.Contains("(Menu)"));
         }
 
         /// <summary>
@@ -654,9 +645,9 @@ namespace GarteNo.Tests
         /// </summary>
         private static void OpenEvents(AppHarness app)
         {
-            SignInGuest(app);
-            app.Run("tap " + Tile(app.Screen, "Events"));
-            Until(app, s => s.Contains("] row: ") || s.Contains("No Events"));
+            app.SignInAsGuest();
+            app.Run("tap " + app.Tile("Events"));
+            app.Until(s => s.Contains("] row: ") || s.Contains("No Events"));
         }
 
         /// <summary>
@@ -665,37 +656,7 @@ namespace GarteNo.Tests
         private static void OpenRow(AppHarness app, string row, string expected)
         {
             app.Run("tap " + app.Item(row));
-            Until(app, s => s.Contains(expected));
-        }
-
-        /// <summary>
-        /// The numbers of the items whose line holds the text, in screen order.
-        /// </summary>
-        private static List<int> Numbers(AppHarness app, string text)
-        {
-            return app.Screen.Split('\n').Where(l => l.StartsWith("[") && l.Contains(text)).Select(l => int.Parse(l.Substring(1, l.IndexOf(']') - 1))).ToList();
-        }
-
-        /// <summary>
-        /// The number of the menu tile titled text: the tap line above its title.
-        /// </summary>
-        private static int Tile(string screen, string text)
-        {
-            List<string> l_Lines = screen.Split('\n').Select(s => s.TrimEnd('\r')).ToList();
-            string s_Tap = l_Lines.Take(l_Lines.IndexOf(text)).Last(s => s.EndsWith("] tap:"));
-            return int.Parse(s_Tap.Substring(1, s_Tap.IndexOf(']') - 1));
-        }
-
-        /// <summary>
-        /// Shows the screen again (for up to ten seconds) until it meets the condition.
-        /// </summary>
-        private static void Until(AppHarness app, Func<string, bool> condition)
-        {
-            for (int i = 0; i < 20 && !condition(app.Screen); i++)
-            {
-                Thread.Sleep(500);
-                app.Run("show");
-            }
+            app.Until(s => s.Contains(expected));
         }
         #endregion
     }

@@ -154,7 +154,7 @@ namespace GarteNo.Tests
             using (AppHarness app = new AppHarness(s_Data))
             {
                 app.SignIn("amy", "amypass");
-                Open(app, d => new NewsContainer(d));
+                app.Open(d => new NewsContainer(d));
                 string[] sa_Tiles = Tiles(app.Screen);
 
                 app.Run("tap " + sa_Tiles[0]);
@@ -181,21 +181,12 @@ namespace GarteNo.Tests
             using (AppHarness app = new AppHarness(s_Data))
             {
                 app.SignIn("amy", "amypass");
-                Open(app, d => new SocialMedia(d));
+                app.Open(d => new SocialMedia(d));
                 string[] sa_Tiles = Tiles(app.Screen);
 
                 Assert.Contains("open uri: https://facebook.example/northwind-page/", app.Run("tap " + sa_Tiles[0]));
                 Assert.Contains("open uri: https://twitter.example/northwind-page", app.Run("tap " + sa_Tiles[sa_Tiles.Length - 1]));
             }
-        }
-
-        /// <summary>
-        /// Pushes the page (made with the signed-in session) onto the menu's navigation, on the main thread.
-        /// </summary>
-        private static void Open(AppHarness app, System.Func<Bravatec.Xamarin.Shell.DataManager, Page> page)
-        {
-            Device.BeginInvokeOnMainThread(() => Application.Current.MainPage.Navigation.PushAsync(page((Bravatec.Xamarin.Shell.DataManager)Bravatec.Xamarin.Forms.Menu.Menu.DataManager)));
-            app.Run("show");
         }
 
         /// <summary>

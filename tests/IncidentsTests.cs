@@ -1,9 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
-using Bravatec.Xamarin.Shell.Menu;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xunit;
@@ -150,10 +147,10 @@ namespace GarteNo.Tests
                 app.Run("tap " + app.Item("Description"));
                 app.Run("pick " + app.Item("picker") + " Other (please specify)");
                 app.Run("type " + app.Item("entry \"Other\"") + " Scald");
-                app.Run("pick " + Numbers(app, "picker")[1] + " Kitchen");
+                app.Run("pick " + app.Numbers("picker")[1] + " Kitchen");
                 app.Run("type " + app.Item("editor") + " Hot water from the urn");
                 app.Run("tap " + app.Item("Save Changes"));
-                Until(app, s => s.Contains("-- alert: Success --"));
+                app.Until(s => s.Contains("-- alert: Success --"));
 
                 Assert.Contains("Changes Saved", app.Screen);
                 JObject o_Incident = app.Service.Tables["Incidents"].Last();
@@ -171,7 +168,7 @@ namespace GarteNo.Tests
                 app.Run("tap " + app.Item("General"));
                 Assert.Contains("Incident No: 5", app.Screen);
                 app.Run("back");
-                Until(app, s => s.Contains("(IncidentsList)"));
+                app.Until(s => s.Contains("(IncidentsList)"));
                 Assert.Contains("row: 5 - Hot water from the urn", app.Screen);
             }
         }
@@ -197,7 +194,7 @@ namespace GarteNo.Tests
                 app.Run("type " + app.Item("editor") + " Pan fire on the hob, put out with a blanket");
 
                 app.Run("tap " + app.Item("button \"Submit\""));
-                Until(app, s => s.Contains("-- alert: Success --"));
+                app.Until(s => s.Contains("-- alert: Success --"));
 
                 Assert.Contains("Changes Submitted", app.Screen);
                 Assert.DoesNotContain("button \"Submit\"", app.Screen);
@@ -218,7 +215,7 @@ namespace GarteNo.Tests
                 OpenIncident(app, "row: -1 - ");
 
                 app.Run("tap " + app.Item("Save Changes"));
-                Until(app, s => s.Contains("-- alert: "));
+                app.Until(s => s.Contains("-- alert: "));
 
                 Assert.Contains("-- alert: Error --", app.Screen);
                 Assert.Contains("Error saving changes", app.Screen);
@@ -283,7 +280,7 @@ namespace GarteNo.Tests
                 Assert.Equal(0, (int)o_Doc["Active"]);
 
                 app.Run("tap " + app.Item("Save Changes"));
-                Until(app, s => s.Contains("-- alert: Success --") && (int)app.Service.Tables["Documents"].Last()["Active"] == 1);
+                app.Until(s => s.Contains("-- alert: Success --") && (int)app.Service.Tables["Documents"].Last()["Active"] == 1);
 
                 Assert.Equal(5, (int)o_Doc["ItemId"]);
                 Assert.Equal(49002, (int)o_Doc["MultiUserId"]);
@@ -361,7 +358,7 @@ namespace GarteNo.Tests
             {
                 app.Run("tap " + app.Item("Upload Image"));
                 app.Run("answer " + source);
-                Until(app, s => s.Contains("/files/documents/"));
+                app.Until(s => s.Contains("/files/documents/"));
             }
             finally
             {
@@ -380,19 +377,11 @@ namespace GarteNo.Tests
             }
             else
             {
-                Device.BeginInvokeOnMainThread(() => BaseMenuData.Logout(brand));
-                app.Run("show");
-                if (!app.Screen.Contains("(Login)"))
-                {
-                    app.Run("tap " + app.Item("Log In"));
-                }
-                app.Run("type " + app.Item("Username") + " lou");
-                app.Run("type " + app.Item("Password") + " loupass");
-                app.Run("tap " + app.Item("Sign in"));
+                app.SignIn(brand, "lou", "loupass");
             }
-            Until(app, s => s.Contains("(Menu)") && s.Contains("Incidents"));
-            app.Run("tap " + Tile(app.Screen, "Incidents"));
-            Until(app, s => s.Contains("] row: ") || s.Contains("No sites"));
+            app.Until(s => s.Contains("(Menu)") && s.Contains("Incidents"));
+            app.Run("tap " + app.Tile("Incidents"));
+            app.Until(s => s.Contains("] row: ") || s.Contains("No sites"));
         }
 
         /// <summary>
@@ -402,7 +391,7 @@ namespace GarteNo.Tests
         {
             OpenSites(app, brand);
             app.Run("tap " + app.Item("row: " + site));
-            Until(app, s => s.Contains("] row: ") || s.Contains("No incidents"));
+            app.Until(s => s.Contains("] row: ") || s.Contains("No incidents"));
         }
 
         /// <summary>
@@ -412,37 +401,7 @@ namespace GarteNo.Tests
         {
             app.Run("tap " + app.Item(row));
             app.Run("answer Close");
-            Until(app, s => s.Contains("button \"Save Changes\"") && !s.Contains("Save Changes\" (disabled)"));
-        }
-
-        /// <summary>
-        /// The numbers of the items whose line holds the text, in screen order.
-        /// </summary>
-        private static List<int> Numbers(AppHarness app, string text)
-        {
-            return app.Screen.Split('\n').Where(l => l.StartsWith("[") && l.Contains(text)).Select(l => int.Parse(l.Substring(1, l.IndexOf(']') - 1))).ToList();
-        }
-
-        /// <summary>
-        /// The number of the menu tile titled text: the tap line above its title.
-        /// </summary>
-        private static int Tile(string screen, string text)
-        {
-            List<string> l_Lines = screen.Split('\n').Select(s => s.TrimEnd('\r')).ToList();
-            string s_Tap = l_Lines.Take(l_Lines.IndexOf(text)).Last(s => s.EndsWith("] tap:"));
-            return int.Parse(s_Tap.Substring(1, s_Tap.IndexOf(']') - 1));
-        }
-
-        /// <summary>
-        /// Shows the screen again (for up to ten seconds) until it meets the condition.
-        /// </summary>
-        private static void Until(AppHarness app, Func<string, bool> condition)
-        {
-            for (int i = 0; i < 20 && !condition(app.Screen); i++)
-            {
-                Thread.Sleep(500);
-                app.Run("show");
-            }
+            app.Until(s => s.Contains("button \"Save Changes\"") && !s.Contains("Save Changes\" (disabled)"));
         }
         #endregion
     }

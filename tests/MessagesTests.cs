@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Bravatec.Xamarin.Forms;
 using Bravatec.Xamarin.Shell;
-using Bravatec.Xamarin.Shell.Menu;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xunit;
@@ -90,10 +89,10 @@ namespace GarteNo.Tests
                 }
 
                 app.SignIn("guestuser", "gupass");
-                Until(app, s => s.Contains("Guest Version"));
-                app.Run("tap " + Tile(app.Screen, "Messages"));
+                app.Until(s => s.Contains("Guest Version"));
+                app.Run("tap " + app.Tile("Messages"));
 
-                Assert.Contains("No messages", Until(app, s => s.Contains("No messages")));
+                Assert.Contains("No messages", app.Until(s => s.Contains("No messages")));
             }
         }
 
@@ -106,13 +105,13 @@ namespace GarteNo.Tests
             using (AppHarness app = new AppHarness(s_Data))
             {
                 app.SignIn("guestuser", "gupass");
-                Until(app, s => s.Contains("Guest Version"));
+                app.Until(s => s.Contains("Guest Version"));
 
                 DependencyService.Get<ISettingsManager>().Save("BravatecMobileConsolePushMessageIdToLaunch", "602");
                 Device.BeginInvokeOnMainThread(() => Application.Current.SendResume());
                 app.Run("show");
 
-                Assert.Contains("From: Max Bell", Until(app, s => s.Contains("(MessagesView)")));
+                Assert.Contains("From: Max Bell", app.Until(s => s.Contains("(MessagesView)")));
                 Assert.Equal("", DependencyService.Get<ISettingsManager>().Load("BravatecMobileConsolePushMessageIdToLaunch"));
             }
         }
@@ -132,19 +131,19 @@ namespace GarteNo.Tests
                 OpenMessages(app);
 
                 app.Run("tap " + app.Item("Rota"));
-                Until(app, s => s.Contains("-- alert: Notice --"));
+                app.Until(s => s.Contains("-- alert: Notice --"));
 
                 Assert.Contains("web: html \"From: Jo Cole To: Guest User, Amy Stone, Max Bell Rota", app.Screen);
                 Assert.Contains("attachments that are currently not supported", app.Screen);
                 Assert.Contains("button \"Reply\" (disabled)", app.Screen);
                 Assert.Contains("button \"Fwd\" (disabled)", app.Screen);
                 Assert.Contains("button \"Reply All\"", app.Screen);
-                Assert.Equal(new[] { 1, 0 }, Rows(app, "Messages", r => (int)r["MessageId"] == 601).Select(r => (int)r["HasRead"]));
+                Assert.Equal(new[] { 1, 0 }, app.Rows("Messages", r => (int)r["MessageId"] == 601).Select(r => (int)r["HasRead"]));
 
                 app.Run("answer Close");
                 app.Run("tap " + app.Item("image: " + app.Service.Address + "/files/documents/11_menu.png"));
 
-                Assert.Contains("== menu.png (ViewDocument) ==", Until(app, s => s.Contains("(ViewDocument)")));
+                Assert.Contains("== menu.png (ViewDocument) ==", app.Until(s => s.Contains("(ViewDocument)")));
                 Assert.Contains(app.Service.Address + "/files/documents/11_menu.png", Find<WebView>(Application.Current.MainPage.Navigation.ModalStack.Last()).Select(w => ((HtmlWebViewSource)w.Source).Html).Single());
             }
         }
@@ -158,14 +157,14 @@ namespace GarteNo.Tests
             using (AppHarness app = new AppHarness(s_Data))
             {
                 app.SignIn("guestuser", "gupass");
-                Until(app, s => s.Contains("Guest Version"));
-                app.Run("tap " + Tile(app.Screen, "Rotas"));
-                Until(app, s => s.Contains("week-24.pdf"));
+                app.Until(s => s.Contains("Guest Version"));
+                app.Run("tap " + app.Tile("Rotas"));
+                app.Until(s => s.Contains("week-24.pdf"));
 
                 app.Run("tap " + app.Item("week-24.pdf"));
 
                 Assert.Contains("open uri: " + app.Service.Address + "/files/documents/13_week-24.pdf", app.Screen);
-                Assert.Contains("(RotaCalender)", Until(app, s => !s.Contains("(ViewDocument)")));
+                Assert.Contains("(RotaCalender)", app.Until(s => !s.Contains("(ViewDocument)")));
             }
         }
         #endregion
@@ -185,14 +184,14 @@ namespace GarteNo.Tests
                 TapDelete(app, "Rota");
                 Assert.Contains("Are you sure that you want to delete 'Jo Cole:  Rota'?", app.Screen);
                 app.Run("answer Cancel");
-                Assert.Equal(2, Rows(app, "Messages", r => (int)r["MessageId"] == 601).Count());
+                Assert.Equal(2, app.Rows("Messages", r => (int)r["MessageId"] == 601).Count());
 
                 TapDelete(app, "Rota");
                 app.Run("answer Yes");
 
-                Assert.Contains("Message 'Jo Cole:  Rota' has been deleted.", Until(app, s => s.Contains("has been deleted")));
+                Assert.Contains("Message 'Jo Cole:  Rota' has been deleted.", app.Until(s => s.Contains("has been deleted")));
                 Assert.DoesNotContain("row: Jo Cole:  Rota", app.Screen);
-                Assert.Equal(new[] { 20002 }, Rows(app, "Messages", r => (int)r["MessageId"] == 601).Select(r => (int)r["MultiUserId"]));
+                Assert.Equal(new[] { 20002 }, app.Rows("Messages", r => (int)r["MessageId"] == 601).Select(r => (int)r["MultiUserId"]));
             }
         }
         #endregion
@@ -212,7 +211,7 @@ namespace GarteNo.Tests
                 app.Run("tap " + app.Item("Compose"));
                 app.Run("tap " + app.Item("Select Recipients"));
                 app.Run("type " + app.Item("Search users") + " col");
-                Until(app, s => s.Contains("row: Jo Cole"));
+                app.Until(s => s.Contains("row: Jo Cole"));
                 Assert.DoesNotContain("Max Bell", app.Screen);
                 app.Run("tap " + app.Item("Jo Cole"));
                 app.Run("tap " + app.Item("Done"));
@@ -222,15 +221,15 @@ namespace GarteNo.Tests
                 app.Run("type " + app.Item("editor") + " Noon on Friday?");
                 app.Run("tap " + app.Item("Send"));
 
-                Assert.Contains("Your message has been sent.", Until(app, s => s.Contains("Message Sent")));
-                JObject o_Sent = Rows(app, "Messages", r => (string)r["MessageTitle"] == "Lunch").Single();
+                Assert.Contains("Your message has been sent.", app.Until(s => s.Contains("Message Sent")));
+                JObject o_Sent = app.Rows("Messages", r => (string)r["MessageTitle"] == "Lunch").Single();
                 Assert.Equal(20001, (int)o_Sent["CreateId"]);
                 Assert.Equal(20003, (int)o_Sent["MultiUserId"]);
                 Assert.Equal("Noon on Friday?", (string)o_Sent["HtmlContent"]);
                 Assert.Equal("Amy Stone", (string)o_Sent["Creator"]);
 
                 app.Run("answer OK");
-                Until(app, s => s.Contains("(MessagesPage)"));
+                app.Until(s => s.Contains("(MessagesPage)"));
                 app.Run("tap " + app.Item("Sent"));
                 Assert.Contains("row: Amy Stone:  Lunch | Jo Cole", app.Screen);
             }
@@ -254,7 +253,7 @@ namespace GarteNo.Tests
                 {
                     app.Run("tap " + app.Item("Select Recipients"));
                     app.Run("type " + app.Item("Search users") + " Max");
-                    Until(app, s => s.Contains("row: Max Bell"));
+                    app.Until(s => s.Contains("row: Max Bell"));
                     app.Run("tap " + app.Item("Max Bell"));
                     app.Run("tap " + app.Item("Done"));
                 }
@@ -264,7 +263,7 @@ namespace GarteNo.Tests
                 app.Run("tap " + app.Item("Send"));
 
                 Assert.Contains("-- alert: " + alert + " --", app.Screen);
-                Assert.Equal(4, Rows(app, "Messages", r => true).Count());
+                Assert.Equal(4, app.Rows("Messages", r => true).Count());
             }
         }
 
@@ -281,7 +280,7 @@ namespace GarteNo.Tests
             {
                 OpenMessages(app, new MessagesBrand());
                 app.Run("tap " + app.Item("Rota"));
-                Until(app, s => s.Contains("Reply All"));
+                app.Until(s => s.Contains("Reply All"));
                 app.Run("answer Close");
 
                 app.Run("tap " + app.Item("button \"" + button + "\""));
@@ -291,8 +290,8 @@ namespace GarteNo.Tests
                 app.Run("type " + app.Item("editor") + " Thanks");
                 app.Run("tap " + app.Item("Send"));
 
-                Until(app, s => s.Contains("Message Sent"));
-                Assert.Equal(recipients, Rows(app, "Messages", r => (string)r["MessageTitle"] == "RE: Rota").Select(r => (int)r["MultiUserId"]).OrderBy(i => i));
+                app.Until(s => s.Contains("Message Sent"));
+                Assert.Equal(recipients, app.Rows("Messages", r => (string)r["MessageTitle"] == "RE: Rota").Select(r => (int)r["MultiUserId"]).OrderBy(i => i));
             }
         }
 
@@ -307,7 +306,7 @@ namespace GarteNo.Tests
             {
                 OpenMessages(app, new MessagesBrand());
                 app.Run("tap " + app.Item("Rota"));
-                Until(app, s => s.Contains("Reply All"));
+                app.Until(s => s.Contains("Reply All"));
                 app.Run("answer Close");
 
                 app.Run("tap " + app.Item("Fwd"));
@@ -317,14 +316,14 @@ namespace GarteNo.Tests
                 Assert.Contains("web: html \"The new rota is up.\"", app.Screen);
                 app.Run("tap " + app.Item("Select Recipients"));
                 app.Run("type " + app.Item("Search users") + " max");
-                Until(app, s => s.Contains("row: Max Bell"));
+                app.Until(s => s.Contains("row: Max Bell"));
                 app.Run("tap " + app.Item("Max Bell"));
                 app.Run("tap " + app.Item("Done"));
                 app.Run("type " + app.Item("editor") + " See below");
                 app.Run("tap " + app.Item("Send"));
 
-                Until(app, s => s.Contains("Message Sent"));
-                JObject o_Sent = Rows(app, "Messages", r => (string)r["MessageTitle"] == "FW: Rota").Single();
+                app.Until(s => s.Contains("Message Sent"));
+                JObject o_Sent = app.Rows("Messages", r => (string)r["MessageTitle"] == "FW: Rota").Single();
                 Assert.Equal(20004, (int)o_Sent["MultiUserId"]);
                 Assert.Equal("See below\n\n<p>The new rota is up.</p>", (string)o_Sent["HtmlContent"]);
             }
@@ -343,16 +342,12 @@ namespace GarteNo.Tests
             }
             else
             {
-                Device.BeginInvokeOnMainThread(() => BaseMenuData.Logout(brand));
-                app.Run("show");
-                app.Run("type " + app.Item("Username") + " amy");
-                app.Run("type " + app.Item("Password") + " amypass");
-                app.Run("tap " + app.Item("Sign in"));
+                app.SignIn(brand, "amy", "amypass");
             }
 
-            Until(app, s => s.Contains("(Menu)") && s.Contains("Messages"));
-            app.Run("tap " + Tile(app.Screen, "Messages"));
-            Until(app, s => s.Contains("] row: "));
+            app.Until(s => s.Contains("(Menu)") && s.Contains("Messages"));
+            app.Run("tap " + app.Tile("Messages"));
+            app.Until(s => s.Contains("] row: "));
         }
 
         /// <summary>
@@ -364,18 +359,7 @@ namespace GarteNo.Tests
             View v_Row = ((ViewCell)lv.TemplatedItems.Single(c => ((MessageListViewItem)c.BindingContext).MessageTitle == text)).View;
             View v_Icon = Find<View>(v_Row).First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
             Device.BeginInvokeOnMainThread(() => v_Icon.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(v_Icon));
-            Until(app, s => s.Contains("-- alert: Notice --"));
-        }
-
-        /// <summary>
-        /// The rows of the service's table that meet the condition (copies, read under the table's lock).
-        /// </summary>
-        private static List<JObject> Rows(AppHarness app, string table, Func<JObject, bool> condition)
-        {
-            lock (app.Service.Tables)
-            {
-                return app.Service.Tables[table].Where(condition).Select(r => (JObject)r.DeepClone()).ToList();
-            }
+            app.Until(s => s.Contains("-- alert: Notice --"));
         }
 
         /// <summary>
@@ -390,30 +374,6 @@ namespace GarteNo.Tests
                 foreach (T t in Find<T>(e))
                     yield return t;
             }
-        }
-
-        /// <summary>
-        /// The number of the menu tile titled text: the tap line above its title.
-        /// </summary>
-        private static int Tile(string screen, string text)
-        {
-            List<string> l_Lines = screen.Split('\n').Select(s => s.TrimEnd('\r')).ToList();
-            string s_Tap = l_Lines.Take(l_Lines.IndexOf(text)).Last(s => s.EndsWith("] tap:"));
-            return int.Parse(s_Tap.Substring(1, s_Tap.IndexOf(']') - 1));
-        }
-
-        /// <summary>
-        /// Shows the screen again (for up to ten seconds) until it meets the condition; returns the screen.
-        /// </summary>
-        private static string Until(AppHarness app, Func<string, bool> condition)
-        {
-            for (int i = 0; i < 20 && !condition(app.Screen); i++)
-            {
-                System.Threading.Thread.Sleep(500);
-                app.Run("show");
-            }
-
-            return app.Screen;
         }
         #endregion
     }

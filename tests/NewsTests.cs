@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Bravatec.Xamarin.Forms;
-using Bravatec.Xamarin.Shell.Menu;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xunit;
@@ -135,7 +134,7 @@ namespace GarteNo.Tests
                 app.Run("back");
                 app.Run("tap " + app.Item("Knife skills"));
 
-                Assert.Contains("Author: Sam Price Knife skills", Until(app, s => s.Contains("Author:")));
+                Assert.Contains("Author: Sam Price Knife skills", app.Until(s => s.Contains("Author:")));
                 JObject o_Sso = app.Service.Tables["SsoTokens"].Single();
                 Assert.Equal("0;20002;newsmedia;3", (string)o_Sso["Key"]);
                 Assert.Equal("App to AzureMedia Handler", (string)o_Sso["Client_Guid"]);
@@ -186,14 +185,14 @@ namespace GarteNo.Tests
                     PlaceMedia(app, 3, ".mp4", new byte[] { 1, 2, 3, 4 });
                     OpenNews(app, new NewsBrand());
                     app.Run("tap " + app.Item("Knife skills"));
-                    Until(app, s => s.Contains("image:"));
+                    app.Until(s => s.Contains("image:"));
 
                     app.Run("tap " + app.Item("image:"));
-                    Until(app, s => s.Contains("-- alert"));
+                    app.Until(s => s.Contains("-- alert"));
                     if (denied != "")
                         app.Run("answer OK");
 
-                    Assert.Contains(notice, Until(app, s => s.Contains(notice)));
+                    Assert.Contains(notice, app.Until(s => s.Contains(notice)));
                     string s_Video = Directory.GetFiles(Environment.GetEnvironmentVariable("ANDROID_DATA_DIR"), "Knifeskills.mp4", SearchOption.AllDirectories).SingleOrDefault();
                     Assert.Equal(denied == "" ? new byte[] { 1, 2, 3, 4 } : null, s_Video == null ? null : File.ReadAllBytes(s_Video));
                 }
@@ -370,7 +369,7 @@ namespace GarteNo.Tests
                 Assert.Contains("-- action sheet: Links --", app.Screen);
                 app.Run("answer " + choice);
 
-                string s_Screen = Until(app, s => opened == null || s.Contains("open uri:"));
+                string s_Screen = app.Until(s => opened == null || s.Contains("open uri:"));
                 if (opened == null)
                     Assert.DoesNotContain("open uri:", s_Screen);
                 else
@@ -398,9 +397,9 @@ namespace GarteNo.Tests
                 app.Run("type " + app.Item("editor") + " Friday 10am");
                 app.Run("tap " + app.Item("Publish"));
 
-                Assert.Contains("News published to the news feed.", Until(app, s => s.Contains("News Published")));
+                Assert.Contains("News published to the news feed.", app.Until(s => s.Contains("News Published")));
                 app.Run("answer OK");
-                Assert.Contains("row: Fire drill", Until(app, s => s.Contains("row: Fire drill")));
+                Assert.Contains("row: Fire drill", app.Until(s => s.Contains("row: Fire drill")));
                 JObject o_News = app.Service.Tables["News"].Last();
                 Assert.Equal("<Run>Friday 10am</Run><LineBreak />", (string)o_News["NewsContent"]);
                 Assert.Equal(1, (int)o_News["Active"]);
@@ -435,7 +434,7 @@ namespace GarteNo.Tests
                     app.Run("answer Gallery");
                     app.Run("tap " + app.Item("Publish"));
 
-                    Assert.Contains(note, Until(app, s => s.Contains("News Published")));
+                    Assert.Contains(note, app.Until(s => s.Contains("News Published")));
                     JObject o_News = app.Service.Tables["News"].Last();
                     string s_Stored = (int)o_News["NewsId"] + "." + extension;
                     Assert.Equal(ba_File, File.ReadAllBytes(Path.Combine(app.Service.UploadFolder, "newsmedia", s_Stored)));
@@ -513,7 +512,7 @@ namespace GarteNo.Tests
                 app.Run("type " + app.Item("editor") + " Thursday");
                 app.Run("tap " + app.Item("Publish"));
 
-                Until(app, s => s.Contains("News Published"));
+                app.Until(s => s.Contains("News Published"));
                 JObject o_News = app.Service.Tables["News"].Last();
                 Assert.Equal("20003", (string)o_News["ToMultiUserIds"]);
                 Assert.Equal("", (string)o_News["ToDivisionIds"]);
@@ -532,16 +531,16 @@ namespace GarteNo.Tests
             if (brand == null)
             {
                 app.SignIn("guestuser", "gupass");
-                Until(app, s => !s.Contains("(Login)"));
+                app.Until(s => !s.Contains("(Login)"));
             }
             else
             {
-                UseBrand(app, brand);
-                SignIn(app, "amy", "amypass");
+                app.SignIn(brand, "amy", "amypass");
+                app.Until(s => !s.Contains("(Login)"));
             }
 
-            app.Run("tap " + Tile(app.Screen, "News"));
-            Until(app, s => s.Contains("] row: "));
+            app.Run("tap " + app.Tile("News"));
+            app.Until(s => s.Contains("] row: "));
         }
 
         /// <summary>
@@ -605,30 +604,11 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// Starts the app again with the brand's options, as the program's own sign-out does (on the main thread).
-        /// </summary>
-        private static void UseBrand(AppHarness app, Bravatec.Xamarin.Shell.Options options)
-        {
-            Device.BeginInvokeOnMainThread(() => BaseMenuData.Logout(options));
-            app.Run("show");
-        }
-
-        /// <summary>
         /// The screen's lines.
         /// </summary>
         private static List<string> Lines(string screen)
         {
             return screen.Split('\n').Select(s => s.TrimEnd('\r')).ToList();
-        }
-
-        /// <summary>
-        /// The number of the menu tile titled text: the tap line above its title.
-        /// </summary>
-        private static int Tile(string screen, string text)
-        {
-            List<string> l_Lines = Lines(screen);
-            string s_Tap = l_Lines.Take(l_Lines.IndexOf(text)).Last(s => s.EndsWith("] tap:"));
-            return int.Parse(s_Tap.Substring(1, s_Tap.IndexOf(']') - 1));
         }
 
         /// <summary>
@@ -639,31 +619,6 @@ namespace GarteNo.Tests
             List<string> l_Lines = Lines(screen);
             string s_Tap = l_Lines[l_Lines.FindIndex(s => s.EndsWith("MoreIcon.png")) + 1];
             return int.Parse(s_Tap.Substring(1, s_Tap.IndexOf(']') - 1));
-        }
-
-        /// <summary>
-        /// Signs in on the Login page.
-        /// </summary>
-        private static string SignIn(AppHarness app, string username, string password)
-        {
-            app.Run("type " + app.Item("Username") + " " + username);
-            app.Run("type " + app.Item("Password") + " " + password);
-            app.Run("tap " + app.Item("Sign in"));
-            return Until(app, s => !s.Contains("(Login)"));
-        }
-
-        /// <summary>
-        /// Shows the screen again (for up to ten seconds) until it meets the condition; returns the screen.
-        /// </summary>
-        private static string Until(AppHarness app, Func<string, bool> condition)
-        {
-            for (int i = 0; i < 20 && !condition(app.Screen); i++)
-            {
-                System.Threading.Thread.Sleep(500);
-                app.Run("show");
-            }
-
-            return app.Screen;
         }
         #endregion
     }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Bravatec.Xamarin.Forms;
 using Bravatec.Xamarin.Shell;
 using Bravatec.Xamarin.Shell.Menu;
@@ -87,26 +86,26 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = SignIn(s_Data, "guestuser", "gupass"))
             {
-                TapTile(app, "Task Sheet");
-                WaitFor(app, "row: Bar Opening | Getting the bar ready | 3 | / | 7");
-                Tap(app, "Bar Opening");
-                Tap(app, "Check the taps");
-                WaitFor(app, "Cider tap");
+                app.TapTile("Task Sheet");
+                app.WaitFor("row: Bar Opening | Getting the bar ready | 3 | / | 7");
+                app.Tap("Bar Opening");
+                app.Tap("Check the taps");
+                app.WaitFor("Cider tap");
 
-                Tap(app, "Add Sub-task");
+                app.Tap("Add Sub-task");
                 Fill(app, "Cask tap", "2", "2024-06-11", "2024-06-12");
-                Tap(app, "Create");
-                WaitFor(app, "Task created successfully");
+                app.Tap("Create");
+                app.WaitFor("Task created successfully");
                 app.Run("answer Continue");
-                WaitFor(app, "Cask tap");
+                app.WaitFor("Cask tap");
                 JObject o_Task = app.Service.Tables["Generic_Task"].Last();
                 Assert.Equal(12, (int)o_Task["Parent_Id"]);
                 Assert.Equal(5002, (int)o_Task["MultiId"]);
                 Assert.Equal(2, (int)o_Task["Points"]);
 
-                Tap(app, "Cider tap");
+                app.Tap("Cider tap");
                 app.Run("answer Mark Complete");
-                WaitFor(app, "row: Cider tap | 4 | / | 4");
+                app.WaitFor("row: Cider tap | 4 | / | 4");
                 Assert.True((bool)app.Service.Tables["Generic_Task"].Single(t => (int)t["Id"] == 14)["Completed"]);
             }
         }
@@ -124,13 +123,13 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = SignIn(s_Data, "guestuser", "gupass"))
             {
-                TapTile(app, "Task Sheet");
-                Tap(app, "Bar Opening");
-                Tap(app, "Add Task");
+                app.TapTile("Task Sheet");
+                app.Tap("Bar Opening");
+                app.Tap("Add Task");
                 Fill(app, title, points, start, end);
-                Tap(app, "Create");
+                app.Tap("Create");
 
-                WaitFor(app, message);
+                app.WaitFor(message);
                 Assert.Equal(4, app.Service.Tables["Generic_Task"].Count);
             }
         }
@@ -148,12 +147,12 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = SignIn(s_Data, "guestuser", "gupass"))
             {
-                TapTile(app, "User Profile");
+                app.TapTile("User Profile");
 
-                WaitFor(app, "Gail Hart");
-                WaitFor(app, "Bar Supervisor");
-                WaitFor(app, "Two years behind the bar.");
-                WaitFor(app, "button \"Search User Profiles\" (disabled)");
+                app.WaitFor("Gail Hart");
+                app.WaitFor("Bar Supervisor");
+                app.WaitFor("Two years behind the bar.");
+                app.WaitFor("button \"Search User Profiles\" (disabled)");
                 Assert.DoesNotContain("\"Edit\"", app.Screen);
             }
         }
@@ -168,20 +167,20 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = SignInBrand(s_Data))
             {
-                TapTile(app, "User Profile");
-                WaitFor(app, "York Bar & Grill");
+                app.TapTile("User Profile");
+                app.WaitFor("York Bar & Grill");
 
-                Tap(app, "My Private Info");
-                WaitFor(app, "gail@example.com");
-                WaitFor(app, "Courses passed");
-                WaitFor(app, "Food Hygiene");
+                app.Tap("My Private Info");
+                app.WaitFor("gail@example.com");
+                app.WaitFor("Courses passed");
+                app.WaitFor("Food Hygiene");
 
-                Tap(app, "Change Password");
-                WaitFor(app, "(ChangePassword)");
+                app.Tap("Change Password");
+                app.WaitFor("(ChangePassword)");
                 app.Run("type " + app.Item("New password") + " newpass1");
                 app.Run("type " + app.Item("Confirm new password") + " newpass1");
-                Tap(app, "button \"Change Password\"");
-                WaitFor(app, "The password has been changed.");
+                app.Tap("button \"Change Password\"");
+                app.WaitFor("The password has been changed.");
                 Assert.Equal("newpass1", (string)app.Service.Tables["Users"].First()["Password"]);
             }
         }
@@ -203,12 +202,12 @@ namespace GarteNo.Tests
 
             using (AppHarness app = SignInBrand(o_Data.ToString()))
             {
-                TapTile(app, "User Profile");
-                Tap(app, "button \"Edit\"");
+                app.TapTile("User Profile");
+                app.Tap("button \"Edit\"");
                 app.Run("type " + app.Item("editor") + " Cellar and bar.");
-                Tap(app, "button \"Save\"");
+                app.Tap("button \"Save\"");
 
-                WaitFor(app, "Saved bio successfully!");
+                app.WaitFor("Saved bio successfully!");
                 JObject o_Bio = app.Service.Tables["Generic_Configuration"].Single(c => (int)c["Generic_Configuration_Key_Id"] == 221);
                 Assert.Equal("Cellar and bar.", (string)o_Bio["Value"]);
                 Assert.Equal(10002, (int)o_Bio["Parent_Id"]);
@@ -233,12 +232,12 @@ namespace GarteNo.Tests
                 Environment.SetEnvironmentVariable("BRAVATEC_MEDIA_FILE", hasPicture ? s_Picture : null);
                 using (AppHarness app = SignInBrand(s_Data))
                 {
-                    TapTile(app, "User Profile");
-                    Tap(app, "button \"Edit\"");
-                    Tap(app, "Edit@2x.png");
+                    app.TapTile("User Profile");
+                    app.Tap("button \"Edit\"");
+                    app.Tap("Edit@2x.png");
                     app.Run("answer " + source);
 
-                    WaitFor(app, message);
+                    app.WaitFor(message);
                     if (hasPicture)
                     {
                         JObject o_Picture = app.Service.Tables["Generic_Configuration"].Single(c => (int)c["Generic_Configuration_Key_Id"] == 167);
@@ -263,19 +262,19 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = SignInBrand(s_Data))
             {
-                TapTile(app, "User Profile");
-                Tap(app, "Search User Profiles");
+                app.TapTile("User Profile");
+                app.Tap("Search User Profiles");
                 app.Run("type " + app.Item("Search users") + " Sam");
-                Tap(app, "Sam Price");
+                app.Tap("Sam Price");
 
-                WaitFor(app, "Sam's User Profile");
-                Tap(app, "button \"Message\"");
-                WaitFor(app, "New Message");
-                WaitFor(app, "Sam Price");
+                app.WaitFor("Sam's User Profile");
+                app.Tap("button \"Message\"");
+                app.WaitFor("New Message");
+                app.WaitFor("Sam Price");
                 app.Run("back");
-                Tap(app, "button \"Stats\"");
-                WaitFor(app, "(StatsIndividual)");
-                Settle(app);
+                app.Tap("button \"Stats\"");
+                app.WaitFor("(StatsIndividual)");
+                app.Settle();
             }
         }
 
@@ -294,12 +293,12 @@ namespace GarteNo.Tests
 
             using (AppHarness app = SignIn(o_Data.ToString(), "guestuser", "gupass"))
             {
-                Open(app, dm => new NewsLikesPage(dm, null, null, new NewsWithReadFlag { NewsId = 1, NewsTitle = "Summer menu" }));
-                WaitFor(app, "Sam Price");
+                app.Open(dm => new NewsLikesPage(dm, null, null, new NewsWithReadFlag { NewsId = 1, NewsTitle = "Summer menu" }));
+                app.WaitFor("Sam Price");
                 string[] sa_Lines = app.Screen.Split('\n');
                 string s_Liker = sa_Lines.Take(Array.FindIndex(sa_Lines, l => l.Contains("Sam Price"))).Last(l => Regex.IsMatch(l, @"^\[\d+\] *$"));
                 app.Run("tap " + Regex.Match(s_Liker, @"\d+").Value);
-                Settle(app);
+                app.Settle();
 
                 Assert.Equal(opens, app.Screen.Contains("Sam's User Profile"));
             }
@@ -323,14 +322,14 @@ namespace GarteNo.Tests
                 try
                 {
                     Environment.SetEnvironmentVariable("BRAVATEC_DASHBOARD_URL", app.Service.Address + "/static/" + file);
-                    TapTile(app, "Dashboard");
+                    app.TapTile("Dashboard");
 
-                    WaitFor(app, expected);
+                    app.WaitFor(expected);
                     if (file == "dataApp.json")
                     {
-                        Tap(app, "Training Overview");
-                        WaitFor(app, "(WidgetPage)");
-                        WaitFor(app, "dashboardName=Training_Overview&widgetId=0");
+                        app.Tap("Training Overview");
+                        app.WaitFor("(WidgetPage)");
+                        app.WaitFor("dashboardName=Training_Overview&widgetId=0");
                     }
                 }
                 finally
@@ -354,34 +353,34 @@ namespace GarteNo.Tests
             {
                 Environment.SetEnvironmentVariable("BRAVATEC_COGNITIVE_URL", cs.Address);
                 Environment.SetEnvironmentVariable("BRAVATEC_PORTRAITS_URL", app.Service.Address + "/static/portrait.png?name=");
-                TapTile(app, "Emotions");
-                WaitFor(app, "row: Happiness");
-                Tap(app, "Computer Vision");
-                WaitFor(app, "row: Image Format | Png");
+                app.TapTile("Emotions");
+                app.WaitFor("row: Happiness");
+                app.Tap("Computer Vision");
+                app.WaitFor("row: Image Format | Png");
                 Assert.Equal(2, app.Service.Tables["ActivityLog"].Count(r => (int)r["ActivityId"] == 60));
 
                 app.Run("type " + app.Item("image url") + " not a link");
-                Tap(app, "Select");
+                app.Tap("Select");
                 app.Run("answer URL");
-                WaitFor(app, "Please ensure you've entered a valid web link!");
+                app.WaitFor("Please ensure you've entered a valid web link!");
                 app.Run("answer Close");
 
                 app.Run("type " + app.Item("image url") + " " + app.Service.Address + "/static/portrait.png");
-                Tap(app, "Select");
+                app.Tap("Select");
                 app.Run("answer URL");
-                WaitFor(app, "row: Anger");
+                app.WaitFor("row: Anger");
                 Assert.Equal(4, app.Service.Tables["ActivityLog"].Count(r => (int)r["ActivityId"] == 60));
 
                 Environment.SetEnvironmentVariable("BRAVATEC_MEDIA_FILE", Path.Combine(AppContext.BaseDirectory, "portrait.png"));
-                Tap(app, "Select");
+                app.Tap("Select");
                 app.Run("answer Gallery");
-                Settle(app);
+                app.Settle();
                 Assert.Equal(6, app.Service.Tables["ActivityLog"].Count(r => (int)r["ActivityId"] == 60));
 
                 Environment.SetEnvironmentVariable("BRAVATEC_MEDIA_FILE", null);
-                Tap(app, "Select");
+                app.Tap("Select");
                 app.Run("answer Take photo");
-                WaitFor(app, "Cannot access device camera");
+                app.WaitFor("Cannot access device camera");
             }
             finally
             {
@@ -399,13 +398,13 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = SignIn(s_Data, "guestuser", "gupass"))
             {
-                TapTile(app, "Rotas");
-                WaitFor(app, "rota-week-25.pdf");
+                app.TapTile("Rotas");
+                app.WaitFor("rota-week-25.pdf");
                 Assert.True(app.Screen.IndexOf("rota-week-25.pdf") < app.Screen.IndexOf("rota-week-24.pdf"));
                 Assert.DoesNotContain("rota-sam.pdf", app.Screen);
 
-                Tap(app, "rota-week-24.pdf");
-                WaitFor(app, "open uri: " + app.Service.Address + "/files/documents/3_rota-week-24.pdf");
+                app.Tap("rota-week-24.pdf");
+                app.WaitFor("open uri: " + app.Service.Address + "/files/documents/3_rota-week-24.pdf");
             }
         }
 
@@ -429,10 +428,10 @@ namespace GarteNo.Tests
 
             using (AppHarness app = SignInBrand(o_Data.ToString(), o => MenuLayout.Generate(layout, o)))
             {
-                TapTile(app, "Task Sheet");
+                app.TapTile("Task Sheet");
 
-                WaitFor(app, "(TaskSheet)");
-                WaitFor(app, "Bar Opening");
+                app.WaitFor("(TaskSheet)");
+                app.WaitFor("Bar Opening");
             }
         }
 
@@ -449,15 +448,15 @@ namespace GarteNo.Tests
 
             using (AppHarness app = SignInBrand(o_Data.ToString(), o => new SingleRowListLayout(o)))
             {
-                TapTile(app, "Coming Soon");
-                WaitFor(app, "Features (LandingDataPage)");
+                app.TapTile("Coming Soon");
+                app.WaitFor("Features (LandingDataPage)");
             }
 
             using (AppHarness app = SignInBrand(o_Data.ToString(), o => { o.ComingSoonImage = "coming-soon.png"; return MenuLayout.Generate(MenuLayouts.ThreeGrid, o); }))
             {
-                TapTile(app, "Landara Coming Soon");
-                WaitFor(app, "(LandaraComingSoon)");
-                WaitFor(app, "image: coming-soon.png");
+                app.TapTile("Landara Coming Soon");
+                app.WaitFor("(LandaraComingSoon)");
+                app.WaitFor("image: coming-soon.png");
             }
         }
 
@@ -482,7 +481,7 @@ namespace GarteNo.Tests
                 });
                 app.Run("show");
 
-                WaitFor(app, expected);
+                app.WaitFor(expected);
             }
         }
 
@@ -499,7 +498,7 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = SignIn(s_Data, "guestuser", "gupass"))
             {
-                Open(app, dm =>
+                app.Open(dm =>
                 {
                     dm.Options.OtherPageData = new List<OtherData>
                     {
@@ -508,17 +507,17 @@ namespace GarteNo.Tests
                     };
                     return new Others(dm);
                 });
-                Tap(app, "Staff Handbook");
-                WaitFor(app, "Are you sure you want to navigate to Staff Handbook?");
+                app.Tap("Staff Handbook");
+                app.WaitFor("Are you sure you want to navigate to Staff Handbook?");
                 app.Run("answer Cancel");
                 Assert.DoesNotContain("open uri", app.Screen);
 
-                Tap(app, "Staff Handbook");
+                app.Tap("Staff Handbook");
                 app.Run("answer Yes");
-                WaitFor(app, "open uri: https://handbook.example/");
-                Tap(app, "My Rotas");
+                app.WaitFor("open uri: https://handbook.example/");
+                app.Tap("My Rotas");
                 app.Run("answer Yes");
-                WaitFor(app, "rota-week-25.pdf");
+                app.WaitFor("rota-week-25.pdf");
             }
         }
 
@@ -535,14 +534,14 @@ namespace GarteNo.Tests
                 EventHandler eh_Select = (s, e) => l_Chosen.Add(((View)s).ClassId);
                 EventHandler eh_Confirm = (s, e) => l_Chosen.Add("confirmed");
 
-                Open(app, dm => new DataListPage(dm, new List<DataItem> { new DataItem { DisplayValue = "Bar", Key = "b" }, new DataItem { DisplayValue = "Kitchen", Key = "k" } }, "Pick an area", eh_Select, eh_Confirm));
-                WaitFor(app, "Pick an area");
-                Tap(app, "Kitchen");
-                Tap(app, "Confirm");
+                app.Open(dm => new DataListPage(dm, new List<DataItem> { new DataItem { DisplayValue = "Bar", Key = "b" }, new DataItem { DisplayValue = "Kitchen", Key = "k" } }, "Pick an area", eh_Select, eh_Confirm));
+                app.WaitFor("Pick an area");
+                app.Tap("Kitchen");
+                app.Tap("Confirm");
 
-                Open(app, dm => new MultiUserListPage(dm, new List<MultiUser> { new MultiUser { MultiUserId = 10003, Firstname = "Sam ", Surname = "Price" } }, eh_Select));
-                WaitFor(app, "Select users");
-                Tap(app, "Sam Price");
+                app.Open(dm => new MultiUserListPage(dm, new List<MultiUser> { new MultiUser { MultiUserId = 10003, Firstname = "Sam ", Surname = "Price" } }, eh_Select));
+                app.WaitFor("Select users");
+                app.Tap("Sam Price");
 
                 Assert.Equal(new[] { "k", "confirmed", "10003" }, l_Chosen);
             }
@@ -557,16 +556,16 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = SignIn(s_Data, "guestuser", "gupass"))
             {
-                Open(app, dm => new TrainingRecordAddEdit(dm, 10002, "Gail Hart", "Bar Supervisor", 71));
-                WaitFor(app, "Edit Training Record");
-                WaitFor(app, "entry \"Description\": Personal Licence");
-                WaitFor(app, "entry \"Outcome\": Pass");
+                app.Open(dm => new TrainingRecordAddEdit(dm, 10002, "Gail Hart", "Bar Supervisor", 71));
+                app.WaitFor("Edit Training Record");
+                app.WaitFor("entry \"Description\": Personal Licence");
+                app.WaitFor("entry \"Outcome\": Pass");
 
-                Open(app, dm => new Achievements(dm, dm.Options, null));
-                WaitFor(app, "Cellar Master");
-                Tap(app, "First Shift");
-                WaitFor(app, "Stamp Summary");
-                Settle(app);
+                app.Open(dm => new Achievements(dm, dm.Options, null));
+                app.WaitFor("Cellar Master");
+                app.Tap("First Shift");
+                app.WaitFor("Stamp Summary");
+                app.Settle();
             }
         }
 
@@ -586,23 +585,8 @@ namespace GarteNo.Tests
         {
             AppHarness app = new AppHarness(data);
             ShellMenuBrand.NextMenu = menu;
-            Device.BeginInvokeOnMainThread(() => BaseMenuData.Logout(new ShellMenuBrand()));
-            app.Run("show");
-            if (app.Screen.Contains("Log In"))
-            {
-                app.Run("tap " + app.Item("Log In"));
-            }
-            app.Run("type " + app.Item("Username") + " gail");
-            app.Run("type " + app.Item("Password") + " gailpass");
-            app.Run("tap " + app.Item("Sign in"));
+            app.SignIn(new ShellMenuBrand(), "gail", "gailpass");
             return app;
-        }
-
-        /// <summary>Pushes the page a caller builds, as the signed-in menu's caller would.</summary>
-        private static void Open(AppHarness app, Func<DataManager, Page> page)
-        {
-            Device.BeginInvokeOnMainThread(() => Application.Current.MainPage.Navigation.PushAsync(page((DataManager)Bravatec.Xamarin.Forms.Menu.Menu.DataManager)));
-            app.Run("show");
         }
 
         /// <summary>Fills the task sheet's edit page: title, points and, when shown, the dates.</summary>
@@ -622,58 +606,6 @@ namespace GarteNo.Tests
         private static JObject Config(int key, string value)
         {
             return new JObject { ["Id"] = 100 + key, ["Generic_Configuration_Table_Id"] = 1, ["Generic_Configuration_Key_Id"] = key, ["Parent_Id"] = 5002, ["Value"] = value };
-        }
-
-        /// <summary>
-        /// Shows the screen again until it holds the text (a reply that comes after a chain of calls
-        /// may land after the phone has settled).
-        /// </summary>
-        private static void WaitFor(AppHarness app, string text)
-        {
-            for (int i = 0; i < 20 && !app.Screen.Contains(text); i++)
-            {
-                Thread.Sleep(100);
-                app.Run("show");
-            }
-
-            Assert.Contains(text, app.Screen);
-        }
-
-        /// <summary>
-        /// Lets the page finish loading (shows the screen until it stops changing), so that no call of
-        /// this test is still running when the next test starts.
-        /// </summary>
-        private static void Settle(AppHarness app)
-        {
-            string s_Last;
-            int i = 0;
-            do
-            {
-                s_Last = app.Screen;
-                Thread.Sleep(200);
-                app.Run("show");
-            }
-            while (s_Last != app.Screen && ++i < 20);
-        }
-
-        private static string Tap(AppHarness app, string text)
-        {
-            WaitFor(app, text);
-            return app.Run("tap " + app.Item(text));
-        }
-
-        /// <summary>
-        /// Taps the tile whose label is the text: the "[n] label" line, or the "[n] tap:" view above
-        /// the label's own line.
-        /// </summary>
-        private static string TapTile(AppHarness app, string label)
-        {
-            WaitFor(app, label);
-            string[] sa_Lines = app.Screen.Split('\n').Select(s => s.Trim()).ToArray();
-            int i_Label = Array.FindIndex(sa_Lines, s => s == label || Regex.IsMatch(s, @"^\[\d+\] " + Regex.Escape(label) + "$"));
-            Assert.True(i_Label >= 0, "no tile " + label + " on\n" + app.Screen);
-            Match m = sa_Lines.Take(i_Label + 1).Reverse().Select(s => Regex.Match(s, @"^\[(\d+)\] (tap:|" + Regex.Escape(label) + "$)")).First(mm => mm.Success);
-            return app.Run("tap " + m.Groups[1].Value);
         }
 
         #endregion

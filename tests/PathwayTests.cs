@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Text.RegularExpressions;
-using System.Threading;
 using Bravatec.Xamarin.Shell.Menu;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
@@ -96,18 +94,18 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = SignIn(s_Data))
             {
-                TapTile(app, "Career Pathway");
-                WaitFor(app, "(PathwayMenu)");
-                WaitFor(app, "Kitchen Pathway");
+                app.TapTile("Career Pathway");
+                app.WaitFor("(PathwayMenu)");
+                app.WaitFor("Kitchen Pathway");
 
-                Tap(app, "Front of House Pathway");
-                WaitFor(app, "FRONT OF HOUSE TEAM");
-                WaitFor(app, "BAR SUPERVISOR");
+                app.Tap("Front of House Pathway");
+                app.WaitFor("FRONT OF HOUSE TEAM");
+                app.WaitFor("BAR SUPERVISOR");
 
-                TapTile(app, "FRONT OF HOUSE TEAM");
-                WaitFor(app, "SERVICE BASICS");
-                TapTile(app, "INDUCTION");
-                WaitFor(app, "This item is dependent on you completing the Service Basics item");
+                app.TapTile("FRONT OF HOUSE TEAM");
+                app.WaitFor("SERVICE BASICS");
+                app.TapTile("INDUCTION");
+                app.WaitFor("This item is dependent on you completing the Service Basics item");
             }
         }
 
@@ -135,15 +133,15 @@ namespace GarteNo.Tests
 
             using (AppHarness app = SignIn(o_Data.ToString()))
             {
-                TapTile(app, "Career Pathway");
+                app.TapTile("Career Pathway");
 
                 Assert.DoesNotContain("(PathwayMenu)", app.Screen);
-                WaitFor(app, expected);
+                app.WaitFor(expected);
                 if (!member)
                 {
                     app.Run("answer OK");
-                    TapTile(app, "Career Pathway");
-                    WaitFor(app, "(Menu)");
+                    app.TapTile("Career Pathway");
+                    app.WaitFor("(Menu)");
                     Assert.DoesNotContain("No Pathway has been assigned", app.Screen);
                 }
             }
@@ -164,12 +162,12 @@ namespace GarteNo.Tests
 
             using (AppHarness app = SignIn(o_Data.ToString()))
             {
-                TapTile(app, "Career Pathway");
+                app.TapTile("Career Pathway");
 
-                WaitFor(app, "(PathwayAction)");
-                WaitFor(app, "Taking Orders");
-                Tap(app, "Table Settings");
-                WaitFor(app, "== Table Settings");
+                app.WaitFor("(PathwayAction)");
+                app.WaitFor("Taking Orders");
+                app.Tap("Table Settings");
+                app.WaitFor("== Table Settings");
                 Assert.Equal(207, (int)app.Service.Tables["ResourcesViewed"].Single()["ResourceId"]);
             }
         }
@@ -193,9 +191,9 @@ namespace GarteNo.Tests
 
             using (AppHarness app = SignIn(o_Data.ToString()))
             {
-                TapTile(app, "Career Pathway");
+                app.TapTile("Career Pathway");
 
-                WaitFor(app, expected);
+                app.WaitFor(expected);
                 Assert.DoesNotContain("BAR MANAGEMENT", app.Screen);
             }
         }
@@ -215,10 +213,10 @@ namespace GarteNo.Tests
 
             using (AppHarness app = SignIn(o_Data.ToString()))
             {
-                TapTile(app, "Career Pathway");
+                app.TapTile("Career Pathway");
 
-                WaitFor(app, "(CustomisedPopUp)");
-                WaitFor(app, "Work through each area in turn.");
+                app.WaitFor("(CustomisedPopUp)");
+                app.WaitFor("Work through each area in turn.");
             }
         }
 
@@ -236,15 +234,15 @@ namespace GarteNo.Tests
 
             using (AppHarness app = SignIn(o_Data.ToString()))
             {
-                TapTile(app, "Career Pathway");
-                Tap(app, "Front of House Pathway");
-                TapTile(app, "BAR SUPERVISOR");
-                TapTile(app, "BAR MANAGEMENT");
-                WaitFor(app, "LICENSING");
+                app.TapTile("Career Pathway");
+                app.Tap("Front of House Pathway");
+                app.TapTile("BAR SUPERVISOR");
+                app.TapTile("BAR MANAGEMENT");
+                app.WaitFor("LICENSING");
 
-                TapTile(app, "LICENSING");
-                WaitFor(app, "(PathwayAction)");
-                WaitFor(app, "Licensing Guide");
+                app.TapTile("LICENSING");
+                app.WaitFor("(PathwayAction)");
+                app.WaitFor("Licensing Guide");
             }
         }
 
@@ -261,19 +259,19 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = OpenFolder(s_Data, "SERVICE BASICS"))
             {
-                WaitFor(app, "Taking Orders");
+                app.WaitFor("Taking Orders");
 
-                Tap(app, "Taking Orders");
-                WaitFor(app, "== Taking Orders");
+                app.Tap("Taking Orders");
+                app.WaitFor("== Taking Orders");
                 app.Run("back");
-                Tap(app, "Table Settings");
+                app.Tap("Table Settings");
                 app.Run("back");
                 app.Run("back");
 
                 Assert.Equal(new[] { 206, 207 }, app.Service.Tables["ResourcesViewed"].Select(r => (int)r["ResourceId"]).OrderBy(i => i));
-                TapTile(app, "INDUCTION");
-                WaitFor(app, "Food Hygiene");
-                WaitFor(app, "Resume");
+                app.TapTile("INDUCTION");
+                app.WaitFor("Food Hygiene");
+                app.WaitFor("Resume");
             }
         }
 
@@ -287,16 +285,16 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = OpenInduction(s_Data))
             {
-                TapTile(app, "Allergen Awareness");
-                WaitFor(app, "This item is dependent on you completing the Food Hygiene element");
+                app.TapTile("Allergen Awareness");
+                app.WaitFor("This item is dependent on you completing the Food Hygiene element");
                 app.Run("answer OK");
 
-                TapTile(app, "Licensing Law");
-                WaitFor(app, "This course is not yet available on this platform.");
+                app.TapTile("Licensing Law");
+                app.WaitFor("This course is not yet available on this platform.");
                 app.Run("answer OK");
 
-                TapTile(app, "Food Hygiene");
-                WaitFor(app, "(CourseViewer)");
+                app.TapTile("Food Hygiene");
+                app.WaitFor("(CourseViewer)");
                 JObject o_Token = app.Service.Tables["SsoTokens"].Last();
                 Assert.Contains("web: https://course.coursehost.example/?SSO=" + (string)o_Token["Token"], app.Screen);
                 Assert.StartsWith("101~0~10002~", (string)o_Token["Key"]);
@@ -311,10 +309,10 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = OpenInduction(s_Data))
             {
-                Tap(app, "Resource Category");
-                Tap(app, "Food Safety");
+                app.Tap("Resource Category");
+                app.Tap("Food Safety");
 
-                WaitFor(app, "Kitchen Cleaning Guide");
+                app.WaitFor("Kitchen Cleaning Guide");
             }
         }
 
@@ -326,14 +324,14 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = OpenInduction(s_Data))
             {
-                Tap(app, "Event");
-                Tap(app, "Wine Tasting");
-                WaitFor(app, "No future events have been scheduled for this course at present");
+                app.Tap("Event");
+                app.Tap("Wine Tasting");
+                app.WaitFor("No future events have been scheduled for this course at present");
                 app.Run("answer OK");
 
-                Tap(app, "Customer Service Workshop");
-                WaitFor(app, "(EventDates)");
-                Settle(app);
+                app.Tap("Customer Service Workshop");
+                app.WaitFor("(EventDates)");
+                app.Settle();
             }
         }
 
@@ -346,21 +344,21 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = OpenInduction(s_Data))
             {
-                Tap(app, "External Links");
-                Tap(app, "Staff Portal");
-                WaitFor(app, "open uri: https://portal.example/staff?multiuserid=10002&SSO=");
+                app.Tap("External Links");
+                app.Tap("Staff Portal");
+                app.WaitFor("open uri: https://portal.example/staff?multiuserid=10002&SSO=");
                 JObject o_Token = app.Service.Tables["SsoTokens"].Last();
                 Assert.Contains("open uri: https://portal.example/staff?multiuserid=10002&SSO=" + (string)o_Token["Token"], app.Screen);
 
-                Tap(app, "Appraisals");
-                Tap(app, "Probation Review");
-                WaitFor(app, "(AppraisalsContent)");
+                app.Tap("Appraisals");
+                app.Tap("Probation Review");
+                app.WaitFor("(AppraisalsContent)");
                 app.Run("back");
 
-                Tap(app, "Survey");
-                Tap(app, "Front of House Survey");
-                WaitFor(app, "(SurveyInfo)");
-                Settle(app);
+                app.Tap("Survey");
+                app.Tap("Front of House Survey");
+                app.WaitFor("(SurveyInfo)");
+                app.Settle();
             }
         }
 
@@ -373,16 +371,16 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = OpenInduction(s_Data))
             {
-                Tap(app, "Authorisations");
-                WaitFor(app, "Gail Hart - Awaiting authorisation");
-                WaitFor(app, "Authorisation Unavailable");
+                app.Tap("Authorisations");
+                app.WaitFor("Gail Hart - Awaiting authorisation");
+                app.WaitFor("Authorisation Unavailable");
 
-                Tap(app, "arrow_down.png");
-                WaitFor(app, "(AuthoriseUser)");
-                WaitFor(app, "Front of House Team");
-                Tap(app, "Authorise");
+                app.Tap("arrow_down.png");
+                app.WaitFor("(AuthoriseUser)");
+                app.WaitFor("Front of House Team");
+                app.Tap("Authorise");
 
-                WaitFor(app, "(PathwayAction)");
+                app.WaitFor("(PathwayAction)");
                 Assert.Equal("Authorised", (string)app.Service.Tables["AuthorisationAssigns"].Single()["Status"]);
             }
         }
@@ -396,16 +394,16 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = SignIn(s_Data))
             {
-                TapTile(app, "Career Pathway");
-                Tap(app, "Front of House Pathway");
-                TapTile(app, "BAR SUPERVISOR");
+                app.TapTile("Career Pathway");
+                app.Tap("Front of House Pathway");
+                app.TapTile("BAR SUPERVISOR");
 
-                Tap(app, "Licensing Guide");
-                WaitFor(app, "You must be assigned this section before accessing this evidence");
+                app.Tap("Licensing Guide");
+                app.WaitFor("You must be assigned this section before accessing this evidence");
                 app.Run("answer OK");
-                Tap(app, "Event");
-                Tap(app, "Cellar Management");
-                WaitFor(app, "You must be assigned this section before accessing this event");
+                app.Tap("Event");
+                app.Tap("Cellar Management");
+                app.WaitFor("You must be assigned this section before accessing this event");
             }
         }
 
@@ -421,18 +419,18 @@ namespace GarteNo.Tests
                 Device.BeginInvokeOnMainThread(() => BaseMenuData.Logout(new CongratsBrand()));
                 app.Run("show");
                 app.SignIn("gail", "gailpass");
-                TapTile(app, "Career Pathway");
-                Tap(app, "Front of House Pathway");
-                TapTile(app, "FRONT OF HOUSE TEAM");
-                TapTile(app, "SERVICE BASICS");
+                app.TapTile("Career Pathway");
+                app.Tap("Front of House Pathway");
+                app.TapTile("FRONT OF HOUSE TEAM");
+                app.TapTile("SERVICE BASICS");
 
-                Tap(app, "Taking Orders");
+                app.Tap("Taking Orders");
                 app.Run("back");
                 Assert.DoesNotContain("Congratulations", app.Screen);
-                Tap(app, "Table Settings");
+                app.Tap("Table Settings");
                 app.Run("back");
 
-                WaitFor(app, "Congratulations for completing the Front of House Team phase of the Front of House Pathway pathway!");
+                app.WaitFor("Congratulations for completing the Front of House Team phase of the Front of House Pathway pathway!");
                 JObject o_Link = app.Service.Tables["GenericLink"].Single();
                 Assert.Equal(21, (int)o_Link["Object_Id"]);
                 Assert.Equal(458, (int)o_Link["Generic_Configuration_Key_Id"]);
@@ -454,10 +452,10 @@ namespace GarteNo.Tests
         private static AppHarness OpenFolder(string data, string folder)
         {
             AppHarness app = SignIn(data);
-            TapTile(app, "Career Pathway");
-            Tap(app, "Front of House Pathway");
-            TapTile(app, "FRONT OF HOUSE TEAM");
-            TapTile(app, folder);
+            app.TapTile("Career Pathway");
+            app.Tap("Front of House Pathway");
+            app.TapTile("FRONT OF HOUSE TEAM");
+            app.TapTile(folder);
             return app;
         }
 
@@ -467,65 +465,13 @@ namespace GarteNo.Tests
             JObject o_Data = JObject.Parse(data);
             o_Data["ResourcesViewed"] = JArray.Parse(@"[ { ""MultiUserId"": 10002, ""ResourceId"": 206 }, { ""MultiUserId"": 10002, ""ResourceId"": 207 } ]");
             AppHarness app = OpenFolder(o_Data.ToString(), "INDUCTION");
-            WaitFor(app, "Food Hygiene");
+            app.WaitFor("Food Hygiene");
             return app;
-        }
-
-        /// <summary>
-        /// Shows the screen again until it holds the text (a reply that comes after a chain of calls
-        /// may land after the phone has settled).
-        /// </summary>
-        private static void WaitFor(AppHarness app, string text)
-        {
-            for (int i = 0; i < 20 && !app.Screen.Contains(text); i++)
-            {
-                Thread.Sleep(100);
-                app.Run("show");
-            }
-
-            Assert.Contains(text, app.Screen);
         }
 
         private static JObject Config(int key, string value)
         {
             return new JObject { ["Id"] = 100 + key, ["Generic_Configuration_Table_Id"] = 1, ["Generic_Configuration_Key_Id"] = key, ["Parent_Id"] = 5002, ["Value"] = value };
-        }
-
-        /// <summary>
-        /// Lets the page finish loading (shows the screen until it stops changing), so that no call of
-        /// this test is still running when the next test starts.
-        /// </summary>
-        private static void Settle(AppHarness app)
-        {
-            string s_Last;
-            int i = 0;
-            do
-            {
-                s_Last = app.Screen;
-                Thread.Sleep(200);
-                app.Run("show");
-            }
-            while (s_Last != app.Screen && ++i < 20);
-        }
-
-        private static string Tap(AppHarness app, string text)
-        {
-            WaitFor(app, text);
-            return app.Run("tap " + app.Item(text));
-        }
-
-        /// <summary>
-        /// Taps the tile whose label is the text: the "[n] label" line, or the "[n] tap:" view above
-        /// the label's own line.
-        /// </summary>
-        private static string TapTile(AppHarness app, string label)
-        {
-            WaitFor(app, label);
-            string[] sa_Lines = app.Screen.Split('\n').Select(s => s.Trim()).ToArray();
-            int i_Label = Array.FindIndex(sa_Lines, s => s == label || Regex.IsMatch(s, @"^\[\d+\] " + Regex.Escape(label) + "$"));
-            Assert.True(i_Label >= 0, "no tile " + label + " on\n" + app.Screen);
-            Match m = sa_Lines.Take(i_Label + 1).Reverse().Select(s => Regex.Match(s, @"^\[(\d+)\] (tap:|" + Regex.Escape(label) + "$)")).First(mm => mm.Success);
-            return app.Run("tap " + m.Groups[1].Value);
         }
 
         #endregion

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Bravatec.Xamarin.Shell;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
@@ -86,7 +85,7 @@ namespace GarteNo.Tests
                 Assert.Matches(@"\r?\n175\r?\nmiles", app.Screen);
                 Assert.Contains("image: " + app.Service.Address + "/files/userprofilepics/31.jpg", app.Screen);
 
-                app.Run("tap " + Tile(app, "PASSPORT"));
+                app.Run("tap " + app.Tile("PASSPORT"));
 
                 Assert.Contains("-- alert: Coming Soon --", app.Screen);
                 Assert.Contains("Achievements will be unlocked soon.", app.Screen);
@@ -104,7 +103,7 @@ namespace GarteNo.Tests
             {
                 OpenHub(app);
                 app.Run("tap " + app.Item("SEND GIFT"));
-                Until(app, "Pick Reason");
+                app.WaitFor("Pick Reason");
 
                 Assert.Contains("button \"SEND GIFT\" (disabled)", app.Screen);
 
@@ -122,7 +121,7 @@ namespace GarteNo.Tests
                 Assert.Contains("You are about to award Priya Shah with 25 Miles for Covering a colleague's shift", app.Screen);
 
                 app.Run("answer OK");
-                Until(app, "You gift is on route");
+                app.WaitFor("You gift is on route");
 
                 JObject o_Point = app.Service.Tables["Generic_League_Point"].Single();
                 Assert.Equal("25", (string)o_Point["Value"]);
@@ -158,15 +157,15 @@ namespace GarteNo.Tests
                 app.Run("answer OK");
                 app.Run("tap " + app.Item("SEARCH USERS"));
                 app.Run("type " + app.Item("Search users") + " pri");
-                Until(app, "row: Priya Shah");
+                app.WaitFor("row: Priya Shah");
                 app.Run("tap " + app.Item("row: Priya Shah"));
-                Until(app, "Shift Lead");
+                app.WaitFor("Shift Lead");
                 app.Run("tap " + app.Item("Send Gift"));
 
                 Assert.Contains("You are about to gift this months10 miles to Priya Shah", app.Screen);
 
                 app.Run("answer OK");
-                Until(app, "You have gifted 10 points to Priya Shah");
+                app.WaitFor("You have gifted 10 points to Priya Shah");
 
                 JObject o_Point = app.Service.Tables["Generic_League_Point"].Single();
                 Assert.Equal("10", (string)o_Point["Value"]);
@@ -184,8 +183,8 @@ namespace GarteNo.Tests
             using (AppHarness app = new AppHarness(s_Data))
             {
                 OpenHub(app);
-                app.Run("tap " + Tile(app, "ACTIVITY"));
-                Until(app, "row: Ella Brook");
+                app.Run("tap " + app.Tile("ACTIVITY"));
+                app.WaitFor("row: Ella Brook");
 
                 Assert.Contains("row: Gina Hale | Gift | 150 | miles", app.Screen);
                 Assert.Contains("row: Priya Shah | Customer review | 220 | miles", app.Screen);
@@ -212,7 +211,7 @@ namespace GarteNo.Tests
 
                 app.Run("type " + app.Item("Enter PIN") + " 4321");
                 app.Run("tap " + app.Item("REDEEM"));
-                Until(app, "Prize has been redeemed");
+                app.WaitFor("Prize has been redeemed");
 
                 JObject o_Point = app.Service.Tables["Generic_League_Point"].Single();
                 Assert.Equal(-100, (int)o_Point["Value"]);
@@ -272,8 +271,8 @@ namespace GarteNo.Tests
             using (AppHarness app = new AppHarness(s_Data))
             {
                 OpenHub(app);
-                app.Run("tap " + Tile(app, "LEADERBOARDS"));
-                Until(app, "row: 4 | Ella Brook");
+                app.Run("tap " + app.Tile("LEADERBOARDS"));
+                app.WaitFor("row: 4 | Ella Brook");
 
                 Assert.Contains("row: 1 | Priya Shah | York Cafe | 220", app.Screen);
                 Assert.Contains("row: 2= | Gina Hale | York Cafe | 150", app.Screen);
@@ -281,12 +280,12 @@ namespace GarteNo.Tests
                 Assert.Matches(@"\r?\n2=\r?\nGina Hale\r?\nYork Cafe\r?\n150\r?\n", app.Screen);
 
                 app.Run("pick " + app.Item("picker") + " Site Leaderboard");
-                Until(app, "row: 1 | York Cafe | 520");
+                app.WaitFor("row: 1 | York Cafe | 520");
 
                 Assert.Contains("row: 2 | Harrogate Kitchen | 80", app.Screen);
 
                 app.Run("pick " + app.Item("picker") + " Leaderboard at York Cafe");
-                Until(app, "row: 1 | Priya Shah");
+                app.WaitFor("row: 1 | Priya Shah");
 
                 Assert.DoesNotContain("Ella Brook", app.Screen);
             }
@@ -331,7 +330,7 @@ namespace GarteNo.Tests
                 app.SignIn("guestuser", "gupass");
                 DataManager dm = (DataManager)Bravatec.Xamarin.Forms.Menu.Menu.DataManager;
                 Device.BeginInvokeOnMainThread(() => Application.Current.MainPage.Navigation.PushAsync(new Achievements(dm, dm.Options, null)));
-                Until(app, "First gift");
+                app.WaitFor("First gift");
 
                 Assert.Matches(@"\[\d+\] Induction\r?\n\[\d+\] First gift", app.Screen);
 
@@ -352,7 +351,7 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                OpenTile(app, "Reward Card", "TLG 0045 2117");
+                app.OpenTile("Reward Card", "TLG 0045 2117");
 
                 Assert.Contains("Status: Active", app.Screen);
                 Assert.Contains("image: (stream)", app.Screen);
@@ -367,7 +366,7 @@ namespace GarteNo.Tests
 
                 app.Run("tap " + app.Item("Report stolen/lost card"));
                 app.Run("answer Yes");
-                Until(app, "Status: Lost/Stolen");
+                app.WaitFor("Status: Lost/Stolen");
 
                 Assert.Equal("LOST", (string)app.Service.Tables["Staff_Discount_Card"].Single()["Card_Type"]);
                 Assert.DoesNotContain("Report stolen/lost card", app.Screen);
@@ -387,7 +386,7 @@ namespace GarteNo.Tests
                     app.Service.Tables["Staff_Discount_Card"].Clear();
                 }
 
-                OpenTile(app, "Reward Card", "No card found");
+                app.OpenTile("Reward Card", "No card found");
 
                 Assert.Contains("Status: N/A", app.Screen);
                 Assert.DoesNotContain("Report stolen/lost card", app.Screen);
@@ -396,22 +395,13 @@ namespace GarteNo.Tests
         #endregion
 
         #region Helpers
-        /// <summary>
-        /// Signs in as the guest, taps the shell menu's tile and waits for the text.
-        /// </summary>
-        private static void OpenTile(AppHarness app, string tile, string text)
-        {
-            app.SignIn("guestuser", "gupass");
-            app.Run("tap " + Tile(app, tile));
-            Until(app, text);
-        }
 
         /// <summary>
         /// Opens the miles hub and waits for my miles.
         /// </summary>
         private static void OpenHub(AppHarness app)
         {
-            OpenTile(app, "Miles", "userprofilepics/31.jpg");
+            app.OpenTile("Miles", "userprofilepics/31.jpg");
         }
 
         /// <summary>
@@ -420,33 +410,12 @@ namespace GarteNo.Tests
         private static void OpenPrize(AppHarness app, string cost)
         {
             OpenHub(app);
-            app.Run("tap " + Tile(app, "PRIZES"));
-            Until(app, "300 miles");
+            app.Run("tap " + app.Tile("PRIZES"));
+            app.WaitFor("300 miles");
             string[] sa_Lines = app.Screen.Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
             int i_Cost = Array.FindIndex(sa_Lines, l => l.Contains("button \"" + cost + "\""));
             string s_Tap = sa_Lines.Take(i_Cost).Select(l => Regex.Match(l, @"^\[(\d+)\] tap:")).Last(m => m.Success).Groups[1].Value;
             app.Run("tap " + s_Tap);
-        }
-
-        /// <summary>
-        /// The number of the "tap:" item whose caption line follows it.
-        /// </summary>
-        private static int Tile(AppHarness app, string caption)
-        {
-            string s_Tap = null;
-            foreach (string s_Line in app.Screen.Split('\n').Select(l => l.TrimEnd('\r')))
-            {
-                Match m = Regex.Match(s_Line, @"^\[(\d+)\] tap:");
-                if (m.Success)
-                {
-                    s_Tap = m.Groups[1].Value;
-                }
-                else if (s_Line == caption)
-                {
-                    break;
-                }
-            }
-            return int.Parse(s_Tap);
         }
 
         /// <summary>
@@ -456,19 +425,6 @@ namespace GarteNo.Tests
         {
             var l_Earners = app.Service.Tables["Generic_League_Point_Earner"].Select(r => new { Point = (int)r["Point_Id"], Parent = (int)r["Parent_Id"], Table = (int)r["Generic_Configuration_Table_Id"] }).ToList();
             Assert.Equal(new[] { new { Point = pointId, Parent = multiUserId, Table = 2 }, new { Point = pointId, Parent = siteId, Table = 50 } }, l_Earners);
-        }
-
-        /// <summary>
-        /// Runs "show" until the screen holds the text (the service's answers arrive in turn).
-        /// </summary>
-        private static void Until(AppHarness app, string text)
-        {
-            for (int i = 0; i < 50 && !app.Screen.Contains(text); i++)
-            {
-                Thread.Sleep(100);
-                app.Run("show");
-            }
-            Assert.Contains(text, app.Screen);
         }
         #endregion
     }

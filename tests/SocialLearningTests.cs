@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Bravatec.Xamarin.Forms;
 using Bravatec.Xamarin.Shell;
-using Bravatec.Xamarin.Shell.Menu;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xunit;
@@ -49,22 +48,22 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                SignInAsGuest(app);
-                Tile(app, "Social Learning");
+                app.SignInAsGuest();
+                app.Run("tap " + app.Tile("Social Learning"));
 
-                Shows(app, "[2] row: Table layout | 09/03/2024 - Guest User\n[3] row: Greeting at the door | 08/03/2024 - Sam Price\n[4] row: Welcome to the team | 07/03/2024 - Guest User");
+                app.Shows("[2] row: Table layout | 09/03/2024 - Guest User\n[3] row: Greeting at the door | 08/03/2024 - Sam Price\n[4] row: Welcome to the team | 07/03/2024 - Guest User");
                 Assert.DoesNotContain("Another company", app.Screen);
                 app.Run("type " + app.Item("Search") + " sam");
                 Assert.DoesNotContain("Table layout", app.Screen);
-                Shows(app, "Greeting at the door");
+                app.Shows("Greeting at the door");
                 app.Run("type " + app.Item("Search") + " first week");
-                Shows(app, "Welcome to the team");
+                app.Shows("Welcome to the team");
                 app.Run("type " + app.Item("Search") + " zzz");
-                Shows(app, "No items");
+                app.Shows("No items");
 
                 app.Run("tap " + app.Item("Post Item"));
-                Shows(app, "(SocialLearningPost)");
-                Shows(app, "button \"Post Item\" (disabled)");
+                app.Shows("(SocialLearningPost)");
+                app.Shows("button \"Post Item\" (disabled)");
             }
         }
 
@@ -80,11 +79,11 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                SignInAsGuest(app);
-                Tile(app, "Social Learning");
+                app.SignInAsGuest();
+                app.Run("tap " + app.Tile("Social Learning"));
                 app.Run("tap " + app.Item(s_Post));
 
-                Shows(app, string.Format(s_Shown, app.Service.Address));
+                app.Shows(string.Format(s_Shown, app.Service.Address));
             }
         }
 
@@ -99,17 +98,17 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                SignInAsGuest(app);
+                app.SignInAsGuest();
                 ISettingsManager sm_Settings = DependencyService.Get<ISettingsManager>();
                 sm_Settings.Save(s_Setting, "303");
                 Device.BeginInvokeOnMainThread(() => ((Bravatec.Xamarin.Shell.DataManager)Bravatec.Xamarin.Forms.Menu.Menu.DataManager).HandlePushNotificationSuppliedInfo());
                 app.Run("show");
                 app.Run("show");
 
-                Shows(app, "Welcome to the team (ContentPage) ==\n07/03/2024 - Guest User\nTips for your first week.");
+                app.Shows("Welcome to the team (ContentPage) ==\n07/03/2024 - Guest User\nTips for your first week.");
                 Assert.Equal("", sm_Settings.Load(s_Setting));
                 app.Run("back");
-                Shows(app, "(SocialLearning)");
+                app.Shows("(SocialLearning)");
             }
         }
 
@@ -126,8 +125,9 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                SignInWithOptions(app, new PosterOptions());
-                Tile(app, "Social Learning");
+                app.SignIn(new PosterOptions(), "ava", "avapass");
+                app.Until(s => s.Contains("(Menu)"));
+                app.Run("tap " + app.Tile("Social Learning"));
                 app.Run("tap " + app.Item("Post Item"));
                 app.Run("type " + app.Item("Title") + " Closing checklist");
                 app.Run("type " + app.Item("editor") + " Lights, fridges, doors.");
@@ -135,8 +135,8 @@ namespace GarteNo.Tests
                 app.Run("type " + app.Item("Tags") + " close,kitchen");
                 app.Run("tap " + app.Item("Post Item"));
 
-                Shows(app, "Your post has been submitted for approval.");
-                Shows(app, "(SocialLearning)");
+                app.Shows("Your post has been submitted for approval.");
+                app.Shows("(SocialLearning)");
                 JObject o_Post = Rows(app).Single(r => (string)r["TitleToDisplay"] == "Closing checklist");
                 Assert.Equal("Lights, fridges, doors.", (string)o_Post["Description"]);
                 Assert.Equal("Kitchen", (string)o_Post["Category"]);
@@ -162,12 +162,13 @@ namespace GarteNo.Tests
                 Environment.SetEnvironmentVariable(s_Setting, s_File);
                 try
                 {
-                    SignInWithOptions(app, new PosterOptions());
-                    Tile(app, "Social Learning");
+                    app.SignIn(new PosterOptions(), "ava", "avapass");
+                    app.Until(s => s.Contains("(Menu)"));
+                    app.Run("tap " + app.Tile("Social Learning"));
                     app.Run("tap " + app.Item("Post Item"));
                     app.Run("tap " + app.Item(s_Button));
                     app.Run("answer Gallery");
-                    Shows(app, s_Selected);
+                    app.Shows(s_Selected);
                     app.Run("type " + app.Item("Title") + " Napkin fold");
                     app.Run("pick " + app.Item("Category") + " Front of House");
                     app.Run("tap " + app.Item("Post Item"));
@@ -177,7 +178,7 @@ namespace GarteNo.Tests
                     Environment.SetEnvironmentVariable(s_Setting, null);
                 }
 
-                Shows(app, "Your post has been submitted for approval.");
+                app.Shows("Your post has been submitted for approval.");
                 Assert.Equal(b_Processing, app.Screen.Contains("Your video will be available once it is processed"));
                 JObject o_Post = Rows(app).Single(r => (string)r["TitleToDisplay"] == "Napkin fold");
                 Assert.Equal(s_Extension, (string)o_Post["FileType"]);
@@ -196,8 +197,9 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                SignInWithOptions(app, new PosterOptions());
-                Tile(app, "Social Learning");
+                app.SignIn(new PosterOptions(), "ava", "avapass");
+                app.Until(s => s.Contains("(Menu)"));
+                app.Run("tap " + app.Tile("Social Learning"));
                 app.Run("tap " + app.Item("Post Item"));
                 if (s_Title != "")
                 {
@@ -213,8 +215,8 @@ namespace GarteNo.Tests
                 }
                 app.Run("tap " + app.Item("Post Item"));
 
-                Shows(app, s_Shown);
-                Shows(app, "(SocialLearningPost)");
+                app.Shows(s_Shown);
+                app.Shows("(SocialLearningPost)");
                 Assert.Equal(4, Rows(app).Count);
             }
         }
@@ -232,53 +234,6 @@ namespace GarteNo.Tests
             {
                 SampleAppView = false;
             }
-        }
-
-        private static void SignInAsGuest(AppHarness app)
-        {
-            app.SignIn("guestuser", "gupass");
-            Settle(app, "Guest Version");
-        }
-
-        /// <summary>
-        /// Starts again from the login page under the brand's options (the program's own entry) and signs Ava in.
-        /// </summary>
-        private static void SignInWithOptions(AppHarness app, Bravatec.Xamarin.Shell.Options options)
-        {
-            Device.BeginInvokeOnMainThread(() => BaseMenuData.Logout(options));
-            app.Run("show");
-            app.Run("type " + app.Item("Username") + " ava");
-            app.Run("type " + app.Item("Password") + " avapass");
-            app.Run("tap " + app.Item("Sign in"));
-            Settle(app, "(Menu)");
-        }
-
-        private static void Settle(AppHarness app, string text)
-        {
-            for (int i = 0; i < 20 && !app.Screen.Contains(text); i++)
-            {
-                app.Run("show");
-            }
-        }
-
-        /// <summary>
-        /// Taps the menu tile labelled name (the tappable view just above its label).
-        /// </summary>
-        private static void Tile(AppHarness app, string name)
-        {
-            List<string> l_Lines = Text(app).Split('\n').ToList();
-            string s_Tap = l_Lines.Take(l_Lines.IndexOf(name)).Last(l => l.EndsWith("] tap:"));
-            app.Run("tap " + s_Tap.Substring(1, s_Tap.IndexOf(']') - 1));
-        }
-
-        private static void Shows(AppHarness app, string text)
-        {
-            Assert.True(Text(app).Contains(text), "Not on the screen: " + text + "\n" + app.Screen);
-        }
-
-        private static string Text(AppHarness app)
-        {
-            return app.Screen.Replace("\r", "");
         }
 
         private static List<JObject> Rows(AppHarness app)

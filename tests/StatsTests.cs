@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Bravatec.Xamarin.Forms;
 using Bravatec.Xamarin.Shell;
 using Newtonsoft.Json.Linq;
@@ -85,7 +84,7 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                OpenTile(app, "Stats", "Food Hygiene");
+                app.OpenTile("Stats", "Food Hygiene");
 
                 Assert.Contains("Gina Hale", app.Screen);
                 Assert.Contains("] Food Hygiene | 100%", app.Screen);
@@ -115,7 +114,7 @@ namespace GarteNo.Tests
                     app.Service.Tables["MultiUserStats"].Clear();
                 }
 
-                OpenTile(app, "Stats", "No Stats");
+                app.OpenTile("Stats", "No Stats");
 
                 Assert.DoesNotContain("| 100%", app.Screen);
             }
@@ -185,24 +184,24 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                OpenTile(app, "Stats", "Food Hygiene");
+                app.OpenTile("Stats", "Food Hygiene");
                 app.Run("tap " + app.Item("Hierarchy"));
-                Until(app, "Raj Patel");
+                app.WaitFor("Raj Patel");
 
                 Assert.DoesNotContain("Mia Cole", app.Screen);
 
                 app.Run("tap " + RowItem(app, "Raj Patel", 0));
-                Until(app, "Mia Cole");
+                app.WaitFor("Mia Cole");
 
                 Assert.Matches(@"\[\d+\] Raj Patel", app.Screen);
 
                 app.Run("tap " + app.Item("Raj Patel"));
-                Until(app, "Chef");
+                app.WaitFor("Chef");
 
                 Assert.DoesNotContain("Mia Cole", app.Screen);
 
                 app.Run("tap " + RowItem(app, "Raj Patel", 4));
-                Until(app, "(StatsCertificates)");
+                app.WaitFor("(StatsCertificates)");
 
                 Assert.Contains("Raj Patel", app.Screen);
                 Assert.Contains("No Certificates", app.Screen);
@@ -218,9 +217,9 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                OpenTile(app, "Stats", "Food Hygiene");
+                app.OpenTile("Stats", "Food Hygiene");
                 app.Run("tap " + app.Item("Descendant Stats"));
-                Until(app, "Raj Patel | Chef");
+                app.WaitFor("Raj Patel | Chef");
 
                 Assert.True(app.Item("Gina Hale | Manager") < app.Item("Mia Cole | Commis") && app.Item("Mia Cole") < app.Item("Raj Patel"));
 
@@ -229,7 +228,7 @@ namespace GarteNo.Tests
                 Assert.True(app.Item("Raj Patel | Chef") < app.Item("Gina Hale | Manager"));
 
                 app.Run("tap " + app.Item("Raj Patel | Chef"));
-                Until(app, "Food Hygiene | 100%");
+                app.WaitFor("Food Hygiene | 100%");
 
                 Assert.Contains("(StatsIndividual)", app.Screen);
                 Assert.Contains("Raj Patel", app.Screen);
@@ -253,14 +252,14 @@ namespace GarteNo.Tests
                     }
                 }
 
-                OpenTile(app, "Stats", "Food Hygiene");
+                app.OpenTile("Stats", "Food Hygiene");
                 app.Run("tap " + app.Item("Descendant Stats"));
-                Until(app, "Ann Brown001");
+                app.WaitFor("Ann Brown001");
 
                 Assert.DoesNotContain("Raj Patel", app.Screen);
 
                 app.Run("type " + app.Item("Search") + " raj");
-                Until(app, "Raj Patel | Chef");
+                app.WaitFor("Raj Patel | Chef");
             }
         }
 
@@ -273,7 +272,7 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                OpenTile(app, "Site Stats", "York Cafe");
+                app.OpenTile("Site Stats", "York Cafe");
 
                 Assert.True(Line(app, "Harrogate Kitchen") < Line(app, "York Cafe"));
 
@@ -299,7 +298,7 @@ namespace GarteNo.Tests
                     app.Service.Tables[table][0]["FailPercentage"] = -5;
                 }
 
-                OpenTile(app, tile, "Stats can't be shown at this point. Please try again");
+                app.OpenTile(tile, "Stats can't be shown at this point. Please try again");
             }
         }
         #endregion
@@ -314,7 +313,7 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                OpenTile(app, "Training Record", "First Aid at Work");
+                app.OpenTile("Training Record", "First Aid at Work");
 
                 Assert.Contains("row: 01 April 2024 - 02 April 2024 | Food Hygiene | e-Learning, Pass", app.Screen);
                 Assert.True(app.Item("Food Hygiene") < app.Item("First Aid at Work"));
@@ -339,7 +338,7 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                OpenTile(app, "Training Record", "First Aid at Work");
+                app.OpenTile("Training Record", "First Aid at Work");
 
                 app.Run("tap " + app.Item("Food Hygiene"));
                 app.Run("tap " + app.Item("First Aid at Work"));
@@ -361,7 +360,7 @@ namespace GarteNo.Tests
                     app.Service.Tables["TrainingRecords"].Clear();
                 }
 
-                OpenTile(app, "Training Record", "No Records");
+                app.OpenTile("Training Record", "No Records");
             }
         }
 
@@ -374,7 +373,7 @@ namespace GarteNo.Tests
             using (AppHarness app = new AppHarness(s_Data))
             {
                 app.SignIn("guestuser", "gupass");
-                Push(app, dm => new TrainingRecordAddEdit(dm, 30001, "Gina Hale", "Manager", 901));
+                app.Open(dm => new TrainingRecordAddEdit(dm, 30001, "Gina Hale", "Manager", 901));
 
                 Assert.Contains("Edit Training Record", app.Screen);
                 Assert.Contains("entry \"Description\": First Aid at Work", app.Screen);
@@ -394,12 +393,12 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                OpenTile(app, "Certificates", "Knife Skills");
+                app.OpenTile("Certificates", "Knife Skills");
 
                 Assert.Contains("row: Food Hygiene | 02/04/2024", app.Screen);
 
                 app.Run("tap " + app.Item("Food Hygiene"));
-                Until(app, "(ContentPage)");
+                app.WaitFor("(ContentPage)");
 
                 JObject o_Token = app.Service.Tables["SsoTokens"].Single();
                 Assert.Equal("0-30001-101", (string)o_Token["Key"]);
@@ -435,11 +434,11 @@ namespace GarteNo.Tests
                 }
 
                 // Manager-only certificates hide the tile from a user with no reports; the Stats tab still lists them.
-                OpenTile(app, "Stats", "Food Hygiene");
+                app.OpenTile("Stats", "Food Hygiene");
                 app.Run("tap " + app.Item("Certificates"));
-                Until(app, "Knife Skills");
+                app.WaitFor("Knife Skills");
                 app.Run("tap " + app.Item(course));
-                Until(app, message);
+                app.WaitFor(message);
 
                 Assert.Empty(app.Service.Tables.ContainsKey("SsoTokens") ? app.Service.Tables["SsoTokens"] : new System.Collections.Generic.List<JObject>());
             }
@@ -457,8 +456,8 @@ namespace GarteNo.Tests
             using (AppHarness app = new AppHarness(s_Data))
             {
                 app.SignIn("guestuser", "gupass");
-                Push(app, dm => new StatsProfile(dm, 30002));
-                Until(app, "Telephone:");
+                app.Open(dm => new StatsProfile(dm, 30002));
+                app.WaitFor("Telephone:");
 
                 Assert.Matches(@"Current Job Title:\r?\nSince:\r?\nChef\r?\n08/01/24", app.Screen);
                 Assert.Matches(@"Commis\r?\n05/09/22", app.Screen);
@@ -480,54 +479,18 @@ namespace GarteNo.Tests
         #endregion
 
         #region Helpers
-        /// <summary>
-        /// Signs in as the guest, taps the shell menu's tile and waits for the text.
-        /// </summary>
-        private static void OpenTile(AppHarness app, string tile, string text)
-        {
-            app.SignIn("guestuser", "gupass");
-            string[] sa_Lines = app.Screen.Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
-            string s_Tap = null;
-            foreach (string s_Line in sa_Lines)
-            {
-                Match m = Regex.Match(s_Line, @"^\[(\d+)\] tap:");
-                if (m.Success)
-                {
-                    s_Tap = m.Groups[1].Value;
-                }
-                else if (s_Line == tile)
-                {
-                    break;
-                }
-            }
-            app.Run("tap " + s_Tap);
-            Until(app, text);
-        }
 
         /// <summary>
         /// Opens Raj's individual stats from the hierarchy.
         /// </summary>
         private static void OpenReportsStats(AppHarness app)
         {
-            OpenTile(app, "Stats", "Food Hygiene");
+            app.OpenTile("Stats", "Food Hygiene");
             app.Run("tap " + app.Item("Hierarchy"));
-            Until(app, "Raj Patel");
+            app.WaitFor("Raj Patel");
             app.Run("tap " + RowItem(app, "Raj Patel", 1));
-            Until(app, "Food Hygiene | 100%");
-            Until(app, "Raj Patel");
-        }
-
-        /// <summary>
-        /// Runs "show" until the screen holds the text (the service's answers arrive in turn).
-        /// </summary>
-        private static void Until(AppHarness app, string text)
-        {
-            for (int i = 0; i < 50 && !app.Screen.Contains(text); i++)
-            {
-                Thread.Sleep(100);
-                app.Run("show");
-            }
-            Assert.Contains(text, app.Screen);
+            app.WaitFor("Food Hygiene | 100%");
+            app.WaitFor("Raj Patel");
         }
 
         /// <summary>
@@ -558,15 +521,6 @@ namespace GarteNo.Tests
         private static int Line(AppHarness app, string text)
         {
             return Array.FindIndex(app.Screen.Split('\n'), l => l.Contains(text));
-        }
-
-        /// <summary>
-        /// Pushes a page made with the session's DataManager, as a screen would, and shows it.
-        /// </summary>
-        private static void Push(AppHarness app, Func<DataManager, Page> page)
-        {
-            Device.BeginInvokeOnMainThread(() => Application.Current.MainPage.Navigation.PushAsync(page((DataManager)Bravatec.Xamarin.Forms.Menu.Menu.DataManager)));
-            app.Run("show");
         }
         #endregion
     }

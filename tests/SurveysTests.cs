@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Bravatec.Xamarin.Forms;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
@@ -102,10 +101,10 @@ namespace GarteNo.Tests
                 }
 
                 app.SignIn("guestuser", "gupass");
-                Until(app, s => s.Contains("(Menu)") && s.Contains("Surveys"));
-                app.Run("tap " + Tile(app.Screen, "Surveys"));
+                app.Until(s => s.Contains("(Menu)") && s.Contains("Surveys"));
+                app.Run("tap " + app.Tile("Surveys"));
 
-                Assert.Contains("No Surveys", Until(app, s => s.Contains("No Surveys")));
+                Assert.Contains("No Surveys", app.Until(s => s.Contains("No Surveys")));
             }
         }
         #endregion
@@ -127,7 +126,7 @@ namespace GarteNo.Tests
 
                 app.Run("tap " + app.Item("button \"No\""));
                 app.Run("tap " + app.Item("Submit"));
-                Until(app, s => s.Contains("York Kitchen"));
+                app.Until(s => s.Contains("York Kitchen"));
                 Assert.Contains("picker \"Select\": York Cafe | York Kitchen", app.Screen);
                 app.Run("pick " + app.Item("picker") + " York Kitchen");
                 app.Run("tap " + app.Item("Submit"));
@@ -144,14 +143,14 @@ namespace GarteNo.Tests
                 Assert.Contains("How helpful was your buddy?", app.Screen);
                 app.Run("tap " + app.Item("Next"));
 
-                Assert.Contains("Survey complete!", Until(app, s => s.Contains("(SurveyComplete)")));
-                Until(app, s => Rows(app, "Generic_SurveyAssign", r => (int)r["SurveyId"] == 3001).Count == 2);
+                Assert.Contains("Survey complete!", app.Until(s => s.Contains("(SurveyComplete)")));
+                app.Until(s => app.Rows("Generic_SurveyAssign", r => (int)r["SurveyId"] == 3001).Count == 2);
                 Assert.Equal(new[] { "6201:No", "6202:York Kitchen", "6204:7", "6205:Knives;Fryers;", "6206:" },
-                    Rows(app, "Generic_SurveyAnswer", r => (int)r["SurveyAssignId"] == 4001).Select(r => (int)r["SurveyQuestionId"] + ":" + (string)r["Answer"]));
-                Assert.Equal(new[] { "Submitted", "Not Started" }, Rows(app, "Generic_SurveyAssign", r => (int)r["SurveyId"] == 3001).Select(r => (string)r["Status"]));
+                    app.Rows("Generic_SurveyAnswer", r => (int)r["SurveyAssignId"] == 4001).Select(r => (int)r["SurveyQuestionId"] + ":" + (string)r["Answer"]));
+                Assert.Equal(new[] { "Submitted", "Not Started" }, app.Rows("Generic_SurveyAssign", r => (int)r["SurveyId"] == 3001).Select(r => (string)r["Status"]));
 
                 app.Run("tap " + app.Item("Back to Menu"));
-                Assert.Contains("(Menu)", Until(app, s => s.Contains("(Menu)")));
+                Assert.Contains("(Menu)", app.Until(s => s.Contains("(Menu)")));
             }
         }
 
@@ -193,27 +192,17 @@ namespace GarteNo.Tests
             using (AppHarness app = new AppHarness(s_Data))
             {
                 OpenSurveys(app);
-                ISettingsManager sm_Device = DependencyService.Get<ISettingsManager>();
-                try
+                using (offline ? app.Connection("no connection") : null)
                 {
-                    if (offline)
-                    {
-                        DependencyService.RegisterSingleton(OfflineSettings.Wrap(sm_Device));
-                    }
-
                     app.Run("tap " + app.Item("row: " + survey));
-                    Until(app, s => s.Contains("button \"Start Survey\"") || s.Contains("-- alert:"));
+                    app.Until(s => s.Contains("button \"Start Survey\"") || s.Contains("-- alert:"));
                     if (!offline)
                     {
                         app.Run("tap " + app.Item("Start Survey"));
                     }
 
                     Assert.Contains(notice, app.Screen);
-                    Assert.Empty(Rows(app, "Generic_SurveyAnswer", r => (int)r["SurveyAssignId"] != 4003));
-                }
-                finally
-                {
-                    DependencyService.RegisterSingleton(sm_Device);
+                    Assert.Empty(app.Rows("Generic_SurveyAnswer", r => (int)r["SurveyAssignId"] != 4003));
                 }
             }
         }
@@ -236,20 +225,20 @@ namespace GarteNo.Tests
                 app.Run("tap " + app.Item("Save and Quit"));
                 app.Run("answer CANCEL");
                 Assert.Contains("(SurveyQuestion)", app.Screen);
-                Assert.Empty(Rows(app, "Generic_SurveyAnswer", r => (int)r["SurveyAssignId"] == 4001));
+                Assert.Empty(app.Rows("Generic_SurveyAnswer", r => (int)r["SurveyAssignId"] == 4001));
                 app.Run("tap " + app.Item("Save and Quit"));
                 app.Run("answer OK");
 
-                Until(app, s => s.Contains("(Menu)"));
-                Assert.Equal(new[] { "6201:No" }, Rows(app, "Generic_SurveyAnswer", r => (int)r["SurveyAssignId"] == 4001).Select(r => (int)r["SurveyQuestionId"] + ":" + (string)r["Answer"]));
-                app.Run("tap " + Tile(app.Screen, "Surveys"));
-                Assert.Contains("row: Welcome | 31/12/2030 | Part Complete", Until(app, s => s.Contains("row: Welcome | 31/12/2030 | Part")));
+                app.Until(s => s.Contains("(Menu)"));
+                Assert.Equal(new[] { "6201:No" }, app.Rows("Generic_SurveyAnswer", r => (int)r["SurveyAssignId"] == 4001).Select(r => (int)r["SurveyQuestionId"] + ":" + (string)r["Answer"]));
+                app.Run("tap " + app.Tile("Surveys"));
+                Assert.Contains("row: Welcome | 31/12/2030 | Part Complete", app.Until(s => s.Contains("row: Welcome | 31/12/2030 | Part")));
                 app.Run("tap " + app.Item("row: Welcome"));
-                Until(app, s => s.Contains("Resume Survey"));
+                app.Until(s => s.Contains("Resume Survey"));
                 app.Run("tap " + app.Item("Resume Survey"));
                 app.Run("tap " + app.Item("Resume Survey"));
 
-                Assert.Contains("Which site do you work at?", Until(app, s => s.Contains("(SurveyQuestion)")));
+                Assert.Contains("Which site do you work at?", app.Until(s => s.Contains("(SurveyQuestion)")));
             }
         }
 
@@ -268,10 +257,10 @@ namespace GarteNo.Tests
                 }
                 OpenSurveys(app);
                 app.Run("tap " + app.Item("row: Welcome"));
-                Until(app, s => s.Contains("Resume Survey"));
+                app.Until(s => s.Contains("Resume Survey"));
                 app.Run("tap " + app.Item("Resume Survey"));
                 app.Run("tap " + app.Item("Resume Survey"));
-                Until(app, s => s.Contains("York Kitchen"));
+                app.Until(s => s.Contains("York Kitchen"));
                 app.Run("pick " + app.Item("picker") + " York Cafe");
 
                 app.Run("tap " + app.Item("Submit"));
@@ -306,7 +295,7 @@ namespace GarteNo.Tests
 
                 if (summary)
                 {
-                    string s_Screen = Until(app, s => s.Contains("Q2:"));
+                    string s_Screen = app.Until(s => s.Contains("Q2:"));
                     Assert.Contains("Q1: Rate the induction day\nAns: 4\nQ2: What would you change?\nAns: More time in the kitchen.", s_Screen.Replace("\r", ""));
                 }
                 else
@@ -325,9 +314,9 @@ namespace GarteNo.Tests
         private static void OpenSurveys(AppHarness app)
         {
             app.SignIn("guestuser", "gupass");
-            Until(app, s => s.Contains("(Menu)") && s.Contains("Surveys"));
-            app.Run("tap " + Tile(app.Screen, "Surveys"));
-            Until(app, s => s.Contains("] row: "));
+            app.Until(s => s.Contains("(Menu)") && s.Contains("Surveys"));
+            app.Run("tap " + app.Tile("Surveys"));
+            app.Until(s => s.Contains("] row: "));
         }
 
         /// <summary>
@@ -337,10 +326,10 @@ namespace GarteNo.Tests
         private static void StartWelcome(AppHarness app)
         {
             app.Run("tap " + app.Item("row: Welcome"));
-            Until(app, s => s.Contains("button \"Start Survey\""));
+            app.Until(s => s.Contains("button \"Start Survey\""));
             app.Run("tap " + app.Item("Start Survey"));
             app.Run("tap " + app.Item("Start Survey"));
-            Until(app, s => s.Contains("(SurveyQuestion)"));
+            app.Until(s => s.Contains("(SurveyQuestion)"));
         }
 
         /// <summary>
@@ -369,63 +358,6 @@ namespace GarteNo.Tests
         {
             return app.Screen.Split('\n').Where(l => l.Contains("] row: ")).Select(l => l.Substring(l.IndexOf("row: ") + 5).Split(" | ")[0]).ToArray();
         }
-
-        /// <summary>
-        /// The rows of the service's table that meet the condition (copies, read under the table's lock).
-        /// </summary>
-        private static List<JObject> Rows(AppHarness app, string table, Func<JObject, bool> condition)
-        {
-            lock (app.Service.Tables)
-            {
-                return app.Service.Tables[table].Where(condition).Select(r => (JObject)r.DeepClone()).ToList();
-            }
-        }
-
-        /// <summary>
-        /// The number of the menu tile titled text: the tap line above its title.
-        /// </summary>
-        private static int Tile(string screen, string text)
-        {
-            List<string> l_Lines = screen.Split('\n').Select(s => s.TrimEnd('\r')).ToList();
-            string s_Tap = l_Lines.Take(l_Lines.IndexOf(text)).Last(s => s.EndsWith("] tap:"));
-            return int.Parse(s_Tap.Substring(1, s_Tap.IndexOf(']') - 1));
-        }
-
-        /// <summary>
-        /// Shows the screen again (for up to ten seconds) until it meets the condition; returns the screen.
-        /// </summary>
-        private static string Until(AppHarness app, Func<string, bool> condition)
-        {
-            for (int i = 0; i < 20 && !condition(app.Screen); i++)
-            {
-                System.Threading.Thread.Sleep(500);
-                app.Run("show");
-            }
-
-            return app.Screen;
-        }
         #endregion
-    }
-
-    /// <summary>
-    /// The device's settings with the connection gone: "no connection", all else from the device.
-    /// </summary>
-    public class OfflineSettings : DispatchProxy
-    {
-        private ISettingsManager sm_Device;
-
-        /// <summary>The device's settings, offline.</summary>
-        public static ISettingsManager Wrap(ISettingsManager device)
-        {
-            ISettingsManager sm_Offline = Create<ISettingsManager, OfflineSettings>();
-            ((OfflineSettings)(object)sm_Offline).sm_Device = device;
-            return sm_Offline;
-        }
-
-        /// <summary>Answers InternetConnectionStatus; passes every other call to the device.</summary>
-        protected override object Invoke(MethodInfo targetMethod, object[] args)
-        {
-            return targetMethod.Name == nameof(ISettingsManager.InternetConnectionStatus) ? "no connection" : targetMethod.Invoke(sm_Device, args);
-        }
     }
 }
