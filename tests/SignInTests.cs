@@ -28,6 +28,7 @@ namespace GarteNo.Tests
             ""Users"": [
                 { ""Username"": ""amy"", ""Password"": ""amypass"", ""MultiUserId"": 20001, ""SingleId"": 0 },
                 { ""Username"": ""guestuser"", ""Password"": ""gupass"", ""MultiUserId"": 20002, ""SingleId"": 0 },
+                { ""Username"": ""guestuser"", ""Password"": ""<guest-password>"", ""MultiUserId"": 20002, ""SingleId"": 0 },
                 { ""Username"": ""<DATA_USER_NAME>"", ""Password"": ""<DATA_USER_PASSWORD>"", ""MultiUserId"": 0, ""SingleId"": 0 },
                 { ""Username"": ""hal"", ""Password"": ""pass"", ""MultiUserId"": 20011, ""SingleId"": 0 },
                 { ""Username"": ""ben"", ""Password"": ""pass"", ""MultiUserId"": 20012, ""SingleId"": 0 },

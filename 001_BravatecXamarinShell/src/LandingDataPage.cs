@@ -113,7 +113,7 @@ namespace Bravatec.Xamarin.Shell
 
                 dm.DataAccess.GetData("Authenticate", new List<Param> {
                                                              new Param("Username", "guestuser"),
-                                                             new Param("Password", "gupass"),
+                                                             new Param("Password", "<guest-password>"),
                                                              new Param("DeviceIdentifier", s_DeviceIdentifier),
                                                              new Param("DeviceType", Device.OS.ToString()),
                                                              new Param("ApplicationId", dm.Options.ApplicationId),
