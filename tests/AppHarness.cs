@@ -21,7 +21,7 @@ using DataManager = Bravatec.Xamarin.Shell.DataManager;
 namespace GarteNo.Tests
 {
     /// <summary>
-    /// Starts the service stand-in on a free port with the given data (BRAVATEC_SERVICE_URL points at it), gives the
+    /// Starts the service stand-in on a free port with the given data (BRAVATEC_SERVICE_URL and BRAVATEC_CONSOLE_URL point at it), gives the
     /// app a new data folder, and launches MainActivity once; Run then drives the phone.
     /// </summary>
     public sealed class AppHarness : IDisposable
@@ -40,6 +40,7 @@ namespace GarteNo.Tests
             File.WriteAllText(Path.Combine(s_Folder, "data.json"), dataJson);
             Service = BravatecService.Service.Start(Path.Combine(s_Folder, "data.json"), 0, Path.Combine(s_Folder, "uploads"));
             Environment.SetEnvironmentVariable("BRAVATEC_SERVICE_URL", Service.Address);
+            Environment.SetEnvironmentVariable("BRAVATEC_CONSOLE_URL", Service.Address);
             Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", Path.Combine(s_Folder, "android-data"));
             new MainActivity().Launch();
             Screen = Phone.Run("show");

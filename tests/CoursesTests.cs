@@ -129,7 +129,8 @@ namespace GarteNo.Tests
 
         /// <summary>
         /// J-course-launch: the course's button asks the service for a single sign-on token (key course-single-multi)
-        /// and opens the course viewer at the address for the course's kind; closing it goes back to the categories.
+        /// and opens the course viewer at the console's address (BRAVATEC_CONSOLE_URL) for the course's kind, a page
+        /// for the signed-in user; closing it goes back to the categories.
         /// (Their progress is refreshed by two pages at once, CoursesMenu through NavCtr and MIRIVOCourses on
         /// appearing, into one shared list, so what they then show depends on which reply comes first.)
         /// </summary>
@@ -147,7 +148,11 @@ namespace GarteNo.Tests
                 JObject o_Token = Rows(app, "SsoTokens").Single();
                 Assert.Equal("102-0-30002", (string)o_Token["Key"]);
                 Assert.Equal("Launch Course inside app - Android", (string)o_Token["Guid"]);
-                app.Shows("web: /course/squirrel.aspx?sso=" + (string)o_Token["Token"]);
+                app.Shows("web: " + app.Service.Address + "/course/squirrel.aspx?sso=" + (string)o_Token["Token"]);
+                using (System.Net.Http.HttpClient hc_Client = new System.Net.Http.HttpClient())
+                {
+                    Assert.Contains("Learner: Guest User", hc_Client.GetStringAsync(app.Service.Address + "/course/squirrel.aspx?sso=" + (string)o_Token["Token"]).Result);
+                }
 
                 app.Run("back");
                 app.Run("back");
@@ -161,7 +166,7 @@ namespace GarteNo.Tests
         /// one asks for that course to be passed, and a course with neither HTML5 nor SCORM is not available here.
         /// </summary>
         [Theory]
-        [InlineData("1-103,104", "Fire Safety", "web: /ScormLaunchFramed.aspx?SSO=")]
+        [InlineData("1-103,104", "Fire Safety", "/ScormLaunchFramed.aspx?SSO=")]
         [InlineData("1-101,102", "Fire Safety", "Please ensure that you have passed the following course: Allergen Awareness")]
         [InlineData("1-101,102", "Manual Handling", "This course is not yet available on this platform.")]
         public void TheCourseButtonLaunchesByKindAndChecksPrerequisites(string s_Category, string s_Course, string s_Shown)
@@ -174,7 +179,7 @@ namespace GarteNo.Tests
                 app.Run("tap " + NumberBelow(app, s_Course));
 
                 app.Shows(s_Shown);
-                Assert.Equal(s_Shown.StartsWith("web:") ? 1 : 0, Rows(app, "SsoTokens").Count);
+                Assert.Equal(s_Shown.StartsWith("/") ? 1 : 0, Rows(app, "SsoTokens").Count);
             }
         }
 

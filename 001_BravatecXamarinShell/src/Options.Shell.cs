@@ -103,6 +103,8 @@ public partial class Options : Bravatec.Xamarin.Forms.Options {
           ClassId = "Game"
         }
       };
+      // The learning console's address is the setting BRAVATEC_CONSOLE_URL.
+      ConsoleRootUrl = Environment.GetEnvironmentVariable ("BRAVATEC_CONSOLE_URL");
     }
 
     #region pathways

@@ -46,7 +46,11 @@ namespace BravatecService
         /// <summary>Remove the rows that match the parameters; returns {Value: how many}.</summary>
         Delete,
         /// <summary>How many rows match the given parameters; returns {Value: count}.</summary>
-        Count
+        Count,
+        /// <summary>A learning console course page (GET ?SSO=token): a plain HTML page naming what the token's
+        /// row in the table was issued for (its Guid and Key) and its session's user; an unknown token is
+        /// refused (403).</summary>
+        Course
     }
 
     /// <summary>
@@ -526,6 +530,11 @@ namespace BravatecService
             // its file userprofilepics/{id}.jpg; a user's site is their SiteMulti row.
             new Rule("GetMultiUserEventsPassed", Act.Read, "EventCoursesPassed"),
             new Rule("GetSiteMulti", Act.Read, "SiteMulti"),
+            // The learning console's course pages (CoursesMenu, MIRIVO_Courses, PathwayAction open them under
+            // Options.ConsoleRootUrl, the setting BRAVATEC_CONSOLE_URL) with a token of SsoSet
+            new Rule("ScormLaunchFramed.aspx", Act.Course, "SsoTokens").WithoutSession(),
+            new Rule("customcourse", Act.Course, "SsoTokens").WithoutSession(),
+            new Rule("course/squirrel.aspx", Act.Course, "SsoTokens").WithoutSession(),
             new Rule("EndUserProfilePicUpload", Act.FileUrl, "Generic_Configuration").Set("ContainerName", "userprofilepics").Set("Extension", "jpg"),
         };
 

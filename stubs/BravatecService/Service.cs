@@ -1,7 +1,7 @@
 // Stand-in for the maker's web service, which can't be had here. It answers DataAccess on
 // 127.0.0.1: POST /{name} with {"Session": id, "Params": {...}} (procedures, data methods, stats
 // queries), GET /{path}?name=value (single sign-on URIs), GET /{media handler}?SSO=token (uploaded
-// media), GET /files/{container}/{file} (uploads), GET /static/{file} (files beside the program,
+// media), GET /{course page}?SSO=token (the learning console's course pages), GET /files/{container}/{file} (uploads), GET /static/{file} (files beside the program,
 // e.g. the dashboards' dataApp.json).
 // Replies are {"Result": ...} or {"Error": message}. Everything is computed from the tables of its
 // data file and the request, by the rules in Rules.cs.
@@ -145,6 +145,12 @@ namespace BravatecService
             if (request.HttpMethod == "GET" && r_Media != null && r_Media.Action == Act.Media)
             {
                 ServeMedia(r_Media, request.QueryString["SSO"], response);
+                return;
+            }
+
+            if (request.HttpMethod == "GET" && r_Media != null && r_Media.Action == Act.Course)
+            {
+                ServeCourse(r_Media, request.QueryString["SSO"], response);
                 return;
             }
 
@@ -448,6 +454,26 @@ namespace BravatecService
             string s_Folder = Path.Combine(UploadFolder, sa_Key.Length < 2 ? "" : sa_Key[sa_Key.Length - 2]);
             string s_File = sa_Key.Length < 2 || !Directory.Exists(s_Folder) ? null : Directory.GetFiles(s_Folder, sa_Key[sa_Key.Length - 1] + ".*").FirstOrDefault();
             ServeFile(UploadFolder, s_File == null ? "" : Path.GetRelativePath(UploadFolder, s_File), response);
+        }
+
+        private void ServeCourse(Rule rule, string token, HttpListenerResponse response)
+        {
+            JObject o_Token = Table(rule.Table).FirstOrDefault(r => (string)r["Token"] == token);
+            JObject o_Session = o_Token == null ? null : Table(s_SessionsTable).FirstOrDefault(r => (string)r["Session"] == (string)o_Token["Session"]);
+            if (o_Session == null)
+            {
+                response.StatusCode = 403;
+                tw_Log?.WriteLine("GET {0} -> 403 unknown token", rule.Name);
+                return;
+            }
+
+            JObject o_User = Table("MultiUser").FirstOrDefault(r => Same(Column(r, "MultiUserId"), o_Session["MultiUserId"])) ?? new JObject();
+            string s_Page = "<html><body><h1>" + WebUtility.HtmlEncode((string)o_Token["Guid"]) + "</h1><p>Course key " + WebUtility.HtmlEncode((string)o_Token["Key"])
+                + "</p><p>Learner: " + WebUtility.HtmlEncode(Text(Column(o_User, "Firstname")) + " " + Text(Column(o_User, "Surname"))) + "</p></body></html>";
+            byte[] b_Page = Encoding.UTF8.GetBytes(s_Page);
+            response.ContentType = "text/html";
+            response.OutputStream.Write(b_Page, 0, b_Page.Length);
+            tw_Log?.WriteLine("GET {0} -> course page for {1}", rule.Name, o_Token["Key"]);
         }
 
         private void ServeFile(string folder, string relativePath, HttpListenerResponse response)
