@@ -37,9 +37,6 @@ namespace Bravatec.Xamarin.Forms
 
         /// <summary>The signed-in user's pathway dependencies.</summary>
         public List<Generic_Dependency> l_PathwayDependencies = new List<Generic_Dependency>();
-
-        /// <summary>The courses valid for the signed-in user.</summary>
-        public List<ValidProduct> l_ValidCourses = new List<ValidProduct>();
         #endregion
 
         #region Properties

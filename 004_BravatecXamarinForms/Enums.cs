@@ -76,32 +76,12 @@ namespace Bravatec.Xamarin.Forms
     #region Screens
 
     /// <summary>
-    /// State of the authorisation assign window on a pathway.
-    /// </summary>
-    public enum AssignWindowStateEnum
-    {
-        /// <summary>Nothing has been drawn yet.</summary>
-        Unstarted,
-        /// <summary>The window shows its home view.</summary>
-        Home
-    }
-
-    /// <summary>
     /// Brandings whose name the screens compare with Options.BrandingName.
     /// </summary>
     public enum Branding
     {
         /// <summary>The Loungers branding.</summary>
         Loungers
-    }
-
-    /// <summary>
-    /// Side of a callout on which its arrow is drawn.
-    /// </summary>
-    public enum CalloutArrowOrientation
-    {
-        /// <summary>The arrow points up from the top edge.</summary>
-        Top
     }
 
     /// <summary>

@@ -17,9 +17,6 @@ namespace Bravatec.Xamarin.Forms
         /// <summary>Authorisation assign id.</summary>
         public int AuthorisationAssignId { get; set; }
 
-        /// <summary>The authorisation of the assignment.</summary>
-        public int? AuthorisationAssignAuthorisationId { get; set; }
-
         /// <summary>Authorisation id.</summary>
         public int? AuthorisationId { get; set; }
 

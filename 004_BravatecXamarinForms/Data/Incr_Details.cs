@@ -10,20 +10,5 @@ namespace Bravatec.Xamarin.Forms
 
         /// <summary>"authorisation group" or "authorisation".</summary>
         public string type { get; set; }
-
-        /// <summary>Review initial left.</summary>
-        public int review_initial_left { get; set; }
-
-        /// <summary>Review initial top.</summary>
-        public int review_initial_top { get; set; }
-
-        /// <summary>Review initial width.</summary>
-        public int review_initial_width { get; set; }
-
-        /// <summary>Review initial height.</summary>
-        public int review_initial_height { get; set; }
-
-        /// <summary>Review initial width request.</summary>
-        public int review_initial_widthRequest { get; set; }
     }
 }

@@ -77,12 +77,6 @@ namespace Bravatec.Xamarin.Forms
         /// <summary>The user's authorisation groups.</summary>
         public List<AuthorisationGroups> AuthorisationGroups { get; set; }
 
-        /// <summary>The user's authorisation assignments.</summary>
-        public List<AuthorisationsAssign_View> AuthorisationsAssign { get; set; }
-
-        /// <summary>How far the user has got through each course.</summary>
-        public List<GetMultiUserCoursesViewedResult> GetMultiUserCoursesViewed { get; set; }
-
         /// <summary>The resources the user has viewed.</summary>
         public List<GetMultiUserResourcesViewedResult> GetMultiUserResourcesViewed { get; set; }
 

@@ -19,9 +19,6 @@ namespace Bravatec.Xamarin.Forms
         /// <summary>Description.</summary>
         public string Description { get; set; }
 
-        /// <summary>The user's status in the group.</summary>
-        public string GroupStatus { get; set; }
-
         /// <summary>True when the user is a member.</summary>
         public bool Is_Member { get; set; }
 

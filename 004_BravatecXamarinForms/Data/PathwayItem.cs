@@ -35,12 +35,6 @@ namespace Bravatec.Xamarin.Forms
         /// <summary>Category action.</summary>
         public string CategoryAction { get; set; }
 
-        /// <summary>Data name.</summary>
-        public string Data_Name { get; set; }
-
-        /// <summary>Action icon filename.</summary>
-        public string Action_Icon_Filename { get; set; }
-
         /// <summary>Icon id.</summary>
         public int? Icon_Id { get; set; }
 

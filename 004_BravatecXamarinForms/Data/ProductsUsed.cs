@@ -37,8 +37,5 @@ namespace Bravatec.Xamarin.Forms
 
         /// <summary>Disabled reason.</summary>
         public string DisabledReason { get; set; }
-
-        /// <summary>Course complete percentage.</summary>
-        public int Course_Complete_Percentage { get; set; }
     }
 }

@@ -22,11 +22,5 @@ namespace Bravatec.Xamarin.Forms
 
         /// <summary>Type.</summary>
         public string Type { get; set; }
-
-        /// <summary>Order of the course among the modules of a pathway.</summary>
-        public int SortOrder { get; set; }
-
-        /// <summary>True when the course is a customised (custom) course.</summary>
-        public bool? Is_Customised { get; set; }
     }
 }
