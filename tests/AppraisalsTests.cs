@@ -185,18 +185,22 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-appr-answer: the employee rates, comments and chooses, edits an objective and saves; the answers and the objective reach the service.</summary>
+        /// <summary>J-appr-answer: the employee rates, comments and chooses, edits an objective and saves; the answers, the stars' average and the objective reach the service, and the reopened review has nothing unsaved.</summary>
         [Fact]
         public void AnswersAndSavesMyAppraisal()
         {
-            using (AppHarness app = OpenReview("Performance"))
+            string s_Data = Data(o => ((JArray)o["AppraisalQuestions"]).Merge(JArray.Parse(@"[
+                { 'AppraisalQuestionId': 113, 'AppraisalId': 1001, 'AppraisalSectionId': 11, 'QuestionOrder': 3, 'Title': 'Teamwork', 'QuestionType': 'StarRating', 'QuestionParameters': '5', 'Target': 'Employee' },
+                { 'AppraisalQuestionId': 114, 'AppraisalId': 1001, 'AppraisalSectionId': 11, 'QuestionOrder': 4, 'Title': 'Overall rating', 'QuestionType': 'StarRatingAverage', 'QuestionParameters': '111,113', 'Target': 'Employee' } ]")));
+            using (AppHarness app = OpenReview("Performance", s_Data))
             {
                 Assert.Contains("Quality of work", app.Screen);
                 Assert.Contains("button \"Save\" (disabled)", app.Screen);
-                app.Run("tap " + ItemAfter(app, "Quality of work", "Star1.png", 4));
+                app.Run("tap " + ItemAfter(app, "Quality of work", "Star1.png", 3));
+                app.Run("tap " + ItemAfter(app, "Teamwork", "Star1.png", 5));
                 app.Run("type " + ItemAfter(app, "Quality of work", "Comments") + " Kept the counter clean every day.");
                 Do(app, "pick", "Area to develop", "Customer service");
-                Assert.Equal(4, app.Screen.Split('\n').Count(s => s.Contains("Star2.png")));
+                Assert.Equal(12, app.Screen.Split('\n').Count(s => s.Contains("Star2.png")));
 
                 Do(app, "tap", "Next Section");
                 Assert.Contains("Business objectives", app.Screen);
@@ -205,12 +209,21 @@ namespace GarteNo.Tests
 
                 Assert.Contains("Appraisal answers saved", app.Screen);
                 JObject o_Rating = Row(app, "AppraisalAnswers", r => (int)r["AppraisalAssignId"] == 2 && (int)r["AppraisalQuestionId"] == 111);
-                Assert.Equal("4", (string)o_Rating["AnswerValue"]);
+                Assert.Equal("3", (string)o_Rating["AnswerValue"]);
+                Assert.Equal("4", (string)Row(app, "AppraisalAnswers", r => (int)r["AppraisalAssignId"] == 2 && (int)r["AppraisalQuestionId"] == 114)["AnswerValue"]);
                 Assert.Equal("Kept the counter clean every day.", (string)o_Rating["Comments"]);
                 Assert.Equal(10002, (int)o_Rating["MultiUserId"]);
                 Assert.Equal("Customer service", (string)Row(app, "AppraisalAnswers", r => (int)r["AppraisalAssignId"] == 2 && (int)r["AppraisalQuestionId"] == 112)["AnswerValue"]);
                 Assert.Equal("Down a fifth", (string)Row(app, "AppraisalObjectives", r => (int)r["AppraisalObjectiveId"] == 502)["Measure"]);
                 Assert.Equal("Edited by Employee", (string)Row(app, "AppraisalAssignView", r => (int)r["AppraisalAssignId"] == 2)["AppraisalStatus"]);
+
+                app.Run("answer OK");
+                app.Run("back");
+                Do(app, "tap", "Annual Review 2024");
+                Do(app, "tap", "Performance");
+                Assert.Contains("button \"Save\" (disabled)", app.Screen);
+                Do(app, "tap", "Submit to Manager");
+                Assert.DoesNotContain("Please save before submitting", app.Screen);
             }
         }
 

@@ -426,6 +426,7 @@ namespace Bravatec.Xamarin.Shell
                 }
 
                 sl = new StackLayout { Spacing = 3 };
+                a_StarAverages = null;
                 foreach (AppraisalQuestions q in l_AppraisalQuestions.Where(w => w.AppraisalSectionId == i_Section).OrderBy(o => o.QuestionOrder))
                 {
                     DrawQuestion(q);
@@ -435,6 +436,11 @@ namespace Bravatec.Xamarin.Shell
             }
 
         #region Drawing the questions
+
+        /// <summary>
+        /// Recomputes the drawn section's star averages, each into its own rows; a star tap runs it.
+        /// </summary>
+        private Action a_StarAverages;
 
         /// <summary>
         /// Draws one question into sl: its frame (ClassId "Question_" and its id, as the talent
@@ -500,7 +506,29 @@ namespace Bravatec.Xamarin.Shell
                 else if (q.QuestionType == "StarRatingAverage")
                 {
                     // As the number averages do, a side's answer is given only while it edits.
-                    UpdateStarRatingAverage(q, b_EmployeeEdit ? aa_Emp : null, b_ManagerEdit ? aa_Man : null);
+                    AppraisalAnswers aa_EmpAvg = b_EmployeeEdit ? aa_Emp : null, aa_ManAvg = b_ManagerEdit ? aa_Man : null;
+                    StackLayout sp_EmpAvg = sp_EmpStarsAvg, sp_ManAvg = sp_ManStarsAvg;
+                    Action a_Average = () =>
+                    {
+                        sp_EmpStarsAvg = sp_EmpAvg;
+                        sp_ManStarsAvg = sp_ManAvg;
+                        UpdateStarRatingAverage(q, aa_EmpAvg, aa_ManAvg);
+                    };
+                    a_StarAverages += a_Average;
+                    // Drawn with the edit flags off, the average is only shown; it is recorded
+                    // when it differs from the side's answer (none counts as 0), so an unchanged
+                    // one is no edit.
+                    bool b_Emp = b_EmployeeEdit, b_Man = b_ManagerEdit;
+                    b_EmployeeEdit = b_ManagerEdit = false;
+                    KeyValuePair<double, double> kv_Average = UpdateStarRatingAverage(q, aa_EmpAvg, aa_ManAvg);
+                    b_EmployeeEdit = b_Emp;
+                    b_ManagerEdit = b_Man;
+                    double.TryParse(aa_Emp.AnswerValue, out double d_Emp);
+                    double.TryParse(aa_Man.AnswerValue, out double d_Man);
+                    if ((b_Emp && d_Emp != kv_Average.Key) || (b_Man && d_Man != kv_Average.Value))
+                    {
+                        a_Average();
+                    }
                 }
             }
         }
@@ -568,6 +596,7 @@ namespace Bravatec.Xamarin.Shell
                                     aa.AnswerValue = img_Star.ClassId.Substring(img_Star.ClassId.IndexOf("_") + 1);
                                     AddToUpdateAppraisalAnswersList(aa);
                                     SetStarRatingSources(q, sp_Stars, sp_Stars, aa.AnswerValue, aa.AnswerValue, "", 0, 0);
+                                    a_StarAverages?.Invoke();
                                     CheckTalentRatingParamsAndUpdate();
                                 }
                             })
