@@ -364,7 +364,7 @@ namespace GarteNo.Tests
 
         /// <summary>
         /// J-pathway-auth: the member's assign of the group has the authorise control, which opens
-        /// AuthoriseUser; Authorise authorises the assign.
+        /// AuthoriseUser; Authorise authorises the assign, and the pathway page shows it authorised.
         /// </summary>
         [Fact]
         public void AuthorisesTheGroupsAssign()
@@ -380,7 +380,7 @@ namespace GarteNo.Tests
                 app.WaitFor("Front of House Team");
                 app.Tap("Authorise");
 
-                app.WaitFor("(PathwayAction)");
+                app.WaitFor("Gail Hart - Authorised");
                 Assert.Equal("Authorised", (string)app.Service.Tables["AuthorisationAssigns"].Single()["Status"]);
             }
         }

@@ -17,6 +17,7 @@ namespace Bravatec.Xamarin.Shell
 
         private DataManager DataManager;
         private int i_AssignId;
+        private PathwayAction pa_PathwayAction;
 
         /// <summary>
         /// The assign to authorise, as the pathway group holds it (null when the group holds none).
@@ -43,6 +44,7 @@ namespace Bravatec.Xamarin.Shell
         {
             DataManager = (DataManager)Bravatec.Xamarin.Forms.Menu.Menu.DataManager;
             i_AssignId = AssignId;
+            pa_PathwayAction = pathwayAction;
             Title = "Authorise";
 
             BackgroundColor = DataManager.Options.PageBackground;
@@ -89,7 +91,7 @@ namespace Bravatec.Xamarin.Shell
         }
 
         /// <summary>
-        /// Authorises the assign, then goes back to the pathway page.
+        /// Authorises the assign, then redraws the pathway page's authorisations and goes back.
         /// </summary>
         private void AuthoriseClicked(object sender, EventArgs e)
         {
@@ -109,6 +111,9 @@ namespace Bravatec.Xamarin.Shell
                         {
                             Assign.Status = "Authorised";
                         }
+                        // The pathway page draws the user's assigns, a copy of the group's.
+                        DataManager.l_UserAssigns.Where(w => w.Id == i_AssignId).ToList().ForEach(f => f.Status = "Authorised");
+                        pa_PathwayAction.DrawAuthorisations();
                         Navigation.PopAsync();
                     });
                 }

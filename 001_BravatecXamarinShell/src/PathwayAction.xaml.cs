@@ -12,7 +12,7 @@ namespace Bravatec.Xamarin.Shell
     public partial class PathwayAction : MenuContainerPage
     {
 
-        void DrawAuthorisations()
+        internal void DrawAuthorisations()
         {
             sl_List.Children.Clear();
             sl_List.Opacity = 0;
