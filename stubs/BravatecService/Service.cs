@@ -102,24 +102,32 @@ namespace BravatecService
                     return;
                 }
 
-                using (HttpListenerResponse t_Response = t_Context.Response)
+                // A service stopped while it answers drops that reply.
+                try
                 {
-                    // Each reply closes its connection: the listener drops a kept-alive connection
-                    // that is used again while another one opens, and the caller then gets no reply.
-                    t_Response.KeepAlive = false;
-                    try
+                    using (HttpListenerResponse t_Response = t_Context.Response)
                     {
-                        lock (Tables)
+                        // Each reply closes its connection: the listener drops a kept-alive connection
+                        // that is used again while another one opens, and the caller then gets no reply.
+                        t_Response.KeepAlive = false;
+                        try
                         {
-                            Answer(t_Context.Request, t_Response);
+                            lock (Tables)
+                            {
+                                Answer(t_Context.Request, t_Response);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            // A request the stand-in can't read (not JSON ...) gets a plain 400.
+                            t_Response.StatusCode = 400;
+                            tw_Log?.WriteLine("{0} {1} -> 400 {2}", t_Context.Request.HttpMethod, t_Context.Request.Url.AbsolutePath, ex.Message);
                         }
                     }
-                    catch (Exception ex)
-                    {
-                        // A request the stand-in can't read (not JSON ...) gets a plain 400.
-                        t_Response.StatusCode = 400;
-                        tw_Log?.WriteLine("{0} {1} -> 400 {2}", t_Context.Request.HttpMethod, t_Context.Request.Url.AbsolutePath, ex.Message);
-                    }
+                }
+                catch (ObjectDisposedException) when (!hl_Listener.IsListening)
+                {
+                    return;
                 }
             }
         }
