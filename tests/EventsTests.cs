@@ -384,7 +384,8 @@ namespace GarteNo.Tests
         #region Pending approvals
         /// <summary>
         /// J-event-approve: the manager's Pending Approval tab lists their staff's requests; an approval is stored
-        /// with a booking and tells the organiser (message and e-mail), a decline is stored alone.
+        /// with a booking and tells the organiser (message and e-mail), a decline is stored alone; neither is listed
+        /// again.
         /// </summary>
         [Fact]
         public void PendingApprovalsAreApprovedAndDeclined()
@@ -422,6 +423,12 @@ namespace GarteNo.Tests
                 Assert.Equal(3, app.Service.Tables["EventBooking"].Count);
                 Assert.Equal(30013, (int)app.Service.Tables["Messages"].Single()["MultiUserId"]);
                 Assert.Equal("dan@example.com", (string)app.Service.Tables["Mail"].Single()["To_Addresses"]);
+
+                app.Run("answer OK");
+                app.Run("tap " + app.Tile("Events"));
+                app.Until(s => s.Contains("] row: "));
+
+                Assert.DoesNotContain("Pending Approval", app.Screen);
             }
         }
         #endregion

@@ -46,17 +46,17 @@ namespace GarteNo.Tests
                 { ""SiteId"": 801, ""SiteName"": ""York Cafe"", ""MultiId"": 8001 },
                 { ""SiteId"": 802, ""SiteName"": ""Harrogate Kitchen"", ""MultiId"": 8001 }
             ],
-            ""Generic_League_Point_Table"": [
-                { ""MultiId"": 8001, ""Generic_Configuration_Table_Id"": 2, ""Parent_Id"": 40001, ""Total_Points"": 150, ""Firstname"": ""Gina"", ""Surname"": ""Hale"", ""Site_Name"": ""York Cafe"", ""PointsType"": ""Gift"" },
-                { ""MultiId"": 8001, ""Generic_Configuration_Table_Id"": 2, ""Parent_Id"": 40002, ""Total_Points"": 220, ""Firstname"": ""Priya"", ""Surname"": ""Shah"", ""Site_Name"": ""York Cafe"", ""PointsType"": ""Customer review"" },
-                { ""MultiId"": 8001, ""Generic_Configuration_Table_Id"": 2, ""Parent_Id"": 40003, ""Total_Points"": 150, ""Firstname"": ""Owen"", ""Surname"": ""Hart"", ""Site_Name"": ""York Cafe"", ""PointsType"": ""Gift"" },
-                { ""MultiId"": 8001, ""Generic_Configuration_Table_Id"": 2, ""Parent_Id"": 40004, ""Total_Points"": 80, ""Firstname"": ""Ella"", ""Surname"": ""Brook"", ""Site_Name"": ""Harrogate Kitchen"", ""PointsType"": ""Covered a shift"" },
-                { ""MultiId"": 8001, ""Generic_Configuration_Table_Id"": 50, ""Parent_Id"": 801, ""Total_Points"": 520, ""PointsType"": ""Site"" },
-                { ""MultiId"": 8001, ""Generic_Configuration_Table_Id"": 50, ""Parent_Id"": 802, ""Total_Points"": 80, ""PointsType"": ""Site"" }
-            ],
             ""Generic_Period"": [ { ""Id"": 61, ""Parent_Id"": 8001, ""Type_Id"": 3 } ],
-            ""Generic_League_Point"": [],
-            ""Generic_League_Point_Earner"": [],
+            ""Generic_League_Point"": [
+                { ""Id"": 1, ""MultiId"": 8001, ""Value"": 150, ""Notes"": ""Gift"" }, { ""Id"": 2, ""MultiId"": 8001, ""Value"": 220, ""Notes"": ""Customer review"" },
+                { ""Id"": 3, ""MultiId"": 8001, ""Value"": 150, ""Notes"": ""Gift"" }, { ""Id"": 4, ""MultiId"": 8001, ""Value"": 80, ""Notes"": ""Covered a shift"" }
+            ],
+            ""Generic_League_Point_Earner"": [
+                { ""Point_Id"": 1, ""Parent_Id"": 40001, ""Generic_Configuration_Table_Id"": 2 }, { ""Point_Id"": 1, ""Parent_Id"": 801, ""Generic_Configuration_Table_Id"": 50 },
+                { ""Point_Id"": 2, ""Parent_Id"": 40002, ""Generic_Configuration_Table_Id"": 2 }, { ""Point_Id"": 2, ""Parent_Id"": 801, ""Generic_Configuration_Table_Id"": 50 },
+                { ""Point_Id"": 3, ""Parent_Id"": 40003, ""Generic_Configuration_Table_Id"": 2 }, { ""Point_Id"": 3, ""Parent_Id"": 801, ""Generic_Configuration_Table_Id"": 50 },
+                { ""Point_Id"": 4, ""Parent_Id"": 40004, ""Generic_Configuration_Table_Id"": 2 }, { ""Point_Id"": 4, ""Parent_Id"": 802, ""Generic_Configuration_Table_Id"": 50 }
+            ],
             ""Staff_Discount_Card"": [ { ""Id"": 71, ""MultiUserId"": 40001, ""Active"": 1, ""Card_Type"": ""ACTIVE"", ""Discount_Card_Number"": ""TLG 0045 2117"", ""Cloud_Object_Id"": 72 } ],
             ""Images"": [ { ""Id"": 72, ""MultiUserId"": 40001, ""Bytes"": [ 137, 80, 78, 71, 13, 10, 26, 10 ] } ],
             ""Generic_Achievement"": [
@@ -67,7 +67,7 @@ namespace GarteNo.Tests
 
         #region The hub and gifts
         /// <summary>
-        /// J-miles-hub: the Miles tile shows my picture and my miles (the sum of my rows); the passport is "Coming
+        /// J-miles-hub: the Miles tile shows my picture and my miles (the sum of my points); the passport is "Coming
         /// Soon".
         /// </summary>
         [Fact]
@@ -77,7 +77,8 @@ namespace GarteNo.Tests
             {
                 lock (app.Service.Tables)
                 {
-                    app.Service.Tables["Generic_League_Point_Table"].Add(JObject.Parse(@"{ ""MultiId"": 8001, ""Generic_Configuration_Table_Id"": 2, ""Parent_Id"": 40001, ""Total_Points"": 25, ""PointsType"": ""Covered a shift"" }"));
+                    app.Service.Tables["Generic_League_Point"].Add(JObject.Parse(@"{ ""Id"": 5, ""MultiId"": 8001, ""Value"": 25 }"));
+                    app.Service.Tables["Generic_League_Point_Earner"].Add(JObject.Parse(@"{ ""Point_Id"": 5, ""Parent_Id"": 40001, ""Generic_Configuration_Table_Id"": 2 }"));
                 }
 
                 OpenHub(app);
@@ -94,7 +95,8 @@ namespace GarteNo.Tests
 
         /// <summary>
         /// J-miles-gift: SEND GIFT stays off until a colleague and a reason are picked; the reason shows its miles;
-        /// confirming stores the point and its earners (the colleague, their site) and says the gift is on route.
+        /// confirming stores the point and its earners (the colleague, their site), says the gift is on route, and the
+        /// leaderboard then counts it.
         /// </summary>
         [Fact]
         public void GiftSendsMilesToAColleague()
@@ -123,7 +125,7 @@ namespace GarteNo.Tests
                 app.Run("answer OK");
                 app.WaitFor("You gift is on route");
 
-                JObject o_Point = app.Service.Tables["Generic_League_Point"].Single();
+                JObject o_Point = app.Service.Tables["Generic_League_Point"].Last();
                 Assert.Equal("25", (string)o_Point["Value"]);
                 Assert.Equal(16, (int)o_Point["Parent_Id"]);
                 Assert.Equal("Covering a colleague's shift", (string)o_Point["Notes"]);
@@ -132,6 +134,9 @@ namespace GarteNo.Tests
                 app.Run("answer OK");
 
                 Assert.Contains("(PointsHub)", app.Screen);
+
+                app.Run("tap " + app.Tile("LEADERBOARDS"));
+                app.WaitFor("row: 1 | Priya Shah | York Cafe | 245");
             }
         }
 
@@ -167,7 +172,7 @@ namespace GarteNo.Tests
                 app.Run("answer OK");
                 app.WaitFor("You have gifted 10 points to Priya Shah");
 
-                JObject o_Point = app.Service.Tables["Generic_League_Point"].Single();
+                JObject o_Point = app.Service.Tables["Generic_League_Point"].Last();
                 Assert.Equal("10", (string)o_Point["Value"]);
                 Assert.Equal(17, (int)o_Point["Parent_Id"]);
                 AssertEarners(app, (int)o_Point["Id"], 40002, 801);
@@ -196,7 +201,7 @@ namespace GarteNo.Tests
         #region Prizes
         /// <summary>
         /// J-miles-prize: PRIZES shows the prizes with their cost; the manager's PIN redeems one, storing its
-        /// negative miles for me and my site.
+        /// negative miles for me and my site; the hub then shows my miles less the prize.
         /// </summary>
         [Fact]
         public void PrizeIsRedeemedWithTheManagersPin()
@@ -213,10 +218,19 @@ namespace GarteNo.Tests
                 app.Run("tap " + app.Item("REDEEM"));
                 app.WaitFor("Prize has been redeemed");
 
-                JObject o_Point = app.Service.Tables["Generic_League_Point"].Single();
+                JObject o_Point = app.Service.Tables["Generic_League_Point"].Last();
                 Assert.Equal(-100, (int)o_Point["Value"]);
                 Assert.Equal(21, (int)o_Point["Parent_Id"]);
                 AssertEarners(app, (int)o_Point["Id"], 40001, 801);
+
+                app.Run("answer OK");
+                app.Run("back");
+                app.Run("back");
+                app.Run("back");
+                app.Run("tap " + app.Tile("Miles"));
+                app.WaitFor("userprofilepics/31.jpg");
+
+                Assert.Matches(@"\r?\n50\r?\nmiles", app.Screen);
             }
         }
 
@@ -255,7 +269,7 @@ namespace GarteNo.Tests
                     Assert.DoesNotContain("-- alert", app.Screen);
                     Assert.Contains("button \"REDEEM\"", app.Screen);
                 }
-                Assert.Empty(app.Service.Tables["Generic_League_Point"]);
+                Assert.Equal(4, app.Service.Tables["Generic_League_Point"].Count);
             }
         }
         #endregion
@@ -423,7 +437,7 @@ namespace GarteNo.Tests
         /// </summary>
         private static void AssertEarners(AppHarness app, int pointId, int multiUserId, int siteId)
         {
-            var l_Earners = app.Service.Tables["Generic_League_Point_Earner"].Select(r => new { Point = (int)r["Point_Id"], Parent = (int)r["Parent_Id"], Table = (int)r["Generic_Configuration_Table_Id"] }).ToList();
+            var l_Earners = app.Service.Tables["Generic_League_Point_Earner"].Where(r => (int)r["Point_Id"] == pointId).Select(r => new { Point = (int)r["Point_Id"], Parent = (int)r["Parent_Id"], Table = (int)r["Generic_Configuration_Table_Id"] }).ToList();
             Assert.Equal(new[] { new { Point = pointId, Parent = multiUserId, Table = 2 }, new { Point = pointId, Parent = siteId, Table = 50 } }, l_Earners);
         }
         #endregion

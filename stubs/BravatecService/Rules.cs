@@ -46,7 +46,11 @@ namespace BravatecService
         /// <summary>Remove the rows that match the parameters; returns {Value: how many}.</summary>
         Delete,
         /// <summary>How many rows match the given parameters; returns {Value: count}.</summary>
-        Count
+        Count,
+        /// <summary>Totals: the table's rows, each filled first by the rule's From lookups (read
+        /// against its own columns), that match the given parameters, one row per value of the
+        /// SumBy columns (see SumBy).</summary>
+        Sum
     }
 
     /// <summary>
@@ -94,7 +98,7 @@ namespace BravatecService
         /// <summary>The columns a Search looks in.</summary>
         public string[] SearchColumns { get; private set; }
 
-        /// <summary>The columns that Save fills from a row of another table (From).</summary>
+        /// <summary>The columns that Save (or a Sum, on each row) fills from a row of another table (From).</summary>
         public List<Lookup> Froms { get; } = new List<Lookup>();
 
         /// <summary>The rule run after this one with the same parameters (Then).</summary>
@@ -114,6 +118,14 @@ namespace BravatecService
         /// <summary>The latitude, longitude and row-count parameters of a Read that returns the rows
         /// nearest a point (see Nearest), or null.</summary>
         public string[] NearestParams { get; private set; }
+
+        /// <summary>The parameter, the column it is matched against and the columns that, once
+        /// set, leave a row out of a Read (Awaiting), or null.</summary>
+        public string[] AwaitingColumns { get; private set; }
+
+        /// <summary>The column a Sum adds up, the column its total comes back under, the parameter
+        /// that (when true) leaves negative values out, then the columns it groups by (SumBy).</summary>
+        public string[] SumColumns { get; private set; }
         #endregion
 
         #region Building
@@ -208,7 +220,7 @@ namespace BravatecService
         }
 
         /// <summary>Save stores in column the values of columns (joined by spaces) of the row of
-        /// table whose keyColumn equals the parameter param.</summary>
+        /// table whose keyColumn equals the parameter param (in a Sum, the row's column param).</summary>
         public Rule From(string column, string table, string param, string keyColumn, params string[] columns)
         {
             Froms.Add(new Lookup { Column = column, Table = table, Param = param, KeyColumn = keyColumn, Columns = columns });
@@ -260,6 +272,33 @@ namespace BravatecService
             string s_Column;
             return d_Columns.TryGetValue(param, out s_Column) ? s_Column : param;
         }
+
+        /// <summary>A Read leaves out the rows whose column equals the parameter once any of the
+        /// done columns is set (e.g. the requests their manager has approved or declined).</summary>
+        public Rule Awaiting(string param, string column, params string[] doneColumns)
+        {
+            AwaitingColumns = new[] { param, column }.Concat(doneColumns).ToArray();
+            return this;
+        }
+
+        /// <summary>A Sum returns, for each value of the columns among its rows, those columns,
+        /// the From columns of the latest of the rows, and under totalColumn the sum of
+        /// sumColumn over them (its negative values left out when the parameter positiveParam is
+        /// true).</summary>
+        public Rule SumBy(string sumColumn, string totalColumn, string positiveParam, params string[] columns)
+        {
+            SumColumns = new[] { sumColumn, totalColumn, positiveParam }.Concat(columns).ToArray();
+            return this;
+        }
+
+        /// <summary>The From before it fills its column, in a Sum, only on the rows whose column
+        /// equals the value.</summary>
+        public Rule When(string column, object value)
+        {
+            Froms[Froms.Count - 1].WhenColumn = column;
+            Froms[Froms.Count - 1].WhenValue = JToken.FromObject(value);
+            return this;
+        }
         #endregion
 
         /// <summary>A column that Save fills from a row of another table.</summary>
@@ -279,6 +318,12 @@ namespace BravatecService
 
             /// <summary>The columns whose values are taken.</summary>
             public string[] Columns { get; set; }
+
+            /// <summary>The column a Sum's row must have equal to WhenValue to be filled (When), or null.</summary>
+            public string WhenColumn { get; set; }
+
+            /// <summary>The value of WhenColumn.</summary>
+            public JToken WhenValue { get; set; }
         }
     }
 
@@ -318,7 +363,8 @@ namespace BravatecService
             // Events, event details and bookings, chunks, Mojo, task sheet, rotas, passwords
             // (issue 8: Events/EventDates/EventDetails/EventCancel/EventDocuments/GenericPopUp,
             // Chunks/SelectAttendees, Mojo/MojoView/MojoSearchUser/MojoQuestion, TaskSheet,
-            // RotaCalender, ForgotPassword, ChangePassword)
+            // RotaCalender, ForgotPassword, ChangePassword). A user's pending bookings are their own
+            // requests and those still waiting for them as manager.
             new Rule("Get_Event_Details", Act.Read, "Events"),
             new Rule("GetEvents", Act.Read, "Events"),
             new Rule("GetEventsByCourseNameId", Act.Read, "Events").Map("EventCourseNameId", "EventCourseNamesId"),
@@ -327,7 +373,7 @@ namespace BravatecService
             new Rule("GetEventBookings", Act.Read, "EventBooking"),
             new Rule("Create_EventBooking", Act.Save, "EventBooking").Id("EventBookingId"),
             new Rule("NotAttendingEvent", Act.Mark, "EventBooking").Set("NotAttendingReason", "{Reason}"),
-            new Rule("GetEventBookingPending", Act.Read, "EventPendingBooking").MatchAny("MultiUserId", "MultiUserId", "ManagerMultiUserId"),
+            new Rule("GetEventBookingPending", Act.Read, "EventPendingBooking").MatchAny("MultiUserId", "MultiUserId", "ManagerMultiUserId").Awaiting("MultiUserId", "ManagerMultiUserId", "ManagerApprovedDate", "ManagerRejectedDate"),
             new Rule("InsertUpdateEventBookingPending", Act.Save, "EventPendingBooking"),
             new Rule("GeocodePostcode", Act.Read, "Locations"),
             new Rule("GetDocuments", Act.Read, "Documents"),
@@ -492,10 +538,15 @@ namespace BravatecService
             new Rule("GetAuditTrailProfileSummary", Act.Read, "AuditTrail"),
             // Miles, prizes, leaderboards and the reward card (issue 22: PointsHub, PointsGift,
             // PointProfile, PointActivity, PointPrizeMenu, PointPrizes, PointLeaders, RewardCard,
-            // Achievements). The league table holds each earner's miles by points type (Parent_Id:
-            // a MultiUserId in table 2, a SiteId in table 50); the points given or redeemed and
-            // their earners are kept in their own tables. A card's photo is an Images row's bytes.
-            new Rule("Get_Generic_League_Point_Table", Act.Read, "Generic_League_Point_Table"),
+            // Achievements). A point given or redeemed (its Value, Notes) has earners (Parent_Id: a
+            // MultiUserId in table 2, a SiteId in table 50); the league table is each earner's sum
+            // of their points' values, with their name and site and their latest point's Notes as
+            // PointsType. A card's photo is an Images row's bytes.
+            new Rule("Get_Generic_League_Point_Table", Act.Sum, "Generic_League_Point_Earner").SumBy("Value", "Total_Points", "Exclude_Negative_Points", "Generic_Configuration_Table_Id", "Parent_Id")
+                .From("MultiId", "Generic_League_Point", "Point_Id", "Id", "MultiId").From("Value", "Generic_League_Point", "Point_Id", "Id", "Value").From("PointsType", "Generic_League_Point", "Point_Id", "Id", "Notes")
+                .From("Firstname", "MultiUser", "Parent_Id", "MultiUserId", "Firstname").When("Generic_Configuration_Table_Id", 2).From("Surname", "MultiUser", "Parent_Id", "MultiUserId", "Surname").When("Generic_Configuration_Table_Id", 2)
+                .From("SiteId", "MultiUser", "Parent_Id", "MultiUserId", "SiteId").When("Generic_Configuration_Table_Id", 2).From("SiteId", "Sites", "Parent_Id", "SiteId", "SiteId").When("Generic_Configuration_Table_Id", 50)
+                .From("Site_Name", "Sites", "SiteId", "SiteId", "SiteName"),
             new Rule("Get_Multiusers", Act.Read, "MultiUser"),
             new Rule("Create_Generic_League_Point", Act.Save, "Generic_League_Point"),
             new Rule("Create_Generic_League_Point_Earner", Act.Save, "Generic_League_Point_Earner"),

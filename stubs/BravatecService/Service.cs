@@ -252,6 +252,8 @@ namespace BravatecService
                     List<JObject> l_Gone = Match(rule, parameters).ToList();
                     Table(rule.Table).RemoveAll(l_Gone.Contains);
                     return new JObject { ["Value"] = l_Gone.Count };
+                case Act.Sum:
+                    return Sum(rule, parameters);
                 default:
                     return FileUrl(rule, parameters);
             }
@@ -280,6 +282,12 @@ namespace BravatecService
         private JToken Read(Rule rule, JObject parameters)
         {
             IEnumerable<JObject> l_Rows = Match(rule, parameters);
+            if (rule.AwaitingColumns != null)
+            {
+                JToken t_Value = parameters.GetValue(rule.AwaitingColumns[0], StringComparison.OrdinalIgnoreCase);
+                l_Rows = l_Rows.Where(r => !Same(Column(r, rule.AwaitingColumns[1]), t_Value) || rule.AwaitingColumns.Skip(2).All(c => Text(Column(r, c)) == null));
+            }
+
             if (rule.SearchParam != null)
             {
                 string s_Text = Text(parameters.GetValue(rule.SearchParam, StringComparison.OrdinalIgnoreCase)) ?? "";
@@ -324,6 +332,37 @@ namespace BravatecService
             }
 
             return new JArray(l_Rows.Select(r => r.DeepClone()));
+        }
+
+        /// <summary>
+        /// The totals of a Sum: the table's rows, each filled by the rule's From lookups (those with
+        /// a When only on the rows it names), that match the parameters, grouped and added up as
+        /// SumBy says.
+        /// </summary>
+        private JToken Sum(Rule rule, JObject parameters)
+        {
+            List<JObject> l_Filled = new List<JObject>();
+            foreach (JObject o_Row in Table(rule.Table))
+            {
+                JObject o_Filled = (JObject)o_Row.DeepClone();
+                foreach (Rule.Lookup lk in rule.Froms.Where(l => l.WhenColumn == null || Same(Column(o_Filled, l.WhenColumn), l.WhenValue)))
+                    o_Filled[lk.Column] = Find(lk, o_Filled);
+                l_Filled.Add(o_Filled);
+            }
+
+            string[] sa_By = rule.SumColumns.Skip(3).ToArray();
+            bool b_Positive = Text(parameters.GetValue(rule.SumColumns[2], StringComparison.OrdinalIgnoreCase)) == "1";
+            return new JArray(Match(rule, parameters, l_Filled)
+                .Where(r => !b_Positive || ((long?)Column(r, rule.SumColumns[0]) ?? 0) >= 0)
+                .GroupBy(r => string.Join("\n", sa_By.Select(c => Text(Column(r, c)))))
+                .Select(g =>
+                {
+                    JObject o_Total = new JObject();
+                    foreach (string s_Column in sa_By.Concat(rule.Froms.Select(l => l.Column)).Distinct())
+                        o_Total[s_Column] = Column(g.Last(), s_Column)?.DeepClone();
+                    o_Total[rule.SumColumns[1]] = g.Sum(r => (long?)Column(r, rule.SumColumns[0]) ?? 0);
+                    return o_Total;
+                }));
         }
 
         private JToken SignIn(Rule rule, JObject parameters)
@@ -485,11 +524,12 @@ namespace BravatecService
         /// The rows whose columns equal the given parameters and the rule's Where columns. A null
         /// parameter, one naming a column that no row of the table has, or one that steers a
         /// search, sort or page, does not filter; a list matches any of its values, and a parameter
-        /// the rule matches against several columns (MatchAny) any of them.
+        /// the rule matches against several columns (MatchAny) any of them. Rows given (a Sum's)
+        /// stand for the table's.
         /// </summary>
-        private IEnumerable<JObject> Match(Rule rule, JObject parameters)
+        private IEnumerable<JObject> Match(Rule rule, JObject parameters, List<JObject> rows = null)
         {
-            List<JObject> l_Table = Table(rule.Table);
+            List<JObject> l_Table = rows ?? Table(rule.Table);
             var l_Filters = parameters.Properties()
                 .Where(p => p.Value.Type != JTokenType.Null && !rule.Steers(p.Name))
                 .Select(p => new { Columns = rule.ColumnsOf(p.Name), p.Value })
