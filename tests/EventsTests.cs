@@ -257,7 +257,7 @@ namespace GarteNo.Tests
                 Assert.Equal(1002, (int)o_Request["EventCourseId"]);
                 Assert.Equal(30002, (int)o_Request["MultiUserId"]);
                 Assert.Equal(30010, (int)o_Request["ManagerMultiUserId"]);
-                Assert.Equal(30010, (int)app.Service.Tables["Messages"].Single()["MultiUserId"]);
+                Assert.Equal(30010, (int)app.Service.Tables["Messages"].Last()["MultiUserId"]);
                 app.Until(s => app.Service.Tables["Mail"].Count > 0);
                 Assert.Equal("ann@example.com", (string)app.Service.Tables["Mail"].Single()["To_Addresses"]);
             }
@@ -300,7 +300,7 @@ namespace GarteNo.Tests
                 app.Until(s => s.Contains("-- alert: Request sent --"));
 
                 Assert.Equal(30013, (int)app.Service.Tables["EventPendingBooking"].Single()["ManagerMultiUserId"]);
-                Assert.Equal(30013, (int)app.Service.Tables["Messages"].Single()["MultiUserId"]);
+                Assert.Equal(30013, (int)app.Service.Tables["Messages"].Last()["MultiUserId"]);
             }
         }
 
@@ -341,7 +341,7 @@ namespace GarteNo.Tests
                     Assert.Equal(1002, (int)o_Booking["EventCourseId"]);
                     Assert.Equal(30012, (int)o_Booking["MultiUserId"]);
                     Assert.Equal(1, (int)o_Booking["AttendanceConfirmed"]);
-                    Assert.Equal(30012, (int)app.Service.Tables["Messages"].Single()["MultiUserId"]);
+                    Assert.Equal(30012, (int)app.Service.Tables["Messages"].Last()["MultiUserId"]);
                 }
                 else
                 {
@@ -420,7 +420,7 @@ namespace GarteNo.Tests
                 Assert.Equal(1002, (int)o_Booking["EventCourseId"]);
                 Assert.Equal(30011, (int)o_Booking["MultiUserId"]);
                 Assert.Equal(3, app.Service.Tables["EventBooking"].Count);
-                Assert.Equal(30013, (int)app.Service.Tables["Messages"].Single()["MultiUserId"]);
+                Assert.Equal(30013, (int)app.Service.Tables["Messages"].Last()["MultiUserId"]);
                 Assert.Equal("dan@example.com", (string)app.Service.Tables["Mail"].Single()["To_Addresses"]);
             }
         }

@@ -122,7 +122,8 @@ namespace GarteNo.Tests
         #region Reporting and editing
         /// <summary>
         /// J-inc-add: a new report warns to save first; its tabs and its Save need a type of incident first
-        /// ("Required Field"); once saved it is stored for the site with its number shown and listed.
+        /// ("Required Field"); once saved it is stored for the site with its number shown and listed, newest
+        /// first, and reopens entered by its creator today.
         /// </summary>
         [Fact]
         public void ReportIncidentIsSavedForTheSite()
@@ -169,7 +170,10 @@ namespace GarteNo.Tests
                 Assert.Contains("Incident No: 5", app.Screen);
                 app.Run("back");
                 app.Until(s => s.Contains("(IncidentsList)"));
-                Assert.Contains("row: 5 - Hot water from the urn", app.Screen);
+                app.Run("tap " + app.Item("All"));
+                Assert.True(app.Item("row: 5 - Hot water from the urn") < app.Item("row: 1 - "));
+                OpenIncident(app, "row: 5 - ");
+                app.Shows("Entered by Guest User on " + DateTime.Today.ToString("dd-MM-yyyy"));
             }
         }
 

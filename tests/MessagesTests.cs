@@ -34,7 +34,8 @@ namespace GarteNo.Tests
                 { ""MessageId"": 601, ""MultiUserId"": 20002, ""MessageTitle"": ""Rota"", ""HtmlContent"": ""<p>The new rota is up.</p>"", ""CreateId"": 20003, ""Creator"": ""Jo Cole"", ""CreateDate"": ""2024-05-03T09:00:00"", ""Recipients"": ""Guest User, Amy Stone, Max Bell"", ""HasRead"": 0 },
                 { ""MessageId"": 601, ""MultiUserId"": 20001, ""MessageTitle"": ""Rota"", ""HtmlContent"": ""<p>The new rota is up.</p>"", ""CreateId"": 20003, ""Creator"": ""Jo Cole"", ""CreateDate"": ""2024-05-03T09:00:00"", ""Recipients"": ""Guest User, Amy Stone, Max Bell"", ""HasRead"": 0 },
                 { ""MessageId"": 602, ""MultiUserId"": 20002, ""MessageTitle"": ""Uniform"", ""HtmlContent"": ""<p>The aprons are in.</p>"", ""CreateId"": 20004, ""Creator"": ""Max Bell"", ""CreateDate"": ""2024-05-04T09:00:00"", ""Recipients"": ""Guest User"", ""HasRead"": 1 },
-                { ""MessageId"": 603, ""MultiUserId"": 20003, ""MessageTitle"": ""Training"", ""HtmlContent"": ""<p>Which day suits you?</p>"", ""CreateId"": 20002, ""Creator"": ""Guest User"", ""CreateDate"": ""2024-05-05T09:00:00"", ""Recipients"": ""Jo Cole"", ""HasRead"": 0 }
+                { ""MessageId"": 603, ""MultiUserId"": 20003, ""MessageTitle"": ""Training"", ""HtmlContent"": ""<p>Which day suits you?</p>"", ""CreateId"": 20002, ""Creator"": ""Guest User"", ""CreateDate"": ""2024-05-05T09:00:00"", ""Recipients"": ""Jo Cole"", ""HasRead"": 0 },
+                { ""MessageId"": 603, ""MultiUserId"": 20002, ""MessageTitle"": ""Training"", ""HtmlContent"": ""<p>Which day suits you?</p>"", ""CreateId"": 20002, ""Creator"": ""Guest User"", ""CreateDate"": ""2024-05-05T09:00:00"", ""Recipients"": ""Jo Cole"", ""HasRead"": 1 }
             ],
             ""MessageAssign"": [
                 { ""MessageId"": 601, ""MultiUserId"": 20002, ""FirstName"": ""Guest"", ""Surname"": ""User"" },
@@ -198,11 +199,12 @@ namespace GarteNo.Tests
 
         #region Compose
         /// <summary>
-        /// J-msg-compose: Compose, pick a recipient by searching their name, write and Send; the message is stored
-        /// from the user to the recipient, and the page closes on the refreshed list.
+        /// J-msg-compose: Compose, pick two recipients by searching their names, write and Send; the message is
+        /// stored from the user to both as one message, and the page closes on the refreshed list, where Sent shows
+        /// it once; it opens, and deleting it there removes the user's own copy.
         /// </summary>
         [Fact]
-        public void ComposingSendsTheMessageToThePickedRecipient()
+        public void ComposingSendsTheMessageToThePickedRecipients()
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
@@ -214,24 +216,32 @@ namespace GarteNo.Tests
                 app.Until(s => s.Contains("row: Jo Cole"));
                 Assert.DoesNotContain("Max Bell", app.Screen);
                 app.Run("tap " + app.Item("Jo Cole"));
+                app.Run("type " + app.Item("Search users") + " max");
+                app.Tap("row: Max Bell");
                 app.Run("tap " + app.Item("Done"));
-                Assert.Contains("Jo Cole", app.Screen);
+                Assert.Contains("Jo Cole, Max Bell", app.Screen);
 
                 app.Run("type " + app.Item("Subject") + " Lunch");
                 app.Run("type " + app.Item("editor") + " Noon on Friday?");
                 app.Run("tap " + app.Item("Send"));
 
                 Assert.Contains("Your message has been sent.", app.Until(s => s.Contains("Message Sent")));
-                JObject o_Sent = app.Rows("Messages", r => (string)r["MessageTitle"] == "Lunch").Single();
-                Assert.Equal(20001, (int)o_Sent["CreateId"]);
-                Assert.Equal(20003, (int)o_Sent["MultiUserId"]);
-                Assert.Equal("Noon on Friday?", (string)o_Sent["HtmlContent"]);
-                Assert.Equal("Amy Stone", (string)o_Sent["Creator"]);
+                List<JObject> l_Sent = app.Rows("Messages", r => (string)r["MessageTitle"] == "Lunch");
+                Assert.Equal(new[] { 20001, 20003, 20004 }, l_Sent.Select(r => (int)r["MultiUserId"]).OrderBy(i => i));
+                Assert.Single(l_Sent.Select(r => (int)r["MessageId"]).Distinct());
+                Assert.All(l_Sent, r => Assert.Equal("Amy Stone/20001/Noon on Friday?", r["Creator"] + "/" + r["CreateId"] + "/" + r["HtmlContent"]));
 
                 app.Run("answer OK");
                 app.Until(s => s.Contains("(MessagesPage)"));
                 app.Run("tap " + app.Item("Sent"));
-                Assert.Contains("row: Amy Stone:  Lunch | Jo Cole", app.Screen);
+                Assert.Single(app.Numbers("row: Amy Stone:  Lunch | "));
+                app.Run("tap " + app.Item("Lunch"));
+                Assert.Matches("To: (Jo Cole, Max Bell|Max Bell, Jo Cole) Lunch", app.Until(s => s.Contains("(MessagesView)")));
+                app.Run("back");
+                TapDelete(app, "Lunch");
+                app.Run("answer Yes");
+                app.Until(s => s.Contains("has been deleted"));
+                Assert.Equal(new[] { 20003, 20004 }, app.Rows("Messages", r => (string)r["MessageTitle"] == "Lunch").Select(r => (int)r["MultiUserId"]).OrderBy(i => i));
             }
         }
 
@@ -263,17 +273,17 @@ namespace GarteNo.Tests
                 app.Run("tap " + app.Item("Send"));
 
                 Assert.Contains("-- alert: " + alert + " --", app.Screen);
-                Assert.Equal(4, app.Rows("Messages", r => true).Count());
+                Assert.Equal(5, app.Rows("Messages", r => true).Count());
             }
         }
 
         /// <summary>
         /// J-msg-compose from MessagesView: Reply goes to the sender, Reply All to the message's other recipients,
-        /// each with "RE: " and one message a recipient.
+        /// each with "RE: ", a copy for each recipient and the user's own.
         /// </summary>
         [Theory]
-        [InlineData("Reply", "Jo Cole", new[] { 20003 })]
-        [InlineData("Reply All", "Guest User, Max Bell", new[] { 20002, 20004 })]
+        [InlineData("Reply", "Jo Cole", new[] { 20001, 20003 })]
+        [InlineData("Reply All", "Guest User, Max Bell", new[] { 20001, 20002, 20004 })]
         public void ReplyingSendsToTheSenderOrToEveryRecipient(string button, string to, int[] recipients)
         {
             using (AppHarness app = new AppHarness(s_Data))
@@ -323,7 +333,7 @@ namespace GarteNo.Tests
                 app.Run("tap " + app.Item("Send"));
 
                 app.Until(s => s.Contains("Message Sent"));
-                JObject o_Sent = app.Rows("Messages", r => (string)r["MessageTitle"] == "FW: Rota").Single();
+                JObject o_Sent = app.Rows("Messages", r => (string)r["MessageTitle"] == "FW: Rota").Last();
                 Assert.Equal(20004, (int)o_Sent["MultiUserId"]);
                 Assert.Equal("See below\n\n<p>The new rota is up.</p>", (string)o_Sent["HtmlContent"]);
             }

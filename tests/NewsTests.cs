@@ -226,7 +226,8 @@ namespace GarteNo.Tests
 
         /// <summary>
         /// J-news-like on the likes page: it lists who liked the item; Like adds the user at once, hides the button,
-        /// records the like and raises the count on the item's page.
+        /// records the like (under the user's name, as the page shows it again) and raises the count on the item's
+        /// page.
         /// </summary>
         [Fact]
         public void LikesPageListsTheLikersAndLikes()
@@ -245,6 +246,8 @@ namespace GarteNo.Tests
                 Assert.True(app.Screen.IndexOf("Amy Stone") < app.Screen.IndexOf("Jo Cole"));
                 Assert.Equal(2, app.Service.Tables["NewsLikes"].Count(r => (int)r["NewsId"] == 1));
                 Assert.Contains("2", Lines(app.Run("back")));
+                app.Run("tap " + app.Item("\"Likes\""));
+                Assert.Contains("Amy Stone", app.Until(s => s.Contains("Jo Cole")));
             }
         }
 
@@ -481,7 +484,7 @@ namespace GarteNo.Tests
 
         /// <summary>
         /// J-news-recipients: users and groups picked in the picker show as chips; X takes one off; the item is sent
-        /// to those left.
+        /// to those left, and the app says how many people it reached.
         /// </summary>
         [Fact]
         public void PickedRecipientsShowAsChipsAndReceiveTheItem()
@@ -512,7 +515,7 @@ namespace GarteNo.Tests
                 app.Run("type " + app.Item("editor") + " Thursday");
                 app.Run("tap " + app.Item("Publish"));
 
-                app.Until(s => s.Contains("News Published"));
+                Assert.Contains("News published to 1 recipient.", app.Until(s => s.Contains("News Published")));
                 JObject o_News = app.Service.Tables["News"].Last();
                 Assert.Equal("20003", (string)o_News["ToMultiUserIds"]);
                 Assert.Equal("", (string)o_News["ToDivisionIds"]);

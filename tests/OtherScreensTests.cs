@@ -216,16 +216,17 @@ namespace GarteNo.Tests
 
         /// <summary>
         /// J-profile-photo: in edit mode the picture takes a photo or a picked picture and uploads it
-        /// in parts; with no camera, or no picture picked, the user is told.
+        /// in parts (a PNG is served under the .jpg name the upload's end answers); with no camera,
+        /// or no picture picked, the user is told.
         /// </summary>
         [Theory]
-        [InlineData("Camera", true, "Profile picture has been updated successfully!")]
+        [InlineData("Gallery", true, "Profile picture has been updated successfully!")]
         [InlineData("Camera", false, "Cannot access device camera")]
         [InlineData("Gallery", false, "Please select an image")]
         public void ChangesTheProfilePicture(string source, bool hasPicture, string message)
         {
-            // The portrait the service stand-in serves, as a camera's .jpg.
-            string s_Picture = Path.Combine(Path.GetTempPath(), "a23-photo-" + Guid.NewGuid().ToString("N") + ".jpg");
+            // The portrait the service stand-in serves (a PNG).
+            string s_Picture = Path.Combine(Path.GetTempPath(), "a23-photo-" + Guid.NewGuid().ToString("N") + ".png");
             File.Copy(Path.Combine(AppContext.BaseDirectory, "portrait.png"), s_Picture);
             try
             {

@@ -147,7 +147,8 @@ namespace GarteNo.Tests
 
         /// <summary>
         /// J-social-post with media: a picture or a video from the gallery goes up in parts to the "social" store
-        /// under the new post's id; a video is said to need processing.
+        /// under the new post's id; a video is said to need processing; the list then shows the post, newest, under
+        /// its poster's name.
         /// </summary>
         [Theory]
         [InlineData("Select Image", "BRAVATEC_MEDIA_FILE", "jpg", "Image Selected", false)]
@@ -183,6 +184,8 @@ namespace GarteNo.Tests
                 JObject o_Post = Rows(app).Single(r => (string)r["TitleToDisplay"] == "Napkin fold");
                 Assert.Equal(s_Extension, (string)o_Post["FileType"]);
                 Assert.Equal(ba_File, File.ReadAllBytes(Path.Combine(app.Service.UploadFolder, "social", (int)o_Post["UserUploadId"] + "." + s_Extension)));
+                app.Run("answer OK");
+                app.Shows("[2] row: Napkin fold | " + DateTime.Today.ToString("dd/MM/yyyy") + " - Ava Hart\n[3] row: Table layout");
             }
         }
 

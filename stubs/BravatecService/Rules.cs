@@ -35,9 +35,9 @@ namespace BravatecService
         Upload,
         /// <summary>The address the stand-in serves ContainerName/FileName of its upload folder at, or
         /// the file Id.Extension that Upload wrote in the rule's ContainerName (Set; the Extension
-        /// may be a Set too); parameters are read under the names they map to. With a table, the row
-        /// whose id column equals Id keeps the address in the column that Value maps to. Returns
-        /// {Value: url}.</summary>
+        /// may be a Set too, and the file Id.* that Upload wrote is renamed to it); parameters are
+        /// read under the names they map to. With a table, the row whose id column equals Id keeps
+        /// the address in the column that Value maps to. Returns {Value: url}.</summary>
         FileUrl,
         /// <summary>A media handler (GET ?SSO=token): serves the uploaded file that the token's
         /// row in the table names by its Key ("...;container;id"): the file id.* of that container
@@ -46,7 +46,14 @@ namespace BravatecService
         /// <summary>Remove the rows that match the parameters; returns {Value: how many}.</summary>
         Delete,
         /// <summary>How many rows match the given parameters; returns {Value: count}.</summary>
-        Count
+        Count,
+        /// <summary>Send a message to one recipient (a message to several people comes as one call
+        /// each): their copy of the sender's own copy of the day with the same title and body that
+        /// hasn't gone to them yet, else of a new message whose sender's own copy (MultiUserId the
+        /// sender, read; theirs too when they send it to themselves) is added too; the recipient
+        /// becomes one of its MessageAssign rows, and every copy lists the assigns' names in
+        /// Recipients. Returns {NewId, Value: message id}.</summary>
+        Send
     }
 
     /// <summary>
@@ -94,8 +101,22 @@ namespace BravatecService
         /// <summary>The columns a Search looks in.</summary>
         public string[] SearchColumns { get; private set; }
 
-        /// <summary>The columns that Save fills from a row of another table (From).</summary>
+        /// <summary>The columns that Save fills from a row of another table (From, FromUser).</summary>
         public List<Lookup> Froms { get; } = new List<Lookup>();
+
+        /// <summary>The columns and values that Save stores only when it inserts the row (OnInsert).</summary>
+        public Dictionary<string, JToken> Inserts { get; } = new Dictionary<string, JToken>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The column under which Save answers how many rows of ReachTable its parameters
+        /// name (Reach), or null.</summary>
+        public string ReachColumn { get; private set; }
+
+        /// <summary>The table Reach counts rows of.</summary>
+        public string ReachTable { get; private set; }
+
+        /// <summary>The parameters Reach reads (comma-separated ids), each with the column of
+        /// ReachTable its ids name.</summary>
+        public Dictionary<string, string> ReachParams { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>The rule run after this one with the same parameters (Then).</summary>
         public Rule Next { get; private set; }
@@ -142,7 +163,8 @@ namespace BravatecService
         }
 
         /// <summary>A column that Mark sets (and Save stores, and Read requires) to a fixed value; in a
-        /// text value, {name} stands for the parameter's value and {Address} for the stand-in's address.</summary>
+        /// text value, {name} stands for the parameter's value, {Address} for the stand-in's address
+        /// and {Now} for the time of the call.</summary>
         public Rule Set(string column, object value)
         {
             Sets[column] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
@@ -215,6 +237,32 @@ namespace BravatecService
             return this;
         }
 
+        /// <summary>Save stores in column, when it inserts the row, the values of columns (joined by
+        /// spaces) of the signed-in user's row of table (its keyColumn equal to the session's MultiUserId).</summary>
+        public Rule FromUser(string column, string table, string keyColumn, params string[] columns)
+        {
+            Froms.Add(new Lookup { Column = column, Table = table, KeyColumn = keyColumn, Columns = columns });
+            return this;
+        }
+
+        /// <summary>A column that Save stores, only when it inserts the row, as Set would.</summary>
+        public Rule OnInsert(string column, object value)
+        {
+            Inserts[column] = JToken.FromObject(value);
+            return this;
+        }
+
+        /// <summary>Save answers under column how many rows of table its parameters name: pairs of a
+        /// parameter holding comma-separated ids and the column of table the ids are matched against.</summary>
+        public Rule Reach(string column, string table, params string[] paramColumnPairs)
+        {
+            ReachColumn = column;
+            ReachTable = table;
+            for (int i = 0; i + 1 < paramColumnPairs.Length; i += 2)
+                ReachParams[paramColumnPairs[i]] = paramColumnPairs[i + 1];
+            return this;
+        }
+
         /// <summary>Runs another rule (with no name of its own) after this one, with the same parameters.</summary>
         public Rule Then(Rule next)
         {
@@ -271,7 +319,7 @@ namespace BravatecService
             /// <summary>The table looked in.</summary>
             public string Table { get; set; }
 
-            /// <summary>The parameter holding the key.</summary>
+            /// <summary>The parameter holding the key (null: the session's MultiUserId, on insert only).</summary>
             public string Param { get; set; }
 
             /// <summary>The table's column the key must equal.</summary>
@@ -377,7 +425,8 @@ namespace BravatecService
             new Rule("Get_Pathway_Progression", Act.Read, "Pathway_Progression"),
             new Rule("Get_Generic_Dependency", Act.Read, "Generic_Dependency"),
             // Content screens (issue 8): courses, bookshelf, social learning, news, messages and
-            // the recipient picker, with the pages they open
+            // the recipient picker, with the pages they open; a post is stored for its poster's
+            // company under their name, and a new news item answers how many people its ids name
             new Rule("GetProductsUsed", Act.Read, "ProductsUsed"),
             new Rule("GetMultiUserValidProducts", Act.Read, "ValidProducts"),
             new Rule("GetMultiUsersValidCustomCourses", Act.Read, "ValidCustomCourses"),
@@ -388,17 +437,17 @@ namespace BravatecService
             new Rule("MarkResourceViewed", Act.Save, "ResourcesViewed"),
             new Rule("GetUserUploads", Act.Read, "UserUploads"),
             new Rule("GetUserUploadCategories", Act.Read, "UserUploadCategories"),
-            new Rule("StartUserUpload", Act.Save, "UserUploads").Id("UserUploadId").Map("Title", "TitleToDisplay"),
-            new Rule("EndUserUpload", Act.Mark, "UserUploads").Map("Id", "UserUploadId"),
+            new Rule("StartUserUpload", Act.Save, "UserUploads").Id("UserUploadId").Map("Title", "TitleToDisplay").FromUser("MultiId", "MultiUser", "MultiUserId", "MultiId").FromUser("Author", "MultiUser", "MultiUserId", "Firstname", "Surname"),
+            new Rule("EndUserUpload", Act.Mark, "UserUploads").Map("Id", "UserUploadId").Set("UploadEndDate", "{Now}"),
             new Rule("GetAzureNews", Act.Read, "News"),
             new Rule("Get_Generic_Link", Act.Read, "GenericLink"),
             new Rule("MarkNewsRead", Act.Mark, "News").Set("HasRead", 1),
-            new Rule("CreateNews", Act.Save, "News").Id("NewsId").Set("CreateDate", DateTime.Today),
+            new Rule("CreateNews", Act.Save, "News").Id("NewsId").Set("CreateDate", DateTime.Today).Reach("TotalRecipients", "MultiUser", "ToMultiUserIds", "MultiUserId", "ToPositionIds", "PositionId", "ToSiteIds", "SiteId", "ToDivisionIds", "DivisionId", "ToRoleIds", "RoleId"),
             new Rule("EndNewsUpload", Act.Mark, "News").Map("Id", "NewsId").Set("Active", 1).Set("NewsContent", "{Address}/files/newsmedia/{Id}.{FileExtension}"),
-            new Rule("GetMultiUserMessages", Act.Read, "Messages").MatchAny("MultiUserId", "MultiUserId", "CreateId"),
+            new Rule("GetMultiUserMessages", Act.Read, "Messages"),
             new Rule("MarkMessageRead", Act.Mark, "Messages").Set("HasRead", 1),
             new Rule("Get_MessageAssign", Act.Read, "MessageAssign"),
-            new Rule("SendMessage", Act.Save, "Messages").Id("MessageId").Map("FromMultiUserId", "CreateId").Map("ToMultiUserId", "MultiUserId").Map("Title", "MessageTitle").Map("Body", "HtmlContent").From("Creator", "MultiUser", "FromMultiUserId", "MultiUserId", "Firstname", "Surname").From("Recipients", "MultiUser", "ToMultiUserId", "MultiUserId", "Firstname", "Surname").Set("CreateDate", DateTime.Today).Set("HasRead", 0),
+            new Rule("SendMessage", Act.Send, "Messages").Id("MessageId").Map("FromMultiUserId", "CreateId").Map("ToMultiUserId", "MultiUserId").Map("Title", "MessageTitle").Map("Body", "HtmlContent").From("Creator", "MultiUser", "FromMultiUserId", "MultiUserId", "Firstname", "Surname").Set("CreateDate", DateTime.Today).Set("HasRead", 0),
             new Rule("Search_MultiUsers_Summary", Act.Read, "MultiUser").Search("SearchTerm", "Firstname", "Surname"),
             new Rule("GetDivisions", Act.Read, "Divisions"),
             new Rule("GetRoles", Act.Read, "Roles"),
@@ -416,29 +465,31 @@ namespace BravatecService
             new Rule("MyPlans", Act.Sso, "SsoTokens"),
             new Rule("MyPlansNoGoal", Act.Sso, "SsoTokens"),
             // News (NewsView, NewsLikesPage, NewsListViewItem, NewsCommentsPage): the media handler's
-            // token and the handler (under the service's address), likes and comments
+            // token and the handler (under the service's address), likes (under the liker's name)
+            // and comments
             new Rule("Insert_SSO", Act.Sso, "SsoTokens").Id("Session_Guid"),
             new Rule("handlers/AzureMedia.ashx", Act.Media, "SsoTokens").WithoutSession(),
             new Rule("GetNewsLikes", Act.Read, "NewsLikes"),
-            new Rule("AddNewsLike", Act.Save, "NewsLikes").Set("LikeDate", DateTime.Today),
+            new Rule("AddNewsLike", Act.Save, "NewsLikes").From("Liker", "MultiUser", "MultiUserId", "MultiUserId", "Firstname", "Surname").Set("LikeDate", DateTime.Today),
             new Rule("GetNewsComments", Act.Read, "NewsComments"),
             new Rule("Create_NewsComments", Act.Save, "NewsComments").Id("NewsCommentsId"),
             // Events, bookings, the trainer register and chunks (issue 16): the e-mails the
             // bookings send; incidents (issue 19): a company's sites, a site's incidents (by the
-            // site's MultiUserId), their extra answers, and the photos uploaded to them (kept in
-            // the upload folder's "documents" container, tied to the incident by ItemId)
+            // site's MultiUserId; a new one stamped with its time and creator), their extra answers,
+            // and the photos uploaded to them (kept in the upload folder's "documents" container,
+            // tied to the incident by ItemId)
             new Rule("Send_Mail", Act.Save, "Mail").Id("Mail_Id"),
             new Rule("GetIncidentSites", Act.Read, "Sites"),
             new Rule("GetIncidents", Act.Read, "Incidents"),
-            new Rule("InsertUpdateIncident", Act.Save, "Incidents").Id("IncidentId"),
+            new Rule("InsertUpdateIncident", Act.Save, "Incidents").Id("IncidentId").OnInsert("CreateDate", "{Now}").FromUser("CreateId", "MultiUser", "MultiUserId", "MultiUserId").FromUser("EnteredBy", "MultiUser", "MultiUserId", "Firstname", "Surname"),
             new Rule("GetIncidentExtras", Act.Read, "IncidentExtras"),
             new Rule("InsertUpdateIncidentExtra", Act.Save, "IncidentExtras"),
             new Rule("GetAzureIncidentDocuments", Act.Read, "Documents").Map("IncidentId", "ItemId"),
             new Rule("InsertDocument", Act.Save, "Documents").Id("DocumentId"),
             new Rule("EndDocumentUpload", Act.FileUrl, "Documents").Id("DocumentId").Map("FileExtension", "Extension").Map("Value", "AzureUrl").Set("ContainerName", "documents"),
             // Messages, surveys and authorisations (issues 14, 17, 20). A message row is the copy
-            // its recipient (MultiUserId) reads, and its sender (CreateId) reads it as sent;
-            // deleting a message removes the user's own copy. An answer makes its assignment
+            // one person (MultiUserId) holds: each recipient's, and the sender's own (MultiUserId
+            // the CreateId), read as sent; deleting a message removes the user's own copy. An answer makes its assignment
             // Part Complete, the submit makes it Submitted.
             new Rule("Archive_Message_Assign", Act.Delete, "Messages"),
             new Rule("Get_Generic_Surveys", Act.Read, "Generic_Survey"),
@@ -523,7 +574,8 @@ namespace BravatecService
             // BaseMenuData.GetPathwayData, PathwayGenericFolder, PathwayAction, Congratulations,
             // UserProfile, Achievements, TrainingRecordAddEdit). A profile picture is the user's
             // configuration row of table 2, key 167 (its Value the picture's address once uploaded),
-            // its file userprofilepics/{id}.jpg; a user's site is their SiteMulti row.
+            // its file userprofilepics/{id}.jpg (a picture uploaded as another kind is renamed so);
+            // a user's site is their SiteMulti row.
             new Rule("GetMultiUserEventsPassed", Act.Read, "EventCoursesPassed"),
             new Rule("GetSiteMulti", Act.Read, "SiteMulti"),
             new Rule("EndUserProfilePicUpload", Act.FileUrl, "Generic_Configuration").Set("ContainerName", "userprofilepics").Set("Extension", "jpg"),

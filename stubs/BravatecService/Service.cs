@@ -230,7 +230,7 @@ namespace BravatecService
                 case Act.Count:
                     return new JObject { ["Value"] = Match(rule, parameters).Count() };
                 case Act.Save:
-                    return Save(rule, parameters);
+                    return Save(rule, session, parameters);
                 case Act.Mark:
                     List<JObject> l_Rows = Match(rule, parameters).ToList();
                     foreach (JObject o_Row in l_Rows)
@@ -252,6 +252,8 @@ namespace BravatecService
                     List<JObject> l_Gone = Match(rule, parameters).ToList();
                     Table(rule.Table).RemoveAll(l_Gone.Contains);
                     return new JObject { ["Value"] = l_Gone.Count };
+                case Act.Send:
+                    return Send(rule, parameters);
                 default:
                     return FileUrl(rule, parameters);
             }
@@ -266,6 +268,10 @@ namespace BravatecService
             JToken t_Extension;
             string s_File = (string)o_Params["FileName"] ?? (string)o_Params["Id"] + "." + (string)(o_Params["Extension"] ?? (rule.Sets.TryGetValue("Extension", out t_Extension) ? t_Extension : null));
             string s_Url = Address + "/files/" + Uri.EscapeDataString(s_Container) + "/" + Uri.EscapeDataString(s_File);
+            string s_Folder = Path.Combine(UploadFolder, s_Container);
+            string s_Written = rule.Sets.ContainsKey("Extension") && Directory.Exists(s_Folder) ? Directory.GetFiles(s_Folder, (string)o_Params["Id"] + ".*").FirstOrDefault() : null;
+            if (s_Written != null && Path.GetFileName(s_Written) != s_File)
+                File.Move(s_Written, Path.Combine(s_Folder, s_File), true);
 
             JObject o_Row = rule.Table == null ? null : Table(rule.Table).FirstOrDefault(r => Same(Column(r, rule.IdColumn), o_Params["Id"]));
             if (o_Row != null)
@@ -349,14 +355,15 @@ namespace BravatecService
             return new JObject { ["Value"] = s_Session };
         }
 
-        private JToken Save(Rule rule, JObject parameters)
+        private JToken Save(Rule rule, string session, JObject parameters)
         {
             List<JObject> l_Table = Table(rule.Table);
             JProperty p_Id = parameters.Properties().FirstOrDefault(p => string.Equals(rule.ColumnOf(p.Name), rule.IdColumn, StringComparison.OrdinalIgnoreCase));
             JObject o_Row = p_Id == null || Text(p_Id.Value) == null || Text(p_Id.Value) == "0"
                 ? null
                 : l_Table.FirstOrDefault(r => Same(Column(r, rule.IdColumn), p_Id.Value));
-            if (o_Row == null)
+            bool b_New = o_Row == null;
+            if (b_New)
             {
                 o_Row = new JObject { [rule.IdColumn] = l_Table.Select(r => (int?)Column(r, rule.IdColumn) ?? 0).DefaultIfEmpty(0).Max() + 1 };
                 l_Table.Add(o_Row);
@@ -364,9 +371,9 @@ namespace BravatecService
 
             foreach (JProperty p in parameters.Properties().Where(p => p != p_Id))
                 o_Row[rule.ColumnOf(p.Name)] = p.Value;
-            foreach (Rule.Lookup lk in rule.Froms)
-                o_Row[lk.Column] = Find(lk, parameters);
-            foreach (KeyValuePair<string, JToken> kvp in rule.Sets)
+            foreach (Rule.Lookup lk in rule.Froms.Where(l => l.Param != null || b_New))
+                o_Row[lk.Column] = Find(lk, lk.Param == null ? Column(Table(s_SessionsTable).First(r => (string)r["Session"] == session), "MultiUserId") : parameters.GetValue(lk.Param, StringComparison.OrdinalIgnoreCase));
+            foreach (KeyValuePair<string, JToken> kvp in rule.Sets.Concat(b_New ? rule.Inserts : Enumerable.Empty<KeyValuePair<string, JToken>>()))
                 o_Row[kvp.Key] = Fill(kvp.Value, parameters);
 
             JObject o_Result = (JObject)o_Row.DeepClone();
@@ -375,7 +382,50 @@ namespace BravatecService
             o_Result["Value"] = t_Id;
             if (o_Result["Id"] == null)
                 o_Result["Id"] = t_Id;
+            if (rule.ReachColumn != null)
+                o_Result[rule.ReachColumn] = Table(rule.ReachTable).Count(r => rule.ReachParams.Any(kvp => (Text(parameters.GetValue(kvp.Key, StringComparison.OrdinalIgnoreCase)) ?? "").Split(',').Any(s => s != "" && Same(Column(r, kvp.Value), s))));
             return o_Result;
+        }
+
+        /// <summary>
+        /// One recipient's copy of a message (see Act.Send): it joins the sender's own copy of the
+        /// day with the same title and body that hasn't gone to them yet, else a new message with
+        /// the sender's own copy (theirs too when they send it to themselves); the recipient is
+        /// added to the message's assigns and every copy lists the assigns' names.
+        /// </summary>
+        private JToken Send(Rule rule, JObject parameters)
+        {
+            List<JObject> l_Table = Table(rule.Table), l_Assigns = Table("MessageAssign");
+            JObject o_Copy = new JObject();
+            foreach (JProperty p in parameters.Properties())
+                o_Copy[rule.ColumnOf(p.Name)] = p.Value;
+            foreach (Rule.Lookup lk in rule.Froms)
+                o_Copy[lk.Column] = Find(lk, parameters.GetValue(lk.Param, StringComparison.OrdinalIgnoreCase));
+            foreach (KeyValuePair<string, JToken> kvp in rule.Sets)
+                o_Copy[kvp.Key] = Fill(kvp.Value, parameters);
+
+            JObject o_Own = l_Table.LastOrDefault(r => Same(Column(r, "MultiUserId"), o_Copy["CreateId"])
+                && new[] { "CreateId", "MessageTitle", "HtmlContent", "CreateDate" }.All(c => Same(Column(r, c), o_Copy[c]))
+                && !l_Assigns.Any(a => Same(Column(a, rule.IdColumn), Column(r, rule.IdColumn)) && Same(Column(a, "MultiUserId"), o_Copy["MultiUserId"])));
+            if (o_Own == null)
+            {
+                o_Own = (JObject)o_Copy.DeepClone();
+                o_Own[rule.IdColumn] = l_Table.Select(r => (int?)Column(r, rule.IdColumn) ?? 0).DefaultIfEmpty(0).Max() + 1;
+                o_Own["MultiUserId"] = o_Copy["CreateId"];
+                o_Own["HasRead"] = 1;
+                l_Table.Add(o_Own);
+            }
+
+            JToken t_Id = Column(o_Own, rule.IdColumn);
+            o_Copy[rule.IdColumn] = t_Id;
+            if (!Same(o_Copy["MultiUserId"], o_Copy["CreateId"]))
+                l_Table.Add(o_Copy);
+            JObject o_To = Table("MultiUser").FirstOrDefault(r => Same(Column(r, "MultiUserId"), o_Copy["MultiUserId"]));
+            l_Assigns.Add(new JObject { [rule.IdColumn] = t_Id, ["MultiUserId"] = o_Copy["MultiUserId"], ["FirstName"] = o_To?["Firstname"], ["Surname"] = o_To?["Surname"] });
+            string s_Names = string.Join(", ", l_Assigns.Where(a => Same(Column(a, rule.IdColumn), t_Id)).Select(a => Text(Column(a, "FirstName")) + " " + Text(Column(a, "Surname"))));
+            foreach (JObject o_Row in l_Table.Where(r => Same(Column(r, rule.IdColumn), t_Id)))
+                o_Row["Recipients"] = s_Names;
+            return new JObject { ["NewId"] = t_Id, ["Value"] = t_Id };
         }
 
         /// <summary>
@@ -401,13 +451,12 @@ namespace BravatecService
         }
 
         /// <summary>
-        /// The value a From lookup gives: the column's value of the matching row, or the values of
-        /// its columns joined by spaces; null when no row matches.
+        /// The value a From lookup gives for the key: the column's value of the matching row, or the
+        /// values of its columns joined by spaces; null when no row matches.
         /// </summary>
-        private JToken Find(Rule.Lookup lookup, JObject parameters)
+        private JToken Find(Rule.Lookup lookup, JToken key)
         {
-            JToken t_Key = parameters.GetValue(lookup.Param, StringComparison.OrdinalIgnoreCase);
-            JObject o_Found = Table(lookup.Table).FirstOrDefault(r => Same(Column(r, lookup.KeyColumn), t_Key));
+            JObject o_Found = Table(lookup.Table).FirstOrDefault(r => Same(Column(r, lookup.KeyColumn), key));
             if (o_Found == null)
                 return JValue.CreateNull();
             if (lookup.Columns.Length == 1)
@@ -432,13 +481,13 @@ namespace BravatecService
             return new JObject { ["Value"] = "Success" };
         }
 
-        /// <summary>A rule's set value, its {name} and {Address} filled from the request.</summary>
+        /// <summary>A rule's set value, its {name}, {Address} and {Now} filled from the request.</summary>
         private JToken Fill(JToken value, JObject parameters)
         {
             if (value.Type != JTokenType.String)
                 return value.DeepClone();
 
-            return Regex.Replace((string)value, @"\{(\w+)\}", m => m.Groups[1].Value == "Address" ? Address : Text(parameters.GetValue(m.Groups[1].Value, StringComparison.OrdinalIgnoreCase)) ?? "");
+            return Regex.Replace((string)value, @"\{(\w+)\}", m => m.Groups[1].Value == "Address" ? Address : m.Groups[1].Value == "Now" ? DateTime.Now.ToString("s", CultureInfo.InvariantCulture) : Text(parameters.GetValue(m.Groups[1].Value, StringComparison.OrdinalIgnoreCase)) ?? "");
         }
 
         private void ServeMedia(Rule rule, string token, HttpListenerResponse response)
