@@ -127,9 +127,10 @@ namespace GarteNo.Tests
                 .ElementAt(nth - 1);
         }
 
-        /// <summary>Does the command on the first item holding text.</summary>
+        /// <summary>Does the command on the first item holding text, once the screen shows it.</summary>
         private static string Do(AppHarness app, string verb, string text, string argument = null)
         {
+            app.WaitFor(text);
             return app.Run(verb + " " + app.Item(text) + (argument == null ? "" : " " + argument));
         }
 
