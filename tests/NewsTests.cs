@@ -206,7 +206,8 @@ namespace GarteNo.Tests
 
         #region Likes and comments
         /// <summary>
-        /// J-news-like from the list: the like icon of an item not yet liked counts the like at once and records it.
+        /// J-news-like from the list: the like icon of an item not yet liked counts the like at once and records it;
+        /// the list opened again counts it as the user's.
         /// </summary>
         [Fact]
         public void LikeIconOnTheListCountsAndRecordsTheLike()
@@ -221,6 +222,11 @@ namespace GarteNo.Tests
                 JObject o_Like = app.Service.Tables["NewsLikes"].Last();
                 Assert.Equal(2, (int)o_Like["NewsId"]);
                 Assert.Equal(20001, (int)o_Like["MultiUserId"]);
+
+                app.Run("back");
+                app.Run("tap " + app.Tile("News"));
+                Assert.Contains("row: Menu photo | 2 May 24 | 0 comments | 1", app.Until(s => s.Contains("] row: ")));
+                Assert.Equal((byte)1, ((Bravatec.Xamarin.Shell.NewsListViewItem)Find<ListView>(CurrentPage()).Single().TemplatedItems[1].BindingContext).HasLiked);
             }
         }
 
@@ -252,8 +258,8 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-news-comment: Submit adds the comment under the others, clears the box, records it as active and raises
-        /// the count on the item's page.
+        /// J-news-comment: Submit adds the comment under the others, clears the box, records it as active under the
+        /// user's name and raises the count on the item's page.
         /// </summary>
         [Fact]
         public void CommentIsAddedAndRecorded()
@@ -273,6 +279,7 @@ namespace GarteNo.Tests
                 Assert.Equal("I will bring the cake.", (string)o_Comment["Comments"]);
                 Assert.Equal(20001, (int)o_Comment["MultiUserId"]);
                 Assert.Equal(1, (int)o_Comment["Active"]);
+                Assert.Equal("Amy Stone", (string)o_Comment["Commenter"]);
                 Assert.Contains("2", Lines(app.Run("back")));
             }
         }
@@ -309,7 +316,7 @@ namespace GarteNo.Tests
 
         /// <summary>
         /// J-news-comment-edit: the "..." of the user's own comment edits it ("Submit Amend" saves the same comment
-        /// with the new text) or, once confirmed, deletes it (saved inactive, gone from the page).
+        /// with the new text) or, once confirmed, deletes it (saved inactive, gone from the page and from it opened again).
         /// </summary>
         [Theory]
         [InlineData("Edit Post")]
@@ -350,6 +357,9 @@ namespace GarteNo.Tests
                 {
                     Assert.Equal(0, (int)o_Comment["Active"]);
                     Assert.DoesNotContain("I might come.", app.Screen);
+                    app.Run("back");
+                    app.Run("tap " + app.Item("\"Comments\""));
+                    Assert.DoesNotContain("I might come.", app.Until(s => s.Contains("See you there.")));
                 }
             }
         }

@@ -151,6 +151,9 @@ namespace BravatecService
         /// <summary>The column a Sum adds up, the column its total comes back under, the parameter
         /// that (when true) leaves negative values out, then the columns it groups by (SumBy).</summary>
         public string[] SumColumns { get; private set; }
+
+        /// <summary>The columns a Read fills on each row it returns with a count of another table's rows (CountOf).</summary>
+        public List<Lookup> Counts { get; } = new List<Lookup>();
         #endregion
 
         #region Building
@@ -351,6 +354,15 @@ namespace BravatecService
             Froms[Froms.Count - 1].WhenValue = JToken.FromObject(value);
             return this;
         }
+
+        /// <summary>A Read fills column on each row it returns with how many rows of table, not made
+        /// inactive (Active 0), have keyColumn equal to the row's; with userColumn, only those whose
+        /// userColumn is the signed-in user's MultiUserId.</summary>
+        public Rule CountOf(string column, string table, string keyColumn, string userColumn = null)
+        {
+            Counts.Add(new Lookup { Column = column, Table = table, KeyColumn = keyColumn, Param = userColumn });
+            return this;
+        }
         #endregion
 
         /// <summary>A column that Save fills from a row of another table.</summary>
@@ -489,10 +501,10 @@ namespace BravatecService
             new Rule("GetUserUploadCategories", Act.Read, "UserUploadCategories"),
             new Rule("StartUserUpload", Act.Save, "UserUploads").Id("UserUploadId").Map("Title", "TitleToDisplay").FromUser("MultiId", "MultiUser", "MultiUserId", "MultiId").FromUser("Author", "MultiUser", "MultiUserId", "Firstname", "Surname"),
             new Rule("EndUserUpload", Act.Mark, "UserUploads").Map("Id", "UserUploadId").Set("UploadEndDate", "{Now}"),
-            new Rule("GetAzureNews", Act.Read, "News"),
+            new Rule("GetAzureNews", Act.Read, "News").CountOf("NoOfLikes", "NewsLikes", "NewsId").CountOf("HasLiked", "NewsLikes", "NewsId", "MultiUserId").CountOf("NoOfComments", "NewsComments", "NewsId"),
             new Rule("Get_Generic_Link", Act.Read, "GenericLink"),
             new Rule("MarkNewsRead", Act.Mark, "News").Set("HasRead", 1),
-            new Rule("CreateNews", Act.Save, "News").Id("NewsId").Set("CreateDate", DateTime.Today).Reach("TotalRecipients", "MultiUser", "ToMultiUserIds", "MultiUserId", "ToPositionIds", "PositionId", "ToSiteIds", "SiteId", "ToDivisionIds", "DivisionId", "ToRoleIds", "RoleId"),
+            new Rule("CreateNews", Act.Save, "News").Id("NewsId").From("Author", "MultiUser", "CreateId", "MultiUserId", "Firstname", "Surname").Set("CreateDate", "{Now}").Reach("TotalRecipients", "MultiUser", "ToMultiUserIds", "MultiUserId", "ToPositionIds", "PositionId", "ToSiteIds", "SiteId", "ToDivisionIds", "DivisionId", "ToRoleIds", "RoleId"),
             new Rule("EndNewsUpload", Act.Mark, "News").Map("Id", "NewsId").Set("Active", 1).Set("NewsContent", "{Address}/files/newsmedia/{Id}.{FileExtension}"),
             new Rule("GetMultiUserMessages", Act.Read, "Messages"),
             new Rule("MarkMessageRead", Act.Mark, "Messages").Set("HasRead", 1),
@@ -516,13 +528,14 @@ namespace BravatecService
             new Rule("MyPlansNoGoal", Act.Sso, "SsoTokens"),
             // News (NewsView, NewsLikesPage, NewsListViewItem, NewsCommentsPage): the media handler's
             // token and the handler (under the service's address), likes (under the liker's name)
-            // and comments
+            // and comments (under the commenter's; a deleted one is made inactive); the news list counts each item's
+            // likes (and the user's own) and active comments
             new Rule("Insert_SSO", Act.Sso, "SsoTokens").Id("Session_Guid"),
             new Rule("handlers/AzureMedia.ashx", Act.Media, "SsoTokens").WithoutSession(),
             new Rule("GetNewsLikes", Act.Read, "NewsLikes"),
             new Rule("AddNewsLike", Act.Save, "NewsLikes").From("Liker", "MultiUser", "MultiUserId", "MultiUserId", "Firstname", "Surname").Set("LikeDate", DateTime.Today),
-            new Rule("GetNewsComments", Act.Read, "NewsComments"),
-            new Rule("Create_NewsComments", Act.Save, "NewsComments").Id("NewsCommentsId"),
+            new Rule("GetNewsComments", Act.Read, "NewsComments").Where("Active", 1),
+            new Rule("Create_NewsComments", Act.Save, "NewsComments").Id("NewsCommentsId").From("Commenter", "MultiUser", "MultiUserId", "MultiUserId", "Firstname", "Surname"),
             // Events, bookings, the trainer register and chunks (issue 16): the e-mails the
             // bookings send; incidents (issue 19): a company's sites, a site's incidents (by the
             // site's MultiUserId; a new one stamped with its time and creator), their extra answers,

@@ -240,7 +240,7 @@ namespace BravatecService
                     JObject o_Session = Table(rule.Table).First(r => (string)r["Session"] == session);
                     return new JObject { ["MultiUserId"] = o_Session["MultiUserId"], ["SingleId"] = o_Session["SingleId"] };
                 case Act.Read:
-                    return rule.NearestParams == null ? Read(rule, parameters) : Nearest(rule, parameters);
+                    return rule.NearestParams == null ? Read(rule, session, parameters) : Nearest(rule, parameters);
                 case Act.Count:
                     return new JObject { ["Value"] = Match(rule, parameters).Count() };
                 case Act.Save:
@@ -297,9 +297,9 @@ namespace BravatecService
 
         /// <summary>
         /// The matching rows, searched, sorted and paged as the rule says, counted by a column, or
-        /// the rule's field of the first of them.
+        /// the rule's field of the first of them; each row with its CountOf counts.
         /// </summary>
-        private JToken Read(Rule rule, JObject parameters)
+        private JToken Read(Rule rule, string session, JObject parameters)
         {
             IEnumerable<JObject> l_Rows = Match(rule, parameters);
             if (rule.AwaitingColumns != null)
@@ -351,7 +351,14 @@ namespace BravatecService
                 return o_First == null ? JValue.CreateNull() : Column(o_First, rule.FieldColumn)?.DeepClone();
             }
 
-            return new JArray(l_Rows.Select(r => r.DeepClone()));
+            JToken t_User = Table(s_SessionsTable).FirstOrDefault(r => (string)r["Session"] == session)?["MultiUserId"];
+            return new JArray(l_Rows.Select(r =>
+            {
+                JObject o_Row = (JObject)r.DeepClone();
+                foreach (Rule.Lookup lk in rule.Counts)
+                    o_Row[lk.Column] = Table(lk.Table).Count(c => Same(Column(c, lk.KeyColumn), Column(o_Row, lk.KeyColumn)) && Text(Column(c, "Active")) != "0" && (lk.Param == null || Same(Column(c, lk.Param), t_User)));
+                return o_Row;
+            }));
         }
 
         /// <summary>
