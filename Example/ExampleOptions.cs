@@ -7,7 +7,7 @@ namespace Example
     /// <summary>
     /// The example's options: the shell's circle menu with a "Mojo" and a "Chunks" tile, the sample view off, and
     /// the screens' actions on (the messages' delete button, news likes and comments, downloads and the video
-    /// upload, the pathway congratulations).
+    /// upload, the profile's private info with the password change, the pathway congratulations).
     /// </summary>
     public class ExampleOptions : GuestOptions
     {
@@ -24,6 +24,7 @@ namespace Example
             ShowDownloadButton = true;
             VideoAdminUploader = true;
             ShowCongratsPathway = true;
+            ShowPrivateProfile = true;
 
             ThreeGridCircleLayout l_Menu = (ThreeGridCircleLayout)MenuData;
             l_Menu.Tiles.Add(ThreeGridCircleLayout.CreateNewWaveLayoutTile(l_Menu, "Mojo", MenuAppraisals));

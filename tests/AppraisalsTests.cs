@@ -633,7 +633,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-mojo-assign: New Mojo picks a Mojo, finds a member of staff and, confirmed, assigns it to them and opens it.</summary>
+        /// <summary>J-mojo-assign: New Mojo picks a Mojo, finds a member of staff and, confirmed, assigns it to them (named, as the Staff Mojo list shows it) and opens it.</summary>
         [Fact]
         public void AssignsANewMojo()
         {
@@ -654,6 +654,7 @@ namespace GarteNo.Tests
                 JObject o_Assign = app.Service.Tables["AppraisalAssignView"].Last();
                 Assert.Equal(901, (int)o_Assign["AppraisalId"]);
                 Assert.Equal(10005, (int)o_Assign["EmployeeMultiUserId"]);
+                Assert.Equal("Nia Cole", (string)o_Assign["Employee"]);
                 Assert.Equal(10002, (int)o_Assign["ManagerMultiUserId"]);
                 Assert.Equal("Awaiting Manager", (string)o_Assign["AppraisalStatus"]);
             }

@@ -447,7 +447,8 @@ namespace BravatecService
             new Rule("GetPositionsUsedAtMulti", Act.Read, "Position"),
             new Rule("GetDescendants", Act.Read, "Hierarchy").Map("MultiUserId", "ParentMultiUserId"),
             new Rule("GetAppraisalAssignView", Act.Read, "AppraisalAssignView"),
-            new Rule("AssignAppraisal", Act.Save, "AppraisalAssignView").Id("AppraisalAssignId").Set("AppraisalTerm", "Mojo").Set("AppraisalStatus", "Awaiting Manager"),
+            new Rule("AssignAppraisal", Act.Save, "AppraisalAssignView").Id("AppraisalAssignId").From("Title", "AppraisalAssignView", "AppraisalId", "AppraisalId", "Title")
+                .From("Employee", "MultiUser", "EmployeeMultiUserId", "MultiUserId", "Firstname", "Surname").From("Manager", "MultiUser", "ManagerMultiUserId", "MultiUserId", "Firstname", "Surname").Set("AssignDate", "{Now}").Set("AppraisalTerm", "Mojo").Set("AppraisalStatus", "Awaiting Manager"),
             new Rule("UpdateAppraisalStatus", Act.Save, "AppraisalAssignView").Id("AppraisalAssignId").Map("Status", "AppraisalStatus"),
             new Rule("GetAppraisalSections", Act.Read, "AppraisalSections"),
             new Rule("GetAppraisalQuestions", Act.Read, "AppraisalQuestions"),

@@ -58,12 +58,21 @@ namespace BravatecService
             UploadFolder = uploadFolder;
             tw_Log = log;
             Directory.CreateDirectory(UploadFolder);
+
+            // The files the data's rows name (stored before the start) sit in a "files" folder beside the data file.
+            string s_Stored = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(dataFile)), "files");
+            foreach (string s_File in Directory.Exists(s_Stored) ? Directory.GetFiles(s_Stored, "*", SearchOption.AllDirectories) : new string[0])
+            {
+                string s_Copy = Path.Combine(UploadFolder, Path.GetRelativePath(s_Stored, s_File));
+                Directory.CreateDirectory(Path.GetDirectoryName(s_Copy));
+                File.Copy(s_File, s_Copy, true);
+            }
             hl_Listener.Prefixes.Add(Address + "/");
         }
 
         /// <summary>
-        /// Starts a service on 127.0.0.1:port (a free port when 0) with the tables of dataFile;
-        /// uploads go to uploadFolder (a new temporary folder when null); each call is written to
+        /// Starts a service on 127.0.0.1:port (a free port when 0) with the tables of dataFile and
+        /// the files of the "files" folder beside it; uploads go to uploadFolder (a new temporary folder when null); each call is written to
         /// log when given.
         /// </summary>
         public static Service Start(string dataFile, int port, string uploadFolder = null, TextWriter log = null)
