@@ -360,7 +360,7 @@ namespace BravatecService
                 return o_First == null ? JValue.CreateNull() : Column(o_First, rule.FieldColumn)?.DeepClone();
             }
 
-            JToken t_User = Table(s_SessionsTable).FirstOrDefault(r => (string)r["Session"] == session)?["MultiUserId"];
+            JToken t_User = UserOf(session);
             return new JArray(l_Rows.Select(r =>
             {
                 JObject o_Row = (JObject)r.DeepClone();
@@ -441,7 +441,7 @@ namespace BravatecService
             foreach (JProperty p in parameters.Properties().Where(p => p != p_Id))
                 o_Row[rule.ColumnOf(p.Name)] = p.Value;
             foreach (Rule.Lookup lk in rule.Froms.Where(l => l.Param != null || b_New))
-                o_Row[lk.Column] = Find(lk, lk.Param == null ? Column(Table(s_SessionsTable).First(r => (string)r["Session"] == session), "MultiUserId") : parameters.GetValue(lk.Param, StringComparison.OrdinalIgnoreCase));
+                o_Row[lk.Column] = Find(lk, lk.Param == null ? UserOf(session) : parameters.GetValue(lk.Param, StringComparison.OrdinalIgnoreCase));
             foreach (KeyValuePair<string, JToken> kvp in rule.Sets.Concat(b_New ? rule.Inserts : Enumerable.Empty<KeyValuePair<string, JToken>>()))
                 o_Row[kvp.Key] = Fill(kvp.Value, parameters);
 
@@ -637,6 +637,12 @@ namespace BravatecService
                 .ToList();
 
             return l_Table.Where(r => l_Filters.All(f => f.Columns.Any(c => Same(Column(r, c), f.Value))));
+        }
+
+        /// <summary>The MultiUserId of the session's user (null for no session).</summary>
+        private JToken UserOf(string session)
+        {
+            return Table(s_SessionsTable).FirstOrDefault(r => (string)r["Session"] == session)?["MultiUserId"];
         }
 
         private static JToken Column(JObject row, string column)
