@@ -278,7 +278,7 @@ namespace BravatecService
                 case Act.Sum:
                     return Sum(rule, parameters);
                 case Act.Send:
-                    return Send(rule, parameters);
+                    return Send(rule, session, parameters);
                 default:
                     return FileUrl(rule, parameters);
             }
@@ -438,12 +438,7 @@ namespace BravatecService
                 l_Table.Add(o_Row);
             }
 
-            foreach (JProperty p in parameters.Properties().Where(p => p != p_Id))
-                o_Row[rule.ColumnOf(p.Name)] = p.Value;
-            foreach (Rule.Lookup lk in rule.Froms.Where(l => l.Param != null || b_New))
-                o_Row[lk.Column] = Find(lk, lk.Param == null ? UserOf(session) : parameters.GetValue(lk.Param, StringComparison.OrdinalIgnoreCase));
-            foreach (KeyValuePair<string, JToken> kvp in rule.Sets.Concat(b_New ? rule.Inserts : Enumerable.Empty<KeyValuePair<string, JToken>>()))
-                o_Row[kvp.Key] = Fill(kvp.Value, parameters);
+            Store(rule, session, parameters, o_Row, b_New, p_Id);
 
             JObject o_Result = (JObject)o_Row.DeepClone();
             JToken t_Id = Column(o_Row, rule.IdColumn);
@@ -457,21 +452,31 @@ namespace BravatecService
         }
 
         /// <summary>
+        /// Stores in the row the parameters (but the one skipped) under their columns, the rule's From
+        /// lookups (those of the signed-in user only in a new row) and its Sets (and OnInsert values,
+        /// in a new row).
+        /// </summary>
+        private void Store(Rule rule, string session, JObject parameters, JObject row, bool isNew, JProperty skip = null)
+        {
+            foreach (JProperty p in parameters.Properties().Where(p => p != skip))
+                row[rule.ColumnOf(p.Name)] = p.Value;
+            foreach (Rule.Lookup lk in rule.Froms.Where(l => l.Param != null || isNew))
+                row[lk.Column] = Find(lk, lk.Param == null ? UserOf(session) : parameters.GetValue(lk.Param, StringComparison.OrdinalIgnoreCase));
+            foreach (KeyValuePair<string, JToken> kvp in rule.Sets.Concat(isNew ? rule.Inserts : Enumerable.Empty<KeyValuePair<string, JToken>>()))
+                row[kvp.Key] = Fill(kvp.Value, parameters);
+        }
+
+        /// <summary>
         /// One recipient's copy of a message (see Act.Send): it joins the sender's own copy of the
         /// day with the same title and body that hasn't gone to them yet, else a new message with
         /// the sender's own copy (theirs too when they send it to themselves); the recipient is
         /// added to the message's assigns and every copy lists the assigns' names.
         /// </summary>
-        private JToken Send(Rule rule, JObject parameters)
+        private JToken Send(Rule rule, string session, JObject parameters)
         {
             List<JObject> l_Table = Table(rule.Table), l_Assigns = Table("MessageAssign");
             JObject o_Copy = new JObject();
-            foreach (JProperty p in parameters.Properties())
-                o_Copy[rule.ColumnOf(p.Name)] = p.Value;
-            foreach (Rule.Lookup lk in rule.Froms)
-                o_Copy[lk.Column] = Find(lk, parameters.GetValue(lk.Param, StringComparison.OrdinalIgnoreCase));
-            foreach (KeyValuePair<string, JToken> kvp in rule.Sets)
-                o_Copy[kvp.Key] = Fill(kvp.Value, parameters);
+            Store(rule, session, parameters, o_Copy, true);
 
             JObject o_Own = l_Table.LastOrDefault(r => Same(Column(r, "MultiUserId"), o_Copy["CreateId"])
                 && new[] { "CreateId", "MessageTitle", "HtmlContent", "CreateDate" }.All(c => Same(Column(r, c), o_Copy[c]))
