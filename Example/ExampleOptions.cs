@@ -5,9 +5,9 @@ using Bravatec.Xamarin.Shell.Menu;
 namespace Example
 {
     /// <summary>
-    /// The example's options: the shell's circle menu with a "Mojo" and a "Chunks" tile, the sample view off, and
-    /// the screens' actions on (the messages' delete button, news likes and comments, downloads and the video
-    /// upload, the profile's private info with the password change, the pathway congratulations).
+    /// The example's options: the shell's circle menu with its Log out footer and a "Mojo" and a "Chunks" tile, the
+    /// sample view off, and the screens' actions on (the messages' delete button, news likes and comments, downloads
+    /// and the video upload, the profile's private info with the password change, the pathway congratulations).
     /// </summary>
     public class ExampleOptions : GuestOptions
     {
@@ -27,6 +27,8 @@ namespace Example
             ShowPrivateProfile = true;
 
             ThreeGridCircleLayout l_Menu = (ThreeGridCircleLayout)MenuData;
+            // The menu was made by GuestOptions, so its footer follows the option here.
+            l_Menu.HasTileFooter = ShowLogoutButtonOnMenu = true;
             l_Menu.Tiles.Add(ThreeGridCircleLayout.CreateNewWaveLayoutTile(l_Menu, "Mojo", MenuAppraisals));
             l_Menu.Tiles.Add(ThreeGridCircleLayout.CreateNewWaveLayoutTile(l_Menu, "Chunks", MenuEvents));
         }

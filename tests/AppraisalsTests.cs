@@ -186,13 +186,13 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-appr-answer: the employee rates, comments and chooses, edits an objective and saves; the answers, the stars' average and the objective reach the service, and the reopened review has nothing unsaved.</summary>
+        /// <summary>J-appr-answer: the employee rates, comments and chooses, edits an objective and saves; the answers, the stars' average and the objective reach the service, and the reopened review has nothing unsaved; an override of the average (a tap on its stars) is saved, kept and changed again.</summary>
         [Fact]
         public void AnswersAndSavesMyAppraisal()
         {
             string s_Data = Data(o => ((JArray)o["AppraisalQuestions"]).Merge(JArray.Parse(@"[
-                { 'AppraisalQuestionId': 113, 'AppraisalId': 1001, 'AppraisalSectionId': 11, 'QuestionOrder': 3, 'Title': 'Teamwork', 'QuestionType': 'StarRating', 'QuestionParameters': '5', 'Target': 'Employee' },
-                { 'AppraisalQuestionId': 114, 'AppraisalId': 1001, 'AppraisalSectionId': 11, 'QuestionOrder': 4, 'Title': 'Overall rating', 'QuestionType': 'StarRatingAverage', 'QuestionParameters': '111,113', 'Target': 'Employee' } ]")));
+                { 'AppraisalQuestionId': 113, 'AppraisalId': 1001, 'AppraisalSectionId': 11, 'QuestionOrder': 4, 'Title': 'Teamwork', 'QuestionType': 'StarRating', 'QuestionParameters': '5', 'Target': 'Employee' },
+                { 'AppraisalQuestionId': 114, 'AppraisalId': 1001, 'AppraisalSectionId': 11, 'QuestionOrder': 3, 'Title': 'Overall rating', 'QuestionType': 'StarRatingAverage', 'QuestionParameters': '111,113', 'Target': 'Employee' } ]")));
             using (AppHarness app = OpenReview("Performance", s_Data))
             {
                 Assert.Contains("Quality of work", app.Screen);
@@ -202,6 +202,10 @@ namespace GarteNo.Tests
                 app.Run("type " + ItemAfter(app, "Quality of work", "Comments") + " Kept the counter clean every day.");
                 Do(app, "pick", "Area to develop", "Customer service");
                 Assert.Equal(12, app.Screen.Split('\n').Count(s => s.Contains("Star2.png")));
+                // Issue 32: a tap on the average's stars overrides it, and a later star tap keeps the override.
+                app.Run("tap " + ItemAfter(app, "Overall rating", "Star", 3));
+                Assert.Contains("* Answer Overidden", app.Screen);
+                app.Run("tap " + ItemAfter(app, "Teamwork", "Star", 4));
 
                 Do(app, "tap", "Next Section");
                 Assert.Contains("Business objectives", app.Screen);
@@ -211,7 +215,9 @@ namespace GarteNo.Tests
                 Assert.Contains("Appraisal answers saved", app.Screen);
                 JObject o_Rating = Row(app, "AppraisalAnswers", r => (int)r["AppraisalAssignId"] == 2 && (int)r["AppraisalQuestionId"] == 111);
                 Assert.Equal("3", (string)o_Rating["AnswerValue"]);
-                Assert.Equal("4", (string)Row(app, "AppraisalAnswers", r => (int)r["AppraisalAssignId"] == 2 && (int)r["AppraisalQuestionId"] == 114)["AnswerValue"]);
+                JObject o_Overall = Row(app, "AppraisalAnswers", r => (int)r["AppraisalAssignId"] == 2 && (int)r["AppraisalQuestionId"] == 114);
+                Assert.Equal("3", (string)o_Overall["AnswerValue"]);
+                Assert.Equal(1, (int)o_Overall["AnswerOveridden"]);
                 Assert.Equal("Kept the counter clean every day.", (string)o_Rating["Comments"]);
                 Assert.Equal(10002, (int)o_Rating["MultiUserId"]);
                 Assert.Equal("Customer service", (string)Row(app, "AppraisalAnswers", r => (int)r["AppraisalAssignId"] == 2 && (int)r["AppraisalQuestionId"] == 112)["AnswerValue"]);
@@ -223,6 +229,12 @@ namespace GarteNo.Tests
                 Do(app, "tap", "Annual Review 2024");
                 Do(app, "tap", "Performance");
                 Assert.Contains("button \"Save\" (disabled)", app.Screen);
+                Assert.Contains("* Answer Overidden", app.Screen);
+                app.Run("tap " + ItemAfter(app, "Overall rating", "Star", 2));
+                Assert.DoesNotContain("error:", app.Screen);
+                Do(app, "tap", "button \"Save\"");
+                Assert.Equal("2", (string)Row(app, "AppraisalAnswers", r => (int)r["AppraisalAssignId"] == 2 && (int)r["AppraisalQuestionId"] == 114)["AnswerValue"]);
+                app.Run("answer OK");
                 Do(app, "tap", "Submit to Manager");
                 Assert.DoesNotContain("Please save before submitting", app.Screen);
             }

@@ -12,7 +12,7 @@ namespace GarteNo.Tests
     {
         /// <summary>
         /// The example's account signs in under the example's options: the shell's circle menu with the Mojo and
-        /// Chunks tiles beside the shell's, each opening its page.
+        /// Chunks tiles beside the shell's, each opening its page; its Log out signs out.
         /// </summary>
         [Fact]
         public void TheExampleSignsInAndItsMojoAndChunksTilesOpenTheirPages()
@@ -29,6 +29,16 @@ namespace GarteNo.Tests
                 app.Run("back");
                 app.TapTile("Chunks");
                 app.WaitFor("(Chunks)");
+
+                // Issue 32: the menu's Log out footer signs out to the sign-in page, and the account signs in again.
+                app.Run("back");
+                app.Tap("Log out");
+                app.Run("answer Yes");
+                app.WaitFor("(Login)");
+                app.Run("type " + app.Item("Username") + " example");
+                app.Run("type " + app.Item("Password") + " examplepass");
+                app.Run("tap " + app.Item("Sign in"));
+                app.WaitFor("Chunks");
             }
         }
     }

@@ -512,6 +512,11 @@ namespace Bravatec.Xamarin.Shell
                     {
                         sp_EmpStarsAvg = sp_EmpAvg;
                         sp_ManStarsAvg = sp_ManAvg;
+                        // The average is recorded into the drawn answers, which its stars override.
+                        foreach (AppraisalAnswers aa in new[] { aa_EmpAvg, aa_ManAvg }.Where(w => w != null))
+                        {
+                            AddToUpdateAppraisalAnswersList(aa);
+                        }
                         UpdateStarRatingAverage(q, aa_EmpAvg, aa_ManAvg);
                     };
                     a_StarAverages += a_Average;

@@ -226,8 +226,9 @@ namespace Bravatec.Xamarin.Shell
                             aa_Employee.AnswerOveridden = 1;
                             AddToUpdateAppraisalAnswersList(aa_Employee);
                         }
-                        // Recomputes at once so the stars and the recorded average follow the tap.
-                        UpdateStarRatingAverage(aq, aa_Employee, aa_Manager);
+                        // Recomputes the drawn averages at once, each through its own rows, so the
+                        // stars and the recorded average follow the tap.
+                        a_StarAverages?.Invoke();
                     }) });
                     sp_EmpStarsAvg.Children.Add(img_EmpAvg);
 
@@ -244,7 +245,7 @@ namespace Bravatec.Xamarin.Shell
                             aa_Manager.AnswerOveridden = 1;
                             AddToUpdateAppraisalAnswersList(aa_Manager);
                         }
-                        UpdateStarRatingAverage(aq, aa_Employee, aa_Manager);
+                        a_StarAverages?.Invoke();
                     }) });
                     sp_ManStarsAvg.Children.Add(img_ManAvg);
                 }
