@@ -47,10 +47,10 @@ namespace GarteNo.Tests
                 { ""EventCourseNamesId"": 103, ""MultiId"": 8002, ""Description"": ""Barista Basics"", ""CourseType"": ""Chunk"" }
             ],
             ""Events"": [
-                { ""EventCourseId"": 1001, ""EventCourseNamesId"": 101, ""CourseName"": ""Fire Marshal Training"", ""MultiId"": 8002, ""EventDate"": ""2030-03-10T09:00:00"", ""EventVenueId"": 1, ""VenueName"": ""Quay Kitchen"", ""Town"": ""Whitby"", ""Postcode"": ""YO1 1AA"", ""Organiser"": ""Dan Ellis"", ""EventOrganiser"": 30013, ""MaxAttendees"": 10, ""TotalBookings"": 1, ""ExternalReference"": ""QK1"" },
-                { ""EventCourseId"": 1002, ""EventCourseNamesId"": 101, ""CourseName"": ""Fire Marshal Training"", ""MultiId"": 8002, ""EventDate"": ""2030-04-14T09:00:00"", ""EventVenueId"": 1, ""VenueName"": ""Quay Kitchen"", ""Town"": ""Whitby"", ""Postcode"": ""YO1 1AA"", ""Organiser"": ""Dan Ellis"", ""EventOrganiser"": 30013, ""MaxAttendees"": 10, ""TotalBookings"": 0 },
-                { ""EventCourseId"": 1003, ""EventCourseNamesId"": 101, ""CourseName"": ""Fire Marshal Training"", ""MultiId"": 8002, ""EventDate"": ""2030-05-01T13:00:00"", ""EventVenueId"": 2, ""VenueName"": ""Pier Bar"", ""Town"": ""Whitby"", ""Postcode"": ""YO2 2BB"", ""Organiser"": ""Dan Ellis"", ""EventOrganiser"": 30013, ""MaxAttendees"": 10, ""TotalBookings"": 0 },
-                { ""EventCourseId"": 1004, ""EventCourseNamesId"": 102, ""CourseName"": ""Allergen Awareness"", ""MultiId"": 8002, ""EventDate"": ""2030-02-01T09:00:00"", ""EventVenueId"": 1, ""VenueName"": ""Quay Kitchen"", ""Town"": ""Whitby"", ""Postcode"": ""YO1 1AA"", ""Organiser"": ""Dan Ellis"", ""EventOrganiser"": 30013, ""MaxAttendees"": 2, ""TotalBookings"": 2 },
+                { ""EventCourseId"": 1001, ""EventCourseNamesId"": 101, ""CourseName"": ""Fire Marshal Training"", ""MultiId"": 8002, ""EventDate"": ""2030-03-10T09:00:00"", ""EventVenueId"": 1, ""VenueName"": ""Quay Kitchen"", ""Town"": ""Whitby"", ""Postcode"": ""YO1 1AA"", ""Organiser"": ""Dan Ellis"", ""EventOrganiser"": 30013, ""MaxAttendees"": 10, ""ExternalReference"": ""QK1"" },
+                { ""EventCourseId"": 1002, ""EventCourseNamesId"": 101, ""CourseName"": ""Fire Marshal Training"", ""MultiId"": 8002, ""EventDate"": ""2030-04-14T09:00:00"", ""EventVenueId"": 1, ""VenueName"": ""Quay Kitchen"", ""Town"": ""Whitby"", ""Postcode"": ""YO1 1AA"", ""Organiser"": ""Dan Ellis"", ""EventOrganiser"": 30013, ""MaxAttendees"": 10 },
+                { ""EventCourseId"": 1003, ""EventCourseNamesId"": 101, ""CourseName"": ""Fire Marshal Training"", ""MultiId"": 8002, ""EventDate"": ""2030-05-01T13:00:00"", ""EventVenueId"": 2, ""VenueName"": ""Pier Bar"", ""Town"": ""Whitby"", ""Postcode"": ""YO2 2BB"", ""Organiser"": ""Dan Ellis"", ""EventOrganiser"": 30013, ""MaxAttendees"": 10 },
+                { ""EventCourseId"": 1004, ""EventCourseNamesId"": 102, ""CourseName"": ""Allergen Awareness"", ""MultiId"": 8002, ""EventDate"": ""2030-02-01T09:00:00"", ""EventVenueId"": 1, ""VenueName"": ""Quay Kitchen"", ""Town"": ""Whitby"", ""Postcode"": ""YO1 1AA"", ""Organiser"": ""Dan Ellis"", ""EventOrganiser"": 30013, ""MaxAttendees"": 1 },
                 { ""EventCourseId"": 1005, ""EventCourseNamesId"": 103, ""CourseName"": ""Barista Basics"", ""MultiId"": 8002, ""EventDate"": ""2020-01-06T09:00:00"", ""EventVenueId"": 1, ""VenueName"": ""Quay Kitchen"", ""Town"": ""Whitby"", ""Postcode"": ""YO1 1AA"", ""ExternalReference"": ""QK1"" }
             ],
             ""Locations"": [
@@ -353,7 +353,7 @@ namespace GarteNo.Tests
 
         /// <summary>
         /// J-event-cancel: the reason given is stored on the user's booking, and the date then offers a place
-        /// again; an empty reason is sent as it is.
+        /// again (its places count the bookings not cancelled); an empty reason is sent as it is.
         /// </summary>
         [Theory]
         [InlineData("Shift clash", "Shift clash")]
@@ -365,6 +365,7 @@ namespace GarteNo.Tests
                 OpenEvents(app);
                 OpenRow(app, "Fire Marshal Training", "row: Sun 10 Mar 2030");
                 OpenRow(app, "Sun 10 Mar 2030", "Cancel Booking");
+                Assert.Contains("9 of 10 available", app.Screen);
 
                 app.Run("tap " + app.Item("Cancel Booking"));
                 if (reason != null)
@@ -377,6 +378,11 @@ namespace GarteNo.Tests
 
                 Assert.Contains("(Menu)", app.Screen);
                 Assert.Equal(stored, (string)app.Service.Tables["EventBooking"].First()["NotAttendingReason"]);
+                app.Run("tap " + app.Tile("Events"));
+                app.Until(s => s.Contains("] row: "));
+                OpenRow(app, "Fire Marshal Training", "row: Sun 10 Mar 2030");
+                OpenRow(app, "Sun 10 Mar 2030", "10 of 10 available");
+                Assert.Contains("10 of 10 available", app.Screen);
             }
         }
         #endregion

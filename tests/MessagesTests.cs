@@ -37,6 +37,7 @@ namespace GarteNo.Tests
                 { ""MessageId"": 603, ""MultiUserId"": 20003, ""MessageTitle"": ""Training"", ""HtmlContent"": ""<p>Which day suits you?</p>"", ""CreateId"": 20002, ""Creator"": ""Guest User"", ""CreateDate"": ""2024-05-05T09:00:00"", ""Recipients"": ""Jo Cole"", ""HasRead"": 0 },
                 { ""MessageId"": 603, ""MultiUserId"": 20002, ""MessageTitle"": ""Training"", ""HtmlContent"": ""<p>Which day suits you?</p>"", ""CreateId"": 20002, ""Creator"": ""Guest User"", ""CreateDate"": ""2024-05-05T09:00:00"", ""Recipients"": ""Jo Cole"", ""HasRead"": 1 }
             ],
+            ""NotificationBubble"": [ { ""MultiUserId"": 20002, ""Application_Id"": 71, ""Description"": ""Messages"" } ],
             ""MessageAssign"": [
                 { ""MessageId"": 601, ""MultiUserId"": 20002, ""FirstName"": ""Guest"", ""Surname"": ""User"" },
                 { ""MessageId"": 601, ""MultiUserId"": 20001, ""FirstName"": ""Amy"", ""Surname"": ""Stone"" },
@@ -146,6 +147,28 @@ namespace GarteNo.Tests
 
                 Assert.Contains("== menu.png (ViewDocument) ==", app.Until(s => s.Contains("(ViewDocument)")));
                 Assert.Contains(app.Service.Address + "/files/documents/11_menu.png", Find<WebView>(Application.Current.MainPage.Navigation.ModalStack.Last()).Select(w => ((HtmlWebViewSource)w.Source).Html).Single());
+            }
+        }
+
+        /// <summary>
+        /// J-badge: the menu counts the guest's unread messages; one read is no longer counted when the menu shows again.
+        /// </summary>
+        [Fact]
+        public void AMessageReadLeavesTheMenusCount()
+        {
+            using (AppHarness app = new AppHarness(s_Data))
+            {
+                app.SignIn("guestuser", "gupass");
+                Assert.Contains("\n1\nMessages\n", app.Until(s => s.Contains("\n1\nMessages\n")));
+                app.Run("tap " + app.Tile("Messages"));
+                app.Tap("Rota");
+                app.Until(s => s.Contains("-- alert: Notice --"));
+                app.Run("answer Close");
+                app.Run("back");
+                app.Run("back");
+
+                Assert.Contains("(Menu)", app.Until(s => s.Contains("(Menu)") && !s.Contains("\n1\nMessages\n")));
+                Assert.DoesNotContain("\n1\nMessages\n", app.Screen);
             }
         }
 

@@ -160,7 +160,7 @@ namespace GarteNo.Tests
         /// <summary>
         /// J-profile-view / J-profile-password: under a brand the profile shows the site, and the
         /// private info the e-mail, the courses passed and Change Password, which saves the new
-        /// password.
+        /// password of the signed-in login (gail), not of the person's other login.
         /// </summary>
         [Fact]
         public void ShowsThePrivateInfoAndChangesThePassword()
@@ -181,7 +181,7 @@ namespace GarteNo.Tests
                 app.Run("type " + app.Item("Confirm new password") + " newpass1");
                 app.Tap("button \"Change Password\"");
                 app.WaitFor("The password has been changed.");
-                Assert.Equal("newpass1", (string)app.Service.Tables["Users"].First()["Password"]);
+                Assert.Equal(new[] { "gupass", "newpass1" }, app.Rows("Users", r => true).Select(r => (string)r["Password"]));
             }
         }
 
@@ -216,8 +216,9 @@ namespace GarteNo.Tests
 
         /// <summary>
         /// J-profile-photo: in edit mode the picture takes a photo or a picked picture and uploads it
-        /// in parts (a PNG is served under the .jpg name the upload's end answers); with no camera,
-        /// or no picture picked, the user is told.
+        /// in parts (a PNG is served under the .jpg name the upload's end answers), and is the picture
+        /// the profile shows from then on (not the older one); with no camera, or no picture picked,
+        /// the user is told.
         /// </summary>
         [Theory]
         [InlineData("Gallery", true, "Profile picture has been updated successfully!")]
@@ -231,7 +232,9 @@ namespace GarteNo.Tests
             try
             {
                 Environment.SetEnvironmentVariable("BRAVATEC_MEDIA_FILE", hasPicture ? s_Picture : null);
-                using (AppHarness app = SignInBrand(s_Data))
+                JObject o_Data = JObject.Parse(s_Data);
+                ((JArray)o_Data["Generic_Configuration"]).Add(JObject.Parse(@"{ 'Id': 7, 'Generic_Configuration_Table_Id': 2, 'Generic_Configuration_Key_Id': 167, 'Parent_Id': 10002, 'Value': 'Upload Complete' }"));
+                using (AppHarness app = SignInBrand(o_Data.ToString()))
                 {
                     app.TapTile("User Profile");
                     app.Tap("button \"Edit\"");
@@ -241,9 +244,13 @@ namespace GarteNo.Tests
                     app.WaitFor(message);
                     if (hasPicture)
                     {
-                        JObject o_Picture = app.Service.Tables["Generic_Configuration"].Single(c => (int)c["Generic_Configuration_Key_Id"] == 167);
+                        JObject o_Picture = app.Service.Tables["Generic_Configuration"].Last(c => (int)c["Generic_Configuration_Key_Id"] == 167);
                         Assert.Equal(File.ReadAllBytes(s_Picture), File.ReadAllBytes(Path.Combine(app.Service.UploadFolder, "userprofilepics", o_Picture["Id"] + ".jpg")));
                         Assert.Contains("image: " + app.Service.Address + "/files/userprofilepics/" + o_Picture["Id"] + ".jpg", app.Screen);
+                        app.Run("answer Close");
+                        app.Run("back");
+                        app.TapTile("User Profile");
+                        app.WaitFor("image: " + app.Service.Address + "/files/userprofilepics/" + o_Picture["Id"] + ".jpg");
                     }
                 }
             }

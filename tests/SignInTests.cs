@@ -65,9 +65,9 @@ namespace GarteNo.Tests
             ],
             ""Features"": [ { ""MultiUserId"": 20001, ""FeatureName"": ""Incidents"", ""Applicable"": 1 } ],
             ""NotificationBubble"": [
-                { ""MultiUserId"": 20002, ""Application_Id"": 71, ""Description"": ""News"", ""Counted"": 120 },
-                { ""MultiUserId"": 20002, ""Application_Id"": 71, ""Description"": ""Events"", ""Counted"": 3 },
-                { ""MultiUserId"": 20002, ""Application_Id"": 71, ""Description"": ""Messages"", ""Counted"": 0 }
+                { ""MultiUserId"": 20002, ""Application_Id"": 71, ""Description"": ""News"" },
+                { ""MultiUserId"": 20002, ""Application_Id"": 71, ""Description"": ""Events"" },
+                { ""MultiUserId"": 20002, ""Application_Id"": 71, ""Description"": ""Messages"" }
             ],
             ""Multi"": [
                 { ""MultiId"": 7001, ""CompanyName"": ""Stone Catering"" },
@@ -182,6 +182,16 @@ namespace GarteNo.Tests
             {
                 List<JObject> l_Rows;
                 return app.Service.Tables.TryGetValue(table, out l_Rows) ? l_Rows.Select(r => (JObject)r.DeepClone()).ToList() : new List<JObject>();
+            }
+        }
+
+        /// <summary>Stores news items not read yet and event requests waiting for the guest's decision, which the menu counts.</summary>
+        private static void AddUnread(AppHarness app, int news, int requests)
+        {
+            lock (app.Service.Tables)
+            {
+                app.Service.Tables["News"] = Enumerable.Range(1, news).Select(i => new JObject { ["NewsId"] = i, ["Active"] = 1, ["HasRead"] = 0 }).ToList();
+                app.Service.Tables["EventPendingBooking"] = Enumerable.Range(1, requests).Select(i => new JObject { ["Id"] = i, ["MultiUserId"] = 20001, ["ManagerMultiUserId"] = 20002 }).ToList();
             }
         }
 
@@ -724,7 +734,7 @@ namespace GarteNo.Tests
 
         /// <summary>
         /// J-resume: after more than 55 minutes away the app is launched again; after less the menu refreshes
-        /// its counts (J-badge).
+        /// its counts (J-badge: news read meanwhile are no longer counted).
         /// </summary>
         [Theory]
         [InlineData(56, true, "99+")]
@@ -733,10 +743,12 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
+                AddUnread(app, 120, 0);
                 SignIn(app, "guestuser", "gupass");
                 lock (app.Service.Tables)
                 {
-                    app.Service.Tables["NotificationBubble"].First(r => (string)r["Description"] == "News")["Counted"] = 7;
+                    foreach (JObject o_News in app.Service.Tables["News"].Skip(7))
+                        o_News["HasRead"] = 1;
                 }
                 bool b_Launched = false;
 
@@ -823,8 +835,8 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-badge: the guest menu's tiles show their unread counts (99+ above 99); with a saved login the app
-        /// badge counts the tiles that have unread items.
+        /// J-badge: the guest menu's tiles show their counts of what is stored (unread news, 99+ above 99, and
+        /// event requests awaiting the guest); with a saved login the app badge counts the tiles that have some.
         /// </summary>
         [Theory]
         [InlineData(true, 2)]
@@ -833,6 +845,7 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
+                AddUnread(app, 120, 3);
                 Do(app, "tap " + app.Item("Log In"));
                 Use(app, "type", "Username", "guestuser");
                 Use(app, "type", "Password", "gupass");

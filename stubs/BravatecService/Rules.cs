@@ -154,6 +154,15 @@ namespace BravatecService
 
         /// <summary>The columns a Read fills on each row it returns with a count of another table's rows (CountOf).</summary>
         public List<Lookup> Counts { get; } = new List<Lookup>();
+
+        /// <summary>The column a Read fills with a Tally's count and the column whose value picks the Tally, or null.</summary>
+        public string[] TallyColumns { get; private set; }
+
+        /// <summary>The rules whose rows a Read counts (Tally), by the value of the row's TallyColumns[1].</summary>
+        public Dictionary<string, Rule> Tallies { get; } = new Dictionary<string, Rule>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The column of the signed-in session's row that picks the row a Save updates (OfSession), or null.</summary>
+        public string SessionColumn { get; private set; }
         #endregion
 
         #region Building
@@ -356,11 +365,28 @@ namespace BravatecService
         }
 
         /// <summary>A Read fills column on each row it returns with how many rows of table, not made
-        /// inactive (Active 0), have keyColumn equal to the row's; with userColumn, only those whose
-        /// userColumn is the signed-in user's MultiUserId.</summary>
-        public Rule CountOf(string column, string table, string keyColumn, string userColumn = null)
+        /// inactive (Active 0) and without a value in any of the unset columns, have keyColumn equal to
+        /// the row's; with userColumn, only those whose userColumn is the signed-in user's MultiUserId.</summary>
+        public Rule CountOf(string column, string table, string keyColumn, string userColumn = null, params string[] unset)
         {
-            Counts.Add(new Lookup { Column = column, Table = table, KeyColumn = keyColumn, Param = userColumn });
+            Counts.Add(new Lookup { Column = column, Table = table, KeyColumn = keyColumn, Param = userColumn, Columns = unset });
+            return this;
+        }
+
+        /// <summary>A Read fills column, on each row whose keyColumn is key, with how many rows the
+        /// count rule reads with the call's parameters.</summary>
+        public Rule Tally(string column, string keyColumn, string key, Rule count)
+        {
+            TallyColumns = new[] { column, keyColumn };
+            Tallies[key] = count;
+            return this;
+        }
+
+        /// <summary>A Save updates the row whose column equals that of the signed-in session (e.g. its
+        /// login's Username), whatever id the parameters give.</summary>
+        public Rule OfSession(string column)
+        {
+            SessionColumn = column;
             return this;
         }
         #endregion
@@ -413,7 +439,11 @@ namespace BravatecService
             new Rule("Get_Multi", Act.Read, "Multi"),
             new Rule("Get_EventTrainer", Act.Read, "EventTrainer"),
             new Rule("CheckMultiUserFeatures", Act.Read, "Features"),
-            new Rule("Get_MultiUser_Notification_Bubble_Counts", Act.Read, "NotificationBubble"),
+            // The menu's counts (the bubbles a user has in an application) are the user's unread message copies, the
+            // unread news and the event requests waiting for their decision.
+            new Rule("Get_MultiUser_Notification_Bubble_Counts", Act.Read, "NotificationBubble").Tally("Counted", "Description", "Messages", new Rule(null, Act.Read, "Messages").Where("HasRead", 0))
+                .Tally("Counted", "Description", "News", new Rule(null, Act.Read, "News").Where("HasRead", 0).Where("Active", 1))
+                .Tally("Counted", "Description", "Events", new Rule(null, Act.Read, "EventPendingBooking").Map("MultiUserId", "ManagerMultiUserId").Awaiting("MultiUserId", "ManagerMultiUserId", "ManagerApprovedDate", "ManagerRejectedDate")),
             new Rule("Get_Generic_Configuration", Act.Read, "Generic_Configuration").Map("Parent_Id_List", "Parent_Id"),
 
             // Session-wide calls (DataManager)
@@ -428,10 +458,11 @@ namespace BravatecService
             // (issue 8: Events/EventDates/EventDetails/EventCancel/EventDocuments/GenericPopUp,
             // Chunks/SelectAttendees, Mojo/MojoView/MojoSearchUser/MojoQuestion, TaskSheet,
             // RotaCalender, ForgotPassword, ChangePassword). A user's pending bookings are their own
-            // requests and those still waiting for them as manager.
-            new Rule("Get_Event_Details", Act.Read, "Events"),
-            new Rule("GetEvents", Act.Read, "Events"),
-            new Rule("GetEventsByCourseNameId", Act.Read, "Events").Map("EventCourseNameId", "EventCourseNamesId"),
+            // requests and those still waiting for them as manager. An event's bookings are those of
+            // its date that aren't marked not attending; a password change is the signed-in login's.
+            new Rule("Get_Event_Details", Act.Read, "Events").CountOf("TotalBookings", "EventBooking", "EventCourseId", null, "NotAttendingReason"),
+            new Rule("GetEvents", Act.Read, "Events").CountOf("TotalBookings", "EventBooking", "EventCourseId", null, "NotAttendingReason"),
+            new Rule("GetEventsByCourseNameId", Act.Read, "Events").Map("EventCourseNameId", "EventCourseNamesId").CountOf("TotalBookings", "EventBooking", "EventCourseId", null, "NotAttendingReason"),
             new Rule("GetEventConfig", Act.Read, "EventConfig"),
             new Rule("GetEventCourseNames", Act.Read, "EventCourseNames"),
             new Rule("GetEventBookings", Act.Read, "EventBooking"),
@@ -457,7 +488,7 @@ namespace BravatecService
             new Rule("Get_Generic_Task", Act.Read, "Generic_Task"),
             new Rule("Create_Generic_Task", Act.Save, "Generic_Task"),
             new Rule("ResetPassword", Act.Mark, "Users").Set("ResetPassword", 1).WithoutSession(),
-            new Rule("ChangePassword", Act.Save, "Users").Id("MultiUserId"),
+            new Rule("ChangePassword", Act.Save, "Users").Id("MultiUserId").OfSession("Username"),
             // Authorisations and career pathways (issue 8: AuthorisationsPage, UserAuthorisations,
             // StaffAuthorisationsList, StaffAuthorisations, DrawUserAuthsList, AuthoriseUser,
             // PathwayMenu, PathwayGroupMenu, PathwayFolderMenu/PathwayGenericFolder, PathwayCarousel).
@@ -505,7 +536,7 @@ namespace BravatecService
             new Rule("GetAzureNews", Act.Read, "News").CountOf("NoOfLikes", "NewsLikes", "NewsId").CountOf("HasLiked", "NewsLikes", "NewsId", "MultiUserId").CountOf("NoOfComments", "NewsComments", "NewsId"),
             new Rule("Get_Generic_Link", Act.Read, "GenericLink"),
             new Rule("MarkNewsRead", Act.Mark, "News").Set("HasRead", 1),
-            new Rule("CreateNews", Act.Save, "News").Id("NewsId").From("Author", "MultiUser", "CreateId", "MultiUserId", "Firstname", "Surname").Set("CreateDate", "{Now}").Reach("TotalRecipients", "MultiUser", "ToMultiUserIds", "MultiUserId", "ToPositionIds", "PositionId", "ToSiteIds", "SiteId", "ToDivisionIds", "DivisionId", "ToRoleIds", "RoleId"),
+            new Rule("CreateNews", Act.Save, "News").Id("NewsId").From("Author", "MultiUser", "CreateId", "MultiUserId", "Firstname", "Surname").Set("CreateDate", "{Now}").OnInsert("HasRead", 0).Reach("TotalRecipients", "MultiUser", "ToMultiUserIds", "MultiUserId", "ToPositionIds", "PositionId", "ToSiteIds", "SiteId", "ToDivisionIds", "DivisionId", "ToRoleIds", "RoleId"),
             new Rule("EndNewsUpload", Act.Mark, "News").Map("Id", "NewsId").Set("Active", 1).Set("NewsContent", "{Address}/files/newsmedia/{Id}.{FileExtension}"),
             new Rule("GetMultiUserMessages", Act.Read, "Messages"),
             new Rule("MarkMessageRead", Act.Mark, "Messages").Set("HasRead", 1),
@@ -581,7 +612,7 @@ namespace BravatecService
             // carries the MultiUserId it is listed under (HierarchyMultiUserId, the person's own
             // among them), a site stats row the MultiUserId it is shown to. A training record's
             // ProductId is its TrainingRecordId; a profile picture is the user's configuration
-            // row of table 2, key 167. Course resets are kept as asked.
+            // row of table 2, key 167 (the newest is the current one). Course resets are kept as asked.
             new Rule("singleuserstatsquery", Act.Read, "SingleUserStats"),
             new Rule("CombinedMultiUserStatsQuery", Act.Read, "MultiUserStats"),
             new Rule("GetUserImageByMultiUserId", Act.Read, "Images").Field("Bytes"),
@@ -603,7 +634,7 @@ namespace BravatecService
             new Rule("GetMultiUserCerts", Act.Read, "MultiUserCerts"),
             new Rule("GetSingleUserPassDates", Act.Read, "SingleUserPassDates"),
             new Rule("CheckCourseHasOnlineCertificate", Act.Read, "OnlineCertificates"),
-            new Rule("GetUserProfilePicId", Act.Read, "Generic_Configuration").Map("MultiUserId", "Parent_Id").Where("Generic_Configuration_Table_Id", 2).Where("Generic_Configuration_Key_Id", 167),
+            new Rule("GetUserProfilePicId", Act.Read, "Generic_Configuration").Map("MultiUserId", "Parent_Id").Where("Generic_Configuration_Table_Id", 2).Where("Generic_Configuration_Key_Id", 167).Sort("Order", "", "Id desc"),
             new Rule("GetAuditTrailProfileSummary", Act.Read, "AuditTrail"),
             // Miles, prizes, leaderboards and the reward card (issue 22: PointsHub, PointsGift,
             // PointProfile, PointActivity, PointPrizeMenu, PointPrizes, PointLeaders, RewardCard,

@@ -365,7 +365,10 @@ namespace BravatecService
             {
                 JObject o_Row = (JObject)r.DeepClone();
                 foreach (Rule.Lookup lk in rule.Counts)
-                    o_Row[lk.Column] = Table(lk.Table).Count(c => Same(Column(c, lk.KeyColumn), Column(o_Row, lk.KeyColumn)) && Text(Column(c, "Active")) != "0" && (lk.Param == null || Same(Column(c, lk.Param), t_User)));
+                    o_Row[lk.Column] = Table(lk.Table).Count(c => Same(Column(c, lk.KeyColumn), Column(o_Row, lk.KeyColumn)) && Text(Column(c, "Active")) != "0" && (lk.Param == null || Same(Column(c, lk.Param), t_User)) && lk.Columns.All(u => Text(Column(c, u)) == null));
+                Rule r_Tally;
+                if (rule.TallyColumns != null && rule.Tallies.TryGetValue(Text(Column(o_Row, rule.TallyColumns[1])) ?? "", out r_Tally))
+                    o_Row[rule.TallyColumns[0]] = ((JArray)Read(r_Tally, session, parameters)).Count;
                 return o_Row;
             }));
         }
@@ -428,7 +431,8 @@ namespace BravatecService
         {
             List<JObject> l_Table = Table(rule.Table);
             JProperty p_Id = parameters.Properties().FirstOrDefault(p => string.Equals(rule.ColumnOf(p.Name), rule.IdColumn, StringComparison.OrdinalIgnoreCase));
-            JObject o_Row = p_Id == null || Text(p_Id.Value) == null || Text(p_Id.Value) == "0"
+            JObject o_Row = rule.SessionColumn != null ? l_Table.FirstOrDefault(r => Same(Column(r, rule.SessionColumn), UserOf(session, rule.SessionColumn)))
+                : p_Id == null || Text(p_Id.Value) == null || Text(p_Id.Value) == "0"
                 ? null
                 : l_Table.FirstOrDefault(r => Same(Column(r, rule.IdColumn), p_Id.Value));
             bool b_New = o_Row == null;
@@ -644,10 +648,10 @@ namespace BravatecService
             return l_Table.Where(r => l_Filters.All(f => f.Columns.Any(c => Same(Column(r, c), f.Value))));
         }
 
-        /// <summary>The MultiUserId of the session's user (null for no session).</summary>
-        private JToken UserOf(string session)
+        /// <summary>The MultiUserId of the session's user, or the session's other column (null for no session).</summary>
+        private JToken UserOf(string session, string column = "MultiUserId")
         {
-            return Table(s_SessionsTable).FirstOrDefault(r => (string)r["Session"] == session)?["MultiUserId"];
+            return Table(s_SessionsTable).FirstOrDefault(r => (string)r["Session"] == session)?[column];
         }
 
         private static JToken Column(JObject row, string column)
