@@ -94,10 +94,14 @@ namespace Bravatec.Xamarin.Shell
         /// <param name="result">The result.</param>
         private void GetAchievementsCompleted(IAsyncResult result)
         {
-            // This completion callback adds children to g_main without marshalling to the main
-            // thread.
+            // This completion callback adds children to g_main on the main thread.
             l_Achievements = dataManager.DataAccess.GetList<AchievementItems>(result);
 
+            if (l_Achievements == null)
+                return;
+
+            Device.BeginInvokeOnMainThread(() =>
+            {
             int index = 0;
 
             foreach (AchievementItems item in l_Achievements)
@@ -141,6 +145,7 @@ namespace Bravatec.Xamarin.Shell
 
                 g.GestureRecognizers.Add(GridTap);
             }
+            });
         }
     }
 }
