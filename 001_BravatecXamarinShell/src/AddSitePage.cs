@@ -139,7 +139,7 @@ namespace Bravatec.Xamarin.Shell
 
         /// <summary>
         /// Runs as the completion callback of the remote call, which may not be on the main thread;
-        /// only the exception path marshals its alert and button change onto the main thread.
+        /// every alert, button change and navigation is marshalled onto the main thread.
         /// </summary>
         void CreateMultiCompleted(IAsyncResult result)
         {
@@ -149,8 +149,11 @@ namespace Bravatec.Xamarin.Shell
 
                 if (data == null || string.IsNullOrWhiteSpace(data.Value))
                 {
-                    DisplayAlert("Notice", "There was an error while adding this company. Please try again later.", "Close");
-                    _submitButton.IsEnabled = true;
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        DisplayAlert("Notice", "There was an error while adding this company. Please try again later.", "Close");
+                        _submitButton.IsEnabled = true;
+                    });
                     return;
                 }
 
@@ -163,14 +166,18 @@ namespace Bravatec.Xamarin.Shell
                 // button is enabled again so the user can retry.
                 if(string.IsNullOrWhiteSpace(newSiteMultiId) || !int.TryParse(newSiteMultiId, out _newSiteMultiId))
                 {
-                    DisplayAlert("Notice", "There was an error while adding this company. Please try again later.", "Close");
-                    _submitButton.IsEnabled = true;
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        DisplayAlert("Notice", "There was an error while adding this company. Please try again later.", "Close");
+                        _submitButton.IsEnabled = true;
+                    });
                     return;
                 }
 
                 // On success the button stays disabled, so the same company cannot be submitted
                 // twice from this page.
-                registrationPage.AddSite(_newSiteMultiId);
+                int newId = _newSiteMultiId;
+                Device.BeginInvokeOnMainThread(() => registrationPage.AddSite(newId));
             }
             catch (Exception)
             {
