@@ -95,9 +95,9 @@ namespace Bravatec.Xamarin.Shell
 					if (this.bcn.bbn.l_AppraisalQuestions.Count(q => q.QuestionType.Contains("StarRatingAveragePercentage") && q.AppraisalSectionId == this.bcn.aq.AppraisalSectionId) > 0)
 					{
 						// The count above proves at least one such question exists, so First
-						// cannot throw here. This lookup does not filter by section, though, so it
-						// returns the first matching question in the whole list.
-						AppraisalQuestions i = this.bcn.bbn.l_AppraisalQuestions.First(f => f.QuestionType.Contains("StarRatingAveragePercentage"));
+						// cannot throw here. This lookup filters by the tapped question's section,
+						// so it returns that section's first matching question.
+						AppraisalQuestions i = this.bcn.bbn.l_AppraisalQuestions.First(f => f.QuestionType.Contains("StarRatingAveragePercentage") && f.AppraisalSectionId == this.bcn.aq.AppraisalSectionId);
 						// Both the employee and the manager answer are passed, so the side that
 						// was not tapped this time is whatever value it already holds.
 						this.bcn.bbn.UpdateStarRatingAveragePercentage(i, this.bcn.aa_Employee, this.bcn.aa_Manager);
@@ -170,9 +170,9 @@ namespace Bravatec.Xamarin.Shell
 					// recalculation.
 					if (this.bcn.bbn.l_AppraisalQuestions.Count(q => q.QuestionType.Contains("StarRatingAveragePercentage") && q.AppraisalSectionId == this.bcn.aq.AppraisalSectionId) > 0)
 					{
-						// This selects the first StarRatingAveragePercentage question in any
-						// section, not necessarily the tapped question's section.
-						AppraisalQuestions i = this.bcn.bbn.l_AppraisalQuestions.First(f => f.QuestionType.Contains("StarRatingAveragePercentage"));
+						// This selects the first StarRatingAveragePercentage question in the
+						// tapped question's section.
+						AppraisalQuestions i = this.bcn.bbn.l_AppraisalQuestions.First(f => f.QuestionType.Contains("StarRatingAveragePercentage") && f.AppraisalSectionId == this.bcn.aq.AppraisalSectionId);
 						this.bcn.bbn.UpdateStarRatingAveragePercentage(i, this.bcn.aa_Employee, this.bcn.aa_Manager);
 					}
 				}
