@@ -16,6 +16,8 @@ namespace Bravatec.Xamarin.Shell
         /// <param name="e">Transporter object shipped with the event. (EventArgs)</param>
         private async void Sw_Employee_Toggled(object sender, EventArgs e)
         {
+            if (!((Switch)sw).IsToggled)
+                return;
             // The toggle has already flipped before the user is asked, so a "No" or a dismissed
             // sheet must turn it back off in the else branch.
             string s_Acceptance = await DisplayActionSheet(sa_Parameters[1], null, null,
@@ -54,6 +56,8 @@ namespace Bravatec.Xamarin.Shell
         /// <param name="e">Transporter object shipped with the event. (EventArgs)</param>
         private async void Sw_Manager_Toggled(object sender, EventArgs e)
         {
+            if (!((Switch)sw).IsToggled)
+                return;
             // The manager sign-off follows the same steps as the employee one. Declining resets
             // the switch.
             string s_Acceptance = await DisplayActionSheet(sa_Parameters[1], null, null,
