@@ -163,11 +163,11 @@ namespace Bravatec.Xamarin.Shell
                 Func<AppraisalAnswers, bool> f_Match = c => c.AppraisalQuestionId == aq.AppraisalQuestionId && c.MultiUserId == i_MultiUserId;
 
                 // An unsaved answer from this session is reused only when exactly one matches; its
-                // Comments are replaced by the new entry rather than appended to.
+                // Comments keep the existing comments, and the new entry is appended after them.
                 if (b_LookupUpdated && l_UpdatedAppraisalAnswers.Count(f_Match) == 1)
                 {
                     aa_Answer = l_UpdatedAppraisalAnswers.First(f_Match);
-                    aa_Answer.Comments = s_Entry;
+                    aa_Answer.Comments = s_ExistingComments + s_Entry;
                 }
                 else
                 {
