@@ -181,6 +181,8 @@ namespace Bravatec.Xamarin.Shell
             {
                 global::Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
+                    try
+                    {
                     l_AppraisalSections = this.DataManager.DataAccess.GetList<Bravatec.Xamarin.Forms.AppraisalSections>(result, true, null);
                     // For appraisal 467 the "Allocation" section is removed before drawing, so it
                     // never appears.
@@ -192,6 +194,11 @@ namespace Bravatec.Xamarin.Shell
                     this.DataManager.DataAccess.CallProcedure(this.DataManager.SessionId, "GetAppraisalObjectives",
                         new List<Param> { new Param("MultiUserId", aav_Assign.EmployeeMultiUserId), new Param("AppraisalAssignId", aav_Assign.AppraisalAssignId), new Param("Html", 1) },
                     GetAppraisalObjectivesCompleted);
+                    }
+                    catch (Exception ex)
+                    {
+                        this.DataManager.GenericFaultHandling(ex);
+                    }
                 });
             }
             catch (Exception ex)
@@ -203,9 +210,10 @@ namespace Bravatec.Xamarin.Shell
         {
             try
             {
+                List<Bravatec.Xamarin.Forms.AppraisalQuestions> l_Questions = this.DataManager.DataAccess.GetList<Bravatec.Xamarin.Forms.AppraisalQuestions>(result, true, null);
                 global::Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
-                    l_AppraisalQuestions = this.DataManager.DataAccess.GetList<Bravatec.Xamarin.Forms.AppraisalQuestions>(result, true, null);
+                    l_AppraisalQuestions = l_Questions;
                     this.DataManager.DataAccess.CallProcedure(this.DataManager.SessionId, "GetAppraisalAnswers",
                     new List<Param> { new Param("AppraisalAssignId", aav_Assign.AppraisalAssignId), new Param("Html", 1), new Param("IncludeLinked", 1) },
                     GetAppraisalAnswersCompleted);
@@ -220,9 +228,10 @@ namespace Bravatec.Xamarin.Shell
         {
             try
             {
+                List<Bravatec.Xamarin.Forms.AppraisalAnswers> l_Answers = this.DataManager.DataAccess.GetList<Bravatec.Xamarin.Forms.AppraisalAnswers>(result, true, null);
                 global::Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
-                    l_AllAnswers = this.DataManager.DataAccess.GetList<Bravatec.Xamarin.Forms.AppraisalAnswers>(result, true, null);
+                    l_AllAnswers = l_Answers;
                     // All fetched answers fall into three groups. Answers on this assignment are
                     // current. Answers from other assignments are previous employee answers when
                     // the employee wrote them, and previous manager answers otherwise.
@@ -260,9 +269,10 @@ namespace Bravatec.Xamarin.Shell
         {
             try
             {
+                List<Bravatec.Xamarin.Forms.AppraisalObjectives> l_Objectives = this.DataManager.DataAccess.GetList<Bravatec.Xamarin.Forms.AppraisalObjectives>(result, true, null);
                 global::Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
-                    l_AppraisalObjectives = this.DataManager.DataAccess.GetList<Bravatec.Xamarin.Forms.AppraisalObjectives>(result, true, null);
+                    l_AppraisalObjectives = l_Objectives;
                 });
             }
             catch (Exception ex)
