@@ -74,9 +74,9 @@ namespace Bravatec.Xamarin.Shell
                     {
                         int iEmployeeStars = 0;
 
-                        // The type check reads the averaging question aq, not the linked question
-                        // aqp, so every linked answer is parsed the same way.
-                        if (!aq.QuestionType.Contains("PlusText"))
+                        // The type check reads the linked question aqp, so each linked answer is
+                        // parsed according to its own type.
+                        if (!aqp.QuestionType.Contains("PlusText"))
                         {
                             if (answerEmployee != null)
                             {
@@ -108,7 +108,8 @@ namespace Bravatec.Xamarin.Shell
 
                         if (answerManager != null)
                         {
-                            int.TryParse(answerManager.AnswerValue, out iManagerStars);
+                            // Only the stars before a "¬" are read, as on the employee side.
+                            int.TryParse((answerManager.AnswerValue ?? "").Split('¬')[0], out iManagerStars);
                         }
 
                         // The manager list always gains one entry per linked question, 0 when
