@@ -283,7 +283,7 @@ namespace Bravatec.Xamarin.Shell
 
             // The values are passed as text. SetStarRatingSources parses them as whole numbers, so
             // a fractional text value gives 0 filled stars.
-            SetStarRatingSources(aq, sp_EmpStarsAvg, sp_ManStarsAvg, avgPer.ToString(), avgPer_Man.ToString(), "", intOverRideI_EmpOverridden, intOverRideI_ManOveridden);
+            SetStarRatingSources(aq, sp_EmpStarsAvg, sp_ManStarsAvg, starCount.ToString(), starCount_Man.ToString(), "", intOverRideI_EmpOverridden, intOverRideI_ManOveridden);
 
             // The returned pair is the employee value then the manager value, after any override.
             return new KeyValuePair<double, double>(avgPer, avgPer_Man);
