@@ -89,16 +89,16 @@ namespace Bravatec.Xamarin.Shell
                                 {
                                     bv_Header.Opacity = new string[] { "3", "4", "5" }.Contains(s_OverallRatingEmployeeAnswer) || new string[] { "12 - 24 months", "24+ months" }.Contains(s_ChangeRoleTimescaleAnswer) ? 0.2 : 1;
                                 }
-                                if (bv_Header.ClassId == "bv_0_1")
+                                if (bv_Header.ClassId == "bv_1_0")
                                 {
                                     bv_Header.Opacity = new string[] { "1", "2", "4", "5" }.Contains(s_OverallRatingEmployeeAnswer) || new string[] { "12 - 24 months", "24+ months" }.Contains(s_ChangeRoleTimescaleAnswer) ? 0.2 : 1;
                                 }
-                                if (bv_Header.ClassId == "bv_0_2")
+                                if (bv_Header.ClassId == "bv_2_0")
                                 {
                                     bv_Header.Opacity = new string[] { "1", "2", "3" }.Contains(s_OverallRatingEmployeeAnswer) || new string[] { "12 - 24 months", "24+ months" }.Contains(s_ChangeRoleTimescaleAnswer) ? 0.2 : 1;
                                 }
 
-                                if (bv_Header.ClassId == "bv_1_0")
+                                if (bv_Header.ClassId == "bv_0_1")
                                 {
                                     bv_Header.Opacity = new string[] { "3", "4", "5" }.Contains(s_OverallRatingEmployeeAnswer) || new string[] { "0 - 12 months", "24+ months" }.Contains(s_ChangeRoleTimescaleAnswer) ? 0.2 : 1;
                                 }
@@ -106,15 +106,13 @@ namespace Bravatec.Xamarin.Shell
                                 {
                                     bv_Header.Opacity = new string[] { "1", "2", "4", "5" }.Contains(s_OverallRatingEmployeeAnswer) || new string[] { "0 - 12 months", "24+ months" }.Contains(s_ChangeRoleTimescaleAnswer) ? 0.2 : 1;
                                 }
-                                if (bv_Header.ClassId == "bv_1_2")
+                                if (bv_Header.ClassId == "bv_2_1")
                                 {
                                     bv_Header.Opacity = new string[] { "1", "2", "3" }.Contains(s_OverallRatingEmployeeAnswer) || new string[] { "0 - 12 months", "24+ months" }.Contains(s_ChangeRoleTimescaleAnswer) ? 0.2 : 1;
                                 }
 
 
-                                // These assignments run after the ones above in the same
-                                // iteration, so for bv_0_2 and bv_1_2 the values set here are the
-                                // ones that remain.
+                                // These assignments cover the "bv_x_2" cells.
                                 if (bv_Header.ClassId == "bv_0_2")
                                 {
                                     bv_Header.Opacity = new string[] { "3", "4", "5" }.Contains(s_OverallRatingEmployeeAnswer) || new string[] { "0 - 12 months", "12 - 24 months" }.Contains(s_ChangeRoleTimescaleAnswer) ? 0.2 : 1;
@@ -1144,9 +1142,12 @@ namespace Bravatec.Xamarin.Shell
                                 }
                             }
 
-                            aa_Rating.AnswerValue = ss_rating;
-                            // The answer goes to the update list rather than being saved directly.
-                            AddToUpdateAppraisalAnswersList(aa_Rating);
+                            if (aa_Rating != null)
+                            {
+                                aa_Rating.AnswerValue = ss_rating;
+                                // The answer goes to the update list rather than being saved directly.
+                                AddToUpdateAppraisalAnswersList(aa_Rating);
+                            }
                         }
                         if (b_EmployeeEdit)
                         {
