@@ -207,7 +207,9 @@ namespace Bravatec.Xamarin.Shell
 
             if (User == "Manager")
             {
-                if (aav.AppraisalStatus.Contains("Manager") || aav.AppraisalStatus == "Awaiting Both")
+                // The line manager opens the appraisal as "Manager" too, so a "LineManager" status
+                // gives edit rights to the line manager alone.
+                if (aav.AppraisalStatus.Replace("LineManager", b_UserLineManager ? "Manager" : "").Contains("Manager") || aav.AppraisalStatus == "Awaiting Both")
                 {
                     if (!b_AppraisalEndDatePassed)
                     {
