@@ -307,6 +307,15 @@ namespace Bravatec.Xamarin.Shell
                 {
                     PublishComplete();
                 }
+                else
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        DependencyService.Get<ISettingsManager>().SetSleepMode(true);
+                        Navigation.PopAsync();
+                        DisplayAlert("Upload Failed", "Unknown Error", "OK");
+                    });
+                }
             }
             catch (Exception ex)
             {
@@ -815,7 +824,7 @@ namespace Bravatec.Xamarin.Shell
                 {
                     List<Bravatec.Xamarin.Forms.CreateNewsResult> lCreateNewsResult = DataManager.DataAccess.GetList<Bravatec.Xamarin.Forms.CreateNewsResult>(result);
                     // Only a result with exactly one row moves on to completion or upload. Any
-                    // other count leaves the form disabled.
+                    // other count re-enables the form and shows an error.
                     if (lCreateNewsResult.Count == 1)
                     {
                         // The server-issued id is required before any chunk can be sent, because
@@ -843,6 +852,14 @@ namespace Bravatec.Xamarin.Shell
                                UploadNextChunk();
                             });
                         }
+                    }
+                    else
+                    {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            ToggleForm(true);
+                            DisplayAlert("Error", "Unknown Error", "OK");
+                        });
                     }
                 }
                 catch (Exception ex)
