@@ -171,7 +171,16 @@ namespace Bravatec.Xamarin.Shell
                     new Param("Session", DataManager.SessionId)
                 }, GetProductsUsedCompleted);
             }
-            catch (Exception) { }
+            catch (Exception exc)
+            {
+                DataManager.GenericFaultHandling(exc);
+                Device.BeginInvokeOnMainThread(() => {
+                    lbl_NoCourses.IsVisible = true;
+
+                    ai_Loading.IsRunning = false;
+                    ai_Loading.IsVisible = false;
+                });
+            }
         }
 
         private void GetProductsUsedCompleted(IAsyncResult result)
@@ -324,10 +333,9 @@ namespace Bravatec.Xamarin.Shell
             foreach (Generic_Configuration gc in DataManager.l_GenericConfig)
             {
                 // Each config value is read as "order-course,course,...". For example "2-101,102"
-                // gives order 2 and the product ids "101" and "102". A value without both a "-"
-                // and a "," gets an empty course list, so a single course with no comma matches
-                // nothing.
-                List<string> l_courses = gc.Value.Contains("-") && gc.Value.Contains(",") ? gc.Value.Split(new[] { "-" }, StringSplitOptions.RemoveEmptyEntries)[1].Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries).ToList() : new List<string>();
+                // gives order 2 and the product ids "101" and "102". A value with no course part
+                // after the "-" gets an empty course list.
+                List<string> l_courses = gc.Value.Contains("-") && gc.Value.Split(new[] { "-" }, StringSplitOptions.RemoveEmptyEntries).Length > 1 ? gc.Value.Split(new[] { "-" }, StringSplitOptions.RemoveEmptyEntries)[1].Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries).ToList() : new List<string>();
                 // The part before the first "-" must parse as an int, or this throws. That
                 // includes values with no "-" at all.
                 int i_key = int.Parse(gc.Value.Split(new[] { "-" }, StringSplitOptions.RemoveEmptyEntries)[0]);
@@ -421,7 +429,7 @@ namespace Bravatec.Xamarin.Shell
                 //creating info fields
                 Label lbl_Category = new Label
                 {
-                    Text = courseNames[i_count],
+                    Text = i_count < courseNames.Length ? courseNames[i_count] : "",
                     FontSize = 22,
                     Margin = new Thickness(14, 10, 2, 2),
                     TextColor = Color.FromRgb(100, 105, 111),
@@ -429,7 +437,7 @@ namespace Bravatec.Xamarin.Shell
 
                 Label lbl_ProductName = new Label
                 {
-                    Text = courseDetails[i_count],
+                    Text = i_count < courseDetails.Length ? courseDetails[i_count] : "",
                     FontSize = 13,
                     TextColor = Color.FromRgb(22, 152, 199),
                     Margin = new Thickness(14, 2, 2, 2)
@@ -437,7 +445,7 @@ namespace Bravatec.Xamarin.Shell
 
                 Label lbl_Description = new Label
                 {
-                    Text = descriptions[i_count],
+                    Text = i_count < descriptions.Length ? descriptions[i_count] : "",
                     FontSize = 12,
                     Margin = new Thickness(14, 2, 2, 8),
                     TextColor = Color.FromRgb(100, 105, 111),
@@ -642,7 +650,7 @@ namespace Bravatec.Xamarin.Shell
                                 // runs, both totals stay 0 and the tap is allowed.
                                 if (totalPercent == (compareTotal.Count * 100))
                                 {
-                                    catName = courseNames[displayorder_index - 1];
+                                    catName = displayorder_index - 1 < courseNames.Length ? courseNames[displayorder_index - 1] : "previous";
                                 }
                             }
 
