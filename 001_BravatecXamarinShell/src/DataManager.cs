@@ -380,7 +380,14 @@ namespace Bravatec.Xamarin.Shell
                 // The list is replaced on the main thread so UI bound to it is not changed from a
                 // background callback.
                 Device.BeginInvokeOnMainThread(() => {
-                    l_CurrentSurveys = DataAccess.GetList<Bravatec.Xamarin.Forms.SurveyList>(result);
+                    try
+                    {
+                        l_CurrentSurveys = DataAccess.GetList<Bravatec.Xamarin.Forms.SurveyList>(result);
+                    }
+                    catch (Exception ex)
+                    {
+                        GenericFaultHandling(ex);
+                    }
                 });
             }
 
@@ -401,7 +408,7 @@ namespace Bravatec.Xamarin.Shell
             if (this.DataAccess == null)
                 this.DataAccess = new DataAccess();
             
-            if(ResourceId > 0){
+            if(ResourceId > 0 && this.MultiUser != null){
                 this.DataAccess.CallProcedure(
                     this.SessionId,
                     "MarkResourceViewed",
