@@ -355,7 +355,7 @@ namespace Bravatec.Xamarin.Shell
                     new Param("MultiUserId", DataManager.MultiUser.MultiUserId),
                      new Param("EventDate_Start","datetime", dt_Start),
                              new Param("EventDate_End","datetime", dt_End)
-                }, GetAllMultiEventsCompleted);
+                }, GetUndatedEventsCompleted);
 
                 }
 
@@ -523,7 +523,10 @@ namespace Bravatec.Xamarin.Shell
                     // Paging restarts at page 1 each time the pending bookings load.
                     i_CurrentPage = 1;
 
-                    LoopThroughGetEventsPaged();
+                    if (!b_ShowEventsWithoutDate)
+                    {
+                        LoopThroughGetEventsPaged();
+                    }
                 });
             }
             catch (Exception ex)
@@ -535,7 +538,7 @@ namespace Bravatec.Xamarin.Shell
         /// <summary>
         /// Collects one page of events. A page of exactly i_PageSize requests the next page. For
         /// example, 2500 events arrive as pages of 1000, 1000 and 500, and the short page ends the
-        /// loop. Note that the unpaged call in the undated path also arrives here.
+        /// loop. The unpaged call in the undated path has its own handler.
         /// </summary>
         private void GetAllMultiEventsCompleted(IAsyncResult result)
         {
@@ -562,6 +565,13 @@ namespace Bravatec.Xamarin.Shell
                     GetDocuments();
                 }
             }
+        }
+
+        private void GetUndatedEventsCompleted(IAsyncResult result)
+        {
+            l_EventsMulti.AddRange(DataManager.DataAccess.GetList<Events_View>(result));
+
+            CreateNewEventList();
         }
 
         private void LoopThroughGetEventsPaged()
@@ -605,7 +615,7 @@ namespace Bravatec.Xamarin.Shell
 
         /// <summary>
         /// Documents add to any fetched before. The list is drawn whether or not any came back.
-        /// Errors here are caught and nothing is drawn.
+        /// Errors here are reported and the list is drawn without new documents.
         /// </summary>
         private void GetEventCourseNameDocuments(IAsyncResult result)
         {
@@ -624,7 +634,11 @@ namespace Bravatec.Xamarin.Shell
             }
             catch (Exception ex)
             {
-                ex.ToString();
+                DataManager.GenericFaultHandling(ex);
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    DrawEvents();
+                });
             }
         }
 
@@ -856,13 +870,14 @@ namespace Bravatec.Xamarin.Shell
             foreach (var epb in l_ManagerPendingBookings)
             {
                 // A date later than yesterday means today's events still count.
-                Events_View ev = l_EventDetails.FirstOrDefault(f => f.EventCourseId == epb.EventCourseId && f.EventDate.Value.Date > DateTime.Now.Date.AddDays(-1));
+                Events_View ev = l_EventDetails.FirstOrDefault(f => f.EventCourseId == epb.EventCourseId && f.EventDate.HasValue && f.EventDate.Value.Date > DateTime.Now.Date.AddDays(-1));
 
                 if (ev != null)
                 {
                     // Approval state is cleared on each redraw, so switching tabs discards
                     // unsubmitted choices for the bookings that are shown.
                     epb.ManagerApprovedDate = null;
+                    epb.ManagerRejectedDate = null;
 
                     var g = new Grid { Padding = 5, BackgroundColor = AlternatingRowColour };
 
