@@ -726,6 +726,8 @@ namespace Bravatec.Xamarin.Shell
 
         private void TrueYes_Clicked(object sender, EventArgs e)
         {
+            var btn_Answer1 = (Button)sender;
+            var btn_Answer2 = (Button)((Grid)btn_Answer1.Parent).Children[1];
 
 
             // A button already showing a non-white background is treated as selected, so a second
@@ -751,6 +753,8 @@ namespace Bravatec.Xamarin.Shell
 
         private void FalseNo_Clicked(object sender, EventArgs e)
         {
+            var btn_Answer2 = (Button)sender;
+            var btn_Answer1 = (Button)((Grid)btn_Answer2.Parent).Children[0];
             // Mirror of TrueYes_Clicked: ignores taps on an already selected button and clears the
             // other one.
             if (btn_Answer2.BackgroundColor != Color.White)
