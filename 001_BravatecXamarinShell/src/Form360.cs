@@ -51,7 +51,7 @@ namespace Bravatec.Xamarin.Shell
             // views and miss the tile's recognizer.
             BoxView clickBox = new BoxView { BackgroundColor = Color.Transparent };
             BoxView clickBox2 = new BoxView { BackgroundColor = Color.Transparent };
-            BoxView clickBox3 = new BoxView { BackgroundColor = Color.Transparent };
+            BoxView clickBox3 = new BoxView { BackgroundColor = Color.Transparent, IsEnabled = false };
 
             Grid grid = new Grid
             {
@@ -213,6 +213,7 @@ namespace Bravatec.Xamarin.Shell
             if (this.aav.AppraisalStatus.Contains("Manager"))
             {
                 grid3.IsEnabled = true;
+                clickBox3.IsEnabled = true;
                 label.Opacity = 1;
                 icon.Opacity = 1;
             }
@@ -228,8 +229,8 @@ namespace Bravatec.Xamarin.Shell
             };
 
             grid3.GestureRecognizers.Add(clickGuesture3);
-            // Only the tile is disabled, so the overlay can still take taps and open results even
-            // before the manager stage.
+            // The overlay is disabled along with the tile, so results open only at the manager
+            // stage.
             clickBox3.GestureRecognizers.Add(clickGuesture3);
 
             // Row 2 holds the results tile, with its overlay added last so it draws over the tile.
