@@ -173,10 +173,12 @@ namespace Bravatec.Xamarin.Shell
 				}
 				else
 				{
-					// Unlike the catch below, this branch does not marshal to the main thread
+					// Like the catch below, this branch marshals to the main thread
 					// before navigating.
-					Navigation.PopAsync();
-					DisplayAlert("Error","Error starting upload","OK");
+					Device.BeginInvokeOnMainThread(() => {
+						Navigation.PopAsync();
+						DisplayAlert("Error","Error starting upload","OK");
+					});
 				}
 			}
 			catch (Exception ex)
@@ -278,7 +280,7 @@ namespace Bravatec.Xamarin.Shell
 			{
 				var bResult = da_DataAccess.GetObject<BoolResult>(result);
 
-				// A false result does nothing here: the page stays open with its controls hidden.
+				// A false result closes the page and reports the failure.
 				if(bResult.Value)
 				{
 					Device.BeginInvokeOnMainThread(() => {
@@ -294,6 +296,13 @@ namespace Bravatec.Xamarin.Shell
 						DependencyService.Get<ISettingsManager>().SetSleepMode(false);
 						DisplayAlert("Upload Complete","Your video has been submitted for approval","OK");
 					}); 
+				}
+				else
+				{
+					Device.BeginInvokeOnMainThread(() => {
+						Navigation.PopAsync();
+						DisplayAlert("Upload Failed","Unknown Error","OK");
+					});
 				}
 
 
