@@ -387,6 +387,7 @@ namespace Bravatec.Xamarin.Shell
             try
             {
                 var returnList = DataManager.DataAccess.GetList<NewIdObj>(result);
+                i_UploadId = 0;
                 if (returnList.Count == 1)
                 {
                     i_UploadId = returnList[0].NewId;
