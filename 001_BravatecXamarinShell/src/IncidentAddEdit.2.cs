@@ -84,7 +84,7 @@ namespace Bravatec.Xamarin.Shell
             BuildDocumentsTab();
 
             sl_Other = sl_Other ?? new StackLayout { IsVisible = false, BackgroundColor = DataManager.Options.PageBackground, Orientation = StackOrientation.Vertical, Padding = 15, Spacing = 5 };
-            t_Tabs.AddTab("Other", new ScrollView { Content = sl_Other, Orientation = ScrollOrientation.Vertical, Padding = 0 }, SelectedTab == Tabs.Documents);
+            t_Tabs.AddTab("Other", new ScrollView { Content = sl_Other, Orientation = ScrollOrientation.Vertical, Padding = 0 }, SelectedTab == Tabs.Other);
             BuildOtherTab();
         }
     }
