@@ -253,6 +253,7 @@ namespace Bravatec.Xamarin.Shell
                 txt_IncidentFoodDrinkDescription.Text = "";
                 txt_ComplaintOthersAffected.Text = "";
                 rb_AnythingInCommon.SelectedIndex = 0;
+                txt_AnythingInCommon.Text = "";
                 txt_EatenWhen.Text = "";
                 cbo_SupplierOptions.SelectedIndex = 0;
                 txt_FoodMadeInHouse.Text = "";
@@ -353,6 +354,7 @@ namespace Bravatec.Xamarin.Shell
                 rb_Witnesses.SelectedIndex = 0;
                 txt_FollowUpDescription.Text = "";
                 rb_RiskAssessment.SelectedIndex = 0;
+                rb_Samples.SelectedIndex = 0;
                 rb_SampleAnalysis.SelectedIndex = 0;
                 txt_Samples.Text = "";
                 rb_Results.SelectedIndex = 0;
