@@ -91,7 +91,7 @@ namespace Bravatec.Xamarin.Shell
             this.sl_ComplaintDetails.Children.Add(lbl_ComplaintDesc);
             // The description editor grows with its content, so long text pushes the fields below
             // it down instead of scrolling inside the box.
-            txt_ComplaintsDescription = new EditorAutoHeight { FontSize = 16, BackgroundColor = Color.Red, Keyboard = Keyboard.Create(KeyboardFlags.CapitalizeSentence) };
+            txt_ComplaintsDescription = new EditorAutoHeight { FontSize = 16, BackgroundColor = DataManager.Options.InputBackgroundColor, TextColor = DataManager.Options.InputTextColor, Keyboard = Keyboard.Create(KeyboardFlags.CapitalizeSentence) };
             this.sl_ComplaintDetails.Children.Add(txt_ComplaintsDescription);
 
             AddSpacer(sl_SupplierIssue);
