@@ -90,8 +90,6 @@ namespace Bravatec.Xamarin.Shell
                 cbo_HygieneRating.IsVisible = cbo_Visit.Items[cbo_Visit.SelectedIndex] == "Food Hygiene inspection";
             };
 
-            sl_VisitDetails.Children.Add(cbo_Visit);
-
             sl_VisitDetails.Children.Add(txt_VisitOther);
 
             AddSpacer(sl_VisitDetails);
