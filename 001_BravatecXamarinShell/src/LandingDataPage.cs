@@ -4,6 +4,7 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using System.Text.RegularExpressions;
+using System.Globalization;
 using Bravatec.Xamarin.Forms;
 using Position = Xamarin.Forms.Maps.Position;
 
@@ -1081,8 +1082,8 @@ namespace Bravatec.Xamarin.Shell
             // The server is asked for at most 20 nearest sites around the given point.
             dm.DataAccess.CallProcedure(dm.SessionId, "GetNearestSites", new List<Param> {
                 new Param("MultiId", dm.Options.MultiId),
-                new Param("Lat", Lat.ToString()),
-                new Param("Long", Long.ToString()),
+                new Param("Lat", Lat.ToString(CultureInfo.InvariantCulture)),
+                new Param("Long", Long.ToString(CultureInfo.InvariantCulture)),
                 new Param("RowsToReturn", 20)
             }, (IAsyncResult result) =>
             {
@@ -1098,8 +1099,10 @@ namespace Bravatec.Xamarin.Shell
                         ai_Loading.IsVisible = false;
                         ai_Loading.IsRunning = false;
 
+                        b_CurrentLocationSearched = false;
+
                         // An empty result leaves the previous pins and map position unchanged and
-                        // only hides the loading overlay.
+                        // hides the loading overlay.
                         if (l_CurrentSites.Count > 0)
                         {
                             // Pins are created from the results
