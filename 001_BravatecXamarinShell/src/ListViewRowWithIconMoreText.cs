@@ -182,8 +182,10 @@ namespace Bravatec.Xamarin.Shell
                 if (!(newValue is View))
                     return;
 
-                // The old view is not removed when a non-null value replaces another, so both stay
-                // in the row.
+                // The old view is removed when a non-null value replaces another, so only the new
+                // one stays in the row.
+                if (oldValue is View && viewCell.RowStack.Children.Contains(oldValue as View))
+                    viewCell.RowStack.Children.Remove(oldValue as View);
                 viewCell.RowStack.Children.Add(newValue as View);
             }
             catch { }
