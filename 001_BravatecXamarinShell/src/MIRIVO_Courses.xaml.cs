@@ -427,7 +427,7 @@ namespace Bravatec.Xamarin.Shell
                         //******** CODE TO GET CURRENT STATUS and COLOUR********
 
 
-                        var validProduct = DataManager.l_ValidProducts.Where(v => v.ProductId == v_product.ProductId).FirstOrDefault();
+                        var validProduct = DataManager.l_ValidProducts.Where(v => v.ProductId == v_product.ProductId && v.CustomCourseId == v_product.CustomCourseId).FirstOrDefault();
 
                         // When every valid course is "Complete", or there are none, no rows get an
                         // icon or tap handler, because all of that is built inside this block.
@@ -700,9 +700,12 @@ namespace Bravatec.Xamarin.Shell
         {
             base.OnAppearing();
 
-            DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetGenericConfig",
-            new List<Param> { new Param("Parent_Id", ((MultiUser)DataManager.MultiUser).MultiId), new Param("Table_Id", 1), new Param("Key_Id", 87) },
-            new AsyncCallback(UpdateGenericConfigurationCompleted));
+            if (DataManager.MultiUser != null)
+            {
+                DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetGenericConfig",
+                new List<Param> { new Param("Parent_Id", ((MultiUser)DataManager.MultiUser).MultiId), new Param("Table_Id", 1), new Param("Key_Id", 87) },
+                new AsyncCallback(UpdateGenericConfigurationCompleted));
+            }
         }
 
         /// <summary>
