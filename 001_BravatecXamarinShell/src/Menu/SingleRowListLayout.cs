@@ -122,7 +122,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                         // Coming soon needs both a generic config key on the tile and a matching
                         // multi-level config row whose value is exactly "Coming Soon"; tiles built
                         // without a key never reach the coming soon list.
-                        if (t_mt.GenericConfigKey != null && (DataManager.MultiUser.GenericConfigMultiLevel.Count(c => c.Generic_Configuration_Key_Id == t_mt.GenericConfigKey.Value && c.Value == "Coming Soon") > 0))
+                        if (t_mt.GenericConfigKey != null && DataManager.MultiUser != null && (DataManager.MultiUser.GenericConfigMultiLevel.Count(c => c.Generic_Configuration_Key_Id == t_mt.GenericConfigKey.Value && c.Value == "Coming Soon") > 0))
                         {
                             //If the user doesn't contain a generic config but the generic config exists in db, the menu tile is being configured to be added to the list as coming soon. 
                             DataManager.Options.l_MenuTilesComingSoon.Add(t_mt);
@@ -132,7 +132,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                             // The incidents tile is listed in the landing data under a second name
                             // as well, so both entries are removed for any token starting with
                             // "Incident".
-                            if (t_mt.Token.StartsWith("Incident"))
+                            if (t_mt.Token != null && t_mt.Token.StartsWith("Incident"))
                             {
                                 // Assumes LandingDataPages holds at least two pages; index 1 is
                                 // the page whose ListItems hold tile names.
