@@ -12,7 +12,7 @@ namespace Bravatec.Xamarin.Shell.Menu
     {
         /// <summary>
         /// Running position across the tile list; it decides which separators go before each tile.
-        /// It is never reset, so its parity carries over from one pre-render pass to the next.
+        /// It is reset at the start of each pre-render pass.
         /// </summary>
         private int _index;
 
@@ -86,6 +86,7 @@ namespace Bravatec.Xamarin.Shell.Menu
             PreRenderEventHandlers = new List<EventHandler<MenuEventArgs>> { (sender, e) =>
                 {
                     var tilesToRender = new List<MenuTile>();
+                    _index = 0;
                     // The rendered list is rebuilt from TilesToRender on every pre-render pass,
                     // and separators are inserted by position rather than stored in Tiles.
                     var tiles = e.Menu.MenuData.TilesToRender.ToList();
