@@ -317,6 +317,7 @@ namespace Bravatec.Xamarin.Shell {
                         Device.BeginInvokeOnMainThread(() => {
                             DisplayAlert("Notice", "Message '" + message.TitleText + "' has been deleted.", "Close");
                             ((ObservableCollection<MessageListViewItem>)messageList.ItemsSource).Remove(message);
+                            l_Messages.RemoveAll(w => w != null && w.MessageId == message.MessageId);
                         });
                     } catch(Exception e ){
                         Device.BeginInvokeOnMainThread(() => {
