@@ -43,6 +43,8 @@ namespace Bravatec.Xamarin.Shell
         private Mojo mojoA;
         private Button NextQButton;
         private Grid g_Container;
+        private bool b_SaveInProgress;
+        private bool b_Submitted;
         #endregion
 
         public MojoQuestion(DataManager dataManager, int me_Pick, string me_Name, string Position, string Site, AppraisalAssignView aav_Current, bool ViewMojo) : base(false)
@@ -133,6 +135,7 @@ namespace Bravatec.Xamarin.Shell
 
                 if (btn_Save.Text == "Save & Submit")
                 {
+                    b_Submitted = true;
                     SaveNextAnswer(false);
                     // When the employee submits, the status becomes "Complete". When the manager
                     // submits, it goes back to the employee as "Awaiting Employee".
@@ -271,13 +274,20 @@ namespace Bravatec.Xamarin.Shell
                 // runs on the main thread.
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    l_AppraisalSections = DataManager.DataAccess.GetList<AppraisalSections>(result);
+                    try
+                    {
+                        l_AppraisalSections = DataManager.DataAccess.GetList<AppraisalSections>(result);
 
-                    this.DataManager.DataAccess.CallProcedure(this.DataManager.SessionId, "GetAppraisalQuestions", new List<Param>() {
-                    new Param("AppraisalId", apv.AppraisalId),
-                    new Param("HtmlDesc", 1),
-                    new Param("IncludeLinked", 1),
-                }, GetAppraisalQuestionsCompleted);
+                        this.DataManager.DataAccess.CallProcedure(this.DataManager.SessionId, "GetAppraisalQuestions", new List<Param>() {
+                        new Param("AppraisalId", apv.AppraisalId),
+                        new Param("HtmlDesc", 1),
+                        new Param("IncludeLinked", 1),
+                    }, GetAppraisalQuestionsCompleted);
+                    }
+                    catch (Exception exInner)
+                    {
+                        DataManager.GenericFaultHandling(exInner);
+                    }
                 });
             }
             catch (Exception ex)
@@ -289,10 +299,11 @@ namespace Bravatec.Xamarin.Shell
         {
             try
             {
+                List<AppraisalQuestions> l_Questions = DataManager.DataAccess.GetList<AppraisalQuestions>(result);
                 Device.BeginInvokeOnMainThread(() => {
                     questionCount = 0;
 
-                    l_AppraisalQuestions = DataManager.DataAccess.GetList<AppraisalQuestions>(result);
+                    l_AppraisalQuestions = l_Questions;
 
                     // The MojoScore question holds the running tally and is never drawn. It is
                     // kept aside here and removed from the list of questions to page through.
@@ -332,8 +343,9 @@ namespace Bravatec.Xamarin.Shell
         {
             try
             {
+                List<AppraisalAnswers> l_Answers = DataManager.DataAccess.GetList<AppraisalAnswers>(result);
                 Device.BeginInvokeOnMainThread(() => {
-                    l_AllAnswers = DataManager.DataAccess.GetList<AppraisalAnswers>(result);
+                    l_AllAnswers = l_Answers;
 
                     // If there is no score answer, aa_Score becomes null. In that case the first
                     // tick creates a new score answer.
@@ -705,11 +717,11 @@ namespace Bravatec.Xamarin.Shell
                 Int32 UserId = ed_Status.ClassId == "Man" ? apv.ManagerMultiUserId : apv.EmployeeMultiUserId;
 
                 AppraisalAnswers aa_Update = new AppraisalAnswers();
-                aa_Update = l_UpdatedAppraisalAnswers.FirstOrDefault(f => f.AppraisalQuestionId.ToString() == sl.ClassId && f.AppraisalAssignId == apv.AppraisalAssignId && f.MultiUserId == UserId);
+                aa_Update = l_UpdatedAppraisalAnswers.FirstOrDefault(f => f.AppraisalQuestionId == aq_Feedback.AppraisalQuestionId && f.AppraisalAssignId == apv.AppraisalAssignId && f.MultiUserId == UserId);
 
                 if (aa_Update == null)
                 {
-                    aa_Update = l_AppraisalAnswers.FirstOrDefault(f => f.AppraisalQuestionId.ToString() == sl.ClassId && f.AppraisalAssignId == apv.AppraisalAssignId && f.MultiUserId == UserId);
+                    aa_Update = l_AppraisalAnswers.FirstOrDefault(f => f.AppraisalQuestionId == aq_Feedback.AppraisalQuestionId && f.AppraisalAssignId == apv.AppraisalAssignId && f.MultiUserId == UserId);
                 }
 
                 if (aa_Update == null)
@@ -726,6 +738,7 @@ namespace Bravatec.Xamarin.Shell
                     };
                 };
 
+                aa_Update.Comments = ed_Status.Text;
                 AddToUpdateAppraisalAnswersList(aa_Update);
 
             }
@@ -809,6 +822,9 @@ namespace Bravatec.Xamarin.Shell
             // order they were queued. The status update below runs only once the queue is empty.
             if (l_UpdatedAppraisalAnswers.Count > 0)
             {
+                if (b_SaveInProgress)
+                    return;
+                b_SaveInProgress = true;
                 AppraisalAnswers aa_Start = l_UpdatedAppraisalAnswers[0];
 
                 this.DataManager.DataAccess.CallProcedure(this.DataManager.SessionId, "InsertUpdateAppraisalAnswer", new List<Param>()
@@ -824,7 +840,7 @@ namespace Bravatec.Xamarin.Shell
             else
             {
                 //Update appraisal assign if needed
-                if (apv.AppraisalStatus.Contains("Awaiting"))
+                if (!b_Submitted && apv.AppraisalStatus.Contains("Awaiting"))
                 {
                     string s_Status = "Edited by Employee";
                     if (apv.AppraisalStatus.Contains("Manager"))
@@ -848,6 +864,7 @@ namespace Bravatec.Xamarin.Shell
 
         private void SaveAppraisalAnswersCompleted(IAsyncResult result)
         {
+            b_SaveInProgress = false;
             try
             {
                 List<IdObj> liao_Ids = DataManager.DataAccess.GetList<IdObj>(result);
