@@ -166,7 +166,7 @@ namespace Bravatec.Xamarin.Shell
             btn_Comment.Clicked += btn_Comment_Clicked;
 
             // The spacer is added after the comments, so it is the last child of sl. The comment
-            // count subtracts one for it.
+            // count skips it.
             bv_Spacer = new BoxView { HeightRequest = 5, BackgroundColor = DataManager.Options.Transparent };
             sl.Children.Add(bv_Spacer);
 
@@ -193,7 +193,7 @@ namespace Bravatec.Xamarin.Shell
         /// <summary>
         /// Whitespace-only text is ignored. The button stays disabled until the save callback
         /// re-enables it, which blocks double submits. If the save fails or throws, the button is
-        /// not re-enabled.
+        /// re-enabled so the user can try again.
         /// </summary>
         private void btn_Comment_Clicked(object sender, EventArgs e)
         {
@@ -231,20 +231,20 @@ namespace Bravatec.Xamarin.Shell
         }
 
         /// <summary>
-        /// Counts comment rows as children of sl minus the spacer. For example, 3 comments plus the
-        /// spacer gives 4 children and a count of 3.
+        /// Counts comment rows as the Grid children of sl, skipping the spacer and any dividers.
+        /// For example, 3 comments plus the spacer gives a count of 3.
         /// </summary>
         private void UpdateCommentsCountOnPreviousPage()
         {
             if (n_NewsParentPage != null)
             {
                 // Single throws unless the parent list holds exactly one entry with this NewsId.
-                n_NewsParentPage.l_News.Single(s => s.NewsId == n_NewsItem.NewsId).NoOfComments = sl.Children.Count - 1;
+                n_NewsParentPage.l_News.Single(s => s.NewsId == n_NewsItem.NewsId).NoOfComments = sl.Children.OfType<Grid>().Count();
                 n_NewsParentPage.DrawNewsList();
             }
 
             if (vn_ParentPage != null)
-                vn_ParentPage.SetCommentCount(sl.Children.Count - 1);
+                vn_ParentPage.SetCommentCount(sl.Children.OfType<Grid>().Count());
         }
 
         /// <summary>
@@ -301,6 +301,7 @@ namespace Bravatec.Xamarin.Shell
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        btn_Comment.IsEnabled = true;
                         DisplayAlert("Oops!", "Something went wrong. Please try again", "OK");
                     });
                 }
@@ -309,6 +310,7 @@ namespace Bravatec.Xamarin.Shell
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    btn_Comment.IsEnabled = true;
                     DisplayAlert("Error", ex.Message, "OK");
                 });
             }
@@ -509,24 +511,34 @@ namespace Bravatec.Xamarin.Shell
         }
 
         /// <summary>
-        /// Unlike the add callback, this has no exception handler. The local entry is removed
+        /// Like the add callback, exceptions are shown in an alert. The local entry is removed
         /// before redrawing, because the cached copy still has Active set.
         /// </summary>
         private void DeleteCommentCompleted(IAsyncResult ar)
         {
-            if (DataManager.DataAccess.GetList<IdObj>(ar).Count > 0)
+            try
             {
-                l_NewsComments.Remove(clickedNews);
-                Device.BeginInvokeOnMainThread(() =>
+                if (DataManager.DataAccess.GetList<IdObj>(ar).Count > 0)
                 {
-                    DrawPage();
-                });
+                    l_NewsComments.Remove(clickedNews);
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        DrawPage();
+                    });
+                }
+                else
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        DisplayAlert("Oops!", "Something went wrong. Please try again", "OK");
+                    });
+                }
             }
-            else
+            catch (Exception ex)
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    DisplayAlert("Oops!", "Something went wrong. Please try again", "OK");
+                    DisplayAlert("Error", ex.Message, "OK");
                 });
             }
         }
