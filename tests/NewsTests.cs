@@ -77,6 +77,9 @@ namespace GarteNo.Tests
 
                 Assert.Equal(8, Lines(app.Screen).Count(l => l.Contains("] row: ")));
                 Assert.DoesNotContain("Notice 4", app.Screen);
+                // A search draws the list again under one Previous/Next bar.
+                app.Run("type " + app.Item("Search") + " e");
+                Assert.Single(Lines(app.Screen), l => l.Contains("\"Next\""));
 
                 app.Run("tap " + app.Item("\"Next\""));
 

@@ -114,7 +114,7 @@ namespace Bravatec.Xamarin.Shell
                     this.DataManager.RecordActivity(34, "News - Add News Item Button");
                     this.Navigation.PushAsync(new NewsCreate(this.DataManager, this));
                 });
-                var b = new Frame { HasShadow = false, BackgroundColor = this.DataManager.Options.Transparent, Padding = 3, Content = this.btn_AddNews };
+                var b = this.f_AddNewsBorder = new Frame { HasShadow = false, BackgroundColor = this.DataManager.Options.Transparent, Padding = 3, Content = this.btn_AddNews };
                 g.Children.Add(b, 0, 4);
             }
 
@@ -282,6 +282,8 @@ namespace Bravatec.Xamarin.Shell
                 // Later pages are built by DrawItemsListforAndroid.
                 if (l_News?.Count > 0)
                 {
+                    foreach (var p in this.l_News) p.Paged = null;
+                    Order = 1;
                     foreach (NewsWithReadFlag n in this.l_News.Where(w => w.NewsTitle.ToLower().Contains(s_SearchText.ToLower()) || w.NewsContent.ToLower().Contains(s_SearchText.ToLower()) || w.Caption.ToLower().Contains(s_SearchText.ToLower())).OrderByDescending(o => o.CreateDate).Take(8))
                     {
                         NewsListViewItem nlvi = new NewsListViewItem(this.DataManager.Options)
@@ -320,9 +322,10 @@ namespace Bravatec.Xamarin.Shell
                         this.l_AndroidPagedNews.Add(nlvi);
                         l_ItemsToDraw.Add(nlvi);
                     }
-                    // A new auto-height row is added on every Android draw. The paging bar goes in
+                    // An extra auto-height row is added on the first Android draw. The paging bar goes in
                     // row 4, and the configured add button moves down to row 5 beneath it.
-                    g.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Auto) });
+                    if (g.RowDefinitions.Count < 6)
+                        g.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Auto) });
                     var g_Paging = new Grid() { Margin = 0, Padding = 2, BackgroundColor = Color.White };
 
                     var btn_Back = new BackgroundButton { FontFamily = this.DataManager.Options.TextFamily, FontSize = this.DataManager.Options.LargeTextSize, Text = "Previous", BackgroundColor = this.DataManager.Options.AddNewsBackground, TextColor = this.DataManager.Options.ButtonText, FontAttributes = FontAttributes.Bold, BorderRadius = this.DataManager.Options.MainButtonBorders, IsEnabled = false };
@@ -349,8 +352,11 @@ namespace Bravatec.Xamarin.Shell
                         btn_Next.IsEnabled = true;
                     });
                     g_Paging.Children.Add(btn_Next, 1, 0);
+                    if (this.g_PagingBar != null)
+                        this.g.Children.Remove(this.g_PagingBar);
+                    this.g_PagingBar = g_Paging;
                     this.g.Children.Add(g_Paging, 0, 4);
-                    if (b_AccessConfig)
+                    if (this.f_AddNewsBorder != null)
                     {
                         this.g.Children.Remove(this.f_AddNewsBorder);
                         this.g.Children.Add(this.f_AddNewsBorder, 0, 5);
@@ -410,6 +416,7 @@ namespace Bravatec.Xamarin.Shell
         private List<NewsWithReadFlag> l_AndroidPagedNews = new List<NewsWithReadFlag>();
         private ObservableCollection<NewsListViewItem> l_ItemsToDraw = new ObservableCollection<NewsListViewItem>();
         private BackgroundButton btn_Next;
+        private Grid g_PagingBar;
 
 
         /// <summary>
@@ -428,7 +435,7 @@ namespace Bravatec.Xamarin.Shell
             // Going back only ever uses pages that are already tagged.
             if (Navigate == "Forward" && l_PagedNews.Count == 0)
             {
-                l_PagedNews = l_News.Where(w => w.Paged == null).ToList();
+                l_PagedNews = l_News.Where(w => w.Paged == null && (w.NewsTitle.ToLower().Contains(s_SearchText.ToLower()) || w.NewsContent.ToLower().Contains(s_SearchText.ToLower()) || w.Caption.ToLower().Contains(s_SearchText.ToLower()))).ToList();
             }
         
 
