@@ -96,7 +96,7 @@ namespace Bravatec.Xamarin.Shell
 				Padding = 0,
 			};
 
-			if (n_News.HasRead == 0) // Not Yet Read
+			if (n_News.HasRead == 0 && DataManager.MultiUser != null) // Not Yet Read
 			{
 				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "MarkNewsRead", new List<Param> { new Param("MultiUserId", ((MultiUser)DataManager.MultiUser).MultiUserId), new Param("NewsId", n_News.NewsId) }, MarkNewsReadCompleted);
 			}
@@ -371,9 +371,15 @@ namespace Bravatec.Xamarin.Shell
 				}
 
 				ScrollView sv_Layout = new ScrollView();
-				sv_Layout.Content = grid;
-
-				Content = grid;
+				if (global::Xamarin.Forms.Device.OS == TargetPlatform.Windows)
+				{
+					Content = grid;
+				}
+				else
+				{
+					sv_Layout.Content = grid;
+					Content = sv_Layout;
+				}
 			});
 		}
 		async void CheckFileExistsAndPromt(string fileName)
