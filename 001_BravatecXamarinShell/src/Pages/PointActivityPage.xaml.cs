@@ -97,7 +97,7 @@ namespace Bravatec.Xamarin.Shell.Pages
             grid.Children.Add(endStack, 2, 0);
 
             //bind
-            image.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, new Binding("ProfilePic"));
+            image.SetBinding(Image.SourceProperty, new Binding("ProfilePic"));
             label1.SetBinding(Label.TextProperty, "UserName");
             label2.SetBinding(Label.TextProperty, "PointType");
             number.SetBinding(Label.TextProperty, "PointValue");
