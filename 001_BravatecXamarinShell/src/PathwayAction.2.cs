@@ -189,9 +189,9 @@ namespace Bravatec.Xamarin.Shell
 
                 grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
                 var image = new Image { WidthRequest = 30, HeightRequest = 30, Aspect=Aspect.Fill,HorizontalOptions=LayoutOptions.Center, VerticalOptions=LayoutOptions.Center};
-                // Only a single exact match in the viewed list gets a tick; an id recorded twice
-                // gets none.
-                if(!pi.Action.Contains("Category") && this.DataManager.l_ResourceIdsViewed.Count(i=>i.ResourceId.ToString() == g.ClassId) == 1)
+                // Any exact match in the viewed list gets a tick, however many times the id is
+                // recorded.
+                if(!pi.Action.Contains("Category") && this.DataManager.l_ResourceIdsViewed.Any(i=>i.ResourceId.ToString() == g.ClassId))
                 {
                     
                     // Sets the flag on the shared item in DataManager.l_PathwayItems, which is the
