@@ -59,7 +59,7 @@ namespace Bravatec.Xamarin.Shell
                         // exclusive.
                         g_App.Children.Add(l_Title, 1, 3, 0, 1);
 
-                        var l_Date = new Label() { Text = "Assigned: " + aav.AssignDate.Value.ToString("dd/MM/yyyy"), TextColor = DataManager.Options.DarkText, VerticalOptions = LayoutOptions.Center, FontSize = 13 };
+                        var l_Date = new Label() { Text = "Assigned: " + (aav.AssignDate != null ? aav.AssignDate.Value.ToString("dd/MM/yyyy") : ""), TextColor = DataManager.Options.DarkText, VerticalOptions = LayoutOptions.Center, FontSize = 13 };
                         g_App.Children.Add(l_Date, 3, 0);
 
                         sl_List.Children.Add(g_App);
@@ -204,7 +204,10 @@ namespace Bravatec.Xamarin.Shell
             tgr.Tapped += (sender, e) =>
             {
                 //Use ClassId + Action data 
-                var s_Data = ((BoxView)sender).ClassId.Split(new char[1] { '_' }, StringSplitOptions.RemoveEmptyEntries).ToArray();
+                var s_ClassId = ((BoxView)sender).ClassId;
+                int i_First = s_ClassId.IndexOf('_');
+                int i_Last = s_ClassId.LastIndexOf('_');
+                var s_Data = new string[] { s_ClassId.Substring(0, i_First), s_ClassId.Substring(i_First + 1, i_Last - i_First - 1), s_ClassId.Substring(i_Last + 1) };
                 var s_Action = s_Data[0];
                 var s_ActionData = s_Data[1];
                 int i_CategoryId = 0;
