@@ -289,8 +289,8 @@ namespace Bravatec.Xamarin.Shell
                     // further down, before the grid is built, is therefore what the handler sees
                     // at tap time; moving that assignment after a tap could happen would change
                     // what is read here.
-                    PathwayItem pi_Dep = DataManager.l_PathwayItems.FirstOrDefault(f => (f.Action == "Elearning" && f.Action_Data == pu.ProductId.ToString()) ||
-                                                                                (f.Action == "Custom Elearning" && f.Action_Data == pu.CustomCourseId.ToString()));
+                    PathwayItem pi_Dep = DataManager.l_PathwayItems.FirstOrDefault(f => (f.Action == "Elearning" && f.Action_Data == vp.ProductId.ToString()) ||
+                                                                                (f.Action == "Custom Elearning" && f.Action_Data == vp.CustomCourseId.ToString()));
                     // Only dependencies with table id 88 send the launch through
                     // LoopThroughDependencies.
                     List<Generic_Dependency> gd_Dep = l_DependencyItems.Where(w => w.Object_Id == pi_Dep.Id).ToList();
@@ -309,7 +309,7 @@ namespace Bravatec.Xamarin.Shell
             };
 
             //If this course already exists then do something different
-            List<ProductsUsed> l_pu = DataManager.MultiUser.GetProductsUsed.Where(f => f.ProductId == vp.ProductId && f.CustomCourseId == vp.CustomCourseId).ToList();
+            List<ProductsUsed> l_pu = DataManager.MultiUser.GetProductsUsed.Where(f => vp != null && f.ProductId == vp.ProductId && f.CustomCourseId == vp.CustomCourseId).ToList();
 
             pu = l_pu.FirstOrDefault();
 
@@ -525,11 +525,11 @@ namespace Bravatec.Xamarin.Shell
             // An Action_Data such as "$parent$12" (any case) names a child group. The group to use
             // is then the ParentGroupId of the assignment for group 12. Without the marker,
             // Action_Data is the group id itself.
-            if (pi.Action_Data.ToLower().Contains("$parent$"))
+            if (pi.Action_Data != null && pi.Action_Data.ToLower().Contains("$parent$"))
             {
                 string id = pi.Action_Data.ToLower().Replace("$parent$", "");
                 parent_aav = DataManager.MultiUser.AuthorisationsAssign.FirstOrDefault(w => w.AuthorisationGroupId.ToString() == id);
-                parent_AuthGroup = parent_aav.ParentGroupId.ToString();
+                parent_AuthGroup = parent_aav?.ParentGroupId.ToString();
             }
             else
             {
@@ -1082,7 +1082,7 @@ namespace Bravatec.Xamarin.Shell
                     //Otherwise open the resource
                     else
                     {
-                        OpenResourceItem(pi, g);
+                        LaunchResource(pi.Action_Data, pi.Data_Name, pi.Id.ToString(), g);
                     }
                 }
             };
