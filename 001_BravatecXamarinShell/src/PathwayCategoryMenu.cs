@@ -574,6 +574,7 @@ namespace Bravatec.Xamarin.Shell
                 {
                     //Remove the main category menu 
                     pages.RemoveAt(0);
+                    pages.Reverse();
                     foreach (var _page in pages)
                     {
                         if (MenuInstance != null && _page == MenuInstance)
