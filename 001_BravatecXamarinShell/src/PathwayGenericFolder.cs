@@ -203,7 +203,7 @@ namespace Bravatec.Xamarin.Shell
                                              {
                                                  var icon = dm.l_PathwayIcons.FirstOrDefault(f => (pp.Icon_Id.HasValue && f.Id == pp.Icon_Id.Value));
                                                  Page page = null;
-                                                 page = new Shell.CustomisedPopUp(dm, pp.Title, pp.Information, icon.CDN_Address
+                                                 page = new Shell.CustomisedPopUp(dm, pp.Title, pp.Information, icon?.CDN_Address
 
                                                      );
                                                  Device.StartTimer(TimeSpan.FromSeconds(0.25), () =>
@@ -931,9 +931,9 @@ namespace Bravatec.Xamarin.Shell
                 else
                 {
                     gridPercent.ColumnDefinitions[0].Width = new GridLength(i_Percentage, GridUnitType.Star);
-                    // The bar reads as complete only when the numerator matches the total exactly.
+                    // The bar reads as complete only when the numerator reaches or exceeds the total.
                     // Only then is the tick image shown and the remainder column set to zero.
-                    if (i_Total == i_Percentage)
+                    if (i_Total <= i_Percentage)
                     {
                         gridPercent.ColumnDefinitions[1].Width = new GridLength(0, GridUnitType.Absolute);
                         imgStatus.Source = dm.Options.PathwayCompleteImage;
