@@ -250,7 +250,7 @@ namespace Bravatec.Xamarin.Shell
 											// their progress data only once.
 											l_ActionTypes = (from g in dm.l_PathwayItems
 												group g by g.AlternativeAction into s
-												select s.First ().Action).ToList ();
+												select s.Any (a => a.Action == s.Key) ? s.Key : s.First ().Action).ToList ();
 
 											dm.DataAccess.CallProcedure(dm.SessionId, "Get_Pathway_Category", new List<Param>
 												{
@@ -329,6 +329,7 @@ namespace Bravatec.Xamarin.Shell
 																			// immediately through the else branch.
 																			if(dm.l_PathwayValidProducts == null || (dm.l_PathwayValidProducts.Count == 0 && !b_GettingProds))
 																			{
+																				if(dm.l_PathwayValidProducts == null) { dm.l_PathwayValidProducts = new List<ValidProduct>(); }
 																				b_GettingProds = true;
 																				dm.DataAccess.CallProcedure(dm.SessionId, "GetMultiUserValidProducts", new List<Param>
 																					{
