@@ -70,7 +70,7 @@ namespace Bravatec.Xamarin.Shell
                     if (pc.b_CategoriseItems) { sp_CatOverride = p.CategoryAction; }
                     // With categorisation on, the label shows CategoryAction instead, but ClassId
                     // and the active test still use AlternativeAction.
-                    switch (sp_CatOverride.ToLower())
+                    switch ((sp_CatOverride ?? "").ToLower())
                     {
                         case "elearning":
                             lblCategory.Text = "Courses";
