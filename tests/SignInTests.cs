@@ -794,6 +794,7 @@ namespace GarteNo.Tests
         [Theory]
         [InlineData("amy@example.com", "amy@example.com", "== (Menu) ==")]
         [InlineData("not an email", "", "== Personal details (PersonalDetails) ==")]
+        [InlineData(null, "", "== Personal details (PersonalDetails) ==")]
         public void AccountWithoutEmailIsAskedForOne(string email, string stored, string screen)
         {
             using (AppHarness app = Start(o =>
@@ -806,11 +807,13 @@ namespace GarteNo.Tests
                 Do(app, "show", "Personal details");
                 Assert.StartsWith("== Personal details (PersonalDetails) ==", app.Screen);
 
-                Use(app, "type", "entry", email);
+                if (email != null)
+                    Use(app, "type", "entry", email);
                 Use(app, "tap", "Save");
                 Do(app, "answer Yes", screen);
 
                 Assert.StartsWith(screen, app.Screen);
+                Assert.DoesNotContain("error:", app.Screen);
                 Assert.Equal(stored, (string)Rows(app, "NotificationEmails").Single()["Email_Address"]);
             }
         }

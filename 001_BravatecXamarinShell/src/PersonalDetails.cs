@@ -136,11 +136,11 @@ namespace Bravatec.Xamarin.Shell
 
         /// <summary>
         /// Nothing is saved, and no message is shown, when the email field is absent or the text
-        /// fails IsValidEmail. A null Text would throw here.
+        /// fails IsValidEmail. A null Text counts as invalid.
         /// </summary>
         void Save()
         {
-            if (this._emailEntry != null && this._emailEntry.Entry.Text.IsValidEmail())
+            if (this._emailEntry != null && this._emailEntry.Entry.Text != null && this._emailEntry.Entry.Text.IsValidEmail())
             {
                 SaveEmail();
             }
