@@ -272,7 +272,7 @@ namespace Bravatec.Xamarin.Shell
                         // example, totals 10, 10, 8 give "1=", "1=", "3", and totals 10, 10, 10, 7
                         // give "1=", "1=", "1=", "4". The list must already be sorted descending,
                         // or equal totals will not sit next to each other.
-                        int i = 0, lastValue = 0;
+                        int i = 0, lastValue = int.MinValue;
                         foreach (var points in l_UserPoints)
                         {
                             if (points.Total_Points != lastValue)
@@ -289,7 +289,7 @@ namespace Bravatec.Xamarin.Shell
                             else
                             {
                                 if (l_UserPoints.Count(c => c.Total_Points == points.Total_Points) > 1)
-                                    points.RankOrder = i.ToString() + "=";
+                                    points.RankOrder = (l_UserPoints.FindIndex(c => c.Total_Points == points.Total_Points) + 1).ToString() + "=";
                                 else
                                     points.RankOrder = i.ToString();
 
@@ -329,13 +329,13 @@ namespace Bravatec.Xamarin.Shell
                                 lbl_PersonalName.Text = pt_PersonalRank != null ? pt_PersonalRank?.Firstname + " " + pt_PersonalRank?.Surname : dataManager.MultiUser.Firstname + " " + dataManager.MultiUser.Surname;
                                 lbl_SiteName.Text = pt_PersonalRank?.Site_Name;
 
-                                ReFormatUserLeaderBoard(false);
+                                ReFormatUserLeaderBoard(OwnSiteOnly);
                             });
                         });
                     });
             else
             {
-                int i = 0, lastValue = 0;
+                int i = 0, lastValue = int.MinValue;
                 // PointsTotal objects are shared with l_UserPoints, so rewriting RankOrder here
                 // changes the cached entries too. Reselecting the global view recomputes the
                 // global ranks over the full list.
@@ -365,7 +365,7 @@ namespace Bravatec.Xamarin.Shell
                     else
                     {
                         if (l_UserPoints.Count(c => c.Total_Points == points.Total_Points) > 1)
-                            points.RankOrder = i.ToString() + "=";
+                            points.RankOrder = (dif.FindIndex(c => c.Total_Points == points.Total_Points) + 1).ToString() + "=";
                         else
                             points.RankOrder = i.ToString();
 
@@ -448,7 +448,8 @@ namespace Bravatec.Xamarin.Shell
                 }
                 else
                 {
-                    pt_Profile.ProfilePic = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.PersonPlaceholder.png");
+                    l_ProfileIds.RemoveAt(0);
+                    LoopThroughAndGetProfilePics(l_ProfileIds);
                 }
             }
         }
@@ -500,7 +501,7 @@ namespace Bravatec.Xamarin.Shell
                     l_SitePoints = dataManager.DataAccess.GetList<PointsTotal>(ar, true, null);
                     l_SitePoints = l_SitePoints.OrderByDescending(o => o.Total_Points).ToList();
 
-                    int i = 0, lastValue = 0;
+                    int i = 0, lastValue = int.MinValue;
                     foreach (var points in l_SitePoints)
                     {
                         // This lookup depends on l_Sites having been loaded. Until GetSites has
@@ -522,7 +523,7 @@ namespace Bravatec.Xamarin.Shell
                         else
                         {
                             if (l_SitePoints.Count(c => c.Total_Points == points.Total_Points) > 1)
-                                points.RankOrder = i.ToString() + "=";
+                                points.RankOrder = (l_SitePoints.FindIndex(c => c.Total_Points == points.Total_Points) + 1).ToString() + "=";
                             else
                                 points.RankOrder = i.ToString();
 
