@@ -200,6 +200,8 @@ namespace Bravatec.Xamarin.Shell
             // can be updated.
             Device.BeginInvokeOnMainThread(delegate ()
             {
+                try
+                {
                 l_config = dataManager.DataAccess.GetList<Bravatec.Xamarin.Forms.Generic_Configuration>(r, true, null);
 
                 if (this.OverlayController != null)
@@ -217,13 +219,20 @@ namespace Bravatec.Xamarin.Shell
                                                 new Param("IdList", "idlist", l_config.Select(s => (object)s.Id).ToArray())
                         },
                         new AsyncCallback(GetDocuments));
+                }
+                catch (Exception ex)
+                {
+                    if (this.OverlayController != null)
+                        this.OverlayController.HideOverlay();
+                    this.dataManager.GenericFaultHandling(ex);
+                }
             });
         }
 
 
         /// <summary>
-        /// Stores the prize documents and starts the URL chain. Any exception here is swallowed, so
-        /// the overlay stays up and no grid is drawn.
+        /// Stores the prize documents and starts the URL chain. Any exception here is reported and
+        /// the overlay is hidden.
         /// </summary>
         private void GetDocuments(IAsyncResult result)
         {
@@ -231,12 +240,34 @@ namespace Bravatec.Xamarin.Shell
             {
                 l_prizes = this.dataManager.DataAccess.GetList<Documents>(result, true, null);
 
+                if (l_prizes.Count == 0)
+                {
+                    Device.BeginInvokeOnMainThread(delegate ()
+                    {
+                        if (this.OverlayController != null)
+                        {
+                            this.OverlayController.HideOverlay();
+                            this.OverlayController.ChangeOverlayText("");
+                        }
+                        DrawPrizes();
+                    });
+                    return;
+                }
+
                 this.GetAzureURL();
 
             }
             catch (Exception ex)
             {
-                ex.ToString();
+                Device.BeginInvokeOnMainThread(delegate ()
+                {
+                    if (this.OverlayController != null)
+                    {
+                        this.OverlayController.HideOverlay();
+                        this.OverlayController.ChangeOverlayText("");
+                    }
+                });
+                this.dataManager.GenericFaultHandling(ex);
             }
         }
 
@@ -287,13 +318,17 @@ namespace Bravatec.Xamarin.Shell
                     l_prizes.RemoveAt(0);
                     this.GetAzureURL();
 
-                    if (this.OverlayController != null)
+                    // Progress is derived from counts. With 5 configurations and 3 prizes
+                    // remaining, the text reads "Prize 2 of 5".
+                    string progressText = "Loading Prizes. Prize " + (l_config.Count - l_prizes.Count) + " of " + l_config.Count.ToString();
+                    Device.BeginInvokeOnMainThread(delegate ()
                     {
-                        this.OverlayController.ShowOverlay();
-                        // Progress is derived from counts. With 5 configurations and 3 prizes
-                        // remaining, the text reads "Prize 2 of 5".
-                        this.OverlayController.ChangeOverlayText("Loading Prizes. Prize " + (l_config.Count - l_prizes.Count) +" of "+ l_config.Count.ToString());
-                    }
+                        if (this.OverlayController != null)
+                        {
+                            this.OverlayController.ShowOverlay();
+                            this.OverlayController.ChangeOverlayText(progressText);
+                        }
+                    });
                 }
                 else
                 {
