@@ -224,6 +224,9 @@ namespace GarteNo.Tests
                 AssertEarners(app, (int)o_Point["Id"], 40001, 801);
 
                 app.Run("answer OK");
+                // A PIN typed again doesn't offer the same prize a second time.
+                app.Run("type " + app.Item("Enter PIN") + " 1234");
+                Assert.Contains("button \"REDEEM\" (disabled)", app.Screen);
                 app.Run("back");
                 app.Run("back");
                 app.Run("back");

@@ -112,9 +112,10 @@ namespace Bravatec.Xamarin.Shell
                 HeightRequest = 50
             };
 
+            bool b_Redeeming = false;
             e_PIN.TextChanged += (sender, e) =>
             {
-                btn_Redeem.IsEnabled = true;
+                btn_Redeem.IsEnabled = !b_Redeeming;
             };
 
 
@@ -139,6 +140,7 @@ namespace Bravatec.Xamarin.Shell
                 }
 
                 btn_Redeem.IsEnabled = false;
+                b_Redeeming = true;
 
                 try
                 {
@@ -198,6 +200,7 @@ namespace Bravatec.Xamarin.Shell
                                             Device.BeginInvokeOnMainThread(() =>
                                             {
                                                 DisplayAlert("Oops!", "Something went wrong, please try again", "OK");
+                                                b_Redeeming = false;
                                                 btn_Redeem.IsEnabled = true;
                                             });
                                         }
@@ -208,6 +211,7 @@ namespace Bravatec.Xamarin.Shell
                                 Device.BeginInvokeOnMainThread(() =>
                                 {
                                     DisplayAlert("Oops!", "Something went wrong, please try again", "OK");
+                                    b_Redeeming = false;
                                     btn_Redeem.IsEnabled = true;
                                 });
                             }
@@ -219,6 +223,7 @@ namespace Bravatec.Xamarin.Shell
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         DisplayAlert("Oops!", "Something went wrong, please try again", "OK");
+                        b_Redeeming = false;
                         btn_Redeem.IsEnabled = true;
                     });
                 }
