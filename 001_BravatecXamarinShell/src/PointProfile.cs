@@ -36,8 +36,8 @@ namespace Bravatec.Xamarin.Shell
         private bool b_ShowLoggedInUser = true;
 
         /// <summary>
-        /// Set only inside the Get_Multiusers callback, so they stay 0 until that call completes
-        /// and always stay 0 for the logged-in user. The gift calls send these values.
+        /// Set from the profile passed to the constructor and again inside the Get_Multiusers
+        /// callback. They always stay 0 for the logged-in user. The gift calls send these values.
         /// </summary>
         private int i_ViewedMUID;
         private int i_ViewedSiteID;
@@ -74,6 +74,8 @@ namespace Bravatec.Xamarin.Shell
                     PositionId = mu_profile.PositionId,
                     SiteId = mu_profile.SiteId
                 };
+                this.i_ViewedMUID = mu_profile.MultiUserId;
+                this.i_ViewedSiteID = Convert.ToInt32(mu_profile.SiteId);
 
                 //Get Gift Relationship with current multi user and, get Recipient Multi User.
                 this.dataManager.DataAccess.CallProcedure(this.dataManager.SessionId, "Get_Multiusers", new List<Param>
@@ -431,7 +433,13 @@ namespace Bravatec.Xamarin.Shell
             }
             else
             {
-                // Reads gc.Value directly, so this throws when key 877 was not found. The text has
+                if (this.gc == null)
+                {
+                    await DisplayAlert("Oops!", "Something went wrong, please try again", "OK");
+                    return;
+                }
+
+                // Reads gc.Value, which is set only when key 877 was found. The text has
                 // no space before the amount.
                 bool b_Confirm = await DisplayAlert("Confirmation", "You are about to gift this months" + this.gc.Value + " miles to " + this.mu_CurrentUser.Firstname + " " + this.mu_CurrentUser.Surname, "OK", "Cancel");
 
@@ -514,9 +522,8 @@ namespace Bravatec.Xamarin.Shell
                                                 }, arRes=>
                                                 {
 
-                                                    // Reads arRes1, the earlier result, again; arRes is
-                                                    // left unread.
-                                                    this.dataManager.DataAccess.GetList<IdObj>(arRes1);
+                                                    // Reads the site result only to finish the call.
+                                                    this.dataManager.DataAccess.GetList<IdObj>(arRes);
 
                                                     // Display success message
                                                     Device.BeginInvokeOnMainThread(async () => {
