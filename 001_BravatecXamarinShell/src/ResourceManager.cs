@@ -107,6 +107,7 @@ namespace Bravatec.Xamarin.Shell
                 }
                 catch (Exception e)
                 {
+                    State = State.Failed;
                     _dataManager.GenericFaultHandling(e);
                     OnResourceOpened(this, new EventArgs());
                 }
