@@ -199,12 +199,15 @@ namespace Bravatec.Xamarin.Shell
                     }
                 });
 
-                // This runs on the callback thread, not inside the main-thread block above. A
+                // This check runs on the callback thread; the photo itself is set on the main thread. A
                 // cached photo is used first. If there is none, the photo is fetched only when a
                 // card exists.
                 if (DataManager.MultiUser.RewardCardImage != null)
                 {
-                    img_Photo.Source = ImageSource.FromStream(() => { return new MemoryStream(DataManager.MultiUser.RewardCardImage); });
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        img_Photo.Source = ImageSource.FromStream(() => { return new MemoryStream(DataManager.MultiUser.RewardCardImage); });
+                    });
                 }
                 else if (DataManager.rc_RewardCard != null)
                 {
