@@ -486,6 +486,11 @@ namespace GarteNo.Tests
                 Assert.Contains("Jack Moss", app.Screen);
                 Assert.DoesNotContain("Kim Lee", app.Screen);
                 Do(app, "tap", "Jack Moss");
+                // Found again by a new search, he is still chosen: a tap takes him off the list.
+                Do(app, "type", "Search", "Jac");
+                Do(app, "tap", "Jack Moss");
+                Assert.Contains("button \"Add to List\" (disabled)", app.Screen);
+                Do(app, "tap", "Jack Moss");
                 Do(app, "tap", "Add to List");
                 Assert.Equal(10002, (int)Row(app, "Generic_Configuration", r => (int)r["Parent_Id"] == 4 && (string)r["Value"] == "10010")["Create_Id"]);
                 app.Run("back");

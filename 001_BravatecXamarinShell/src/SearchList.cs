@@ -200,6 +200,9 @@ namespace Bravatec.Xamarin.Shell
                 foreach (var mu_Appraisers in l_MuIds.OrderBy(o => o.Firstname))
                 {
                     Grid stackview = new Grid() { BackgroundColor = AlternatingRowColour, HorizontalOptions = LayoutOptions.FillAndExpand };
+                    // A person already chosen is redrawn selected, so a tap deselects them.
+                    if (l_MuIdsToAddToList.Contains(mu_Appraisers.MultiUserId))
+                        stackview.BackgroundColor = DataManager.Options.SelectedTabBackground;
                     stackview.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Auto) });
                     // The id is stored on the row so that the tap handler and the colour restore
                     // can identify the row.
