@@ -280,7 +280,7 @@ namespace Bravatec.Xamarin.Shell
                         // this exact assignment.
                         var l_AssignId = dataManager.DataAccess.GetList<Bravatec.Xamarin.Forms.IdObj>(ar, true);
 
-                        if (l_AssignId.Count > 0)
+                        if (l_AssignId != null && l_AssignId.Count > 0)
                         {
                             // The link call passes the venue's MultiId so the new assignment is
                             // tied to the chosen site.
