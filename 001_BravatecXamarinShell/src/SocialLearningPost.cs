@@ -449,7 +449,7 @@ namespace Bravatec.Xamarin.Shell
             {
                 DisplayAlert("Please enter a title", "", "OK"); return false;
             }
-            else if (p_Category.SelectedIndex < 1)
+            else if (p_Category.SelectedIndex < CategoryRowOffset())
             {
                 DisplayAlert("Please select a category", "", "OK"); return false;
             }
@@ -472,9 +472,10 @@ namespace Bravatec.Xamarin.Shell
         {
             try
             {
+                var l_Loaded = DataManager.DataAccess.GetList<CategoryString>(result, true, null);
                 Device.BeginInvokeOnMainThread(() => {
 
-                    l_Categories = DataManager.DataAccess.GetList<CategoryString>(result, true, null);
+                    l_Categories = l_Loaded;
                     // Sorted here so that the index arithmetic in BtnUpload_Clicked refers to the
                     // same order the picker shows.
                     l_Categories = l_Categories.OrderBy(o => o.Category).ToList();
@@ -513,12 +514,12 @@ namespace Bravatec.Xamarin.Shell
                 }
                 else
                 {
-                    Device.BeginInvokeOnMainThread(() => { Navigation.PopAsync(); DisplayAlert("Error", "Error starting upload", "OK"); });
+                    Device.BeginInvokeOnMainThread(() => { RestoreAfterUpload(); Navigation.PopAsync(); DisplayAlert("Error", "Error starting upload", "OK"); });
                 }
             }
             catch (Exception e)
             {
-                Device.BeginInvokeOnMainThread(() => { Navigation.PopAsync(); DisplayAlert("Error", e.Message, "OK"); });
+                Device.BeginInvokeOnMainThread(() => { RestoreAfterUpload(); Navigation.PopAsync(); DisplayAlert("Error", e.Message, "OK"); });
             }
         }
 
@@ -541,17 +542,17 @@ namespace Bravatec.Xamarin.Shell
                     }
                     else
                     {
-                        Device.BeginInvokeOnMainThread(() => { Navigation.PopAsync(); DisplayAlert("Oops", "The file has failed to upload. Please try again", "OK"); });
+                        Device.BeginInvokeOnMainThread(() => { RestoreAfterUpload(); Navigation.PopAsync(); DisplayAlert("Oops", "The file has failed to upload. Please try again", "OK"); });
                     }
                 }
                 else
                 {
-                    Device.BeginInvokeOnMainThread(() => { Navigation.PopAsync(); DisplayAlert("Upload Failed", "Unknown Error", "OK"); });
+                    Device.BeginInvokeOnMainThread(() => { RestoreAfterUpload(); Navigation.PopAsync(); DisplayAlert("Upload Failed", "Unknown Error", "OK"); });
                 }
             }
             catch (Exception)
             {
-                Device.BeginInvokeOnMainThread(() => { Navigation.PopAsync(); DisplayAlert("Upload Failed", "The file has failed to upload. Please try again", "OK"); });
+                Device.BeginInvokeOnMainThread(() => { RestoreAfterUpload(); Navigation.PopAsync(); DisplayAlert("Upload Failed", "The file has failed to upload. Please try again", "OK"); });
             }
         }
 
@@ -618,8 +619,8 @@ namespace Bravatec.Xamarin.Shell
         }
 
         /// <summary>
-        /// A false result raises no alert and leaves the overlay shown. Only true hides it,
-        /// refreshes the parent list and closes the page.
+        /// A false result hides the overlay, closes the page and reports the failure. Only true
+        /// refreshes the parent list.
         /// </summary>
         void EndUserUploadCompleted(IAsyncResult result)
         {
@@ -656,8 +657,25 @@ namespace Bravatec.Xamarin.Shell
                         }
                         );
                 }
+                else
+                {
+                    Device.BeginInvokeOnMainThread(() => { RestoreAfterUpload(); Navigation.PopAsync(); DisplayAlert("Upload Failed", "The file has failed to upload. Please try again", "OK"); });
+                }
             }
-            catch (Exception e) { Device.BeginInvokeOnMainThread(() => { Navigation.PopAsync(); DisplayAlert("Error", e.Message, "OK"); }); }
+            catch (Exception e) { Device.BeginInvokeOnMainThread(() => { RestoreAfterUpload(); Navigation.PopAsync(); DisplayAlert("Error", e.Message, "OK"); }); }
+        }
+
+        // Hides the overlay and restores the sleep mode switched off by BtnUpload_Clicked.
+        private void RestoreAfterUpload()
+        {
+            OverlayController.HideOverlay();
+            DependencyService.Get<ISettingsManager>().SetSleepMode(true);
+        }
+
+        // Number of placeholder rows at the top of the category picker.
+        private int CategoryRowOffset()
+        {
+            return (Device.OS == TargetPlatform.iOS || Device.OS == TargetPlatform.Android) ? 1 : 0;
         }
 
         /// <summary>
@@ -685,7 +703,7 @@ namespace Bravatec.Xamarin.Shell
                     new Param("Session", DataManager.SessionId),
                     new Param("Title", "NVarchar", e_Title.Text),
                     new Param("Description", "NVarchar", !String.IsNullOrWhiteSpace(e_Description.Text) ? e_Description.Text : ""),
-                    new Param("Category", l_Categories[p_Category.SelectedIndex -1].Category),
+                    new Param("Category", l_Categories[p_Category.SelectedIndex - CategoryRowOffset()].Category),
                     new Param("Tags", "NVarchar", !String.IsNullOrWhiteSpace(e_Tags.Text) ? e_Tags.Text : ""),
                     new Param("FileType", s_UploadFileExtension.Replace(".",""))
                 }, new AsyncCallback(StartUserUploadCompleted));
