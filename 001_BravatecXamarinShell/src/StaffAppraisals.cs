@@ -117,7 +117,7 @@ namespace Bravatec.Xamarin.Shell
 			};
 
 			g_Base.Children.Add(ai_Loading, 0, 1);
-			g_Base.Children.Add(g_Page, 0, 1);
+			g_Base.Children.Add(g_Page, 0, 0);
 
 			Content = g_Base;
 
@@ -132,8 +132,8 @@ namespace Bravatec.Xamarin.Shell
                 new Param("Key_Id", 213)
             }, ar =>
             { 
-                // If reading the result throws, the error is swallowed and nothing is drawn, so
-                // the loading indicator keeps spinning.
+                // If reading the result throws, the list is still drawn without admin rights, and
+                // the loading indicator is hidden.
                 try
                 {
                     var t_genConfig = DataManager.DataAccess.GetList<Generic_Configuration>(ar, true, null);
@@ -153,7 +153,10 @@ namespace Bravatec.Xamarin.Shell
                         DrawAppraisals(l_StaffAssigns);
                     });
                 }
-                catch { }
+                catch
+                {
+                    DrawAppraisals(l_StaffAssigns);
+                }
             });
         }
 
@@ -227,7 +230,7 @@ namespace Bravatec.Xamarin.Shell
 
 						Label assigned = new Label()
 						{
-							Text = "Assigned: " + aav.AssignDate.Value.ToString("dd/MM/yyyy"),
+							Text = "Assigned: " + (aav.AssignDate != null ? aav.AssignDate.Value.ToString("dd/MM/yyyy") : ""),
 							TextColor = DataManager.Options.DarkText,
 							VerticalOptions = LayoutOptions.Center,
 							FontSize = 13.5
