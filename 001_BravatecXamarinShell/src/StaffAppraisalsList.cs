@@ -110,8 +110,7 @@ namespace Bravatec.Xamarin.Shell
             #region Get API
 
             // The parent page holds the loaded list, so the procedure is only called when no list
-            // is stored yet. When a list is already stored nothing here draws it, and the spinner
-            // stays visible.
+            // is stored yet. When a list is already stored it is drawn from there.
             if (s_ParentPage.l_Assigns == null)
             {
                 DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetAppraisalAssignView", new List<Param>
@@ -120,6 +119,10 @@ namespace Bravatec.Xamarin.Shell
                     new Param("HtmlIntro", 1)
                 },
                 new AsyncCallback(GetAppraisalsCompleted));
+            }
+            else
+            {
+                GetAppraisalsCompleted(null);
             }
 
             #endregion
@@ -139,9 +142,12 @@ namespace Bravatec.Xamarin.Shell
         {
             try
             {
-                // Runs on the callback of the asynchronous call. Drawing is handed to the main
-                // thread in DrawStaffAppraisals.
-                s_ParentPage.l_Assigns = DataManager.DataAccess.GetList<AppraisalAssignView>(result);
+                // Runs on the callback of the asynchronous call, or with no result when the parent
+                // page already holds the list. Drawing is handed to the main thread in DrawStaffAppraisals.
+                if (result != null)
+                {
+                    s_ParentPage.l_Assigns = DataManager.DataAccess.GetList<AppraisalAssignView>(result);
+                }
                 // Remove Mojo appraisals
                 if (s_ParentPage.l_Assigns != null)
                 {
@@ -222,9 +228,9 @@ namespace Bravatec.Xamarin.Shell
                         // never defined, so the grid adds a column for it.
                         g_App.Children.Add(lbl_Emp, 1, 3, 0, 1);
                         
-                        // The cast throws if AssignDate is null. That happens on the UI thread,
+                        // A missing AssignDate leaves the date blank. This runs on the UI thread,
                         // outside the try block in GetAppraisalsCompleted.
-                        Label lbl_Date = new Label { Text = "Assigned: " + ((DateTime)aav.AssignDate).ToString("dd/MM/yyyy"), TextColor = DataManager.Options.DarkText, VerticalOptions = LayoutOptions.Center, FontSize = 13 };
+                        Label lbl_Date = new Label { Text = "Assigned: " + (aav.AssignDate != null ? ((DateTime)aav.AssignDate).ToString("dd/MM/yyyy") : ""), TextColor = DataManager.Options.DarkText, VerticalOptions = LayoutOptions.Center, FontSize = 13 };
                         g_App.Children.Add(lbl_Date, 3, 0);
                         if (Device.OS == TargetPlatform.Windows)
                         {
