@@ -212,14 +212,14 @@ namespace Bravatec.Xamarin.Shell
             {
                 DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetEvents", new List<Param>()
                 {
-                    new Param("MultiUserId", DataManager.MultiUser.MultiUserId)
+                    new Param("MultiUserId", MultiUserId)
                 }, ar =>
                 {
                     l_EventsMulti = DataManager.DataAccess.GetList<Bravatec.Xamarin.Forms.Events_View>(ar, true);
                     DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetMultiUserCerts", new List<Param>()
                     {
                         new Param("MultiUserId", MultiUserId)
-                    }, GetMultiUserPassDatesCompleted);
+                    }, r => { if (MultiUserId == i_CurrentMultiUserId) GetMultiUserPassDatesCompleted(r); });
                 });
             }
         }
