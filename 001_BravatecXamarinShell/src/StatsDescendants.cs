@@ -618,6 +618,7 @@ namespace Bravatec.Xamarin.Shell
             this.i_CurrentMultiUserId = MultiUserId;
                                                                                         // clear list & show loading
             lv_List.ItemsSource = null;
+            s_Mode = "";
             lv_List.IsVisible = false;
             ai_Loading.IsVisible = true;
             ai_Loading.IsRunning = true;
@@ -701,11 +702,21 @@ namespace Bravatec.Xamarin.Shell
 
                 // Redraws from all accumulated pages, not just the new one.
                 DrawDescStats(dm_Current, false);                                            // draw the list
-                b_QueryRunning = false;
             }
             catch (Exception ex)
             {
                 DataManager.GenericFaultHandling(ex);
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    ai_Loading.IsVisible = false;
+                    ai_Loading.IsRunning = false;
+                    lv_List.Opacity = 1;
+                    e_Search.IsEnabled = true;
+                });
+            }
+            finally
+            {
+                b_QueryRunning = false;
             }
         }
 
@@ -843,8 +854,8 @@ namespace Bravatec.Xamarin.Shell
                     else
                     {                                                                   // Search - checking names and position
                         // Matching is a lower-case substring test over "first surname position". A
-                        // null name or position throws here.
-                        foreach (MIRIVOMobileHierarchyStatsQueryResult i in from w in l_RawData where (w.Firstname.ToLower() + " " + w.Surname.ToLower() + " " + w.Position.ToLower()).Contains(s_SearchText) orderby w.Surname select w)
+                        // null name throws here.
+                        foreach (MIRIVOMobileHierarchyStatsQueryResult i in from w in l_RawData where (w.Firstname.ToLower() + " " + w.Surname.ToLower() + " " + (w.Position ?? "").ToLower()).Contains(s_SearchText) orderby w.Surname select w)
                         {
                             l_ItemsToDraw.Add(GetDescStatsListViewItem(i, Mode));
                         }
@@ -854,7 +865,7 @@ namespace Bravatec.Xamarin.Shell
                 case DrawMode.Passed:
 
                     foreach (MIRIVOMobileHierarchyStatsQueryResult i in (from w in l_RawData
-                                                                       where (w.Firstname.ToLower() + " " + w.Surname.ToLower() + " " + w.Position.ToLower()).Contains(s_SearchText)
+                                                                       where (w.Firstname.ToLower() + " " + w.Surname.ToLower() + " " + (w.Position ?? "").ToLower()).Contains(s_SearchText)
                                                                        orderby w.CompletePercentage descending, w.FailPercentage descending, w.PartCompletePercentage descending, w.Surname select w))
                     {
                         l_ItemsToDraw.Add(GetDescStatsListViewItem(i, Mode));
@@ -864,7 +875,7 @@ namespace Bravatec.Xamarin.Shell
                 case DrawMode.Failed:
 
                     foreach (MIRIVOMobileHierarchyStatsQueryResult i in (from w in l_RawData
-                                                                       where (w.Firstname.ToLower() + " " + w.Surname.ToLower() + " " + w.Position.ToLower()).Contains(s_SearchText)
+                                                                       where (w.Firstname.ToLower() + " " + w.Surname.ToLower() + " " + (w.Position ?? "").ToLower()).Contains(s_SearchText)
                                                                        orderby w.FailPercentage descending, w.PartCompletePercentage descending, w.CompletePercentage descending, w.Surname select w))
                     {
                         l_ItemsToDraw.Add(GetDescStatsListViewItem(i, Mode));
@@ -874,7 +885,7 @@ namespace Bravatec.Xamarin.Shell
                 case DrawMode.Incomplete:
 
                     foreach (MIRIVOMobileHierarchyStatsQueryResult i in (from w in l_RawData
-                                                                       where (w.Firstname.ToLower() + " " + w.Surname.ToLower() + " " + w.Position.ToLower()).Contains(s_SearchText)
+                                                                       where (w.Firstname.ToLower() + " " + w.Surname.ToLower() + " " + (w.Position ?? "").ToLower()).Contains(s_SearchText)
                                                                        orderby w.PartCompletePercentage descending, w.CompletePercentage descending, w.FailPercentage descending, w.Surname select w))
                     {
                         l_ItemsToDraw.Add(GetDescStatsListViewItem(i, Mode));
@@ -884,7 +895,7 @@ namespace Bravatec.Xamarin.Shell
                 case DrawMode.NotStarted:
 
                     foreach (var i in (from w in l_RawData
-                                       where (w.Firstname.ToLower() + " " + w.Surname.ToLower() + " " + w.Position.ToLower()).Contains(s_SearchText)
+                                       where (w.Firstname.ToLower() + " " + w.Surname.ToLower() + " " + (w.Position ?? "").ToLower()).Contains(s_SearchText)
                                        orderby w.NotStartedPercentage descending, w.CompletePercentage descending, w.FailPercentage descending, w.Surname select w))
             {
                         l_ItemsToDraw.Add(GetDescStatsListViewItem(i, Mode));
@@ -899,14 +910,14 @@ namespace Bravatec.Xamarin.Shell
                 {
                     try
                     {
-                        // Android rows are kept between draws and cleared only when the mode
-                        // changes. A new page in the same mode then appends only rows whose
-                        // ClassId is not already present.
-                        if (s_Mode != dm_Current.ToString())
+                        // Android rows are kept between draws and cleared when the mode or search
+                        // text changes, or a new load starts. A new page in the same mode then
+                        // appends only rows whose ClassId is not already present.
+                        if (s_Mode != dm_Current.ToString() + "|" + s_SearchText)
                         {
                             sl_ItemsList.Children.Clear();
                         }
-                        s_Mode = dm_Current.ToString();
+                        s_Mode = dm_Current.ToString() + "|" + s_SearchText;
 
                         // One recognizer is shared by every new row. It finds the tapped row
                         // through the sender's ClassId.
@@ -915,8 +926,7 @@ namespace Bravatec.Xamarin.Shell
                         foreach (DescStatsListViewItem item in l_ItemsToDraw)
                         {
                             // Skips rows already drawn, so paging and repeated redraws do not
-                            // duplicate people. Because existing rows are not removed, a search
-                            // redraw in the same mode does not hide rows drawn before.
+                            // duplicate people.
                             if (sl_ItemsList.Children.Count(c => c.ClassId == item.MultiUserId.ToString()) == 0)
                             {
                                 var g_Cell = new Grid
