@@ -156,7 +156,12 @@ namespace Bravatec.Xamarin.Shell
 
 			// Users with reports open one level down, on their own direct reports. Everyone else
 			// sees only their own row.
-			if (this.DataManager.MultiUser.HasDescendants)
+			if (this.DataManager.MultiUser == null)
+			{
+				ai_Loading.IsVisible = false;
+				ai_Loading.IsRunning = false;
+			}
+			else if (this.DataManager.MultiUser.HasDescendants)
 			{
 				GetDescendants(this.DataManager.MultiUser.MultiUserId, this.DataManager.MultiUser.Firstname + " " + this.DataManager.MultiUser.Surname);
 			}
