@@ -351,8 +351,8 @@ namespace Bravatec.Xamarin.Shell
                 DataManager.l_ProductsUsed = DataManager.DataAccess.GetList<ProductsUsed>(result);
 
                 // Under Stats, the parent is told first, then the signed-in user loads. Otherwise
-                // only an explicitly requested user loads. The constructor passed that user's name
-                // and position, which are stored for this moment.
+                // an explicitly requested user loads, or the signed-in user when none was given.
+                // The constructor passed that user's name and position, which are stored for this moment.
                 if (p_ParentPage is Stats)
                 {
                     (p_ParentPage as Stats).ProductsUsedLoaded();
@@ -368,6 +368,13 @@ namespace Bravatec.Xamarin.Shell
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         LoadStats(0, i_MultiUserIdToLoad, s_NameToLoad, s_PositionToLoad);
+                    });
+                }
+                else
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        LoadLoggedInUserStats();
                     });
                 }
             }
@@ -435,7 +442,7 @@ namespace Bravatec.Xamarin.Shell
                 {
                     new Param("MultiUserId", MultiUserId)
                 },
-                GetMultiUserStatsCompleted);
+                r => { if (MultiUserId == i_CurrentMultiUserId) GetMultiUserStatsCompleted(r); });
             }
         }
 
