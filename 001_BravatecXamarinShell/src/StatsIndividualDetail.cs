@@ -199,7 +199,7 @@ namespace Bravatec.Xamarin.Shell
             // the value is rounded with midpoints going away from zero, so 49.5 becomes 50%.
             detailsGrid.Children.Add(new Label
                 {
-                    Text = StatInfo.CourseStatus == "Complete" ? "100%" : Convert.ToInt32(Math.Round(StatInfo.PercentPagesComplete.Value,0,MidpointRounding.AwayFromZero)).ToString() + "%",
+                    Text = StatInfo.CourseStatus == "Complete" ? "100%" : Convert.ToInt32(Math.Round(StatInfo.PercentPagesComplete.GetValueOrDefault(),0,MidpointRounding.AwayFromZero)).ToString() + "%",
                     TextColor = this.DataManager.Options.DarkText,
                     FontSize = 13,
                     VerticalOptions = LayoutOptions.Center,
