@@ -30,6 +30,8 @@ namespace Bravatec.Xamarin.Shell
         private bool b_ClearingSearch = false;
         private Color c_AlternatingRowColour;
         private string s_Mode = "";
+        private DrawMode dm_QuerySort;
+        private string s_QueryFilter = "";
         /// <summary>
         /// Each read flips the stored colour between the two option colours and returns the new
         /// one. Reading it twice for one row skips a colour. The backing field is reset to
@@ -284,8 +286,8 @@ namespace Bravatec.Xamarin.Shell
 
                             DataManager.DataAccess.CallMIRIVO(this.DataManager.SessionId, "dynamicmobilesitehierarchystatsquery", new List<Param> {
                                 new Param("MultiUserId", i_CurrentMultiUserId),
-                                new Param("SortMode", ((int)dm_Current == 0) ? "" : dm_Current.ToString().ToLower()),
-                                new Param("InFilter", (e_Search.Text != null) ?  e_Search.Text.ToLower() : ""),
+                                new Param("SortMode", ((int)dm_QuerySort == 0) ? "" : dm_QuerySort.ToString().ToLower()),
+                                new Param("InFilter", s_QueryFilter),
                                 new Param("RowFrom", (i_CurrentPageIndex * i_PageSize) + 1),
                                 new Param("RowTo", (i_CurrentPageIndex * i_PageSize) + i_PageSize)
                             }, MobileSiteHierarchyStatsQueryCompleted);
@@ -336,6 +338,8 @@ namespace Bravatec.Xamarin.Shell
             if (DataManager.MultiUser.MultiUserId > 0)
             {
                 i_CurrentPageIndex = 0;
+                dm_QuerySort = dm_Current;
+                s_QueryFilter = (e_Search.Text != null) ? e_Search.Text.ToLower() : "";
                 b_MoreDataToLoad = true;
                 l_RawData.Clear();
                 b_QueryRunning = true;
@@ -373,6 +377,14 @@ namespace Bravatec.Xamarin.Shell
             catch (Exception ex)
             {
                 DataManager.GenericFaultHandling(ex);
+                b_QueryRunning = false;
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    ai_Loading.IsVisible = false;
+                    ai_Loading.IsRunning = false;
+                    e_Search.IsEnabled = true;
+                    lv_List.Opacity = 1;
+                });
             }
         }
         private void SiteStatsReturned(List<MIRIVOMobileSiteHierarchyStatsQueryResult> Data, bool LoadingFromMenu = false)
@@ -386,7 +398,7 @@ namespace Bravatec.Xamarin.Shell
             // Only a final, short page replaces the shared cache, and only when it came from the
             // server. A multi-page result is never cached, and cached data is never written back
             // over itself.
-            if(!b_MoreDataToLoad && !LoadingFromMenu)
+            if(!b_MoreDataToLoad && !LoadingFromMenu && i_CurrentPageIndex == 0)
                 DataManager.l_SiteStats = Data;
 
             // The first page for a user decides whether search filters locally or goes back to the
@@ -517,12 +529,9 @@ namespace Bravatec.Xamarin.Shell
                 {
                     try
                     {
-                        // On Android, rows are built by hand. The stack is cleared only when the
-                        // sort mode changes. Otherwise existing rows stay and only sites not yet
-                        // present are appended, so a changed search filter does not remove rows
-                        // that no longer match.
-                        if (s_Mode != dm_Current.ToString())
-                            sl_ItemsList.Children.Clear();
+                        // On Android, rows are built by hand. The stack is cleared on every draw
+                        // and rebuilt from the current filtered and sorted rows.
+                        sl_ItemsList.Children.Clear();
                         s_Mode = dm_Current.ToString();
 
                         foreach (SiteStatsListViewItem o in l_ItemsToDraw)
