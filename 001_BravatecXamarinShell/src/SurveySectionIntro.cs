@@ -183,20 +183,19 @@ namespace Bravatec.Xamarin.Shell
             NextUnansweredQuestion(sq);
         }
 
-        void NextUnansweredQuestion(SurveyQuestionList sq)
+        async void NextUnansweredQuestion(SurveyQuestionList sq)
         {
 
-            Navigation.PushAsync(new SurveyQuestion(DataManager, surveyInfoPage, sq, s_parent, surveylist, ssl, surveyInfoPage.l_SurveyAnswers));
+            await Navigation.PushAsync(new SurveyQuestion(DataManager, surveyInfoPage, sq, s_parent, surveylist, ssl, surveyInfoPage.l_SurveyAnswers));
 
-            // After the push, the second-to-last page on the app's main navigation stack is taken
-            // to be this intro page and is removed, so Back from the question page skips it. Push
-            // is not awaited, so this depends on the new page already being on the stack.
-            var prev = global::Xamarin.Forms.Application.Current.MainPage.Navigation.NavigationStack[global::Xamarin.Forms.Application.Current.MainPage.Navigation.NavigationStack.Count - 2];
+            // After the awaited push, this intro page is removed from its own navigation stack, so
+            // Back from the question page skips it.
+            var prev = Navigation.NavigationStack.Contains(this) ? this : null;
 
             if (prev == null)
                 return;
 
-            global::Xamarin.Forms.Application.Current.MainPage.Navigation.RemovePage(prev);
+            Navigation.RemovePage(prev);
             prev = null;
             // Forces a collection once the removed page is no longer referenced.
             System.GC.Collect();
