@@ -112,7 +112,7 @@ namespace Bravatec.Xamarin.Shell
                 // callbacks may run off the UI thread.
                 foreach (var ss in this.l_Questions.OrderBy(o => o.DisplayOrder))
                 {
-                    this.sl_Summary.Children.Add(new Label() { Text = "Q" + ss.DisplayOrder.Value + ": " + ss.QuestionDescription,TextColor = this.DataManager.Options.DarkText, FontSize = 14, Margin = 5, FontFamily = this.DataManager.Options.TextFamily });
+                    this.sl_Summary.Children.Add(new Label() { Text = "Q" + ss.DisplayOrder + ": " + ss.QuestionDescription,TextColor = this.DataManager.Options.DarkText, FontSize = 14, Margin = 5, FontFamily = this.DataManager.Options.TextFamily });
 
                     // When a question has several recorded answers, the one shown is the last in
                     // the order the service returned them. With no answer, the null-conditional
