@@ -232,11 +232,14 @@ namespace Bravatec.Xamarin.Shell
                 return null;
             }
 
-            // Throws if the item's cell has never been bound, as no view is stored for it yet.
-            var view = this.DataViews[dataItem];
+            // An item whose cell has never been bound has no stored view, so only ReturnData is read.
+            View view;
             // Unfocusing first lets the Unfocused handler copy the current text into ReturnData
             // before it is returned.
-            view.Unfocus();
+            if (this.DataViews.TryGetValue(dataItem, out view))
+            {
+                view.Unfocus();
+            }
 
             return dataItem.ReturnData;
         }
