@@ -145,16 +145,23 @@ namespace Bravatec.Xamarin.Shell
 
             //Main Page content
             Content = MainGrid;
-            // The load starts in the constructor and finishes in GetAppraisalsCompleted; MultiUser
-            // is cast without a null check here, unlike the nav-button check above.
-            DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetAppraisalAssignView",
-                    new List<Param>()
-                    {
-                        new Param("MultiUserId", ((Forms.MultiUser)DataManager.MultiUser).MultiUserId),
-                        new Param("HtmlIntro", 1)
-                    },
-                    GetAppraisalsCompleted
-                );
+            // The load starts in the constructor and finishes in GetAppraisalsCompleted; without a
+            // MultiUser, as in the nav-button check above, the empty message is shown instead.
+            if (DataManager.MultiUser != null)
+            {
+                DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetAppraisalAssignView",
+                        new List<Param>()
+                        {
+                            new Param("MultiUserId", ((Forms.MultiUser)DataManager.MultiUser).MultiUserId),
+                            new Param("HtmlIntro", 1)
+                        },
+                        GetAppraisalsCompleted
+                    );
+            }
+            else
+            {
+                DrawUserAppraisals(null);
+            }
         }
 
         internal void ScrollNavButtonIntoView(double deviceWidth)
@@ -257,7 +264,7 @@ namespace Bravatec.Xamarin.Shell
 
                         Label lbl_AssignDate = new Label
                         {
-                            Text = "Assigned: " + aav.AssignDate.Value.ToString("dd/MM/yyyy"),
+                            Text = "Assigned: " + (aav.AssignDate != null ? aav.AssignDate.Value.ToString("dd/MM/yyyy") : ""),
                             TextColor = DataManager.Options.DarkText,
                             VerticalOptions = LayoutOptions.Center,
                             FontSize = 13
