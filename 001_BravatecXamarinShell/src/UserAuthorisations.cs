@@ -106,8 +106,10 @@ namespace Bravatec.Xamarin.Shell
 				// Evidence needs and criteria links are fetched again on every construction, since
 				// they are stored on the parent page rather than on DataManager.
 				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_Evidence_Required_Auths", new List<Param> { new Param("MultiId", ((MultiUser)dataManager.MultiUser).MultiId) }, res => {
+					try {
 					s_ParentPage.l_ResourceNeedUpload = DataManager.DataAccess.GetList<Generic_Configuration>(res);
 					DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_HIT_Criteria_Links", new List<Param> { new Param("MultiUserId", ((MultiUser)DataManager.MultiUser).MultiUserId) }, res2 => {
+						try {
 						s_ParentPage.l_AuthEvidence = DataManager.DataAccess.GetList<GenericLink>(res2);
 
 						// The service callbacks may arrive off the UI thread, so the list is
@@ -121,7 +123,13 @@ namespace Bravatec.Xamarin.Shell
 							ai_Loading.IsVisible = false;
 							ai_Loading.IsRunning = false;
 						});
+						} catch (Exception ex) {
+							DataManager.GenericFaultHandling(ex);
+						}
 					});
+					} catch (Exception ex) {
+						DataManager.GenericFaultHandling(ex);
+					}
 				});
 			}
 		}
@@ -197,8 +205,10 @@ namespace Bravatec.Xamarin.Shell
 			try {
 				DataManager.l_MultiAuthResourceConfig = DataManager.DataAccess.GetList<Generic_Configuration>(result);
 				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_Evidence_Required_Auths", new List<Param> { new Param("MultiId", ((MultiUser)DataManager.MultiUser).MultiId) }, res => {
+					try {
 					s_ParentPage.l_ResourceNeedUpload = DataManager.DataAccess.GetList<Generic_Configuration>(res);
 					DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_HIT_Criteria_Links", new List<Param> { new Param("MultiUserId", ((MultiUser)DataManager.MultiUser).MultiUserId) }, res2 => {
+						try {
 						s_ParentPage.l_AuthEvidence = DataManager.DataAccess.GetList<GenericLink>(res2);
 						// The flag is set only once every fetch has succeeded, so a failure part
 						// way through makes the next page run the full chain again.
@@ -210,7 +220,13 @@ namespace Bravatec.Xamarin.Shell
 							ai_Loading.IsVisible = false;
 							ai_Loading.IsRunning = false;
 						});
+						} catch (Exception ex) {
+							DataManager.GenericFaultHandling(ex);
+						}
 					});
+					} catch (Exception ex) {
+						DataManager.GenericFaultHandling(ex);
+					}
 				});
 			} catch (Exception e) {
 				DataManager.GenericFaultHandling(e);
