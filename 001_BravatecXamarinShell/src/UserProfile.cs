@@ -588,17 +588,17 @@ namespace Bravatec.Xamarin.Shell
         {
             // Maps the logical rows 1–4 (search bar, profile, buttons, info) to the real row
             // index. With a message button, logical rows 2 and 3 trade places. Without one, row 4
-            // moves up to 3, and row 3 becomes 2 only when the stats button is shown. Those early
+            // moves up to 3, and row 3 becomes 2 only when the stats button is shown. The other early
             // returns skip the search-bar shift below, so any change to the row definitions in the
             // constructor must be matched here.
             if (hasMessageButton && originalPosition == 2)
             {
-                return 3;
+                return hasSearchBar ? 3 : 2;
             }
 
             if (hasMessageButton && originalPosition == 3)
             {
-                return 2;
+                return hasSearchBar ? 2 : 1;
             }
 
             if (!hasMessageButton && originalPosition == 3 && this.DataManager.Options.ShowStatsButtonUserProfile) //If statsbutton is shown
@@ -1603,6 +1603,7 @@ namespace Bravatec.Xamarin.Shell
                         Device.BeginInvokeOnMainThread(() => 
                         {
                             isUploading = false;
+                            TogglePictureUploadIndicator(false);
                             DisplayAlert("Upload Failed", sr.Value, "OK");
                         });
                     }
@@ -1612,20 +1613,26 @@ namespace Bravatec.Xamarin.Shell
                     Device.BeginInvokeOnMainThread(() => 
                     {
                         isUploading = false;
+                        TogglePictureUploadIndicator(false);
                         DisplayAlert("Upload Failed", "Unknown Error", "OK");
                     });
                 }
             }
             catch (Exception ex)
             {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    isUploading = false;
+                    TogglePictureUploadIndicator(false);
+                });
                 DataManager.GenericFaultHandling(ex);
             }
         }
 
         /// <summary>
         /// On success the returned text is set as the picture source, and the uploading flag and
-        /// indicator are cleared on the main thread. An empty reply changes nothing, so the
-        /// indicator keeps running and isUploading stays true.
+        /// indicator are cleared on the main thread. An empty reply or a failure clears them as
+        /// well and tells the user.
         /// </summary>
         private void EndUserProfilePicUploadCompleted(IAsyncResult result)
         {
@@ -1644,10 +1651,24 @@ namespace Bravatec.Xamarin.Shell
 
         });
                 }
+                else
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        isUploading = false;
+                        TogglePictureUploadIndicator(false);
+                        DisplayAlert("Upload Failed", "Unknown Error", "OK");
+                    });
+                }
             }
             catch (Exception ex)
             {
-                Device.BeginInvokeOnMainThread(() => DisplayAlert("Error", ex.Message, "OK"));
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    isUploading = false;
+                    TogglePictureUploadIndicator(false);
+                    DisplayAlert("Error", ex.Message, "OK");
+                });
             }
         }
         #endregion
