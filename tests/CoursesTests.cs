@@ -464,6 +464,13 @@ namespace GarteNo.Tests
 
                 app.Shows(s_Shown);
                 Assert.Equal(b_Saved, File.Exists(s_Saved) && File.ReadAllBytes(s_Saved).Length == 4);
+                if (s_Denied != null)
+                {
+                    // Refused storage leaves the list ready for another tap.
+                    app.Run("answer OK");
+                    app.Run("tap " + app.Item("Knife Skills"));
+                    app.Shows("What would you like to do?");
+                }
             }
         }
 

@@ -578,6 +578,8 @@ namespace Bravatec.Xamarin.Shell
                                         // are touched, so nothing is left marked busy.
                                         return;
                                     default:
+                                        if (strResult != "Watch" && strResult != "Download")
+                                            return;
 
                                         r_ClickedResource = Data;
 
@@ -706,12 +708,14 @@ namespace Bravatec.Xamarin.Shell
 
                     var results = await CrossPermissions.Current.RequestPermissionsAsync(Permission.Storage);
 
-                    // On refusal the overlay is hidden but the spinner is left running.
+                    // On refusal the overlay is hidden and the spinner is stopped.
                     if (results[Permission.Storage] != PermissionStatus.Granted)
                     {
                         await DisplayAlert("Storage Access Denied", "Operation cannot continue", "OK");
                         OverlayController.HideOverlay();
                         OverlayController.ChangeOverlayText("Please Wait...");
+                        ai_Loading.IsRunning = false;
+                        ai_Loading.IsVisible = false;
                         return;
                     }
                 }
@@ -878,11 +882,24 @@ namespace Bravatec.Xamarin.Shell
             try
             {
                 string s_Url = DataManager.DataAccess.GetObject<StringResult>(result).Value;
-                // A null URL ends the download silently, with the overlay and spinner left as they
-                // are.
+                // A null URL ends the download silently, with the overlay hidden and the spinner
+                // stopped.
                 if (s_Url != null)
                 {
-                    CheckFileExistsAndPromt(s_Url);
+                    Device.BeginInvokeOnMainThread(() => CheckFileExistsAndPromt(s_Url));
+                }
+                else
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        if (OverlayController != null && OverlayController.IsOverlayVisible())
+                        {
+                            OverlayController.HideOverlay();
+                            OverlayController.ChangeOverlayText("Please Wait...");
+                        }
+                        ai_Loading.IsRunning = false;
+                        ai_Loading.IsVisible = false;
+                    });
                 }
             }
             catch (Exception ex)
@@ -895,6 +912,8 @@ namespace Bravatec.Xamarin.Shell
                         OverlayController.HideOverlay();
                         OverlayController.ChangeOverlayText("Please Wait...");
                     }
+                    ai_Loading.IsRunning = false;
+                    ai_Loading.IsVisible = false;
                 });
             }
         }
@@ -923,6 +942,16 @@ namespace Bravatec.Xamarin.Shell
             catch (Exception ex)
             {
                 DataManager.GenericFaultHandling(ex);
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    ai_Loading.IsRunning = false;
+                    ai_Loading.IsVisible = false;
+                    if (OverlayController != null && OverlayController.IsOverlayVisible())
+                    {
+                        OverlayController.HideOverlay();
+                        OverlayController.ChangeOverlayText("Please Wait...");
+                    }
+                });
             }
         }
 
