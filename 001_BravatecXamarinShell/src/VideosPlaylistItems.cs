@@ -295,7 +295,7 @@ namespace Bravatec.Xamarin.Shell
                             else
                             {
                                 var action = await Application.Current.MainPage.DisplayActionSheet("What would you like to do?", "Cancel", null, new String[] { "Download", "Watch" });
-                                if (action == "Cancel")
+                                if (action != "Watch" && action != "Download")
                                 {
                                     Device.BeginInvokeOnMainThread(() =>
                                     {
@@ -434,8 +434,20 @@ namespace Bravatec.Xamarin.Shell
                 string s_Url = DataManager.DataAccess.GetObject<StringResult>(result).Value;
                 if (s_Url != null)
                 {
-                    // A null URL ends the flow quietly at this point.
-                    CheckFileExistsAndPromt(s_Url);
+                    Device.BeginInvokeOnMainThread(() => CheckFileExistsAndPromt(s_Url));
+                }
+                else
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        if (OverlayController != null && OverlayController.IsOverlayVisible())
+                        {
+                            OverlayController.HideOverlay();
+                            OverlayController.ChangeOverlayText("Please Wait...");
+                        }
+                        ai_Loading.IsRunning = false;
+                        ai_Loading.IsVisible = false;
+                    });
                 }
             }
             catch (Exception ex)
@@ -448,6 +460,8 @@ namespace Bravatec.Xamarin.Shell
                         OverlayController.HideOverlay();
                         OverlayController.ChangeOverlayText("Please Wait...");
                     }
+                    ai_Loading.IsRunning = false;
+                    ai_Loading.IsVisible = false;
                 });
 
             }
@@ -576,6 +590,8 @@ namespace Bravatec.Xamarin.Shell
                         await DisplayAlert("Storage Access Denied", "Operation cannot continue", "OK");
                         OverlayController.HideOverlay();
                         OverlayController.ChangeOverlayText("Please Wait...");
+                        ai_Loading.IsRunning = false;
+                        ai_Loading.IsVisible = false;
                         return;
                     }
                 }
@@ -641,6 +657,16 @@ namespace Bravatec.Xamarin.Shell
             catch (Exception ex)
             {
                 DataManager.GenericFaultHandling(ex);
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    ai_Loading.IsRunning = false;
+                    ai_Loading.IsVisible = false;
+                    if (OverlayController != null && OverlayController.IsOverlayVisible())
+                    {
+                        OverlayController.HideOverlay();
+                        OverlayController.ChangeOverlayText("Please Wait...");
+                    }
+                });
             }
         }
 
