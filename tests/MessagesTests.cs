@@ -147,6 +147,10 @@ namespace GarteNo.Tests
 
                 Assert.Contains("== menu.png (ViewDocument) ==", app.Until(s => s.Contains("(ViewDocument)")));
                 Assert.Contains(app.Service.Address + "/files/documents/11_menu.png", Find<WebView>(Application.Current.MainPage.Navigation.ModalStack.Last()).Select(w => ((HtmlWebViewSource)w.Source).Html).Single());
+
+                // The back arrow goes back to the message; it doesn't sign out.
+                app.Run("tap " + app.Item("navigation_arrow.png"));
+                Assert.Contains("(MessagesView)", app.Until(s => !s.Contains("(ViewDocument)")));
             }
         }
 

@@ -128,9 +128,9 @@ namespace Bravatec.Xamarin.Shell
 
             backImage.GestureRecognizers.Add(backNavTap);
 
-            // This tap handler calls Logout with false. backNavTap is attached only to backImage
-            // and to a tap box inside backNavigationGrid. backNavigationGrid is never added to the
-            // page.
+            // This tap handler calls Logout with false. backNavTap stays attached only to a tap box
+            // inside backNavigationGrid; it is taken off backImage below. backNavigationGrid is
+            // never added to the page.
             backNavTap.Tapped += (sender, e) =>
             {
                 Bravatec.Xamarin.Shell.Menu.BaseMenuData.Logout(this.DataManager.Options, false);
@@ -144,8 +144,8 @@ namespace Bravatec.Xamarin.Shell
                 })
             };
 
-            // backImage now carries two recognizers, the logout tap and this one that returns.
-            // Both may fire on the same tap.
+            // backImage drops the logout tap and carries only this one that returns.
+            backImage.GestureRecognizers.Remove(backNavTap);
             backImage.GestureRecognizers.Add(backNavReturnTap);
             tapBoxViewBackNavigation.GestureRecognizers.Add(backNavReturnTap);
 
