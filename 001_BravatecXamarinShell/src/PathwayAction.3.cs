@@ -155,10 +155,10 @@ namespace Bravatec.Xamarin.Shell
 
                 Image img_Icon = new Image { WidthRequest = 30, HeightRequest = 30, Aspect = Aspect.Fill, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
 
-                // A row is marked complete only when exactly one viewed entry has this
-                // Action_Data. The ids are compared as strings, so a ResourceId of 42 matches an
-                // Action_Data of "42".
-                if (DataManager.l_ResourceIdsViewed.Count(c => c.ResourceId.ToString() == pi.Action_Data.ToString()) == 1)
+                // A row is marked complete when any viewed entry has this Action_Data, however
+                // many times it is recorded. The ids are compared as strings, so a ResourceId of
+                // 42 matches an Action_Data of "42".
+                if (DataManager.l_ResourceIdsViewed.Any(c => c.ResourceId.ToString() == pi.Action_Data.ToString()))
                 {
                     // This sets the flag on the shared item in DataManager.l_PathwayItems, not
                     // only on the filtered copy. First throws if no item has this Id.
