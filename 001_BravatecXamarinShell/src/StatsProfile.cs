@@ -716,6 +716,7 @@ namespace Bravatec.Xamarin.Shell
             {
                 var gidResult = DataManager.DataAccess.GetList<NewIdObj>(result);
 
+                i_UploadId = 0;
                 if (gidResult.Count == 1)
                 {
                     i_UploadId = gidResult[0].NewId;
