@@ -295,11 +295,12 @@ namespace Bravatec.Xamarin.Shell
 			try
 			{
 				// The result callback is not assumed to run on the UI thread, so the list work and
-				// control updates are marshalled to the main thread. The catch below only covers
-				// scheduling; exceptions thrown inside the lambda are not caught here.
+				// control updates are marshalled to the main thread. The list is read before, so
+				// the catch below gets a failed call.
+				List<SurveyList> l_Surveys = DataManager.DataAccess.GetList<SurveyList>(result, true);
 				Device.BeginInvokeOnMainThread(() =>
 				{
-                    l_CurrentSurveys = DataManager.DataAccess.GetList<SurveyList>(result, true);
+                    l_CurrentSurveys = l_Surveys;
                     List<int> l_Eradicate = new List<int>
                     {
                         951,
