@@ -81,15 +81,15 @@ namespace Bravatec.Xamarin.Shell
         /// <param name="result">The result.</param>
         private void GetEveryonePointsCompleted(IAsyncResult result)
         {
-            // Only exceptions thrown while queuing the UI work are caught; failures inside the
-            // lambda run later on the main thread outside this try.
+            // The list is read before the UI work is queued, so a failed call is caught here.
             try
             {
+                List<PointsTotal> l_Points = dataManager.DataAccess.GetList<PointsTotal>(result);
                 // The collection and ItemsSource are bound to the list view, so they are changed
                 // on the main thread.
                 Device.BeginInvokeOnMainThread(() => 
                 {
-                    foreach (PointsTotal item in dataManager.DataAccess.GetList<PointsTotal>(result))
+                    foreach (PointsTotal item in l_Points)
                     {
                         l_Everyones.Add(new Points {ProfilePic = item.ProfilePic, UserName = item.FullName, PointValue = item.Total_Points, PointType = item.PointsType});
                     }
