@@ -238,11 +238,12 @@ namespace Bravatec.Xamarin.Shell
 		{
             try
             {
-                // The procedure callback may arrive off the UI thread, so reading the list and
+                // The procedure callback may arrive off the UI thread, so the list work and
                 // writing the label are marshalled to the main thread.
+                List<PointsTotal> l_Points = dataManager.DataAccess.GetList<PointsTotal>(result);
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    l_MyPoints = dataManager.DataAccess.GetList<PointsTotal>(result);
+                    l_MyPoints = l_Points;
 
                     foreach (var points in l_MyPoints)
                     {
