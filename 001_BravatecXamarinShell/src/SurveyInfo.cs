@@ -273,7 +273,7 @@ namespace Bravatec.Xamarin.Shell
                 // Finds the first question after the last answered one that has no dependency, or
                 // whose Dependancy_Value equals any saved answer. If no question qualifies,
                 // nothing happens.
-                foreach (var sq in l_SurveyQuestionToDraw.OrderBy(o => o.DisplayOrder.Value))
+                foreach (var sq in l_SurveyQuestionToDraw.Where(w => w.DisplayOrder.HasValue).OrderBy(o => o.DisplayOrder.Value))
                 {
                     if(sq.Dependancy_Id == null || l_SurveyAnswers.Count(c=>c.Answer == sq.Dependancy_Value) > 0)
                     {
@@ -293,7 +293,7 @@ namespace Bravatec.Xamarin.Shell
             {
                 // A fresh start opens the section of the question with the lowest DisplayOrder,
                 // which is 1 when every question belongs to a loaded section.
-                var first = l_SurveyQuestionToDraw.OrderBy(o => o.DisplayOrder.Value).First();
+                var first = l_SurveyQuestionToDraw.Where(w => w.DisplayOrder.HasValue).OrderBy(o => o.DisplayOrder.Value).First();
                 i_questionnumber = 1;
                 NextUnansweredQuestion(first);
             }
