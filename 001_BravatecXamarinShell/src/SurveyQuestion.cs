@@ -1104,7 +1104,7 @@ namespace Bravatec.Xamarin.Shell
 
                 // Go to the next question like normal
                 // Check to see if there are any questions greater than this one, no more questions, finished
-                foreach (SurveyQuestionList sq in ss_parent.l_AnswerableQuestions.OrderBy(o => o.DisplayOrder.Value))
+                foreach (SurveyQuestionList sq in ss_parent.l_AnswerableQuestions.Where(w => w.DisplayOrder.HasValue).OrderBy(o => o.DisplayOrder.Value))
                 {
                     // If there's more available in the question list, if not you're finished
                     if (sq.DisplayOrder.Value > ss_parent.i_questionnumber)
