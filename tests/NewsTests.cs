@@ -155,7 +155,7 @@ namespace GarteNo.Tests
         {
             using (AppHarness app = new AppHarness(s_Data))
             {
-                byte[] ba_Picture = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "002_GarteNo", "Images", "blank.png"));
+                byte[] ba_Picture = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "GarteNo", "Images", "blank.png"));
                 PlaceMedia(app, 2, ".png", uploaded ? ba_Picture : null);
                 OpenNews(app);
                 app.Run("tap " + app.Item("Menu photo"));

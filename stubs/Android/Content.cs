@@ -1,7 +1,7 @@
 // Stand-in for Android.Content (Mono.Android): the context, its folders and its shared preferences. Preferences are kept
 // as JSON, one file per name, in shared_prefs/ under the app's data folder: the folder the environment
 // variable ANDROID_DATA_DIR names, else android-data in the temp folder. Only the string values the Android
-// library reads and writes are here (a small form, to grow with 005_BravatecXamarinShellDroid).
+// library reads and writes are here (a small form, to grow with Bravatec.Xamarin.Shell.Droid).
 using System;
 using System.Collections.Generic;
 using System.IO;
