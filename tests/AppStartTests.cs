@@ -7,7 +7,7 @@ using Xunit;
 namespace GarteNo.Tests
 {
     /// <summary>
-    /// Issue 10: the app starts as Android starts it and a learner signs in.
+    /// The app starts as Android starts it and a learner signs in.
     /// </summary>
     public class AppStartTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace GarteNo.Tests
 {
     /// <summary>
-    /// Issue 18: appraisals (AppraisalsPage, UserAppraisals, StaffAppraisalsList, StaffAppraisals,
+    /// Appraisals (AppraisalsPage, UserAppraisals, StaffAppraisalsList, StaffAppraisals,
     /// AppraisalsContent, AppraisalObjectiveNew), 360 forms (Form360, Form360AppraiserList,
     /// SearchList) and Mojo (Mojo, MojoView, MojoSearchUser, MojoQuestion), from the guest menu.
     /// </summary>
@@ -152,7 +152,7 @@ namespace GarteNo.Tests
         #endregion
 
         #region My appraisals
-        /// <summary>J-appr-list: the Appraisals tile lists my appraisals newest first, a 360 and a Care Certificate among them; the Care Certificate doesn't open.</summary>
+        /// <summary>The Appraisals tile lists my appraisals newest first, a 360 and a Care Certificate among them; the Care Certificate doesn't open.</summary>
         [Fact]
         public void ListsMyAppraisalsAndStopsTheCareCertificate()
         {
@@ -174,7 +174,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-appr-list: someone with no appraisals of their own sees "No Appraisals".</summary>
+        /// <summary>Someone with no appraisals of their own sees "No Appraisals".</summary>
         [Fact]
         public void ShowsNoAppraisals()
         {
@@ -186,7 +186,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-appr-answer: the employee rates, comments and chooses, edits an objective and saves; the answers, the stars' average and the objective reach the service, and the reopened review has nothing unsaved; an override of the average (a tap on its stars) is saved, kept and changed again.</summary>
+        /// <summary>The employee rates, comments and chooses, edits an objective and saves; the answers, the stars' average and the objective reach the service, and the reopened review has nothing unsaved; an override of the average (a tap on its stars) is saved, kept and changed again.</summary>
         [Fact]
         public void AnswersAndSavesMyAppraisal()
         {
@@ -202,7 +202,7 @@ namespace GarteNo.Tests
                 app.Run("type " + ItemAfter(app, "Quality of work", "Comments") + " Kept the counter clean every day.");
                 Do(app, "pick", "Area to develop", "Customer service");
                 Assert.Equal(12, app.Screen.Split('\n').Count(s => s.Contains("Star2.png")));
-                // Issue 32: a tap on the average's stars overrides it, and a later star tap keeps the override.
+                // A tap on the average's stars overrides it, and a later star tap keeps the override.
                 app.Run("tap " + ItemAfter(app, "Overall rating", "Star", 3));
                 Assert.Contains("* Answer Overidden", app.Screen);
                 app.Run("tap " + ItemAfter(app, "Teamwork", "Star", 4));
@@ -240,7 +240,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-appr-answer: a question's description links a stored file, which a tap asks the storage address of and opens.</summary>
+        /// <summary>A question's description links a stored file, which a tap asks the storage address of and opens.</summary>
         [Fact]
         public void OpensTheFileADescriptionLinks()
         {
@@ -252,7 +252,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-appr-submit: Submit refuses unsaved edits and unanswered mandatory questions; otherwise the caption's status goes to the service (final comments once the manager has answered).</summary>
+        /// <summary>Submit refuses unsaved edits and unanswered mandatory questions; otherwise the caption's status goes to the service (final comments once the manager has answered).</summary>
         [Theory]
         [InlineData("unsaved", "Awaiting Employee", "Submit to Manager", "Please save before submitting", "Edited by Employee")]
         [InlineData("incomplete", "Awaiting Employee", "Submit to Manager", "Question: Quality of work", "Awaiting Employee")]
@@ -291,7 +291,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-appr-signoff: turning the sign-off switch on asks the question's prompt; Yes saves the answer, completes the appraisal and locks the switch, No turns it back off (opening the section has marked the appraisal edited).</summary>
+        /// <summary>Turning the sign-off switch on asks the question's prompt; Yes saves the answer, completes the appraisal and locks the switch, No turns it back off (opening the section has marked the appraisal edited).</summary>
         [Theory]
         [InlineData("Yes", "switch: on (disabled)", "Complete")]
         [InlineData("No", "switch: off", "Edited by Employee")]
@@ -319,7 +319,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-appr-objective-remove: Remove Objective deactivates it in the service; opened again, the appraisal no longer shows it.</summary>
+        /// <summary>Remove Objective deactivates it in the service; opened again, the appraisal no longer shows it.</summary>
         [Fact]
         public void RemovesAnObjective()
         {
@@ -340,7 +340,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-appr-objective-add: Add Objective opens the new objective page, whose Save Objective stores it under the question's type and shows it on the appraisal.</summary>
+        /// <summary>Add Objective opens the new objective page, whose Save Objective stores it under the question's type and shows it on the appraisal.</summary>
         [Fact]
         public void AddsAnObjective()
         {
@@ -363,7 +363,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-appr-answer: the one sign-off process "Man - Emp" of the appraisal lets the employee complete it.</summary>
+        /// <summary>The one sign-off process "Man - Emp" of the appraisal lets the employee complete it.</summary>
         [Fact]
         public void TheManagerThenEmployeeSignOffProcessLetsMeComplete()
         {
@@ -378,7 +378,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-appr-answer: where the appraisal has one appraiser picker (company 67479), a section shows how much of it I have answered.</summary>
+        /// <summary>Where the appraisal has one appraiser picker (company 67479), a section shows how much of it I have answered.</summary>
         [Fact]
         public void ShowsHowMuchOfASectionIsAnswered()
         {
@@ -397,7 +397,7 @@ namespace GarteNo.Tests
         #endregion
 
         #region My staff's appraisals
-        /// <summary>J-appr-staff: the staff tab lists my staff; a Care Certificate doesn't open; a staff member's appraisal opens as manager, their answers shown and mine to give.</summary>
+        /// <summary>The staff tab lists my staff; a Care Certificate doesn't open; a staff member's appraisal opens as manager, their answers shown and mine to give.</summary>
         [Fact]
         public void AppraisesMyStaff()
         {
@@ -425,7 +425,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-appr-submit: as manager, Submit sends the appraisal to the employee and Complete (captioned "Agree and Sign Off" once I have answered) completes it, once saved.</summary>
+        /// <summary>As manager, Submit sends the appraisal to the employee and Complete (captioned "Agree and Sign Off" once I have answered) completes it, once saved.</summary>
         [Theory]
         [InlineData("Submit", false, "Appraisal submitted", "Awaiting Employee")]
         [InlineData("Agree and Sign Off", false, "Appraisal submitted", "Complete")]
@@ -452,7 +452,7 @@ namespace GarteNo.Tests
         }
         #endregion
         #region 360 forms
-        /// <summary>J-360-menu: an appraisal without a manager opens the 360 menu; Results waits until it is with the manager.</summary>
+        /// <summary>An appraisal without a manager opens the 360 menu; Results waits until it is with the manager.</summary>
         [Fact]
         public void OpensTheThreeSixtyMenu()
         {
@@ -468,7 +468,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-360-appraisers: the appraisee sees approved appraisers with their answers and proposed ones with a remove; adds one found by name and removes one after confirming.</summary>
+        /// <summary>The appraisee sees approved appraisers with their answers and proposed ones with a remove; adds one found by name and removes one after confirming.</summary>
         [Fact]
         public void ChoosesMyAppraisers()
         {
@@ -505,7 +505,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-360-appraisers: more than five appraisers in all reach the maximum allocation, and none is added.</summary>
+        /// <summary>More than five appraisers in all reach the maximum allocation, and none is added.</summary>
         [Fact]
         public void StopsAtTheMostAppraisers()
         {
@@ -528,7 +528,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-360-approve: as approver, Approve and Decline on proposed appraisers are submitted with my id; approved ones show their answers.</summary>
+        /// <summary>As approver, Approve and Decline on proposed appraisers are submitted with my id; approved ones show their answers.</summary>
         [Fact]
         public void ApprovesAndDeclinesAppraisers()
         {
@@ -552,7 +552,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-360-results: once with the manager, Results opens the form at its Results section, and The Form opens it as manager.</summary>
+        /// <summary>Once with the manager, Results opens the form at its Results section, and The Form opens it as manager.</summary>
         [Fact]
         public void ShowsTheThreeSixtyResultsAndForm()
         {
@@ -585,7 +585,7 @@ namespace GarteNo.Tests
             app.Run("show");
         }
 
-        /// <summary>J-mojo: a Mojo with the other party doesn't open.</summary>
+        /// <summary>A Mojo with the other party doesn't open.</summary>
         [Theory]
         [InlineData("My Mojo", "Awaiting Manager", "This Mojo is currently with your manager")]
         [InlineData("Staff Mojo", "Awaiting Employee", "This Mojo is currently with your employee")]
@@ -603,7 +603,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-mojo: my completed Mojo shows the tally my manager ticked and the pass.</summary>
+        /// <summary>My completed Mojo shows the tally my manager ticked and the pass.</summary>
         [Fact]
         public void ShowsMyMojoScore()
         {
@@ -621,7 +621,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-mojo: as manager I tick my staff member's Mojo (its first tick starts the score), see the score and submit it back to them.</summary>
+        /// <summary>As manager I tick my staff member's Mojo (its first tick starts the score), see the score and submit it back to them.</summary>
         [Fact]
         public void CompletesAStaffMojo()
         {
@@ -650,7 +650,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-mojo-assign: New Mojo picks a Mojo, finds a member of staff and, confirmed, assigns it to them (named, as the Staff Mojo list shows it) and opens it.</summary>
+        /// <summary>New Mojo picks a Mojo, finds a member of staff and, confirmed, assigns it to them (named, as the Staff Mojo list shows it) and opens it.</summary>
         [Fact]
         public void AssignsANewMojo()
         {

@@ -6,7 +6,7 @@ using Xunit;
 namespace GarteNo.Tests
 {
     /// <summary>
-    /// Issue 20: authorisations, from the shell menu's Authorisations tile (the guest's menu).
+    /// Authorisations, from the shell menu's Authorisations tile (the guest's menu).
     /// </summary>
     public class AuthorisationsTests
     {
@@ -38,7 +38,7 @@ namespace GarteNo.Tests
 
         #region My authorisations
         /// <summary>
-        /// J-auth-my: the Authorisations tile shows the groups that hold the user's authorisations (and the staff
+        /// The Authorisations tile shows the groups that hold the user's authorisations (and the staff
         /// tab for an authorisation admin with staff); a group shows its groups, then its authorisations with their
         /// status and switches.
         /// </summary>
@@ -63,7 +63,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-auth-my: a user without authorisations is told so, and without the admin flag sees no staff tab.
+        /// A user without authorisations is told so, and without the admin flag sees no staff tab.
         /// </summary>
         [Fact]
         public void AUserWithoutAuthorisationsIsToldSo()
@@ -86,7 +86,7 @@ namespace GarteNo.Tests
 
         #region Self-authorise and N/A
         /// <summary>
-        /// J-auth-self: the Authorise switch signs the item off with the comment written (and turns N/A off);
+        /// The Authorise switch signs the item off with the comment written (and turns N/A off);
         /// switching it off again takes the sign-off back.
         /// </summary>
         [Fact]
@@ -115,7 +115,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-auth-na: the N/A switch marks a self-authorised item not applicable (its sign-off goes); switching it
+        /// The N/A switch marks a self-authorised item not applicable (its sign-off goes); switching it
         /// off unmarks it.
         /// </summary>
         [Fact]
@@ -143,7 +143,7 @@ namespace GarteNo.Tests
 
         #region Staff
         /// <summary>
-        /// J-auth-staff: the staff tab lists each member of staff once, by surname; a member of staff shows their
+        /// The staff tab lists each member of staff once, by surname; a member of staff shows their
         /// groups, then a group's authorisations with their status.
         /// </summary>
         [Fact]
@@ -166,7 +166,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-auth-staff: with no authorisations of the user's staff the staff tab says so.
+        /// With no authorisations of the user's staff the staff tab says so.
         /// </summary>
         [Fact]
         public void StaffAuthorisationsSaysWhenThereAreNone()

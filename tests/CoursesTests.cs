@@ -11,7 +11,7 @@ using Xunit;
 namespace GarteNo.Tests
 {
     /// <summary>
-    /// Issue 15: courses (categories, course list, launch, the console web view), the bookshelf and its resources,
+    /// Courses (categories, course list, launch, the console web view), the bookshelf and its resources,
     /// videos and playlists (watch, download, "How To" upload), from the shell's menu.
     /// </summary>
     public class CoursesTests
@@ -72,7 +72,7 @@ namespace GarteNo.Tests
         #region Courses
 
         /// <summary>
-        /// J-courses, J-course-categories: the Courses tile shows the configured categories (key 90) with the user's
+        /// The Courses tile shows the configured categories (key 90) with the user's
         /// progress; a category opens its course list, whose search filters by title.
         /// </summary>
         [Fact]
@@ -101,7 +101,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-course-categories check: a category opens only once every course of the one before it is passed or
+        /// A category opens only once every course of the one before it is passed or
         /// complete.
         /// </summary>
         [Theory]
@@ -128,7 +128,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-course-launch: the course's button asks the service for a single sign-on token (key course-single-multi)
+        /// The course's button asks the service for a single sign-on token (key course-single-multi)
         /// and opens the course viewer at the console's address (BRAVATEC_CONSOLE_URL) for the course's kind, a page
         /// for the signed-in user; closing it goes back to the categories.
         /// (Their progress is refreshed by two pages at once, CoursesMenu through NavCtr and MIRIVOCourses on
@@ -162,7 +162,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-course-launch branches: a SCORM course opens ScormLaunchFramed.aspx, a course past the next unfinished
+        /// A SCORM course opens ScormLaunchFramed.aspx, a course past the next unfinished
         /// one asks for that course to be passed, and a course with neither HTML5 nor SCORM is not available here.
         /// </summary>
         [Theory]
@@ -184,7 +184,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-course-launch checks on the connection: offline the course button refuses; on a cellular connection it
+        /// On the connection: offline the course button refuses; on a cellular connection it
         /// warns and launches only on Continue.
         /// </summary>
         [Theory]
@@ -214,7 +214,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-courses check: offline, the Courses tile refuses when the brand turns CheckForInternetOnCourses on, and
+        /// Offline, the Courses tile refuses when the brand turns CheckForInternetOnCourses on, and
         /// opens the courses when it is off.
         /// </summary>
         [Theory]
@@ -244,7 +244,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-courses-web: a brand whose Courses tile opens the learning console shows it in a web view at the
+        /// A brand whose Courses tile opens the learning console shows it in a web view at the
         /// console's address with a single sign-on token keyed by the user.
         /// </summary>
         [Fact]
@@ -273,7 +273,7 @@ namespace GarteNo.Tests
         #region Bookshelf and resources
 
         /// <summary>
-        /// J-bookshelf: the Bookshelf tile lists the top categories; a category lists its sub-categories, then its
+        /// The Bookshelf tile lists the top categories; a category lists its sub-categories, then its
         /// resources with their kind; search filters by description.
         /// </summary>
         [Fact]
@@ -303,7 +303,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-resource-open: a resource is loaded by id and opened by its kind: a stored document goes to the phone
+        /// A resource is loaded by id and opened by its kind: a stored document goes to the phone
         /// at the service's storage address, a web link to its own address, a video plays (and is marked viewed), an
         /// image shows in a page of its own.
         /// </summary>
@@ -335,7 +335,7 @@ namespace GarteNo.Tests
         #region Videos
 
         /// <summary>
-        /// J-videos: the Videos tile lists the videos (not their thumbnails) by name with search; the Playlists tab
+        /// The Videos tile lists the videos (not their thumbnails) by name with search; the Playlists tab
         /// lists the user's top playlists, a playlist with children opens them, and a leaf opens its items.
         /// </summary>
         [Fact]
@@ -364,7 +364,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-videos: a user with no videos and no playlists is told so on both tabs.
+        /// A user with no videos and no playlists is told so on both tabs.
         /// </summary>
         [Fact]
         public void VideosWithNothingShowsNoItems()
@@ -380,7 +380,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-video-watch: a video plays from the service's storage address (a resource marked viewed, a user's upload
+        /// A video plays from the service's storage address (a resource marked viewed, a user's upload
         /// from its own container), and leaving the player stops the video.
         /// </summary>
         [Theory]
@@ -409,7 +409,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-video-download: with the brand's download button a video is downloaded into the phone's Downloads;
+        /// With the brand's download button a video is downloaded into the phone's Downloads;
         /// refused storage stops it, a file already there asks before it is overwritten, and Cancel does nothing.
         /// </summary>
         [Theory]
@@ -475,7 +475,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-video-upload: an admin, under a brand with VideoAdminUploader, uploads a "How To" video: its title
+        /// An admin, under a brand with VideoAdminUploader, uploads a "How To" video: its title
         /// starts the upload, the video goes up in parts, and the end call submits it for approval.
         /// </summary>
         [Fact]
@@ -513,7 +513,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-video-upload checks: no video picked, a blank title, and a user who is not an admin (no Upload Video).
+        /// No video picked, a blank title, and a user who is not an admin (no Upload Video).
         /// </summary>
         [Theory]
         [InlineData(1, false, "Please select a video")]

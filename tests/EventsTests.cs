@@ -14,7 +14,7 @@ using Xunit;
 namespace GarteNo.Tests
 {
     /// <summary>
-    /// Issue 16: events, bookings, the trainer register and chunks, from the guest menu's Events and Trainer tiles
+    /// Events, bookings, the trainer register and chunks, from the guest menu's Events and Trainer tiles
     /// (and the Chunks page as the menu opens it).
     /// </summary>
     public class EventsTests
@@ -69,7 +69,7 @@ namespace GarteNo.Tests
 
         #region Events list and documents
         /// <summary>
-        /// J-events-list: the Events tile lists the company's course names by display order, then name; the search
+        /// The Events tile lists the company's course names by display order, then name; the search
         /// filters them.
         /// </summary>
         [Fact]
@@ -91,7 +91,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-events-list: a company with no course names shows "No Events"; the application 1078 shows only the
+        /// A company with no course names shows "No Events"; the application 1078 shows only the
         /// "coming soon" image and asks the service nothing.
         /// </summary>
         [Fact]
@@ -126,7 +126,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-event-docs: a course name's documents open from its icon; with ten or more the chooser's tenth entry
+        /// A course name's documents open from its icon; with ten or more the chooser's tenth entry
         /// opens the tenth document (not the first, as matching on the entry's first digit did).
         /// </summary>
         [Fact]
@@ -155,7 +155,7 @@ namespace GarteNo.Tests
 
         #region Dates, map and directions
         /// <summary>
-        /// J-event-dates: a course's dates from today on, each venue's pin on the map (two venues, two pins); a
+        /// A course's dates from today on, each venue's pin on the map (two venues, two pins); a
         /// course with only past dates shows "No dates"; no venue found on the map shows "Map Unavailable".
         /// </summary>
         [Fact]
@@ -195,7 +195,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-event-directions: a venue's pin offers its dates, then Directions opens the maps app at the venue; on
+        /// A venue's pin offers its dates, then Directions opens the maps app at the venue; on
         /// a platform other than Android and iOS the pin says directions are not supported.
         /// </summary>
         [Fact]
@@ -233,7 +233,7 @@ namespace GarteNo.Tests
 
         #region Requests and bookings
         /// <summary>
-        /// J-event-request ("pending system only"): Request Place lists the managers at the user's site; the
+        /// In the "pending system only" setting: Request Place lists the managers at the user's site; the
         /// request is stored for the chosen manager, who gets a message and an e-mail; with no manager the page
         /// says so and can't be sent.
         /// </summary>
@@ -280,7 +280,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-event-request (booking form): the manager found by search gets the request and its message.
+        /// From the booking form: the manager found by search gets the request and its message.
         /// </summary>
         [Fact]
         public void RequestPlaceMessagesTheManagerFoundBySearch()
@@ -305,7 +305,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-event-book-staff: a manager books one of their staff (attendance confirmed) and the staff member gets
+        /// A manager books one of their staff (attendance confirmed) and the staff member gets
         /// a message; a staff member already booked on the date is "Double Booked", and a full event "Fully
         /// Booked", with nothing stored.
         /// </summary>
@@ -352,7 +352,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-event-cancel: the reason given is stored on the user's booking, and the date then offers a place
+        /// The reason given is stored on the user's booking, and the date then offers a place
         /// again (its places count the bookings not cancelled); an empty reason is sent as it is.
         /// </summary>
         [Theory]
@@ -389,7 +389,7 @@ namespace GarteNo.Tests
 
         #region Pending approvals
         /// <summary>
-        /// J-event-approve: the manager's Pending Approval tab lists their staff's requests; an approval is stored
+        /// The manager's Pending Approval tab lists their staff's requests; an approval is stored
         /// with a booking and tells the organiser (message and e-mail), a decline is stored alone; neither is listed
         /// again.
         /// </summary>
@@ -441,7 +441,7 @@ namespace GarteNo.Tests
 
         #region Trainer register
         /// <summary>
-        /// J-trainer-register: today's date of the trainer's event takes the register: Attended is saved at once,
+        /// Today's date of the trainer's event takes the register: Attended is saved at once,
         /// Not Attended is saved and shows the reason picker, and the reason is saved only once picked; marking
         /// one attendee leaves the others' marks as they are (booking ids 21 and 1).
         /// </summary>
@@ -479,7 +479,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-trainer-register: a past date opens on the Outcome tab with the attended only, whose Pass is saved; a
+        /// A past date opens on the Outcome tab with the attended only, whose Pass is saved; a
         /// future date lists its attendees read-only.
         /// </summary>
         [Fact]
@@ -512,7 +512,7 @@ namespace GarteNo.Tests
 
         #region Chunks
         /// <summary>
-        /// J-chunks: a chunk's attendees are picked from the staff of its site and saved as attended bookings;
+        /// A chunk's attendees are picked from the staff of its site and saved as attended bookings;
         /// Add with nobody selected asks for an employee, and a selected attendee can't be added twice.
         /// </summary>
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 namespace GarteNo.Tests
 {
     /// <summary>
-    /// Issue 29: the README's example, started as the launcher starts it, with the sample data.
+    /// The README's example, started as the launcher starts it, with the sample data.
     /// </summary>
     public class ExampleTests
     {
@@ -30,7 +30,7 @@ namespace GarteNo.Tests
                 app.TapTile("Chunks");
                 app.WaitFor("(Chunks)");
 
-                // Issue 32: the menu's Log out footer signs out to the sign-in page, and the account signs in again.
+                // The menu's Log out footer signs out to the sign-in page, and the account signs in again.
                 app.Run("back");
                 app.Tap("Log out");
                 app.Run("answer Yes");

@@ -6,7 +6,7 @@ using Xunit;
 namespace GarteNo.Tests
 {
     /// <summary>
-    /// Issue 12: the GarteNo menu and its tiles, and the two GarteNo pages nothing in the app opens (NewsContainer,
+    /// The GarteNo menu and its tiles, and the two GarteNo pages nothing in the app opens (NewsContainer,
     /// SocialMedia).
     /// </summary>
     public class GarteNoMenuTests
@@ -29,7 +29,7 @@ namespace GarteNo.Tests
         }";
 
         /// <summary>
-        /// J-mm-view: signing in shows the GarteNo menu: its eight tiles in order, Sign Out, the version and the
+        /// Signing in shows the GarteNo menu: its eight tiles in order, Sign Out, the version and the
         /// signed-in name.
         /// </summary>
         [Fact]
@@ -48,7 +48,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-mm-portfolio, J-mm-plans, J-mm-courses: the tile asks the service for a single sign-on token in the
+        /// The tile asks the service for a single sign-on token in the
         /// session and opens its address with that token (My Courses sends it twice).
         /// </summary>
         [Theory]
@@ -70,7 +70,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-mm-portfolio's check: when the service refuses the token (the session has ended), the tile opens
+        /// When the service refuses the token (the session has ended), the tile opens
         /// nothing.
         /// </summary>
         [Fact]
@@ -92,7 +92,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-mm-library: Library opens the online library of the learner's school.
+        /// Library opens the online library of the learner's school.
         /// </summary>
         [Fact]
         public void LibraryOpensTheOnlineLibraryOfTheSchool()
@@ -108,7 +108,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-mm-library's check: a single user has no multi-user account, so Library fails and opens nothing.
+        /// A single user has no multi-user account, so Library fails and opens nothing.
         /// </summary>
         [Fact]
         public void LibraryFailsForASingleUser()
@@ -125,7 +125,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-mm-messages, J-mm-news, J-mm-bksb, J-mm-social: the tile opens its fixed address.
+        /// The tile opens its fixed address.
         /// </summary>
         [Theory]
         [InlineData("Messages", "https://portal.example/Messages.aspx")]
@@ -145,7 +145,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-newscontainer: the top tile opens the in-app news; the bottom tile asks for a sign-on token with the
+        /// The top tile opens the in-app news; the bottom tile asks for a sign-on token with the
         /// user's credentials and shows the external feed with it.
         /// </summary>
         [Fact]
@@ -173,7 +173,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-socialmedia: the two tiles open the Facebook and Twitter pages.
+        /// The two tiles open the Facebook and Twitter pages.
         /// </summary>
         [Fact]
         public void SocialMediaOpensFacebookAndTwitter()

@@ -8,7 +8,7 @@ using Xunit;
 namespace GarteNo.Tests
 {
     /// <summary>
-    /// Issue 19: incidents, from the guest menu's Incidents tile: a site's incidents, reporting and editing one
+    /// Incidents, from the guest menu's Incidents tile: a site's incidents, reporting and editing one
     /// (IncidentAddEdit) and its photos.
     /// </summary>
     public class IncidentsTests
@@ -46,7 +46,7 @@ namespace GarteNo.Tests
 
         #region Sites and lists
         /// <summary>
-        /// J-inc-sites: the Incidents tile lists the company's sites by name, the search filters them ("No search
+        /// The Incidents tile lists the company's sites by name, the search filters them ("No search
         /// results" when none matches), and a company without sites sees "No sites".
         /// </summary>
         [Fact]
@@ -80,7 +80,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-inc-list: a site's incidents (only its own) on the Last 30 Days, Last 6 Months and All tabs, newest
+        /// A site's incidents (only its own) on the Last 30 Days, Last 6 Months and All tabs, newest
         /// first, searched by text; a site without incidents shows "No incidents".
         /// </summary>
         [Fact]
@@ -121,7 +121,7 @@ namespace GarteNo.Tests
 
         #region Reporting and editing
         /// <summary>
-        /// J-inc-add: a new report warns to save first; its tabs and its Save need a type of incident first
+        /// A new report warns to save first; its tabs and its Save need a type of incident first
         /// ("Required Field"); once saved it is stored for the site with its number shown and listed, newest
         /// first, and reopens entered by its creator today.
         /// </summary>
@@ -178,7 +178,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-inc-edit-submit: an incident opens with its answers; with the Loungers branding its Submit stores it
+        /// An incident opens with its answers; with the Loungers branding its Submit stores it
         /// as submitted and the Submit row goes; a save the service doesn't number says "Error saving changes".
         /// </summary>
         [Fact]
@@ -229,7 +229,7 @@ namespace GarteNo.Tests
 
         #region Photos
         /// <summary>
-        /// J-inc-photo: a photo picked for an incident being edited is uploaded, tied to it at once and shown
+        /// A photo picked for an incident being edited is uploaded, tied to it at once and shown
         /// with its other photos; tapped, it opens on the image page.
         /// </summary>
         [Fact]
@@ -263,7 +263,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-inc-photo: a photo taken for a new report waits, inactive, until the report is saved, then is tied to
+        /// A photo taken for a new report waits, inactive, until the report is saved, then is tied to
         /// it.
         /// </summary>
         [Fact]
@@ -292,7 +292,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-inc-photo: without a camera the upload says "Cannot access device camera"; a pick that gives no image
+        /// Without a camera the upload says "Cannot access device camera"; a pick that gives no image
         /// says "Please select an image"; nothing is stored.
         /// </summary>
         [Theory]

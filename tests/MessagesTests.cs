@@ -10,7 +10,7 @@ using Xunit;
 namespace GarteNo.Tests
 {
     /// <summary>
-    /// Issue 14: messages and documents, from the shell menu's Messages and Rotas tiles (the guest's menu, or a shell
+    /// Messages and documents, from the shell menu's Messages and Rotas tiles (the guest's menu, or a shell
     /// brand that sends and deletes messages).
     /// </summary>
     public class MessagesTests
@@ -52,7 +52,7 @@ namespace GarteNo.Tests
 
         #region List
         /// <summary>
-        /// J-msg-list: the guest's Messages tile lists the messages sent to them in the Inbox and theirs in Sent, and
+        /// The guest's Messages tile lists the messages sent to them in the Inbox and theirs in Sent, and
         /// the search looks in the content too.
         /// </summary>
         [Fact]
@@ -78,7 +78,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-msg-list: with no messages the page says so.
+        /// With no messages the page says so.
         /// </summary>
         [Fact]
         public void MessagesSaysWhenThereAreNone()
@@ -99,7 +99,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-msg-list: a message id left by a push notification opens that message when the app comes back.
+        /// A message id left by a push notification opens that message when the app comes back.
         /// </summary>
         [Fact]
         public void APushedMessageIdOpensTheMessageOnResume()
@@ -121,7 +121,7 @@ namespace GarteNo.Tests
 
         #region View and documents
         /// <summary>
-        /// J-msg-view and J-doc-view: opening a message marks the reader's copy read, shows it with an image
+        /// Opening a message marks the reader's copy read, shows it with an image
         /// attachment (tapped, shown full screen) and a notice for the attachment the app can't show; the sample app
         /// keeps Reply and Forward off but offers Reply All.
         /// </summary>
@@ -155,7 +155,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-badge: the menu counts the guest's unread messages; one read is no longer counted when the menu shows again.
+        /// The menu counts the guest's unread messages; one read is no longer counted when the menu shows again.
         /// </summary>
         [Fact]
         public void AMessageReadLeavesTheMenusCount()
@@ -177,7 +177,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-doc-view: a document that isn't a picture is handed to the phone to open, and the page closes itself.
+        /// A document that isn't a picture is handed to the phone to open, and the page closes itself.
         /// </summary>
         [Fact]
         public void ADocumentThatIsNotAPictureOpensOutsideTheApp()
@@ -199,7 +199,7 @@ namespace GarteNo.Tests
 
         #region Delete
         /// <summary>
-        /// J-msg-delete: with the brand's delete button, Cancel keeps the message; Yes deletes the reader's copy and
+        /// With the brand's delete button, Cancel keeps the message; Yes deletes the reader's copy and
         /// takes it off the list.
         /// </summary>
         [Fact]
@@ -226,7 +226,7 @@ namespace GarteNo.Tests
 
         #region Compose
         /// <summary>
-        /// J-msg-compose: Compose, pick two recipients by searching their names, write and Send; the message is
+        /// Compose, pick two recipients by searching their names, write and Send; the message is
         /// stored from the user to both as one message, and the page closes on the refreshed list, where Sent shows
         /// it once; it opens, and deleting it there removes the user's own copy.
         /// </summary>
@@ -273,7 +273,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-msg-compose: Send checks for a recipient, a subject and a message, in that order, and sends nothing
+        /// Send checks for a recipient, a subject and a message, in that order, and sends nothing
         /// until all are there.
         /// </summary>
         [Theory]
@@ -305,7 +305,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-msg-compose from MessagesView: Reply goes to the sender, Reply All to the message's other recipients,
+        /// From MessagesView: Reply goes to the sender, Reply All to the message's other recipients,
         /// each with "RE: ", a copy for each recipient and the user's own.
         /// </summary>
         [Theory]
@@ -333,7 +333,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-msg-compose from MessagesView: Forward starts with "FW: " and no recipient, shows the forwarded message
+        /// From MessagesView: Forward starts with "FW: " and no recipient, shows the forwarded message
         /// and sends it under the text written.
         /// </summary>
         [Fact]

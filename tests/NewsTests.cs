@@ -10,7 +10,7 @@ using Xunit;
 namespace GarteNo.Tests
 {
     /// <summary>
-    /// Issue 13: news, from the shell menu's News tile (the guest's menu, or a shell brand that turns on the news
+    /// News, from the shell menu's News tile (the guest's menu, or a shell brand that turns on the news
     /// options).
     /// </summary>
     public class NewsTests
@@ -38,7 +38,7 @@ namespace GarteNo.Tests
 
         #region Browse, read, save and download
         /// <summary>
-        /// J-news-list: the guest menu's News tile lists the items newest first, marks every loaded item read, offers
+        /// The guest menu's News tile lists the items newest first, marks every loaded item read, offers
         /// "Add News Item" (the company is linked to key 658), and the search text filters the list.
         /// </summary>
         [Fact]
@@ -61,7 +61,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-news-list on Android: eight items a page, Next shows the rest.
+        /// On Android: eight items a page, Next shows the rest.
         /// </summary>
         [Fact]
         public void NewsShowsEightItemsAPage()
@@ -89,7 +89,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-news-list's rule: "Add News Item" shows when a key-658 link of the company names the user's company (1),
+        /// "Add News Item" shows when a key-658 link of the company names the user's company (1),
         /// the user (2), site (50), position (43) or division (86); another id or table shows none.
         /// </summary>
         [Theory]
@@ -118,7 +118,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-news-view: an item opens "View News" with its author, title and the like and comment counts; a video
+        /// An item opens "View News" with its author, title and the like and comment counts; a video
         /// item first asks for the media handler's sign-on (Insert_SSO) for the user and item.
         /// </summary>
         [Fact]
@@ -145,7 +145,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-news-save-image: a long press on an image item offers "Save to gallery", which saves the picture to the
+        /// A long press on an image item offers "Save to gallery", which saves the picture to the
         /// phone's gallery; when the picture can't be had it says so.
         /// </summary>
         [Theory]
@@ -172,7 +172,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-news-download: the download icon of a video item fetches the video through the media handler into the
+        /// The download icon of a video item fetches the video through the media handler into the
         /// phone's downloads; with storage refused it stops with "Storage Access Denied".
         /// </summary>
         [Theory]
@@ -209,7 +209,7 @@ namespace GarteNo.Tests
 
         #region Likes and comments
         /// <summary>
-        /// J-news-like from the list: the like icon of an item not yet liked counts the like at once and records it;
+        /// From the list: the like icon of an item not yet liked counts the like at once and records it;
         /// the list opened again counts it as the user's.
         /// </summary>
         [Fact]
@@ -234,7 +234,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-news-like on the likes page: it lists who liked the item; Like adds the user at once, hides the button,
+        /// On the likes page: it lists who liked the item; Like adds the user at once, hides the button,
         /// records the like (under the user's name, as the page shows it again) and raises the count on the item's
         /// page.
         /// </summary>
@@ -261,7 +261,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-news-comment: Submit adds the comment under the others, clears the box, records it as active under the
+        /// Submit adds the comment under the others, clears the box, records it as active under the
         /// user's name and raises the count on the item's page.
         /// </summary>
         [Fact]
@@ -288,7 +288,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-news-comment's checks: a blank comment is not sent; a failing save says so and keeps the text.
+        /// A blank comment is not sent; a failing save says so and keeps the text.
         /// </summary>
         [Theory]
         [InlineData("   ", false)]
@@ -318,7 +318,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-news-comment-edit: the "..." of the user's own comment edits it ("Submit Amend" saves the same comment
+        /// The "..." of the user's own comment edits it ("Submit Amend" saves the same comment
         /// with the new text) or, once confirmed, deletes it (saved inactive, gone from the page and from it opened again).
         /// </summary>
         [Theory]
@@ -368,7 +368,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-news-links: with items shown in full on the list, tapping a text item with several links asks which to
+        /// With items shown in full on the list, tapping a text item with several links asks which to
         /// open; a stored document opens at its storage address, another link as it is, Cancel opens nothing.
         /// </summary>
         [Theory]
@@ -396,7 +396,7 @@ namespace GarteNo.Tests
 
         #region Publishing
         /// <summary>
-        /// J-news-create (text): where the company may publish to its feed (config 659), Add News Item, Text,
+        /// Text news: where the company may publish to its feed (config 659), Add News Item, Text,
         /// headline and content publish the item (content as runs and line breaks) and the list shows it.
         /// </summary>
         [Fact]
@@ -425,7 +425,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-news-create (image, video): the chosen file is uploaded in parts after the item is created; the item
+        /// Image and video news: the chosen file is uploaded in parts after the item is created; the item
         /// goes live with the uploaded file as its content (a video with the processing note).
         /// </summary>
         [Theory]
@@ -466,7 +466,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-news-create's checks, in order: no recipients (without config 659) opens the picker; then a blank
+        /// 's checks, in order: no recipients (without config 659) opens the picker; then a blank
         /// headline, blank content, no image or no video each stop the publishing with their notice.
         /// </summary>
         [Theory]
@@ -496,7 +496,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-news-recipients: users and groups picked in the picker show as chips; X takes one off; the item is sent
+        /// Users and groups picked in the picker show as chips; X takes one off; the item is sent
         /// to those left, and the app says how many people it reached.
         /// </summary>
         [Fact]

@@ -14,7 +14,7 @@ using DataManager = Bravatec.Xamarin.Shell.DataManager;
 namespace GarteNo.Tests
 {
     /// <summary>
-    /// Issue 24: task sheets, the user profile, dashboards, emotions, rotas and the other screens of
+    /// Task sheets, the user profile, dashboards, emotions, rotas and the other screens of
     /// the shell (the guest menu's tiles, the menu layouts and the pages only a caller opens).
     /// </summary>
     public class OtherScreensTests
@@ -78,7 +78,7 @@ namespace GarteNo.Tests
         #region Task sheet
 
         /// <summary>
-        /// J-task-browse / J-task-create: the categories show their points, a category its tasks and a
+        /// The categories show their points, a category its tasks and a
         /// task its sub-tasks; a sub-task is added (Create_Generic_Task) and marked complete.
         /// </summary>
         [Fact]
@@ -111,7 +111,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-task-create: a blank title, points that are blank or too big, and an end not after the
+        /// A blank title, points that are blank or too big, and an end not after the
         /// start are refused, and nothing is saved.
         /// </summary>
         [Theory]
@@ -139,7 +139,7 @@ namespace GarteNo.Tests
         #region User profile
 
         /// <summary>
-        /// J-profile-view: the guest's profile shows the name, the latest position and the biography;
+        /// The guest's profile shows the name, the latest position and the biography;
         /// the sample app can't search, edit or change the password.
         /// </summary>
         [Fact]
@@ -158,7 +158,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-profile-view / J-profile-password: under a brand the profile shows the site, and the
+        /// Under a brand the profile shows the site, and the
         /// private info the e-mail, the courses passed and Change Password, which saves the new
         /// password of the signed-in login (gail), not of the person's other login.
         /// </summary>
@@ -186,7 +186,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-profile-bio: Edit, a new biography, Save: the biography row is updated, or made when the
+        /// Edit, a new biography, Save: the biography row is updated, or made when the
         /// user has none (Update_ / Create_Generic_Configuration).
         /// </summary>
         [Theory]
@@ -215,7 +215,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-profile-photo: in edit mode the picture takes a photo or a picked picture and uploads it
+        /// In edit mode the picture takes a photo or a picked picture and uploads it
         /// in parts (a PNG is served under the .jpg name the upload's end answers), and is the picture
         /// the profile shows from then on (not the older one); with no camera, or no picture picked,
         /// the user is told.
@@ -262,7 +262,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-profile-search / J-profile-actions: Search User Profiles finds a colleague, whose profile
+        /// Search User Profiles finds a colleague, whose profile
         /// offers Message (compose to them) and, for one's own staff, Stats.
         /// </summary>
         [Fact]
@@ -287,7 +287,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-profile-view's check: a liker on a news item's likes page opens their profile, but not
+        /// A liker on a news item's likes page opens their profile, but not
         /// for the company that hides personal profiles (multi 88555).
         /// </summary>
         [Theory]
@@ -317,7 +317,7 @@ namespace GarteNo.Tests
         #region Dashboard, emotions, rotas
 
         /// <summary>
-        /// J-dashboard: the dashboards of the data file (BRAVATEC_DASHBOARD_URL) are listed and open
+        /// The dashboards of the data file (BRAVATEC_DASHBOARD_URL) are listed and open
         /// their widgets; a file without settings lists none.
         /// </summary>
         [Theory]
@@ -348,7 +348,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-emotions: the page analyses a portrait (BRAVATEC_PORTRAITS_URL) with the cognitive
+        /// The page analyses a portrait (BRAVATEC_PORTRAITS_URL) with the cognitive
         /// services (BRAVATEC_COGNITIVE_URL) and records each answer (activity 60); a link and a picked
         /// picture are analysed, a bad link refused, and with no camera the user is told.
         /// </summary>
@@ -399,7 +399,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-rotas: the user's rotas, newest first, each opening its document.
+        /// The user's rotas, newest first, each opening its document.
         /// </summary>
         [Fact]
         public void ListsTheRotasAndOpensOne()
@@ -444,7 +444,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-coming-soon: a company's "Coming Soon" tile of the single-row menu opens the second landing
+        /// A company's "Coming Soon" tile of the single-row menu opens the second landing
         /// page; the three-grid menu's Landara Coming Soon tile opens its splash.
         /// </summary>
         [Fact]
@@ -469,7 +469,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-shell-social: a Facebook, Twitter or LinkedIn tile opens its address, or says the feature
+        /// A Facebook, Twitter or LinkedIn tile opens its address, or says the feature
         /// is disabled when the brand has none.
         /// </summary>
         [Theory]
@@ -498,7 +498,7 @@ namespace GarteNo.Tests
         #region Pages only a caller opens
 
         /// <summary>
-        /// J-others: the list of other pages confirms before it opens a page or an address; Cancel
+        /// The list of other pages confirms before it opens a page or an address; Cancel
         /// stays.
         /// </summary>
         [Fact]

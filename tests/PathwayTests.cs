@@ -8,7 +8,7 @@ using Xunit;
 namespace GarteNo.Tests
 {
     /// <summary>
-    /// Issue 23: career pathways, from the guest menu's Career Pathway tile.
+    /// Career pathways, from the guest menu's Career Pathway tile.
     /// </summary>
     public class PathwayTests
     {
@@ -86,7 +86,7 @@ namespace GarteNo.Tests
         #region Opening a pathway
 
         /// <summary>
-        /// J-pathway-open: the tile lists the pathways (Get_Pathway), a pathway its groups, a member's
+        /// The tile lists the pathways (Get_Pathway), a pathway its groups, a member's
         /// group its folders, and the folder whose dependency is not done is locked.
         /// </summary>
         [Fact]
@@ -110,7 +110,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-pathway-open / J-pathway-load: configuration key 509 ("1" with one pathway: straight in;
+        /// Configuration key 509 ("1" with one pathway: straight in;
         /// "2": the first pathway the user is a member of) opens the pathway's folders without the
         /// pathway menu; "2" with no membership tells the user, and the tile stays inert.
         /// </summary>
@@ -148,7 +148,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-pathway-load: opened straight in (key 509), a pathway of one group with one folder loads
+        /// Opened straight in (key 509), a pathway of one group with one folder loads
         /// what its items' kinds need and opens the folder's pages.
         /// </summary>
         [Fact]
@@ -173,7 +173,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-pathway-load: with key 546 set, a user in exactly one of several groups sees that group's
+        /// With key 546 set, a user in exactly one of several groups sees that group's
         /// folders under its root folder; in none or several, "Your account hasn't been allocated
         /// correctly".
         /// </summary>
@@ -199,7 +199,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-pathway-folders: the pathway's progression (Get_Pathway_Progression) pops up over its
+        /// The pathway's progression (Get_Pathway_Progression) pops up over its
         /// folders when they are opened straight from the menu.
         /// </summary>
         [Fact]
@@ -221,7 +221,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-pathway-load: a folder whose items have categories opens the category menu, and a
+        /// A folder whose items have categories opens the category menu, and a
         /// category the carousel of its items.
         /// </summary>
         [Fact]
@@ -251,7 +251,7 @@ namespace GarteNo.Tests
         #region Pathway pages
 
         /// <summary>
-        /// J-pathway-resource / J-pathway-folders: a resource opens and is marked viewed; once both of
+        /// A resource opens and is marked viewed; once both of
         /// Service Basics are viewed, Induction opens (its dependency done).
         /// </summary>
         [Fact]
@@ -276,7 +276,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-pathway-course: the Courses tab lists the pathway's courses with their status (the slip
+        /// The Courses tab lists the pathway's courses with their status (the slip
         /// that listed none is mended); a course launches in the viewer through single sign-on, a
         /// course whose dependency is not done is locked, and one not on this platform says so.
         /// </summary>
@@ -302,7 +302,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-pathway-resource: a resource category lists its resources.
+        /// A resource category lists its resources.
         /// </summary>
         [Fact]
         public void AResourceCategoryListsItsResources()
@@ -317,7 +317,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-pathway-event: an event opens its dates; one with no course scheduled says so.
+        /// An event opens its dates; one with no course scheduled says so.
         /// </summary>
         [Fact]
         public void EventsOpenTheirDatesOrSayNoneAreScheduled()
@@ -336,7 +336,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-pathway-links: an external link opens with a single sign-on token; an appraisal opens the
+        /// An external link opens with a single sign-on token; an appraisal opens the
         /// appraisal and a survey the survey's page.
         /// </summary>
         [Fact]
@@ -363,7 +363,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-pathway-auth: the member's assign of the group has the authorise control, which opens
+        /// The member's assign of the group has the authorise control, which opens
         /// AuthoriseUser; Authorise authorises the assign, and the pathway page shows it authorised.
         /// </summary>
         [Fact]
@@ -386,7 +386,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-pathway-resource / J-pathway-event: in a group the user is not a member of, evidence and
+        /// In a group the user is not a member of, evidence and
         /// events are refused.
         /// </summary>
         [Fact]
@@ -408,7 +408,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-pathway-complete: with a brand that congratulates, finishing the folder's items shows the
+        /// With a brand that congratulates, finishing the folder's items shows the
         /// congratulations and records the group as completed (Create_Generic_Link).
         /// </summary>
         [Fact]

@@ -10,7 +10,7 @@ using DataManager = Bravatec.Xamarin.Shell.DataManager;
 namespace GarteNo.Tests
 {
     /// <summary>
-    /// Issue 22: miles, prizes, leaderboards and the reward card, from the shell menu's Miles and Reward Card tiles
+    /// Miles, prizes, leaderboards and the reward card, from the shell menu's Miles and Reward Card tiles
     /// (the guest's menu). Gina works at York Cafe with Priya and Owen; Ella works at Harrogate Kitchen.
     /// </summary>
     public class PointsTests
@@ -67,7 +67,7 @@ namespace GarteNo.Tests
 
         #region The hub and gifts
         /// <summary>
-        /// J-miles-hub: the Miles tile shows my picture and my miles (the sum of my points); the passport is "Coming
+        /// The Miles tile shows my picture and my miles (the sum of my points); the passport is "Coming
         /// Soon".
         /// </summary>
         [Fact]
@@ -94,7 +94,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-miles-gift: SEND GIFT stays off until a colleague and a reason are picked; the reason shows its miles;
+        /// SEND GIFT stays off until a colleague and a reason are picked; the reason shows its miles;
         /// confirming stores the point and its earners (the colleague, their site), says the gift is on route, and the
         /// leaderboard then counts it.
         /// </summary>
@@ -141,7 +141,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-miles-profile: my own passport can't gift me; SEARCH USERS opens a colleague's, whose Send Gift gives
+        /// My own passport can't gift me; SEARCH USERS opens a colleague's, whose Send Gift gives
         /// this month's miles (config 877) to them and their site.
         /// </summary>
         [Fact]
@@ -180,7 +180,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-miles-activity: ACTIVITY lists everyone's miles with their kind.
+        /// ACTIVITY lists everyone's miles with their kind.
         /// </summary>
         [Fact]
         public void ActivityListsEveryonesMiles()
@@ -200,7 +200,7 @@ namespace GarteNo.Tests
 
         #region Prizes
         /// <summary>
-        /// J-miles-prize: PRIZES shows the prizes with their cost; the manager's PIN redeems one, storing its
+        /// PRIZES shows the prizes with their cost; the manager's PIN redeems one, storing its
         /// negative miles for me and my site; the hub then shows my miles less the prize.
         /// </summary>
         [Fact]
@@ -238,7 +238,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-miles-prize: too few miles, a wrong PIN, and a company without a PIN redeem nothing.
+        /// Too few miles, a wrong PIN, and a company without a PIN redeem nothing.
         /// </summary>
         [Theory]
         [InlineData("300 miles", null, false, "You don't have enough miles to redeem this prize")]
@@ -279,7 +279,7 @@ namespace GarteNo.Tests
 
         #region Leaderboards and the other pages
         /// <summary>
-        /// J-miles-leaders: the global board ranks everyone (ties share "2="), my rank is in the footer; the site
+        /// The global board ranks everyone (ties share "2="), my rank is in the footer; the site
         /// board ranks the sites; my site's board keeps my site's people.
         /// </summary>
         [Fact]
@@ -309,7 +309,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-miles-info: FAQS, T&amp;Cs and the admin cog open their pages; the admin page's SAVE stores nothing.
+        /// FAQS, T&amp;Cs and the admin cog open their pages; the admin page's SAVE stores nothing.
         /// </summary>
         [Theory]
         [InlineData("FAQS", "Frequently Asked Questions")]
@@ -336,7 +336,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-achievements: the stamps page (nothing opens it: the passport is "Coming Soon") shows the stamps, and a
+        /// The stamps page (nothing opens it: the passport is "Coming Soon") shows the stamps, and a
         /// stamp opens the stamp summary.
         /// </summary>
         [Fact]
@@ -360,7 +360,7 @@ namespace GarteNo.Tests
 
         #region Reward card
         /// <summary>
-        /// J-reward-card: the Reward Card tile shows my card number, status and photo; reporting it lost asks first,
+        /// The Reward Card tile shows my card number, status and photo; reporting it lost asks first,
         /// then marks it lost.
         /// </summary>
         [Fact]
@@ -391,7 +391,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-reward-card: with no card the page says "No card found" and offers no report.
+        /// With no card the page says "No card found" and offers no report.
         /// </summary>
         [Fact]
         public void RewardCardWithoutACardSaysNoCardFound()

@@ -14,7 +14,7 @@ using Options = Bravatec.Xamarin.Shell.Options;
 namespace GarteNo.Tests
 {
     /// <summary>
-    /// Issue 11: start, landing page and sign-in. The shell's screens that only an option turns on run with
+    /// Start, landing page and sign-in. The shell's screens that only an option turns on run with
     /// TestBrand, a brand's settings (GarteNo's defaults) with that option set, shown through
     /// BaseMenuData.Logout as the app's start shows its first page.
     /// </summary>
@@ -209,9 +209,9 @@ namespace GarteNo.Tests
         }
         #endregion
 
-        #region J-launch
+        #region Launch
         /// <summary>
-        /// J-launch: the options' initial page replaces the landing page; a type that is not a page leaves the
+        /// The options' initial page replaces the landing page; a type that is not a page leaves the
         /// screen as it was.
         /// </summary>
         [Theory]
@@ -229,9 +229,9 @@ namespace GarteNo.Tests
         }
         #endregion
 
-        #region J-landing-info
+        #region Landing page information
         /// <summary>
-        /// J-landing-info: each GarteNo brand's "who" tile opens its page (its page type drawn as a header image
+        /// Each GarteNo brand's "who" tile opens its page (its page type drawn as a header image
         /// and text) and the page gets a guest session; back returns to the landing page.
         /// </summary>
         [Theory]
@@ -256,7 +256,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-landing-info: a tile whose caption names no landing page does nothing.</summary>
+        /// <summary>A tile whose caption names no landing page does nothing.</summary>
         [Fact]
         public void TileWithoutAPageDoesNothing()
         {
@@ -269,9 +269,9 @@ namespace GarteNo.Tests
         }
         #endregion
 
-        #region J-landing-contact
+        #region Landing page contact
         /// <summary>
-        /// J-landing-contact: the last landing page (SUPPORT) is the contact page; Call and Email open the
+        /// The last landing page (SUPPORT) is the contact page; Call and Email open the
         /// dialler and the mail app, Cancel opens nothing.
         /// </summary>
         [Theory]
@@ -300,7 +300,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-landing-contact: on a LandingV1 landing page the footer's number calls support.</summary>
+        /// <summary>On a LandingV1 landing page the footer's number calls support.</summary>
         [Fact]
         public void LandingV1FooterCallsSupport()
         {
@@ -320,7 +320,7 @@ namespace GarteNo.Tests
         }
         #endregion
 
-        #region J-site-find, J-site-review
+        #region Site finder and review
         /// <summary>The landing page with a site finder tile for company 7001's sites.</summary>
         private static AppHarness StartSiteFinder()
         {
@@ -334,7 +334,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-site-find: a search for a town pins the company's nearest sites; the chosen pin opens the site with
+        /// A search for a town pins the company's nearest sites; the chosen pin opens the site with
         /// its distance, and Get Directions opens the maps at it.
         /// </summary>
         [Fact]
@@ -356,7 +356,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-site-find: a search needs more than one character, a place the service can locate, and (for the
+        /// A search needs more than one character, a place the service can locate, and (for the
         /// current location) a location fix; a fix searches around it.
         /// </summary>
         [Theory]
@@ -401,7 +401,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-site-review: the review survey of a site is assigned and linked to the site, its answers are stored
+        /// The review survey of a site is assigned and linked to the site, its answers are stored
         /// and it is submitted; the thank-you returns to the landing page.
         /// </summary>
         [Fact]
@@ -427,7 +427,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-site-review: a question left unanswered stops the submit; nothing is stored.</summary>
+        /// <summary>A question left unanswered stops the submit; nothing is stored.</summary>
         [Fact]
         public void SiteReviewWithAnUnansweredQuestionIsNotSent()
         {
@@ -443,8 +443,8 @@ namespace GarteNo.Tests
         }
         #endregion
 
-        #region J-login, J-remember
-        /// <summary>J-login: blank details, or a password the service refuses, fail and open no session.</summary>
+        #region Sign-in and Remember me
+        /// <summary>Blank details, or a password the service refuses, fail and open no session.</summary>
         [Theory]
         [InlineData("", "")]
         [InlineData("amy", "wrong")]
@@ -459,7 +459,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-remember: with Remember me the next launch signs in by itself; without, it does not.</summary>
+        /// <summary>With Remember me the next launch signs in by itself; without, it does not.</summary>
         [Theory]
         [InlineData(true, "amy", "== (Menu) ==", 2)]
         [InlineData(false, "", "== (Landing) ==", 1)]
@@ -482,7 +482,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-remember: a remembered password the service no longer takes is wiped.</summary>
+        /// <summary>A remembered password the service no longer takes is wiped.</summary>
         [Fact]
         public void RememberedPasswordThatFailsIsWiped()
         {
@@ -513,9 +513,9 @@ namespace GarteNo.Tests
         }
         #endregion
 
-        #region J-brand
+        #region Brand
         /// <summary>
-        /// J-brand: config key 485 of the company picks the brand by the user's position (table 43), site (50)
+        /// Config key 485 of the company picks the brand by the user's position (table 43), site (50)
         /// or division (others); the last match wins, an unknown brand key is skipped, and a single row is not
         /// read.
         /// </summary>
@@ -540,8 +540,8 @@ namespace GarteNo.Tests
         }
         #endregion
 
-        #region J-guest, J-forgot, J-back-landing
-        /// <summary>J-guest: "Continue as a Guest" signs in with the guest account and opens the guest menu.</summary>
+        #region Guest, forgotten password, back to landing
+        /// <summary>"Continue as a Guest" signs in with the guest account and opens the guest menu.</summary>
         [Fact]
         public void ContinueAsGuestOpensTheGuestMenu()
         {
@@ -557,7 +557,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-forgot: "Forgot password?" resets a known account; an unknown username is reported.</summary>
+        /// <summary>"Forgot password?" resets a known account; an unknown username is reported.</summary>
         [Theory]
         [InlineData("amy", "-- alert: Password Reset --", 1)]
         [InlineData("nobody", "We could not find an account with that username.", 0)]
@@ -575,7 +575,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-back-landing: the login page's back arrow (navigation bar shown) opens a new landing page.</summary>
+        /// <summary>The login page's back arrow (navigation bar shown) opens a new landing page.</summary>
         [Fact]
         public void BackArrowOnLoginReturnsToTheLandingPage()
         {
@@ -592,7 +592,7 @@ namespace GarteNo.Tests
         }
         #endregion
 
-        #region J-register, J-add-company
+        #region Registration and adding a company
         /// <summary>The landing page with a tile that opens the registration page.</summary>
         private static AppHarness StartRegistration()
         {
@@ -603,7 +603,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-register: the registration page lists the companies, and registering creates the inactive account
+        /// The registration page lists the companies, and registering creates the inactive account
         /// at the chosen company and puts it in the hierarchy.
         /// </summary>
         [Fact]
@@ -630,7 +630,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-register: each field the page checks stops the registration with its message.</summary>
+        /// <summary>Each field the page checks stops the registration with its message.</summary>
         [Theory]
         [InlineData("", "Stone", "Oak Lodge Nursing", "a@b.co.uk", "secret1", "secret1", "You must specify your first name")]
         [InlineData("Amy", "", "Oak Lodge Nursing", "a@b.co.uk", "secret1", "secret1", "You must specify your surname")]
@@ -660,7 +660,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-add-company: a company added while registering is stored and chosen in the list.</summary>
+        /// <summary>A company added while registering is stored and chosen in the list.</summary>
         [Fact]
         public void AddedCompanyIsChosenForTheRegistration()
         {
@@ -678,7 +678,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-add-company: a company needs a name, a first address line and a postcode.</summary>
+        /// <summary>A company needs a name, a first address line and a postcode.</summary>
         [Theory]
         [InlineData("", "2 Hill Lane", "HX1 1AA", "You must specify a name")]
         [InlineData("Hill Farm Care", "", "HX1 1AA", "the first line of your company's address")]
@@ -699,9 +699,9 @@ namespace GarteNo.Tests
         }
         #endregion
 
-        #region J-session-expired, J-resume, J-push-open
+        #region Expired session, resume, push notification
         /// <summary>
-        /// J-session-expired: when the app resumes, the (HIT) brand menu's refresh finds the session
+        /// When the app resumes, the (HIT) brand menu's refresh finds the session
         /// expired and "Sign in" restarts at the landing page; any other failure only tells the user.
         /// </summary>
         [Theory]
@@ -733,8 +733,8 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-resume: after more than 55 minutes away the app is launched again; after less the menu refreshes
-        /// its counts (J-badge: news read meanwhile are no longer counted).
+        /// After more than 55 minutes away the app is launched again; after less the menu refreshes
+        /// its counts (news read meanwhile are no longer counted).
         /// </summary>
         [Theory]
         [InlineData(56, true, "99+")]
@@ -761,7 +761,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-push-open: on resume the id a push notification left opens its page over the menu; a stored value
+        /// On resume the id a push notification left opens its page over the menu; a stored value
         /// that is no number is skipped.
         /// </summary>
         [Theory]
@@ -785,9 +785,9 @@ namespace GarteNo.Tests
         }
         #endregion
 
-        #region J-email-prompt, J-logout, J-badge
+        #region E-mail prompt, log out, badge
         /// <summary>
-        /// J-email-prompt: with RequestEmails on (and the menu drawn after the check), an account without a
+        /// With RequestEmails on (and the menu drawn after the check), an account without a
         /// notification e-mail is asked for one; a valid address is saved and the menu drawn, an invalid one is
         /// not saved.
         /// </summary>
@@ -818,7 +818,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-logout: Sign Out (HIT brand menu) asks; Yes records it and opens the landing page.</summary>
+        /// <summary>Sign Out (HIT brand menu) asks; Yes records it and opens the landing page.</summary>
         [Theory]
         [InlineData("Yes", "== (Landing) ==", 1)]
         [InlineData("Cancel", "== (Menu) ==", 0)]
@@ -838,7 +838,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-badge: the guest menu's tiles show their counts of what is stored (unread news, 99+ above 99, and
+        /// The guest menu's tiles show their counts of what is stored (unread news, 99+ above 99, and
         /// event requests awaiting the guest); with a saved login the app badge counts the tiles that have some.
         /// </summary>
         [Theory]
@@ -864,9 +864,9 @@ namespace GarteNo.Tests
         }
         #endregion
 
-        #region J-menu-layout
+        #region Menu layout
         /// <summary>
-        /// J-menu-layout: each menu layout shows the tiles the company's config keys allow and the user's
+        /// Each menu layout shows the tiles the company's config keys allow and the user's
         /// features turn on (Incidents), and no others.
         /// </summary>
         [Theory]
@@ -886,7 +886,7 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>J-menu-layout: a layout the shell has no menu for gives none.</summary>
+        /// <summary>A layout the shell has no menu for gives none.</summary>
         [Fact]
         public void UnknownMenuLayoutGivesNoMenu()
         {
@@ -894,7 +894,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-menu-layout: IncludedMenuTiles leaves only the tiles it names, and a tile in TileClicks runs the
+        /// IncludedMenuTiles leaves only the tiles it names, and a tile in TileClicks runs the
         /// brand's action instead of its own.
         /// </summary>
         [Fact]

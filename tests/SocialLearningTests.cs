@@ -11,7 +11,7 @@ using Xunit;
 namespace GarteNo.Tests
 {
     /// <summary>
-    /// Issue 15: social learning, browsing the company's posts (and one a push notification names) and posting one.
+    /// Social learning, browsing the company's posts (and one a push notification names) and posting one.
     /// </summary>
     public class SocialLearningTests
     {
@@ -40,7 +40,7 @@ namespace GarteNo.Tests
         #region Browsing
 
         /// <summary>
-        /// J-social: the Social Learning tile lists the company's posts newest first with their date and author,
+        /// The Social Learning tile lists the company's posts newest first with their date and author,
         /// searchable by title, description or author; the guest's sample view can't post.
         /// </summary>
         [Fact]
@@ -68,7 +68,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-social: a text post shows its description; a video plays from the service's "social" store; a picture
+        /// A text post shows its description; a video plays from the service's "social" store; a picture
         /// shows from it over its description.
         /// </summary>
         [Theory]
@@ -88,7 +88,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-social, pushed ids: the post a push notification names (submitted or approved) opens once the posts are
+        /// Pushed ids: the post a push notification names (submitted or approved) opens once the posts are
         /// read, and the stored id is cleared.
         /// </summary>
         [Theory]
@@ -117,7 +117,7 @@ namespace GarteNo.Tests
         #region Posting
 
         /// <summary>
-        /// J-social-post: a text post (title, description, category, tags) starts an upload with nothing to send,
+        /// A text post (title, description, category, tags) starts an upload with nothing to send,
         /// ends it, and is submitted for approval.
         /// </summary>
         [Fact]
@@ -146,7 +146,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-social-post with media: a picture or a video from the gallery goes up in parts to the "social" store
+        /// With media: a picture or a video from the gallery goes up in parts to the "social" store
         /// under the new post's id; a video is said to need processing; the list then shows the post, newest, under
         /// its poster's name.
         /// </summary>
@@ -190,7 +190,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-social-post checks: a title, a category, and a picture or a description are needed.
+        /// A title, a category, and a picture or a description are needed.
         /// </summary>
         [Theory]
         [InlineData("", "Kitchen", "Some words", "Please enter a title")]

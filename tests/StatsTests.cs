@@ -11,7 +11,7 @@ using DataManager = Bravatec.Xamarin.Shell.DataManager;
 namespace GarteNo.Tests
 {
     /// <summary>
-    /// Issue 21: stats, training record and certificates, from the shell menu's Stats, Site Stats, Training Record
+    /// Stats, training record and certificates, from the shell menu's Stats, Site Stats, Training Record
     /// and Certificates tiles (the guest's menu). Gina manages Raj, who manages Mia.
     /// </summary>
     public class StatsTests
@@ -77,7 +77,7 @@ namespace GarteNo.Tests
 
         #region Individual stats and the course reset
         /// <summary>
-        /// J-stats-ind: the Stats tile shows my courses with their progress; a course opens its detail.
+        /// The Stats tile shows my courses with their progress; a course opens its detail.
         /// </summary>
         [Fact]
         public void StatsShowMyCoursesAndACoursesDetail()
@@ -102,7 +102,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-stats-ind: with no course stats the page says "No Stats".
+        /// With no course stats the page says "No Stats".
         /// </summary>
         [Fact]
         public void StatsWithoutCoursesSayNoStats()
@@ -121,7 +121,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-stats-reset: a resit admin resets a report's failed course (Reset_Failed_Course with the fail threshold,
+        /// A resit admin resets a report's failed course (Reset_Failed_Course with the fail threshold,
         /// or ScormCourseReset by the admin for a SCORM course); the button goes once used.
         /// </summary>
         [Theory]
@@ -158,7 +158,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-stats-reset: no reset is offered without the resit admin right.
+        /// No reset is offered without the resit admin right.
         /// </summary>
         [Fact]
         public void NoResetWithoutTheResitAdminRight()
@@ -176,7 +176,7 @@ namespace GarteNo.Tests
 
         #region Hierarchy, descendants and sites
         /// <summary>
-        /// J-stats-hier: the Hierarchy tab lists my reports; a report with reports opens a level down, the back bar
+        /// The Hierarchy tab lists my reports; a report with reports opens a level down, the back bar
         /// goes up again, and a report's certificates icon switches the carousel to their certificates.
         /// </summary>
         [Fact]
@@ -209,7 +209,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-stats-desc: the Descendant Stats tab lists everyone below me, me first; the Failed key sorts by failures;
+        /// The Descendant Stats tab lists everyone below me, me first; the Failed key sorts by failures;
         /// a row opens that person's individual stats.
         /// </summary>
         [Fact]
@@ -236,7 +236,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-stats-desc with more than a page (100 people on Android): the search goes to the service when the box
+        /// With more than a page (100 people on Android): the search goes to the service when the box
         /// is left, and a person beyond the first page is found.
         /// </summary>
         [Fact]
@@ -264,7 +264,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-stats-sites: the Site Stats tile lists the sites by name; the Failed key puts the site with failures
+        /// The Site Stats tile lists the sites by name; the Failed key puts the site with failures
         /// first.
         /// </summary>
         [Fact]
@@ -283,7 +283,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-stats-desc and J-stats-sites: a row whose figures can't be drawn says "Stats can't be shown at this
+        /// A row whose figures can't be drawn says "Stats can't be shown at this
         /// point" (the Stats tile loads the descendant stats once my own are drawn).
         /// </summary>
         [Theory]
@@ -305,7 +305,7 @@ namespace GarteNo.Tests
 
         #region Training record
         /// <summary>
-        /// J-training-record: the Training Record tile lists my records, newest first; a record with a document opens
+        /// The Training Record tile lists my records, newest first; a record with a document opens
         /// the document, a bookshelf resource's record the resource.
         /// </summary>
         [Fact]
@@ -331,7 +331,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-training-record: a tap while another record is still opening (locked for 10 s) is dropped.
+        /// A tap while another record is still opening (locked for 10 s) is dropped.
         /// </summary>
         [Fact]
         public void TrainingRecordDropsATapWhileAnotherOpens()
@@ -348,7 +348,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-training-record: with no records the page says "No Records".
+        /// With no records the page says "No Records".
         /// </summary>
         [Fact]
         public void TrainingRecordWithoutRecordsSaysNoRecords()
@@ -365,7 +365,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-training-add: the add/edit page (no screen opens it) loads the record it edits (GetTrainingRecord).
+        /// The add/edit page (no screen opens it) loads the record it edits (GetTrainingRecord).
         /// </summary>
         [Fact]
         public void TrainingRecordEditLoadsTheRecord()
@@ -385,7 +385,7 @@ namespace GarteNo.Tests
 
         #region Certificates
         /// <summary>
-        /// J-certs: the Certificates tile lists my passes; one with an online certificate opens "View Certificate"
+        /// The Certificates tile lists my passes; one with an online certificate opens "View Certificate"
         /// through a single sign-on token, and Share shares its link.
         /// </summary>
         [Fact]
@@ -413,7 +413,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-certs: a pass made elsewhere, a course without an online certificate, and (manager-only certificates)
+        /// A pass made elsewhere, a course without an online certificate, and (manager-only certificates)
         /// a user with no reports get no certificate.
         /// </summary>
         [Theory]
@@ -447,7 +447,7 @@ namespace GarteNo.Tests
 
         #region Profile
         /// <summary>
-        /// J-statsprofile: a colleague's profile (StatsIndividual opens it on Windows) shows their job title history
+        /// A colleague's profile (StatsIndividual opens it on Windows) shows their job title history
         /// and asks before calling or e-mailing them.
         /// </summary>
         [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 namespace GarteNo.Tests
 {
     /// <summary>
-    /// Issue 17: surveys, from the shell menu's Surveys tile (the guest's menu).
+    /// Surveys, from the shell menu's Surveys tile (the guest's menu).
     /// </summary>
     public class SurveysTests
     {
@@ -63,7 +63,7 @@ namespace GarteNo.Tests
 
         #region List
         /// <summary>
-        /// J-survey-list: the Surveys tile lists the user's surveys by title with their end date and status; the
+        /// The Surveys tile lists the user's surveys by title with their end date and status; the
         /// status tabs and the search narrow the list.
         /// </summary>
         [Fact]
@@ -88,7 +88,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-survey-list: a user with no surveys is told so.
+        /// A user with no surveys is told so.
         /// </summary>
         [Fact]
         public void SurveysSaysWhenThereAreNone()
@@ -111,7 +111,7 @@ namespace GarteNo.Tests
 
         #region Take
         /// <summary>
-        /// J-survey-take: Start opens the first section, the questions (yes/no, a list of the company's sites, a
+        /// Start opens the first section, the questions (yes/no, a list of the company's sites, a
         /// slider, a multiple choice and an optional single choice) follow with the next section's introduction
         /// between them, each answer is stored, and the last one submits the survey, which is assigned again as its
         /// configuration (key 675) asks; Back to Menu leaves.
@@ -155,7 +155,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-survey-take: an answer the next question depends on jumps to it; Submit waits for an answer, the phone's
+        /// An answer the next question depends on jumps to it; Submit waits for an answer, the phone's
         /// back button asks for Save and Quit once a question is answered, and a free text stops at its maximum.
         /// </summary>
         [Fact]
@@ -182,7 +182,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-survey-take: a survey can't be started without a connection, nor after its end date.
+        /// A survey can't be started without a connection, nor after its end date.
         /// </summary>
         [Theory]
         [InlineData("Welcome", true, "No internet connection was detected. You cannot proceed")]
@@ -210,7 +210,7 @@ namespace GarteNo.Tests
 
         #region Save and quit
         /// <summary>
-        /// J-survey-savequit: Save and Quit asks first (Cancel stays on the question), then stores the answer and
+        /// Save and Quit asks first (Cancel stays on the question), then stores the answer and
         /// returns to the menu; the survey is listed Part Complete and resumes after the answered question.
         /// </summary>
         [Fact]
@@ -243,7 +243,7 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
-        /// J-survey-savequit: a survey resumed after a saved answer that opened a later question still asks that
+        /// A survey resumed after a saved answer that opened a later question still asks that
         /// question (the saved answer is matched to the question it answers).
         /// </summary>
         [Fact]
@@ -272,7 +272,7 @@ namespace GarteNo.Tests
 
         #region Summary
         /// <summary>
-        /// J-survey-summary: a submitted survey shows its questions and answers when the company's configuration
+        /// A submitted survey shows its questions and answers when the company's configuration
         /// (key 674) allows, otherwise a notice.
         /// </summary>
         [Theory]

@@ -12,7 +12,7 @@ namespace Bravatec.Xamarin.Shell
 {
     using ImageCircle = Bravatec.Xamarin.Forms.ImageCircle;
     /// <summary>
-    /// LRC-418 toggle tabs
+    /// The user profile page, with toggle tabs.
     /// </summary>
 
     public class UserProfile : Bravatec.Xamarin.Forms.Menu.MenuContainerPage
@@ -125,8 +125,8 @@ namespace Bravatec.Xamarin.Shell
 
             _parentPage = parentPage;
             this.hasSearchBar = hasSearchBar;
-            NavigationPage.SetHasBackButton(this, this.DataManager.Options.ShowNavbarButtons); //LRC-434 Hide navbar buttons
-            NavigationPage.SetHasNavigationBar(this, this.DataManager.Options.ShowNavBarMenu); //LRC-436 Show or hide navbar menu
+            NavigationPage.SetHasBackButton(this, this.DataManager.Options.ShowNavbarButtons); // Hide navbar buttons
+            NavigationPage.SetHasNavigationBar(this, this.DataManager.Options.ShowNavBarMenu); // Show or hide navbar menu
 
             // With no id given, the page opens the signed-in user's own profile.
             if (!profileId.HasValue)
@@ -708,7 +708,7 @@ namespace Bravatec.Xamarin.Shell
                     _siteInfo = siteInfo.FirstOrDefault();
                 }
 
-                //LRC 407
+                // The profile bio (config key 221)
                 DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetGenericConfig", new List<Forms.Param>()
                 {
                     new Forms.Param("Parent_Id", MultiUser.MultiUserId),

@@ -455,7 +455,7 @@ namespace BravatecService
             new Rule("GetAzureStorageUrl", Act.FileUrl, null),
 
             // Events, event details and bookings, chunks, Mojo, task sheet, rotas, passwords
-            // (issue 8: Events/EventDates/EventDetails/EventCancel/EventDocuments/GenericPopUp,
+            // (Events/EventDates/EventDetails/EventCancel/EventDocuments/GenericPopUp,
             // Chunks/SelectAttendees, Mojo/MojoView/MojoSearchUser/MojoQuestion, TaskSheet,
             // RotaCalender, ForgotPassword, ChangePassword). A user's pending bookings are their own
             // requests and those still waiting for them as manager. An event's bookings are those of
@@ -489,7 +489,7 @@ namespace BravatecService
             new Rule("Create_Generic_Task", Act.Save, "Generic_Task"),
             new Rule("ResetPassword", Act.Mark, "Users").Set("ResetPassword", 1).WithoutSession(),
             new Rule("ChangePassword", Act.Save, "Users").Id("MultiUserId").OfSession("Username"),
-            // Authorisations and career pathways (issue 8: AuthorisationsPage, UserAuthorisations,
+            // Authorisations and career pathways (AuthorisationsPage, UserAuthorisations,
             // StaffAuthorisationsList, StaffAuthorisations, DrawUserAuthsList, AuthoriseUser,
             // PathwayMenu, PathwayGroupMenu, PathwayFolderMenu/PathwayGenericFolder, PathwayCarousel).
             // A member of staff's assigns carry their manager in ManagerMultiUserId; the dates the
@@ -518,7 +518,7 @@ namespace BravatecService
             new Rule("Get_Pathway_Category", Act.Read, "Pathway_Category"),
             new Rule("Get_Pathway_Progression", Act.Read, "Pathway_Progression"),
             new Rule("Get_Generic_Dependency", Act.Read, "Generic_Dependency"),
-            // Content screens (issue 8): courses, bookshelf, social learning, news, messages and
+            // Content screens: courses, bookshelf, social learning, news, messages and
             // the recipient picker, with the pages they open; a post is stored for its poster's
             // company under their name, and a new news item answers how many people its ids name
             new Rule("GetProductsUsed", Act.Read, "ProductsUsed"),
@@ -545,7 +545,7 @@ namespace BravatecService
             new Rule("Search_MultiUsers_Summary", Act.Read, "MultiUser").Search("SearchTerm", "Firstname", "Surname"),
             new Rule("GetDivisions", Act.Read, "Divisions"),
             new Rule("GetRoles", Act.Read, "Roles"),
-            // Videos, playlists and "How To" uploads (issue 15: Videos, VideosPlaylist,
+            // Videos, playlists and "How To" uploads (Videos, VideosPlaylist,
             // VideosPlaylistItems, HowToVideoUpload). Get_Generic_Permission's rows are the objects
             // of a type (TypeId 5: playlists) that a user may see.
             new Rule("GetVideos", Act.Read, "Videos"),
@@ -553,7 +553,7 @@ namespace BravatecService
             new Rule("GetPlaylistItems", Act.Read, "PlaylistItems"),
             new Rule("StartHowToUserUpload", Act.Save, "HowToUploads"),
             new Rule("EndHowToUserUpload", Act.Mark, "HowToUploads"),
-            // The GarteNo menu and news (issues 12, 13): the menu's single sign-on GETs
+            // The GarteNo menu and news: the menu's single sign-on GETs
             // (BaseUri + IlpSSOUri / MyPlansSSOUri / MyPlansSSONoGoalUri, session in the query)
             new Rule("ILP", Act.Sso, "SsoTokens"),
             new Rule("MyPlans", Act.Sso, "SsoTokens"),
@@ -568,8 +568,8 @@ namespace BravatecService
             new Rule("AddNewsLike", Act.Save, "NewsLikes").From("Liker", "MultiUser", "MultiUserId", "MultiUserId", "Firstname", "Surname").Set("LikeDate", DateTime.Today),
             new Rule("GetNewsComments", Act.Read, "NewsComments").Where("Active", 1),
             new Rule("Create_NewsComments", Act.Save, "NewsComments").Id("NewsCommentsId").From("Commenter", "MultiUser", "MultiUserId", "MultiUserId", "Firstname", "Surname"),
-            // Events, bookings, the trainer register and chunks (issue 16): the e-mails the
-            // bookings send; incidents (issue 19): a company's sites, a site's incidents (by the
+            // Events, bookings, the trainer register and chunks: the e-mails the
+            // bookings send; incidents: a company's sites, a site's incidents (by the
             // site's MultiUserId; a new one stamped with its time and creator), their extra answers,
             // and the photos uploaded to them (kept in the upload folder's "documents" container,
             // tied to the incident by ItemId)
@@ -582,7 +582,7 @@ namespace BravatecService
             new Rule("GetAzureIncidentDocuments", Act.Read, "Documents").Map("IncidentId", "ItemId"),
             new Rule("InsertDocument", Act.Save, "Documents").Id("DocumentId"),
             new Rule("EndDocumentUpload", Act.FileUrl, "Documents").Id("DocumentId").Map("FileExtension", "Extension").Map("Value", "AzureUrl").Set("ContainerName", "documents"),
-            // Messages, surveys and authorisations (issues 14, 17, 20). A message row is the copy
+            // Messages, surveys and authorisations. A message row is the copy
             // one person (MultiUserId) holds: each recipient's, and the sender's own (MultiUserId
             // the CreateId), read as sent; deleting a message removes the user's own copy. An answer makes its assignment
             // Part Complete, the submit makes it Submitted.
@@ -595,7 +595,7 @@ namespace BravatecService
             new Rule("Insert_Generic_SurveyAnswer", Act.Save, "Generic_SurveyAnswer").Set("CreateDate", DateTime.Today).Then(new Rule(null, Act.Mark, "Generic_SurveyAssign").Set("Status", "Part Complete")),
             new Rule("Submit_Generic_SurveyAssign", Act.Mark, "Generic_SurveyAssign").Set("Status", "Submitted"),
             new Rule("Insert_Generic_SurveyAssign", Act.Save, "Generic_SurveyAssign").Id("SurveyAssignId").From("Title", "Generic_Survey", "SurveyId", "Id", "Title").From("LiveStartDate", "Generic_Survey", "SurveyId", "Id", "LiveStartDate").From("LiveEndDate", "Generic_Survey", "SurveyId", "Id", "LiveEndDate").Set("CreateDate", DateTime.Today).Set("Status", "Not Started"),
-            // Appraisals, 360 forms and Mojo (issue 18: AppraisalsContent, AppraisalObjectiveNew,
+            // Appraisals, 360 forms and Mojo (AppraisalsContent, AppraisalObjectiveNew,
             // Form360AppraiserList, SearchList). A removed objective stays with Active 0, which
             // GetAppraisalObjectives leaves out; who removes it is no column. The answer count is
             // each person's answers on the assign.
@@ -605,7 +605,7 @@ namespace BravatecService
             new Rule("GetAppraisalAnswerCount", Act.Read, "AppraisalAnswers").CountBy("MultiUserId", "TotalAnswers"),
             new Rule("Create_Generic_Configuration", Act.Save, "Generic_Configuration"),
             new Rule("Update_Generic_Configuration", Act.Save, "Generic_Configuration"),
-            // Stats, training record and certificates (issue 21: Stats, StatsIndividual,
+            // Stats, training record and certificates (Stats, StatsIndividual,
             // StatsIndividualDetail, StatsHierarchy, StatsDescendants, StatsSites,
             // StatsTrainingRecord, StatsCertificates, StatsProfile, TrainingRecordAddEdit). The
             // stats queries page, search and sort as the device asks; a descendant stats row
@@ -636,7 +636,7 @@ namespace BravatecService
             new Rule("CheckCourseHasOnlineCertificate", Act.Read, "OnlineCertificates"),
             new Rule("GetUserProfilePicId", Act.Read, "Generic_Configuration").Map("MultiUserId", "Parent_Id").Where("Generic_Configuration_Table_Id", 2).Where("Generic_Configuration_Key_Id", 167).Sort("Order", "", "Id desc"),
             new Rule("GetAuditTrailProfileSummary", Act.Read, "AuditTrail"),
-            // Miles, prizes, leaderboards and the reward card (issue 22: PointsHub, PointsGift,
+            // Miles, prizes, leaderboards and the reward card (PointsHub, PointsGift,
             // PointProfile, PointActivity, PointPrizeMenu, PointPrizes, PointLeaders, RewardCard,
             // Achievements). A point given or redeemed (its Value, Notes) has earners (Parent_Id: a
             // MultiUserId in table 2, a SiteId in table 50); the league table is each earner's sum
@@ -656,7 +656,7 @@ namespace BravatecService
             new Rule("GetImageById", Act.Read, "Images").Map("ImageId", "Id").Field("Bytes"),
             new Rule("Mark_Staff_Discount_Card_Lost", Act.Mark, "Staff_Discount_Card").Set("Card_Type", "LOST"),
             new Rule("Get_Generic_Achievement", Act.Read, "Generic_Achievement"),
-            // Start, landing page and sign-in (issue 11): the site finder and the link of its review
+            // Start, landing page and sign-in: the site finder and the link of its review
             // survey to the site (LandingDataPage, SiteFinderList: a company's sites are the Multi rows
             // whose Parent_MultiId is the company; the survey itself uses the surveys' rules above),
             // registration and adding a company
@@ -670,8 +670,8 @@ namespace BravatecService
             new Rule("Create_Multi", Act.Save, "Multi").Id("MultiId"),
             new Rule("Get_MultiUsers_Notification_Email_Address", Act.Read, "NotificationEmails"),
             new Rule("Set_MultiUsers_Notification_Email_Address", Act.Save, "NotificationEmails").Id("MultiUserId"),
-            // Career pathways, task sheets, the user profile and the other screens (issues 23, 24:
-            // BaseMenuData.GetPathwayData, PathwayGenericFolder, PathwayAction, Congratulations,
+            // Career pathways, task sheets, the user profile and the other screens
+            // (BaseMenuData.GetPathwayData, PathwayGenericFolder, PathwayAction, Congratulations,
             // UserProfile, Achievements, TrainingRecordAddEdit). A profile picture is the user's
             // configuration row of table 2, key 167 (its Value the picture's address once uploaded),
             // its file userprofilepics/{id}.jpg (a picture uploaded as another kind is renamed so);
