@@ -103,7 +103,7 @@ namespace Bravatec.Xamarin.Shell
                 btn_SaveObjective.IsEnabled = false;
 
                 this.DataManager.DataAccess.CallProcedure(this.DataManager.SessionId, "InsertUpdateAppraisalObjective",
-                                                                new List<Param> { new Param("AmendId", ((MultiUser)this.DataManager.MultiUser).MultiUserId),
+                                                                new List<Param> { new Param("AmendId", this.DataManager.MultiUser.MultiUserId),
                                                                         new Param("AppraisalObjectiveId", 0),
                                                                         new Param("MultiUserId", aa_View.EmployeeMultiUserId),
                                                                         new Param("CreatedOnAppraisalAssignId", aa_View.AppraisalAssignId),
@@ -167,7 +167,7 @@ namespace Bravatec.Xamarin.Shell
                                                 ManagerComments=null,
                                                 CompletionType=null,
                                                 TargetCompletionDate=null,
-												MultiUserId=((MultiUser)this.DataManager.MultiUser).MultiUserId
+												MultiUserId=this.DataManager.MultiUser.MultiUserId
                         };
 
                         ac_Parent.l_AppraisalObjectives.Add(ao_New);

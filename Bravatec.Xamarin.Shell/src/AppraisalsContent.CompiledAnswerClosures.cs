@@ -195,7 +195,7 @@ namespace Bravatec.Xamarin.Shell
                     string s_SsoGuid = bgo.DataManager.DataAccess.GetObject<StringResult>(result).Value;
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        wb_Results.Source = "https://dashboard.example/webview/portal/AppraisalAll.aspx?multiuserid=" + ((MultiUser)bgo.DataManager.MultiUser).MultiUserId + "&SSO=" + s_SsoGuid;
+                        wb_Results.Source = "https://dashboard.example/webview/portal/AppraisalAll.aspx?multiuserid=" + bgo.DataManager.MultiUser.MultiUserId + "&SSO=" + s_SsoGuid;
                     });
                 }
                 catch (Exception ex)

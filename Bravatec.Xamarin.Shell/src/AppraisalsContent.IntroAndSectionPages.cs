@@ -232,7 +232,7 @@ namespace Bravatec.Xamarin.Shell
 			sl_AppraisalQuestions.Children.Clear();
 
 			//Section completion percentage gauge
-			if (((MultiUser)DataManager.MultiUser).MultiId == 67479 && i_Section != 2807)
+			if (DataManager.MultiUser.MultiId == 67479 && i_Section != 2807)
 			{
 				DrawCDGPercentageGuage(i_Section);
 			}
@@ -330,7 +330,7 @@ namespace Bravatec.Xamarin.Shell
 
 				// The gauge counts the signed-in user's answers, except for a generic config
 				// admin, who sees the employee's answers.
-				int i_MuidPercentage = ((MultiUser)DataManager.MultiUser).MultiUserId;
+				int i_MuidPercentage = DataManager.MultiUser.MultiUserId;
 				if(b_GenericConfigAdminUser)
 				{
 					i_MuidPercentage = aav_Assign.EmployeeMultiUserId;

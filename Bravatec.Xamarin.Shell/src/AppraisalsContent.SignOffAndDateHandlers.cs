@@ -40,7 +40,7 @@ namespace Bravatec.Xamarin.Shell
                 // UpdateAppraisalStatusCompleted handles the reply.
                 DataManager.DataAccess.CallProcedure(DataManager.SessionId, "UpdateAppraisalStatus",
                     new List<Param>() {
-                    new Param("AmendId", ((MultiUser)DataManager.MultiUser).MultiUserId),
+                    new Param("AmendId", DataManager.MultiUser.MultiUserId),
                     new Param("AppraisalAssignId", aav_Assign.AppraisalAssignId),
                     new Param("Status", aav_Assign.AppraisalStatus)
                     },
@@ -74,7 +74,7 @@ namespace Bravatec.Xamarin.Shell
 
                 DataManager.DataAccess.CallProcedure(DataManager.SessionId, "UpdateAppraisalStatus",
                     new List<Param>() {
-                    new Param("AmendId", ((MultiUser)DataManager.MultiUser).MultiUserId),
+                    new Param("AmendId", DataManager.MultiUser.MultiUserId),
                     new Param("AppraisalAssignId", aav_Assign.AppraisalAssignId),
                     new Param("Status", aav_Assign.AppraisalStatus)
                     },

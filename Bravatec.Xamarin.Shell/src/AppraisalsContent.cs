@@ -111,10 +111,10 @@ namespace Bravatec.Xamarin.Shell
             if(DataManager.Options.BrandingName=="Loungers"){
                 Title = aav.Title;
             }
-            b_UserEmployee = ((MultiUser)DataManager.MultiUser).MultiUserId == aav_Assign.EmployeeMultiUserId;
-            b_UserManager = ((MultiUser)DataManager.MultiUser).MultiUserId == aav_Assign.ManagerMultiUserId;
-            b_UserLineManager = ((MultiUser)DataManager.MultiUser).MultiUserId == aav_Assign.LineManagerMultiUserId;
-            b_LORDATIXManagerOnly = ((MultiUser)dataManager.MultiUser).MultiId == 29517 && aav_Assign.AppraisalId == 384;
+            b_UserEmployee = DataManager.MultiUser.MultiUserId == aav_Assign.EmployeeMultiUserId;
+            b_UserManager = DataManager.MultiUser.MultiUserId == aav_Assign.ManagerMultiUserId;
+            b_UserLineManager = DataManager.MultiUser.MultiUserId == aav_Assign.LineManagerMultiUserId;
+            b_LORDATIXManagerOnly = dataManager.MultiUser.MultiId == 29517 && aav_Assign.AppraisalId == 384;
 
             // Each pair is an appraisal id and a MultiId. The manager branch below counts matches
             // on both values together, so a match on only one of them has no effect.
@@ -126,7 +126,7 @@ namespace Bravatec.Xamarin.Shell
             //Check the logged in user is not the employee or manager. Check the manager aswell.
             if (!b_UserEmployee && !b_UserManager && !b_UserLineManager)
             {
-                DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetGenericConfig", new List<Param>() { new Param("Parent_Id", ((MultiUser)DataManager.MultiUser).MultiUserId), new Param("Table_Id", 2), new Param("Key_Id", 213) }, (ar) =>
+                DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetGenericConfig", new List<Param>() { new Param("Parent_Id", DataManager.MultiUser.MultiUserId), new Param("Table_Id", 2), new Param("Key_Id", 213) }, (ar) =>
                 {
                     try
                     {
@@ -236,13 +236,13 @@ namespace Bravatec.Xamarin.Shell
 
             if (DataManager.SpiritUser)
             {
-                if (((MultiUser)DataManager.MultiUser).StartDate.HasValue)
+                if (DataManager.MultiUser.StartDate.HasValue)
                 {
                     // The user counts as new when their start date falls after 90 days before the
                     // assign date. For example, with an assign date of 1 April and a start date of
                     // 15 January, the user is new. If the user has a start date but AssignDate is
                     // null, .Value throws.
-                    if (((MultiUser)DataManager.MultiUser).StartDate.Value > aav_Assign.AssignDate.Value.AddDays(-90))
+                    if (DataManager.MultiUser.StartDate.Value > aav_Assign.AssignDate.Value.AddDays(-90))
                     {
                         b_SpiritNewUser = true;
                     }
@@ -538,7 +538,7 @@ namespace Bravatec.Xamarin.Shell
                 // section table matches. When either matches, Complete spans both columns and
                 // Submit is never added, so a manager on a listed appraisal and MultiId pair only
                 // gets Complete.
-                if (!b_LORDATIXManagerOnly && l_SectionsToEnableSubmit.Count(x=>x.Key == aav_Assign.AppraisalId && x.Value == ((MultiUser)DataManager.MultiUser).MultiId) == 0)
+                if (!b_LORDATIXManagerOnly && l_SectionsToEnableSubmit.Count(x=>x.Key == aav_Assign.AppraisalId && x.Value == DataManager.MultiUser.MultiId) == 0)
                 {
                     g_Actions.Children.Add(btn_Submit);
                     g_Actions.Children.Add(btn_Complete, 1, 0);

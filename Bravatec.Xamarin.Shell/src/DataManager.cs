@@ -67,7 +67,7 @@ namespace Bravatec.Xamarin.Shell
             get {
                 var hide = false;
 
-                if (MultiUser != null && ((MultiUser)MultiUser).MultiId == 88555) {
+                if (MultiUser != null && MultiUser.MultiId == 88555) {
                     //1ST GROUP
                     hide = true;
                 }
@@ -86,7 +86,7 @@ namespace Bravatec.Xamarin.Shell
 
                 if (MultiUser != null)
                 {
-                    if (((MultiUser) MultiUser).MultiId == 14088 || ((MultiUser)MultiUser).MultiId == 14683 )
+                    if (MultiUser.MultiId == 14088 || MultiUser.MultiId == 14683 )
                     {//1ST GROUP
 
                        cafeBrains = true;
@@ -107,7 +107,7 @@ namespace Bravatec.Xamarin.Shell
 
                 if (MultiUser != null)
                 {
-                    if (((MultiUser) MultiUser).MultiId == 18870 || ((MultiUser)MultiUser).MultiUserId == 191137 || ((MultiUser)MultiUser).MultiUserId == 191127 || ((MultiUser)MultiUser).MultiUserId == 18466 || ((MultiUser)MultiUser).MultiId == 37490)
+                    if (MultiUser.MultiId == 18870 || MultiUser.MultiUserId == 191137 || MultiUser.MultiUserId == 191127 || MultiUser.MultiUserId == 18466 || MultiUser.MultiId == 37490)
                     {//1ST GROUP
 
                         spiritUser = true;
@@ -207,7 +207,7 @@ namespace Bravatec.Xamarin.Shell
                 if(this.MultiUser == null)
                     t_Username = "";
                 else
-                    t_Username = ((MultiUser) this.MultiUser).UserName;
+                    t_Username = this.MultiUser.UserName;
 
                 // A SingleUser name overrides the MultiUser name, so the password blanked is the
                 // single user's when both are present.
@@ -413,7 +413,7 @@ namespace Bravatec.Xamarin.Shell
                     this.SessionId,
                     "MarkResourceViewed",
                     new List<Bravatec.Xamarin.Forms.Param>() {
-                        new Bravatec.Xamarin.Forms.Param("MultiUserId", ((MultiUser)this.MultiUser).MultiUserId),
+                        new Bravatec.Xamarin.Forms.Param("MultiUserId", this.MultiUser.MultiUserId),
                         new Bravatec.Xamarin.Forms.Param("ResourceId", ResourceId)
                     },
                     MarkResourceViewedCompleted);

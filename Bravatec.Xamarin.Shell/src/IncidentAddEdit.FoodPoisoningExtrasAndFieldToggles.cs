@@ -31,7 +31,7 @@ namespace Bravatec.Xamarin.Shell
                 // keeps the comparison with the original value consistent when the original was
                 // also null.
                 ie.Value = !string.IsNullOrWhiteSpace(this.txt_ComplaintOthersAffected.Text) ? this.txt_ComplaintOthersAffected.Text : null;
-                ie.AmendId = ((MultiUser)this.DataManager.MultiUser).MultiUserId;
+                ie.AmendId = this.DataManager.MultiUser.MultiUserId;
                 ie.AmendDate = DateTime.Now;
                 // Rows with Id 0 or less were never saved, so there is no original to compare with
                 // and they are not queued here. Single throws if l_OriginalReturnedExtraFields
@@ -59,9 +59,9 @@ namespace Bravatec.Xamarin.Shell
                     IncidentId = i.IncidentId,
                     Reference = "OthersInPartyNotAffected",
                     Value = this.txt_ComplaintOthersAffected.Text,
-                    CreateId = ((MultiUser)this.DataManager.MultiUser).MultiUserId,
+                    CreateId = this.DataManager.MultiUser.MultiUserId,
                     CreateDate = DateTime.Now,
-                    AmendId = ((MultiUser)this.DataManager.MultiUser).MultiUserId,
+                    AmendId = this.DataManager.MultiUser.MultiUserId,
                     AmendDate = DateTime.Now
                 };
                 this.l_IncidentExtraFields.Add(incidentExtra);
@@ -87,7 +87,7 @@ namespace Bravatec.Xamarin.Shell
                 {
                     ie.Value = null;
                 }
-                ie.AmendId = ((MultiUser)this.DataManager.MultiUser).MultiUserId;
+                ie.AmendId = this.DataManager.MultiUser.MultiUserId;
                 ie.AmendDate = DateTime.Now;
                 if (ie.Id > 0 && ie.Value != this.l_OriginalReturnedExtraFields.Single((IncidentExtras s) => s.Id == ie.Id).Value)
                 {
@@ -104,9 +104,9 @@ namespace Bravatec.Xamarin.Shell
                 {
                     IncidentId = i.IncidentId,
                     Reference = "CommonFactorsBeforeEating",
-                    CreateId = ((MultiUser)this.DataManager.MultiUser).MultiUserId,
+                    CreateId = this.DataManager.MultiUser.MultiUserId,
                     CreateDate = DateTime.Now,
-                    AmendId = ((MultiUser)this.DataManager.MultiUser).MultiUserId,
+                    AmendId = this.DataManager.MultiUser.MultiUserId,
                     AmendDate = DateTime.Now
                 };
                 if (this.rb_AnythingInCommon.SelectedIndex == 1)
@@ -128,7 +128,7 @@ namespace Bravatec.Xamarin.Shell
             {
                 IncidentExtras ie = this.l_IncidentExtraFields.Single((IncidentExtras s) => s.IncidentId == i.IncidentId && s.Reference == "CommonFactorsBeforeEatingDetails");
                 ie.Value = !string.IsNullOrWhiteSpace(this.txt_AnythingInCommon.Text) ? this.txt_AnythingInCommon.Text : null;
-                ie.AmendId = ((MultiUser)this.DataManager.MultiUser).MultiUserId;
+                ie.AmendId = this.DataManager.MultiUser.MultiUserId;
                 ie.AmendDate = DateTime.Now;
                 if (ie.Id > 0 && ie.Value != this.l_OriginalReturnedExtraFields.Single((IncidentExtras s) => s.Id == ie.Id).Value)
                 {
@@ -146,9 +146,9 @@ namespace Bravatec.Xamarin.Shell
                     IncidentId = i.IncidentId,
                     Reference = "CommonFactorsBeforeEatingDetails",
                     Value = this.txt_AnythingInCommon.Text,
-                    CreateId = ((MultiUser)this.DataManager.MultiUser).MultiUserId,
+                    CreateId = this.DataManager.MultiUser.MultiUserId,
                     CreateDate = DateTime.Now,
-                    AmendId = ((MultiUser)this.DataManager.MultiUser).MultiUserId,
+                    AmendId = this.DataManager.MultiUser.MultiUserId,
                     AmendDate = DateTime.Now
                 };
                 this.l_IncidentExtraFields.Add(incidentExtra);
@@ -158,7 +158,7 @@ namespace Bravatec.Xamarin.Shell
             {
                 IncidentExtras ie = this.l_IncidentExtraFields.Single((IncidentExtras s) => s.IncidentId == i.IncidentId && s.Reference == "WhenWasItEaten");
                 ie.Value = !string.IsNullOrWhiteSpace(this.txt_EatenWhen.Text) ? this.txt_EatenWhen.Text : null;
-                ie.AmendId = ((MultiUser)this.DataManager.MultiUser).MultiUserId;
+                ie.AmendId = this.DataManager.MultiUser.MultiUserId;
                 ie.AmendDate = DateTime.Now;
                 if (ie.Id > 0 && ie.Value != this.l_OriginalReturnedExtraFields.Single((IncidentExtras s) => s.Id == ie.Id).Value)
                 {
@@ -176,9 +176,9 @@ namespace Bravatec.Xamarin.Shell
                     IncidentId = i.IncidentId,
                     Reference = "WhenWasItEaten",
                     Value = this.txt_EatenWhen.Text,
-                    CreateId = ((MultiUser)this.DataManager.MultiUser).MultiUserId,
+                    CreateId = this.DataManager.MultiUser.MultiUserId,
                     CreateDate = DateTime.Now,
-                    AmendId = ((MultiUser)this.DataManager.MultiUser).MultiUserId,
+                    AmendId = this.DataManager.MultiUser.MultiUserId,
                     AmendDate = DateTime.Now
                 };
                 this.l_IncidentExtraFields.Add(incidentExtra);
@@ -191,7 +191,7 @@ namespace Bravatec.Xamarin.Shell
             {
                 IncidentExtras ie = this.l_IncidentExtraFields.Single((IncidentExtras s) => s.IncidentId == i.IncidentId && s.Reference == "WhoMadeItAndWhen");
                 ie.Value = !string.IsNullOrWhiteSpace(this.txt_FoodMadeInHouse.Text) ? this.txt_FoodMadeInHouse.Text : null;
-                ie.AmendId = ((MultiUser)this.DataManager.MultiUser).MultiUserId;
+                ie.AmendId = this.DataManager.MultiUser.MultiUserId;
                 ie.AmendDate = DateTime.Now;
                 if (ie.Id > 0 && ie.Value != this.l_OriginalReturnedExtraFields.Single((IncidentExtras s) => s.Id == ie.Id).Value)
                 {
@@ -209,9 +209,9 @@ namespace Bravatec.Xamarin.Shell
                     IncidentId = i.IncidentId,
                     Reference = "WhoMadeItAndWhen",
                     Value = this.txt_FoodMadeInHouse.Text,
-                    CreateId = ((MultiUser)this.DataManager.MultiUser).MultiUserId,
+                    CreateId = this.DataManager.MultiUser.MultiUserId,
                     CreateDate = DateTime.Now,
-                    AmendId = ((MultiUser)this.DataManager.MultiUser).MultiUserId,
+                    AmendId = this.DataManager.MultiUser.MultiUserId,
                     AmendDate = DateTime.Now
                 };
                 this.l_IncidentExtraFields.Add(incidentExtra);
@@ -236,7 +236,7 @@ namespace Bravatec.Xamarin.Shell
                 {
                     ie.Value = null;
                 }
-                ie.AmendId = ((MultiUser)this.DataManager.MultiUser).MultiUserId;
+                ie.AmendId = this.DataManager.MultiUser.MultiUserId;
                 ie.AmendDate = DateTime.Now;
                 if (ie.Id > 0 && ie.Value != this.l_OriginalReturnedExtraFields.Single((IncidentExtras s) => s.Id == ie.Id).Value)
                 {
@@ -253,9 +253,9 @@ namespace Bravatec.Xamarin.Shell
                 {
                     IncidentId = i.IncidentId,
                     Reference = "FoodPrepStopped",
-                    CreateId = ((MultiUser)this.DataManager.MultiUser).MultiUserId,
+                    CreateId = this.DataManager.MultiUser.MultiUserId,
                     CreateDate = DateTime.Now,
-                    AmendId = ((MultiUser)this.DataManager.MultiUser).MultiUserId,
+                    AmendId = this.DataManager.MultiUser.MultiUserId,
                     AmendDate = DateTime.Now
                 };
                 if (this.rb_FoodprepCeased.SelectedIndex == 1)

@@ -1105,7 +1105,7 @@ namespace Bravatec.Xamarin.Shell
                     new Param("Id", null),
                     new Param("Generic_Configuration_Table_Id", null),
                     new Param("Generic_Configuration_Key_Id", 485),
-                    new Param("Parent_Id", ((MultiUser)mu_MultiUser).MultiId)
+                    new Param("Parent_Id", mu_MultiUser.MultiId)
                 }, (ar) => 
                 {
                     try

@@ -125,7 +125,7 @@ namespace Bravatec.Xamarin.Shell
             if (DataManager.l_GenericConfig.Count == 0)
             {
                 DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetGenericConfig",
-                    new List<Param> { new Param("Parent_Id", ((MultiUser)DataManager.MultiUser).MultiId), new Param("Table_Id", 1), new Param("Key_Id", 87) },
+                    new List<Param> { new Param("Parent_Id", DataManager.MultiUser.MultiId), new Param("Table_Id", 1), new Param("Key_Id", 87) },
                     new AsyncCallback(UpdateGenericConfigurationCompleted));
             }
             else
@@ -161,7 +161,7 @@ namespace Bravatec.Xamarin.Shell
                 if (l_UpdateGenericConfig.Count == 1)
                 {
                     DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetGenericConfig",
-                        new List<Param> { new Param("Parent_Id", ((MultiUser)DataManager.MultiUser).MultiId), new Param("Table_Id", 1), new Param("Key_Id", 90) },
+                        new List<Param> { new Param("Parent_Id", DataManager.MultiUser.MultiId), new Param("Table_Id", 1), new Param("Key_Id", 90) },
                         new AsyncCallback(GetGenericConfiguration));
                 }
 
@@ -214,7 +214,7 @@ namespace Bravatec.Xamarin.Shell
                 {
                     b_GettingValidProds = true;
                     DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetMultiUserValidProducts",
-                        new List<Param> { new Param("MultiUserId", ((MultiUser)DataManager.MultiUser).MultiUserId) },
+                        new List<Param> { new Param("MultiUserId", DataManager.MultiUser.MultiUserId) },
                         new AsyncCallback(GetMultiUserValidProductsCompleted));
                 }
                 else if (DataManager.SingleUser != null)
@@ -245,7 +245,7 @@ namespace Bravatec.Xamarin.Shell
                 }
 
                 DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetMultiUsersValidCustomCourses",
-                    new List<Param> { new Param("MultiUserId", ((MultiUser)DataManager.MultiUser).MultiUserId) },
+                    new List<Param> { new Param("MultiUserId", DataManager.MultiUser.MultiUserId) },
                     new AsyncCallback(GetMultiUsersValidCustomCoursesCompleted));
             }
             catch (Exception ex)
@@ -642,7 +642,7 @@ namespace Bravatec.Xamarin.Shell
                 DataManager.RecordActivity(34, ("Courses - Launch ProductId:" + ProductId));
 
                 String SingleId = DataManager.SingleUser != null ? DataManager.SingleUser.SingleId.ToString() : "0";
-                String MultiId = DataManager.MultiUser != null ? ((MultiUser)DataManager.MultiUser).MultiUserId.ToString() : "0";
+                String MultiId = DataManager.MultiUser != null ? DataManager.MultiUser.MultiUserId.ToString() : "0";
 
                 // The SSO key is the course id followed by the single and multi user ids, with "0"
                 // for an absent user. A custom course uses its CustomCourseId in place of
@@ -703,7 +703,7 @@ namespace Bravatec.Xamarin.Shell
             if (DataManager.MultiUser != null)
             {
                 DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetGenericConfig",
-                new List<Param> { new Param("Parent_Id", ((MultiUser)DataManager.MultiUser).MultiId), new Param("Table_Id", 1), new Param("Key_Id", 87) },
+                new List<Param> { new Param("Parent_Id", DataManager.MultiUser.MultiId), new Param("Table_Id", 1), new Param("Key_Id", 87) },
                 new AsyncCallback(UpdateGenericConfigurationCompleted));
             }
         }

@@ -98,7 +98,7 @@ namespace Bravatec.Xamarin.Shell
 
 			if (n_News.HasRead == 0 && DataManager.MultiUser != null) // Not Yet Read
 			{
-				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "MarkNewsRead", new List<Param> { new Param("MultiUserId", ((MultiUser)DataManager.MultiUser).MultiUserId), new Param("NewsId", n_News.NewsId) }, MarkNewsReadCompleted);
+				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "MarkNewsRead", new List<Param> { new Param("MultiUserId", DataManager.MultiUser.MultiUserId), new Param("NewsId", n_News.NewsId) }, MarkNewsReadCompleted);
 			}
 
 
@@ -128,7 +128,7 @@ namespace Bravatec.Xamarin.Shell
 
 				Content = VideoGrid;
 
-				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Insert_SSO", new List<Param> { new Param("Client_Guid", "App to AzureMedia Handler"), new Param("Key", string.Format("{0};{1};newsmedia;{2}", DataManager.SingleUser == null ? "0" : DataManager.SingleUser.SingleId.ToString(), DataManager.MultiUser == null ? "0" : ((MultiUser)DataManager.MultiUser).MultiUserId.ToString(), n_News.NewsId)), new Param("Expiry_Seconds", 30) }, ar =>
+				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Insert_SSO", new List<Param> { new Param("Client_Guid", "App to AzureMedia Handler"), new Param("Key", string.Format("{0};{1};newsmedia;{2}", DataManager.SingleUser == null ? "0" : DataManager.SingleUser.SingleId.ToString(), DataManager.MultiUser == null ? "0" : DataManager.MultiUser.MultiUserId.ToString(), n_News.NewsId)), new Param("Expiry_Seconds", 30) }, ar =>
 						{
 							List<Forms.SSO> SSO = DataManager.DataAccess.GetList<Forms.SSO>(ar, true);
 
@@ -458,7 +458,7 @@ namespace Bravatec.Xamarin.Shell
 			// Download Section
 			downloadManager = new DownloadManager();
 
-			DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Insert_SSO", new List<Param> { new Param("Client_Guid", "App to AzureMedia Handler"), new Param("Key", string.Format("{0};{1};newsmedia;{2}", DataManager.SingleUser == null ? "0" : DataManager.SingleUser.SingleId.ToString(), DataManager.MultiUser == null ? "0" : ((MultiUser)DataManager.MultiUser).MultiUserId.ToString(), n_News.NewsId)), new Param("Expiry_Seconds", 60) }, ar =>
+			DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Insert_SSO", new List<Param> { new Param("Client_Guid", "App to AzureMedia Handler"), new Param("Key", string.Format("{0};{1};newsmedia;{2}", DataManager.SingleUser == null ? "0" : DataManager.SingleUser.SingleId.ToString(), DataManager.MultiUser == null ? "0" : DataManager.MultiUser.MultiUserId.ToString(), n_News.NewsId)), new Param("Expiry_Seconds", 60) }, ar =>
 															{
 																List<Forms.SSO> SSO = DataManager.DataAccess.GetList<Forms.SSO>(ar, true);
 

@@ -284,7 +284,7 @@ namespace Bravatec.Xamarin.Shell
                         // This cast needs DataManager.MultiUser to be a MultiUser.
                         DataManager.DataAccess.CallProcedure(DataManager.SessionId, "sp_MultiUsers_ResourceCategory", new List<Param>
                         {
-                            new Param("MultiUserId", ((MultiUser)DataManager.MultiUser).MultiUserId),
+                            new Param("MultiUserId", DataManager.MultiUser.MultiUserId),
                             new Param("ExcludeEmptyCategories", 1)
                         },
                             ar =>

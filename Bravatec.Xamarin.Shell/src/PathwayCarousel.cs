@@ -97,7 +97,7 @@ namespace Bravatec.Xamarin.Shell
 			}
 			// For this MultiId only, the first Elearning item gets GroupOrder -1, which sorts it
 			// ahead of any item whose order is zero or more.
-			if (((MultiUser)dataManager.MultiUser).MultiId == 29517) {
+			if (dataManager.MultiUser.MultiId == 29517) {
 				PathwayItem ELearnTest = l.FirstOrDefault(f => f.AlternativeAction.Contains("Elearning") || f.Action.Contains("Elearning"));
 				if (ELearnTest != null) {
 					ELearnTest.GroupOrder = -1;

@@ -807,9 +807,9 @@ namespace Bravatec.Xamarin.Shell
                             // position and division that is either 0, meaning any, or equal to the
                             // user's value.
                             if (l_CurrentEventConfig.Count(c => (c.EventCourseNameId.ToString() == items.Action_Data.ToString()) &&
-           (((c.SiteId == 0) || ((((MultiUser)dm.MultiUser).SiteId != null && c.SiteId == ((MultiUser)dm.MultiUser).SiteId.Value))))
-           && ((c.PositionId == 0) || (((MultiUser)dm.MultiUser).PositionId != null && c.PositionId == ((MultiUser)dm.MultiUser).PositionId.Value))
-           && ((c.DivisionId == 0) || (((MultiUser)dm.MultiUser).DivisionId != null && c.DivisionId == ((MultiUser)dm.MultiUser).DivisionId.Value))) == 0)
+           (((c.SiteId == 0) || ((dm.MultiUser.SiteId != null && c.SiteId == dm.MultiUser.SiteId.Value))))
+           && ((c.PositionId == 0) || (dm.MultiUser.PositionId != null && c.PositionId == dm.MultiUser.PositionId.Value))
+           && ((c.DivisionId == 0) || (dm.MultiUser.DivisionId != null && c.DivisionId == dm.MultiUser.DivisionId.Value))) == 0)
                                 i_Total--;
                             break;
                         case "Label":
@@ -1075,9 +1075,9 @@ namespace Bravatec.Xamarin.Shell
                         break;
                     case "Event":
                         if (l_CurrentEventConfig.Count(c => (c.EventCourseNameId.ToString() == items.Action_Data.ToString()) &&
-       (((c.SiteId == 0) || ((((MultiUser)dm.MultiUser).SiteId != null && c.SiteId == ((MultiUser)dm.MultiUser).SiteId.Value))))
-       && ((c.PositionId == 0) || (((MultiUser)dm.MultiUser).PositionId != null && c.PositionId == ((MultiUser)dm.MultiUser).PositionId.Value))
-       && ((c.DivisionId == 0) || (((MultiUser)dm.MultiUser).DivisionId != null && c.DivisionId == ((MultiUser)dm.MultiUser).DivisionId.Value))) == 0)
+       (((c.SiteId == 0) || ((dm.MultiUser.SiteId != null && c.SiteId == dm.MultiUser.SiteId.Value))))
+       && ((c.PositionId == 0) || (dm.MultiUser.PositionId != null && c.PositionId == dm.MultiUser.PositionId.Value))
+       && ((c.DivisionId == 0) || (dm.MultiUser.DivisionId != null && c.DivisionId == dm.MultiUser.DivisionId.Value))) == 0)
                             i_Total--;
                         break;
                     case "Label":

@@ -224,7 +224,7 @@ namespace Bravatec.Xamarin.Shell
 
 			dataManager.DataAccess.CallProcedure(dataManager.SessionId, "GetPositionsUsedAtMulti", new List<Param>()
 			{
-				new Param("MultiId", ((MultiUser)this.DataManager.MultiUser).MultiId),
+				new Param("MultiId", this.DataManager.MultiUser.MultiId),
 				new Param("Active", 1)
 			}, (result) =>
 			{
@@ -234,7 +234,7 @@ namespace Bravatec.Xamarin.Shell
 
 					this.DataManager.DataAccess.CallProcedure(this.DataManager.SessionId, "GetSites", new List<Param>()
 					{
-						new Param("MultiId", ((MultiUser)this.DataManager.MultiUser).MultiId),
+						new Param("MultiId", this.DataManager.MultiUser.MultiId),
 						new Param("MultiUserId", null)
 					}, (result2) =>
 					{
@@ -251,7 +251,7 @@ namespace Bravatec.Xamarin.Shell
 								"GetMultiUsers",
 								new List<Param>()
 								{
-									new Param("MultiId", ((MultiUser)this.DataManager.MultiUser).MultiId),
+									new Param("MultiId", this.DataManager.MultiUser.MultiId),
 									new Param("Active", 1),
 									new Param("SiteId", site?.SiteId)
 								},

@@ -104,7 +104,7 @@ namespace Bravatec.Xamarin.Shell
             // the page opens.
             DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetUserUploadCategories", new List<Param>
             {
-                new Param("MultiId", ((MultiUser)DataManager.MultiUser).MultiId)
+                new Param("MultiId", DataManager.MultiUser.MultiId)
             }, new AsyncCallback(EndGetScreensBackground));
 
             stack.Children.Add(new BoxView() { BackgroundColor = DataManager.Options.PageBackground, HeightRequest = i_Spacer });

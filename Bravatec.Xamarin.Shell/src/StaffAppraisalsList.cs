@@ -115,7 +115,7 @@ namespace Bravatec.Xamarin.Shell
             {
                 DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetAppraisalAssignView", new List<Param>
                 {
-                    new Param("MultiUserId", ((MultiUser)DataManager.MultiUser).MultiUserId),
+                    new Param("MultiUserId", DataManager.MultiUser.MultiUserId),
                     new Param("HtmlIntro", 1)
                 },
                 new AsyncCallback(GetAppraisalsCompleted));
@@ -158,7 +158,7 @@ namespace Bravatec.Xamarin.Shell
                 l_Assigns = s_ParentPage.l_Assigns;
 
                 // Remove current user's appraisals from the list
-                l_StaffAssigns = l_Assigns.Where(w => w.EmployeeMultiUserId != ((MultiUser)DataManager.MultiUser).MultiUserId).ToList();
+                l_StaffAssigns = l_Assigns.Where(w => w.EmployeeMultiUserId != DataManager.MultiUser.MultiUserId).ToList();
                 l_StaffNames = new List<AppraisalAssignView>();
 
                 // Walking assignments from the highest AppraisalAssignId down means the first row

@@ -144,7 +144,7 @@ namespace Bravatec.Xamarin.Shell
 
             this.lbl_Name = new Label
             {
-                Text = ((MultiUser)this.DataManager.MultiUser).Firstname + " " + ((MultiUser)this.DataManager.MultiUser).Surname ,
+                Text = this.DataManager.MultiUser.Firstname + " " + this.DataManager.MultiUser.Surname ,
                 FontSize = 16,
                 TextColor = DataManager.Options.DarkText,
                 HorizontalOptions = LayoutOptions.Center,
@@ -593,8 +593,8 @@ namespace Bravatec.Xamarin.Shell
             {
 
                 // A null MultiUser gives id 0, and LoadDescStats then starts no query.
-                var i_MultiUserId = DataManager.MultiUser != null ? ((MultiUser)DataManager.MultiUser).MultiUserId : 0;
-                var s_Name = ((MultiUser)DataManager.MultiUser).Firstname + " " + ((MultiUser)DataManager.MultiUser).Surname;
+                var i_MultiUserId = DataManager.MultiUser != null ? DataManager.MultiUser.MultiUserId : 0;
+                var s_Name = DataManager.MultiUser.Firstname + " " + DataManager.MultiUser.Surname;
                 var s_Position = !String.IsNullOrWhiteSpace(DataManager.MultiUser.Position)
                     ? DataManager.MultiUser.Position
                     : "";

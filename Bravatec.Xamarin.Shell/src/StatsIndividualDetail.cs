@@ -47,13 +47,13 @@ namespace Bravatec.Xamarin.Shell
             {
                 // MultiUser is cast to MultiUser at each use, so the flag and id come from that
                 // concrete type.
-                if (((MultiUser)this.DataManager.MultiUser).ResitAdmin != null)
+                if (this.DataManager.MultiUser.ResitAdmin != null)
                 {
-                    if (((MultiUser)this.DataManager.MultiUser).ResitAdmin.Value == 1)
+                    if (this.DataManager.MultiUser.ResitAdmin.Value == 1)
                     {
                         if (StatInfo.CourseStatus == "Fail" || StatInfo.CurrentStatus == "Fail")
                         {
-                            if (StatInfo.MultiUserId != ((MultiUser)this.DataManager.MultiUser).MultiUserId)
+                            if (StatInfo.MultiUserId != this.DataManager.MultiUser.MultiUserId)
                             {
                                 if (cs_CourseStat.CourseReset == 0)
                                 {
@@ -343,7 +343,7 @@ namespace Bravatec.Xamarin.Shell
                             {
                                 new Param("MultiUserId", StatInfo.MultiUserId),
                                 new Param("ProductId", StatInfo.ProductId),
-                                new Param("CreateId", ((MultiUser)this.DataManager.MultiUser).MultiUserId),
+                                new Param("CreateId", this.DataManager.MultiUser.MultiUserId),
                             },
                             new AsyncCallback(CourseResetCompleted)
                         );

@@ -616,7 +616,7 @@ namespace Bravatec.Xamarin.Shell
                         // afterwards.
                         DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetSites", new List<Param>
                         {
-                            new Param("MultiId", ((MultiUser)DataManager.MultiUser).MultiId)
+                            new Param("MultiId", DataManager.MultiUser.MultiId)
                         },
                         result =>
                         {
@@ -632,9 +632,9 @@ namespace Bravatec.Xamarin.Shell
                     case "GetMultiUsers":                        
                         DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetMultiUsers", new List<Param>
                         {
-                            new Param("MultiId", ((MultiUser)DataManager.MultiUser).MultiId),
+                            new Param("MultiId", DataManager.MultiUser.MultiId),
                             new Param("Active", 1),
-                            new Param("SiteId", ((MultiUser)DataManager.MultiUser).SiteId)
+                            new Param("SiteId", DataManager.MultiUser.SiteId)
                         },
                         result =>
                         {
@@ -650,7 +650,7 @@ namespace Bravatec.Xamarin.Shell
                     case "GetPositionsUsedAtMulti":                        
                         DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetPositionsUsedAtMulti", new List<Param>
                         {
-                            new Param("MultiId", ((MultiUser)DataManager.MultiUser).MultiId),
+                            new Param("MultiId", DataManager.MultiUser.MultiId),
                             new Param("Active", 1)
                         },
                         result =>
@@ -1172,7 +1172,7 @@ namespace Bravatec.Xamarin.Shell
                 new Param("SurveyQuestionId", sq.Id),
                 new Param("Answer", SubmittedAnswer),                                
                 new Param("Active", 1),
-                new Param("AmendId", DataManager.MultiUser != null ? ((MultiUser)DataManager.MultiUser).MultiUserId : i_GuestUser)
+                new Param("AmendId", DataManager.MultiUser != null ? DataManager.MultiUser.MultiUserId : i_GuestUser)
             },
             result =>
             {
@@ -1186,7 +1186,7 @@ namespace Bravatec.Xamarin.Shell
                     {                        
                         if (l_ExistingAnswers == null)
                             l_ExistingAnswers = new List<SurveyAnswers>();
-                        var i_UserId = DataManager.MultiUser != null ? ((MultiUser)DataManager.MultiUser).MultiUserId : i_GuestUser;
+                        var i_UserId = DataManager.MultiUser != null ? DataManager.MultiUser.MultiUserId : i_GuestUser;
                         l_ExistingAnswers.Add(
                             new SurveyAnswers
                             {
@@ -1214,7 +1214,7 @@ namespace Bravatec.Xamarin.Shell
                         DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Submit_Generic_SurveyAssign", new List<Param>
                         {
                             new Param("SurveyAssignId", sl_survey.SurveyAssignId),
-                            new Param("Submit_Id", DataManager.MultiUser != null ? ((MultiUser)DataManager.MultiUser).MultiUserId : i_GuestUser)
+                            new Param("Submit_Id", DataManager.MultiUser != null ? DataManager.MultiUser.MultiUserId : i_GuestUser)
                         },
                         SubmitAssignComplete);
                     }

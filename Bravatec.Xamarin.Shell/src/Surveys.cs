@@ -267,7 +267,7 @@ namespace Bravatec.Xamarin.Shell
 
 			DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_Generic_Surveys", new List<Param>()
 			{
-				new Param("MultiUserId", ((MultiUser)this.DataManager.MultiUser).MultiUserId),
+				new Param("MultiUserId", this.DataManager.MultiUser.MultiUserId),
 			}, delegate (IAsyncResult ar)
             {
                 // The descriptions must be loaded before the status call returns, because
@@ -278,7 +278,7 @@ namespace Bravatec.Xamarin.Shell
                 DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_Generic_SurveyStatus", new List<Param>()
                 {
                     new Param("SurveyId ", null),
-                    new Param("MultiUserId", ((MultiUser)this.DataManager.MultiUser).MultiUserId),
+                    new Param("MultiUserId", this.DataManager.MultiUser.MultiUserId),
                 }, GetSurveysCompleted);
             });
 			ai_Loading.IsRunning = true;

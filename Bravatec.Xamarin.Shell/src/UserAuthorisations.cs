@@ -47,7 +47,7 @@ namespace Bravatec.Xamarin.Shell
 
 					g_Title.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
 
-					lbl_Name = new Label { Text = ((MultiUser)DataManager.MultiUser).Firstname + " " + ((MultiUser)DataManager.MultiUser).Surname, FontSize = 14, TextColor = DataManager.Options.DarkText, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
+					lbl_Name = new Label { Text = DataManager.MultiUser.Firstname + " " + DataManager.MultiUser.Surname, FontSize = 14, TextColor = DataManager.Options.DarkText, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
 
 					lbl_NA = new Label { Text = "N/A", Opacity = 0, FontSize = 11, TextColor = DataManager.Options.DarkText, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
 					lbl_Authorise = new Label { Text = "Authorise", Opacity = 0, FontSize = 11, TextColor = DataManager.Options.DarkText, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
@@ -101,14 +101,14 @@ namespace Bravatec.Xamarin.Shell
 			// sets b_AuthResourcesCalled. Later pages reuse the cached DataManager lists and
 			// refresh only the evidence data.
 			if (!DataManager.b_AuthResourcesCalled) {
-				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetAuthorisationGroupsByMultiId", new List<Param> { new Param("MultiId", ((MultiUser)DataManager.MultiUser).MultiId) }, GetAuthorisationGroupsCompleted);
+				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetAuthorisationGroupsByMultiId", new List<Param> { new Param("MultiId", DataManager.MultiUser.MultiId) }, GetAuthorisationGroupsCompleted);
 			} else {
 				// Evidence needs and criteria links are fetched again on every construction, since
 				// they are stored on the parent page rather than on DataManager.
-				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_Evidence_Required_Auths", new List<Param> { new Param("MultiId", ((MultiUser)dataManager.MultiUser).MultiId) }, res => {
+				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_Evidence_Required_Auths", new List<Param> { new Param("MultiId", dataManager.MultiUser.MultiId) }, res => {
 					try {
 					s_ParentPage.l_ResourceNeedUpload = DataManager.DataAccess.GetList<Generic_Configuration>(res);
-					DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_HIT_Criteria_Links", new List<Param> { new Param("MultiUserId", ((MultiUser)DataManager.MultiUser).MultiUserId) }, res2 => {
+					DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_HIT_Criteria_Links", new List<Param> { new Param("MultiUserId", DataManager.MultiUser.MultiUserId) }, res2 => {
 						try {
 						s_ParentPage.l_AuthEvidence = DataManager.DataAccess.GetList<GenericLink>(res2);
 
@@ -167,7 +167,7 @@ namespace Bravatec.Xamarin.Shell
 		{
 			try {
 				DataManager.l_MultiAuthGroups = DataManager.DataAccess.GetList<AuthorisationGroups>(result);
-				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetAuthorisationsByMultiId", new List<Param> { new Param("MultiId", ((MultiUser)DataManager.MultiUser).MultiId) }, GetAuthorisationsCompleted);
+				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetAuthorisationsByMultiId", new List<Param> { new Param("MultiId", DataManager.MultiUser.MultiId) }, GetAuthorisationsCompleted);
 			} catch (Exception e) {
 				DataManager.GenericFaultHandling(e);
 			}
@@ -177,7 +177,7 @@ namespace Bravatec.Xamarin.Shell
 		{
 			try {
 				DataManager.l_MultiAuths = DataManager.DataAccess.GetList<Authorisations>(result);
-				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetAuthorisationAssignViews", new List<Param> { new Param("MultiUserId", ((MultiUser)DataManager.MultiUser).MultiUserId) }, GetUserAuthorisationsCompleted);
+				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetAuthorisationAssignViews", new List<Param> { new Param("MultiUserId", DataManager.MultiUser.MultiUserId) }, GetUserAuthorisationsCompleted);
 			} catch (Exception e) {
 				DataManager.GenericFaultHandling(e);
 			}
@@ -186,7 +186,7 @@ namespace Bravatec.Xamarin.Shell
 		private void GetUserAuthorisationsCompleted(IAsyncResult result) {
 			try {
 				DataManager.l_UserAssigns = DataManager.DataAccess.GetList<AuthorisationsAssign_View>(result);
-				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetMultiUserResourcesViewed", new List<Param> { new Param("MultiUserId", ((MultiUser)DataManager.MultiUser).MultiUserId) }, GetMultiUserResourcesViewedCompleted);
+				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetMultiUserResourcesViewed", new List<Param> { new Param("MultiUserId", DataManager.MultiUser.MultiUserId) }, GetMultiUserResourcesViewedCompleted);
 			} catch (Exception e) {
 				DataManager.GenericFaultHandling(e);
 			}
@@ -195,7 +195,7 @@ namespace Bravatec.Xamarin.Shell
 		private void GetMultiUserResourcesViewedCompleted(IAsyncResult result) {
 			try {
 				DataManager.l_ResourceIdsViewed = DataManager.DataAccess.GetList<GetMultiUserResourcesViewedResult>(result);
-				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetAuthorisationsResourceConfigByMultiId", new List<Param> { new Param("MultiId", ((MultiUser)DataManager.MultiUser).MultiId) }, GetAuthorisationsResourceConfigByMultiIdCompleted);
+				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetAuthorisationsResourceConfigByMultiId", new List<Param> { new Param("MultiId", DataManager.MultiUser.MultiId) }, GetAuthorisationsResourceConfigByMultiIdCompleted);
 			} catch (Exception e) {
 				DataManager.GenericFaultHandling(e);
 			}
@@ -204,10 +204,10 @@ namespace Bravatec.Xamarin.Shell
 		private void GetAuthorisationsResourceConfigByMultiIdCompleted(IAsyncResult result) {
 			try {
 				DataManager.l_MultiAuthResourceConfig = DataManager.DataAccess.GetList<Generic_Configuration>(result);
-				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_Evidence_Required_Auths", new List<Param> { new Param("MultiId", ((MultiUser)DataManager.MultiUser).MultiId) }, res => {
+				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_Evidence_Required_Auths", new List<Param> { new Param("MultiId", DataManager.MultiUser.MultiId) }, res => {
 					try {
 					s_ParentPage.l_ResourceNeedUpload = DataManager.DataAccess.GetList<Generic_Configuration>(res);
-					DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_HIT_Criteria_Links", new List<Param> { new Param("MultiUserId", ((MultiUser)DataManager.MultiUser).MultiUserId) }, res2 => {
+					DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_HIT_Criteria_Links", new List<Param> { new Param("MultiUserId", DataManager.MultiUser.MultiUserId) }, res2 => {
 						try {
 						s_ParentPage.l_AuthEvidence = DataManager.DataAccess.GetList<GenericLink>(res2);
 						// The flag is set only once every fetch has succeeded, so a failure part
@@ -267,13 +267,13 @@ namespace Bravatec.Xamarin.Shell
 
 			if (s_Tog.IsToggled) { // Block to handle Toggle and UnToggle
 				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "SelfAuthorisation", new List<Param> {
-					new Param("MultiUserId", ((MultiUser)DataManager.MultiUser).MultiUserId),
+					new Param("MultiUserId", DataManager.MultiUser.MultiUserId),
 					new Param("AuthorisationAssignId", aa_Toggled.AuthorisationAssignId),
 					new Param("Comments", s_Comments)
 				}, SelfAuthorisationCompleted);
 			} else {
 				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "CancelSelfAuthorisation", new List<Param> {
-					new Param("MultiUserId", ((MultiUser)DataManager.MultiUser).MultiUserId),
+					new Param("MultiUserId", DataManager.MultiUser.MultiUserId),
 					new Param("AuthorisationAssignId", aa_Toggled.AuthorisationAssignId),
 					new Param("Comments", s_Comments)
 				}, SelfAuthorisationCompleted);
@@ -314,12 +314,12 @@ namespace Bravatec.Xamarin.Shell
 
 			if (s_NA.IsToggled) {
 				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "MarkAuthorisationAsNA", new List<Param> {
-					new Param("MultiUserId", ((MultiUser)DataManager.MultiUser).MultiUserId),
+					new Param("MultiUserId", DataManager.MultiUser.MultiUserId),
 					new Param("AuthorisationAssignId", aa_Toggled.AuthorisationAssignId)
 				}, UnMarkAuthorisationCompleted);
 			} else {
 				DataManager.DataAccess.CallProcedure(DataManager.SessionId, "UnMarkAuthorisationAsNA", new List<Param> {
-					new Param("MultiUserId", ((MultiUser)DataManager.MultiUser).MultiUserId),
+					new Param("MultiUserId", DataManager.MultiUser.MultiUserId),
 					new Param("AuthorisationAssignId", aa_Toggled.AuthorisationAssignId)
 				}, UnMarkAuthorisationCompleted);
 			}
