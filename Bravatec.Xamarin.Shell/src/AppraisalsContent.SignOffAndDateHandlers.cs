@@ -16,7 +16,7 @@ namespace Bravatec.Xamarin.Shell
         /// <param name="e">Transporter object shipped with the event. (EventArgs)</param>
         private async void Sw_Employee_Toggled(object sender, EventArgs e)
         {
-            if (!((Switch)sw).IsToggled)
+            if (!sw.IsToggled)
                 return;
             // The toggle has already flipped before the user is asked, so a "No" or a dismissed
             // sheet must turn it back off in the else branch.
@@ -34,7 +34,7 @@ namespace Bravatec.Xamarin.Shell
                 aav_Assign.AppraisalStatus = "Complete";
                 aav_Assign.CompleteDate = DateTime.Now;
                 SaveNextAnswer(true);
-                ((Switch)sw).IsEnabled = false;
+                sw.IsEnabled = false;
 
                 // The status update is sent as a separate procedure call, and
                 // UpdateAppraisalStatusCompleted handles the reply.
@@ -48,7 +48,7 @@ namespace Bravatec.Xamarin.Shell
                 );
             }
             else
-                ((Switch)sw).IsToggled = false;
+                sw.IsToggled = false;
         }
 
         /// <summary>Event that is triggered when the user has completed the Manager Sign Off.</summary>
@@ -56,7 +56,7 @@ namespace Bravatec.Xamarin.Shell
         /// <param name="e">Transporter object shipped with the event. (EventArgs)</param>
         private async void Sw_Manager_Toggled(object sender, EventArgs e)
         {
-            if (!((Switch)sw).IsToggled)
+            if (!sw.IsToggled)
                 return;
             // The manager sign-off follows the same steps as the employee one. Declining resets
             // the switch.
@@ -70,7 +70,7 @@ namespace Bravatec.Xamarin.Shell
                 aav_Assign.AppraisalStatus = "Complete";
                 aav_Assign.CompleteDate = DateTime.Now;
                 SaveNextAnswer(true);
-                ((Switch)sw).IsEnabled = false;
+                sw.IsEnabled = false;
 
                 DataManager.DataAccess.CallProcedure(DataManager.SessionId, "UpdateAppraisalStatus",
                     new List<Param>() {
@@ -82,7 +82,7 @@ namespace Bravatec.Xamarin.Shell
                 );
             }
             else
-                ((Switch)sw).IsToggled = false;
+                sw.IsToggled = false;
         }
 
         /// <summary>Event that is triggered when the user has made a change to the Employee response date.</summary>
@@ -123,7 +123,7 @@ namespace Bravatec.Xamarin.Shell
             }
             // The date is stored as text in day/month/year form, e.g. 7 March 2024 becomes
             // "07/03/2024".
-            aa_Employee.AnswerValue = ((DatePicker)dp_Employee).Date.ToString("dd/MM/yyyy");
+            aa_Employee.AnswerValue = dp_Employee.Date.ToString("dd/MM/yyyy");
             AddToUpdateAppraisalAnswersList(aa_Employee);
         }
 
@@ -160,7 +160,7 @@ namespace Bravatec.Xamarin.Shell
                     };
                 }
             }
-            aa_Manager.AnswerValue = ((DatePicker)dp_Manager).Date.ToString("dd/MM/yyyy");
+            aa_Manager.AnswerValue = dp_Manager.Date.ToString("dd/MM/yyyy");
             AddToUpdateAppraisalAnswersList(aa_Manager);
         }
 
@@ -170,11 +170,11 @@ namespace Bravatec.Xamarin.Shell
         private void P_CompletionType_SelectedIndexChanged(object sender, EventArgs e)
         {
             PickerExtended p_CompletionType = (PickerExtended)sender;
-            if (((Picker)p_CompletionType).SelectedIndex != -1)
+            if (p_CompletionType.SelectedIndex != -1)
             {
                 // Only the exact item text "Set date" shows the date fields. Any other choice
                 // hides them.
-                bool b_SetDate = ((Picker)p_CompletionType).Items[((Picker)p_CompletionType).SelectedIndex].ToString() == "Set date";
+                bool b_SetDate = p_CompletionType.Items[p_CompletionType.SelectedIndex].ToString() == "Set date";
                 // The picker sits in a Grid inside the objective's StackLayout, and the date grids
                 // are its siblings there.
                 StackLayout sl_Parent = (StackLayout)((Grid)p_CompletionType.Parent).Parent;
@@ -201,7 +201,7 @@ namespace Bravatec.Xamarin.Shell
                 else if (l_AppraisalObjectives.Count(c => c.AppraisalObjectiveId.ToString() == s_Class) == 1)
                     ao_Update = l_AppraisalObjectives.First(f => f.AppraisalObjectiveId.ToString() == s_Class);
                 // The selected item text itself becomes the stored completion type.
-                ao_Update.CompletionType = ((Picker)p_CompletionType).Items[((Picker)p_CompletionType).SelectedIndex];
+                ao_Update.CompletionType = p_CompletionType.Items[p_CompletionType.SelectedIndex];
                 AddToUpdateAppraisalObjectivesList(ao_Update);
             }
         }

@@ -196,7 +196,7 @@ namespace Bravatec.Xamarin.Shell
                     
                     // Sets the flag on the shared item in DataManager.l_PathwayItems, which is the
                     // list CongratsPage goes on to check.
-                    var item = DataManager.l_PathwayItems.FirstOrDefault(c => c.Action_Data != null && c.Action != null && c.Action != "Resource Category" && c.Action_Data.ToString() == ((Grid)g).ClassId);
+                    var item = DataManager.l_PathwayItems.FirstOrDefault(c => c.Action_Data != null && c.Action != null && c.Action != "Resource Category" && c.Action_Data.ToString() == g.ClassId);
                     
                     if (item != null)
                     {                        

@@ -230,7 +230,7 @@ namespace Bravatec.Xamarin.Shell
                                 // id; First() throws if l_PathwayAssign_Groups_Next is empty.
                                 if (Device.RuntimePlatform == "iOS")
                                 {
-                                    ((PathwayCarousel)p_ParentPage).ShowFakeAnnouncement(this, pg_PathwayGroup, assignId, pc.cl_Folders.ToList(), DataManager.l_PathwayItems.Where(w => w.Category_Id == pc.pf_CurrentFolder.Category_Id).OrderBy(o => o.Arrangment).ToList(), pc.pf_CurrentFolder, pc.l_PathwayAssign_Groups_Next.First().id, i_PathwayCategoryId);
+                                    pc.ShowFakeAnnouncement(this, pg_PathwayGroup, assignId, pc.cl_Folders.ToList(), DataManager.l_PathwayItems.Where(w => w.Category_Id == pc.pf_CurrentFolder.Category_Id).OrderBy(o => o.Arrangment).ToList(), pc.pf_CurrentFolder, pc.l_PathwayAssign_Groups_Next.First().id, i_PathwayCategoryId);
                                 }
                                 else
                                 {
@@ -374,7 +374,7 @@ namespace Bravatec.Xamarin.Shell
             sl_List.Children.Clear();
             sl_List.Opacity = 0;
 
-            var pc = ((PathwayCarousel)p_ParentPage);
+            var pc = (PathwayCarousel)p_ParentPage;
 
             List<PathwayItem> l_Items = new List<PathwayItem>();
 

@@ -186,7 +186,7 @@ namespace Bravatec.Xamarin.Shell
                 }
                 catch (Exception e)
                 {
-                    DataManager.GenericFaultHandling((Exception)e);
+                    DataManager.GenericFaultHandling(e);
                 }
             });
         }

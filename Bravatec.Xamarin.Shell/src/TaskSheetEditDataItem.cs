@@ -17,7 +17,7 @@ namespace Bravatec.Xamarin.Shell
         /// <summary>
         /// The text that will be output next to the control
         /// </summary>
-        public string Title { get { return !string.IsNullOrWhiteSpace(title) ? ((string)title).ConvertUnicode() + ":" : ""; } set { title = value; } }
+        public string Title { get { return !string.IsNullOrWhiteSpace(title) ? title.ConvertUnicode() + ":" : ""; } set { title = value; } }
         /// <summary>
         /// If set to a non empty or null string, all the items with the same ClassId will be displayed in a grid and seperated by seperators
         /// </summary>

@@ -64,7 +64,7 @@ namespace Bravatec.Xamarin.Shell {
                         await DisplayAlert("Notice", "You must specify a title!", "Close");
                         return;
                     }
-                    ((VisualElement)saveCreateButton).IsEnabled = false;
+                    saveCreateButton.IsEnabled = false;
                     var multiCategoryDesc = (string) editView.GetDataFromViewByName("Description");
                     int points;
                     if (!(editView.GetDataFromViewByName("Points") is string && int.TryParse(editView.GetDataFromViewByName("Points").ToString(), out points)))
@@ -80,14 +80,14 @@ namespace Bravatec.Xamarin.Shell {
                         if (long.Parse(editView.GetDataFromViewByName("Points").ToString()) > int.MaxValue)
                         {
                             await DisplayAlert("Error", "Points cannot be assigned over "+int.MaxValue+"!", "Close");
-                            ((VisualElement)saveCreateButton).IsEnabled = true;
+                            saveCreateButton.IsEnabled = true;
                             return;
                         }
                     }
                     catch
                     {
                         await DisplayAlert("Error", "Error parsing points, please check the entry field!", "Close");
-                        ((VisualElement)saveCreateButton).IsEnabled = true;
+                        saveCreateButton.IsEnabled = true;
                         return;
                     }
 
@@ -110,7 +110,7 @@ namespace Bravatec.Xamarin.Shell {
                         if (multiStartDate == null || multiEndDate == null)
                         {
                             await DisplayAlert("Error", "Please select a start and end date!", "Close");
-                            ((VisualElement)saveCreateButton).IsEnabled = true;
+                            saveCreateButton.IsEnabled = true;
                             return;
                         }
 
@@ -119,7 +119,7 @@ namespace Bravatec.Xamarin.Shell {
                         if (multiEndDate.Value.Ticks <= multiStartDate.Value.Ticks)
                         {
                             await DisplayAlert("Error", "You cannot add a task that ends before or on the start date!", "Close");
-                            ((VisualElement)saveCreateButton).IsEnabled = true;
+                            saveCreateButton.IsEnabled = true;
                             return;
                         }
                     }
@@ -195,7 +195,7 @@ namespace Bravatec.Xamarin.Shell {
                                     // The full exception text is appended to the alert, and the
                                     // button is re-enabled so the user can retry.
                                     await DisplayAlert("Error", "There was an error while creating/saving. Please try again later.\n\nDetailed error report:" + ex, "Close");
-                                    ((VisualElement)saveCreateButton).IsEnabled = true;
+                                    saveCreateButton.IsEnabled = true;
                                 });
                             }
                         }

@@ -418,7 +418,7 @@ namespace GarteNo
 				if (countOfAll)
 				{
 					// Leave messages out of the badge count
-					bubbles = new List<NotificationBubble>(((DataManager)DataManager).MultiUser.NotificationBubbles.Where(d => d.Description.Contains("Messages") == false).ToList());
+					bubbles = new List<NotificationBubble>(DataManager.MultiUser.NotificationBubbles.Where(d => d.Description.Contains("Messages") == false).ToList());
 					BaseMenuData.IDevice.SetNotificationBadgeCount(BaseMenuData.TotalNotifications(bubbles));
 					bubbles.RemoveAll(d => d.Description.Contains("News") || d.Description.Contains("Messages"));
 
@@ -492,15 +492,15 @@ namespace GarteNo
 				switch (tileName.ToLower())
 				{
 					case ("my plans"):
-						((DataManager)DataManager).DataAccess.GetObject<StringResult>(
-							((DataManager)DataManager).DataAccess.BeginGetRequest<StringResult>(BaseUri, MyPlansSSOUri, null, result =>
+						DataManager.DataAccess.GetObject<StringResult>(
+							DataManager.DataAccess.BeginGetRequest<StringResult>(BaseUri, MyPlansSSOUri, null, result =>
 							{
 								// Any failure reading the SSO result is swallowed, so the tile
 								// does nothing on failure.
 								try
 								{
 									// The SSO value is appended unescaped to the query string.
-									string s_SsoGuid = ((DataManager)DataManager).DataAccess.GetObject<StringResult>(result).Value;
+									string s_SsoGuid = DataManager.DataAccess.GetObject<StringResult>(result).Value;
 									Device.BeginInvokeOnMainThread(() => { 
 										Device.OpenUri(new Uri("https://portal.example/myplans.aspx?SSO=" + s_SsoGuid));
 									});
@@ -513,12 +513,12 @@ namespace GarteNo
 						break;
 
 					case ("star portfolio"):
-						((DataManager)DataManager).DataAccess.GetObject<StringResult>(
-							((DataManager)DataManager).DataAccess.BeginGetRequest<StringResult>(BaseUri, IlpSSOUri, null, result =>
+						DataManager.DataAccess.GetObject<StringResult>(
+							DataManager.DataAccess.BeginGetRequest<StringResult>(BaseUri, IlpSSOUri, null, result =>
 							{
 								try
 								{
-									string s_SsoGuid = ((DataManager)DataManager).DataAccess.GetObject<StringResult>(result).Value;
+									string s_SsoGuid = DataManager.DataAccess.GetObject<StringResult>(result).Value;
 									Device.BeginInvokeOnMainThread(() => { 
 										Device.OpenUri(new Uri("https://evidence.example?Sso=" + s_SsoGuid));
 									});
@@ -531,14 +531,14 @@ namespace GarteNo
 						break;
 
 					case ("my courses"):
-						((DataManager)DataManager).DataAccess.GetObject<StringResult>(((DataManager)DataManager).DataAccess.BeginGetRequest<StringResult>(BaseUri, MyPlansSSONoGoalUri, null, result =>
+						DataManager.DataAccess.GetObject<StringResult>(DataManager.DataAccess.BeginGetRequest<StringResult>(BaseUri, MyPlansSSONoGoalUri, null, result =>
 						{
 							try
 							{
-								string s_SsoGuid = ((DataManager)DataManager).DataAccess.GetObject<StringResult>(result).Value;
+								string s_SsoGuid = DataManager.DataAccess.GetObject<StringResult>(result).Value;
 								// Both values are read from the same result, so the client key
 								// always equals the SSO value.
-								string ssoPathwayClientKey = ((DataManager)DataManager).DataAccess.GetObject<StringResult>(result).Value;
+								string ssoPathwayClientKey = DataManager.DataAccess.GetObject<StringResult>(result).Value;
 								Device.BeginInvokeOnMainThread(() => {
 									Device.OpenUri(new Uri("https://portal.example/MyCourses.aspx?Sso=" + s_SsoGuid + "&MobileMode=True&SSO_Client_Guid=" + ssoPathwayClientKey));
 								});
@@ -553,8 +553,8 @@ namespace GarteNo
 					case ("library"):
 						// The host comes from the institution of the multi-user school; a null
 						// MultiUser throws here.
-						string s_GardnerUrl = ((DataManager)DataManager).GetGardnerUrl(
-							((DataManager)DataManager).MultiUser.School.Institution);
+						string s_GardnerUrl = DataManager.GetGardnerUrl(
+							DataManager.MultiUser.School.Institution);
 						Device.OpenUri(new Uri("https://" + s_GardnerUrl + "/mobile-access"));
 						break;
 						
@@ -580,7 +580,7 @@ namespace GarteNo
 
 		private bool IsMultiUser()
 		{
-			return ((DataManager)DataManager).MultiUser != null;
+			return DataManager.MultiUser != null;
 		}
 	}
 }
