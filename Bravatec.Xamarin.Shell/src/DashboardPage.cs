@@ -75,8 +75,7 @@ namespace Bravatec.Xamarin.Shell
 
 		public void CreateDashboardListView()
 		{
-			DashboardData dashboardData = new DashboardData();
-			dashboards = dashboardData.GetDashboards();
+			dashboards = new DashboardData().GetDashboards();
 			lv_Dashboards = new ListView
 			{
 				RowHeight = 40,

@@ -258,8 +258,7 @@ namespace Bravatec.Xamarin.Shell
 
                 l_StaffAssigns = l_Assigns.Where(w => w.ManagerMultiUserId == DataManager.MultiUser.MultiUserId).ToList();
 
-                AppraisalAssignView apv_Update = new AppraisalAssignView();
-                apv_Update = l_Assigns.FirstOrDefault(f => f.ManagerMultiUserId == DataManager.MultiUser.MultiUserId);
+                AppraisalAssignView apv_Update = l_Assigns.FirstOrDefault(f => f.ManagerMultiUserId == DataManager.MultiUser.MultiUserId);
             }
             catch (Exception e)
             {

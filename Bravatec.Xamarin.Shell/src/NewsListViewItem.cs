@@ -325,9 +325,8 @@ namespace Bravatec.Xamarin.Shell
             get
             {
                 int? noOfLikes = this.NoOfLikes;
-                int num = 99;
                 // True only when a like count exists and is 100 or more.
-                return noOfLikes.GetValueOrDefault() > num & noOfLikes.HasValue;
+                return noOfLikes.GetValueOrDefault() > 99 & noOfLikes.HasValue;
             }
         }
 
@@ -340,8 +339,7 @@ namespace Bravatec.Xamarin.Shell
             get
             {
                 int? noOfLikes = this.NoOfLikes;
-                int num1 = 100;
-                if (noOfLikes.GetValueOrDefault() < num1 & noOfLikes.HasValue)
+                if (noOfLikes.GetValueOrDefault() < 100 & noOfLikes.HasValue)
                     return true;
                 noOfLikes = this.NoOfLikes;
                 return !noOfLikes.HasValue;
@@ -676,12 +674,11 @@ private void ExecuteLikeItem()
                             Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.play.png"),
                         };
                         Grid playGrid = new Grid() { Padding = padding };
-                        Grid our_Grid = playGrid;
-                        our_Grid.Children.Add(playImage, 0, 0);
+                        playGrid.Children.Add(playImage, 0, 0);
                         innerGrid.Children.Add(iv, 0, 0);
                         // Added second into the same cell, so the play icon draws over the
                         // thumbnail.
-                        innerGrid.Children.Add(our_Grid, 0, 0);
+                        innerGrid.Children.Add(playGrid, 0, 0);
                         return new ContentView { Content = innerGrid, HeightRequest = 200 };
                     case "image":
                         // new Uri throws if the image post's NewsContent is not an absolute URI.

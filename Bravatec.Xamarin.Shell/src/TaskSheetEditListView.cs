@@ -41,12 +41,11 @@ namespace Bravatec.Xamarin.Shell
         {
             return new DataTemplate(() =>
             {
-                var parentContainer = new Grid();
-                parentContainer.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-                parentContainer.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
-                parentContainer.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
-                parentContainer.Padding = new Thickness(10, 5);                
-                var cellGrid = parentContainer;
+                var cellGrid = new Grid();
+                cellGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                cellGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
+                cellGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
+                cellGrid.Padding = new Thickness(10, 5);                
 
                 var titleLabel = new Label {
                     FontSize = 14,

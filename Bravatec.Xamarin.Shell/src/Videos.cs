@@ -561,9 +561,7 @@ namespace Bravatec.Xamarin.Shell
                             {
                                 var action = await Application.Current.MainPage.DisplayActionSheet("What would you like to do?", "Cancel", null, "Download", "Watch");
 
-                                var strResult = action;
-
-                                switch (strResult)
+                                switch (action)
                                 {
                                     case "Cancel":
                                         Device.BeginInvokeOnMainThread(() =>
@@ -578,7 +576,7 @@ namespace Bravatec.Xamarin.Shell
                                         // are touched, so nothing is left marked busy.
                                         return;
                                     default:
-                                        if (strResult != "Watch" && strResult != "Download")
+                                        if (action != "Watch" && action != "Download")
                                             return;
 
                                         r_ClickedResource = Data;
@@ -586,8 +584,8 @@ namespace Bravatec.Xamarin.Shell
                                         ai_Loading.IsRunning = true;
                                         ai_Loading.IsVisible = true;
 
-                                        DataManager.RecordActivity(34, "Videos -" + strResult + "ResourceId:" + Data.ResourceId.ToString());
-                                        if (strResult == "Watch")
+                                        DataManager.RecordActivity(34, "Videos -" + action + "ResourceId:" + Data.ResourceId.ToString());
+                                        if (action == "Watch")
                                         {
                                             if (OverlayController != null && !OverlayController.IsOverlayVisible())
                                             {
@@ -603,7 +601,7 @@ namespace Bravatec.Xamarin.Shell
                                       GetAzureStorageUrlVideoCompleted);
                                         }
 
-                                        if (strResult == "Download")
+                                        if (action == "Download")
                                         {
                                             // The download manager takes its target path from the
                                             // file path computed at download time, which reads
