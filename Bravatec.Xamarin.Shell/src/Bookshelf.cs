@@ -103,7 +103,7 @@ namespace Bravatec.Xamarin.Shell
             // The search stays off until the first draw, when the items are there to search.
             e_Search.TextChanged += (sender, e) =>
             {
-                DataManager.RecordActivity(37, "Bookshelf - Search Text Changed - " + e_Search.Text);
+                DataManager.RecordActivity((int)DataManager.ActivityTypes.Search, "Bookshelf - Search Text Changed - " + e_Search.Text);
                 DrawItems();
             };
             g_Body.Children.Add(new Frame { BackgroundColor = Options.BookshelfSearchBackground, Padding = 10, Content = e_Search, HasShadow = false }, 0, 0);
@@ -276,12 +276,12 @@ namespace Bravatec.Xamarin.Shell
             BookshelfListViewItem item = (BookshelfListViewItem)e.Item;
             if (item.ResourceType == "Category")
             {
-                DataManager.RecordActivity(34, "Bookshelf - Category Selected - CategoryId:" + item.ResourceCategoryId);
+                DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Bookshelf - Category Selected - CategoryId:" + item.ResourceCategoryId);
                 Navigation.PushAsync(new Bookshelf(DataManager, item.ResourceCategoryId, item.Description, true, l_Categories, _options));
                 return;
             }
 
-            DataManager.RecordActivity(34, "Bookshelf - Resource Selected - ResourceId:" + item.ResourceId);
+            DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Bookshelf - Resource Selected - ResourceId:" + item.ResourceId);
             ai_Loading.IsVisible = true;
             ai_Loading.IsRunning = true;
 

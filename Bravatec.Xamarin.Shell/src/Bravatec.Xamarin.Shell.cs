@@ -554,7 +554,7 @@ namespace Bravatec.Xamarin.Shell
                             // later consumes chunk by chunk.
                             this.l_BytesToUpload = ms.ToArray().ToList();
 
-                            DataManager.RecordActivity(34, "News Add - Image Selected");
+                            DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "News Add - Image Selected");
                             lbl_MediaStatus.Text = "Image Selected";
                             lbl_MediaStatus.IsVisible = true;
                             btn_SelectImage.IsVisible = false;
@@ -624,7 +624,7 @@ namespace Bravatec.Xamarin.Shell
                             s_UploadFileExtension = "jpg";
                             l_BytesToUpload = ms.ToArray().ToList();
 
-                            DataManager.RecordActivity(34, "News Add - Image Selected");
+                            DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "News Add - Image Selected");
                             lbl_MediaStatus.Text = "Image Selected";
                             lbl_MediaStatus.IsVisible = true;
                             btn_SelectImage.IsVisible = false;
@@ -692,7 +692,7 @@ namespace Bravatec.Xamarin.Shell
                             s_UploadFileExtension = "mp4";
                             this.l_BytesToUpload = ms.ToArray().ToList();
 
-                            DataManager.RecordActivity(34, "News Add - Video Selected");
+                            DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "News Add - Video Selected");
                             lbl_MediaStatus.Text = "Video Selected";
                             lbl_MediaStatus.IsVisible = true;
                             btn_SelectVideo.IsVisible = false;
@@ -755,7 +755,7 @@ namespace Bravatec.Xamarin.Shell
                             s_UploadFileExtension = "mp4";
                             l_BytesToUpload = ms.ToArray().ToList();
 
-                            DataManager.RecordActivity(34, "News Add - Video Selected");
+                            DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "News Add - Video Selected");
                             lbl_MediaStatus.Text = "Video Selected";
                             lbl_MediaStatus.IsVisible = true;
                             btn_SelectVideo.IsVisible = false;
@@ -793,7 +793,7 @@ namespace Bravatec.Xamarin.Shell
         private void btn_Publish_Tapped(object sender, EventArgs e)
         {
             // Record Activity
-            DataManager.RecordActivity(34, "News - Create Item - Publish Button");
+            DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "News - Create Item - Publish Button");
 
             // Form must be valid to send
             if (!FormIsValid(true)) { ToggleForm(true); return; } // Turn form back on for editing

@@ -151,7 +151,7 @@ namespace Bravatec.Xamarin.Shell
                 // Every text change redraws the whole list with the new filter.
                 e_Search.TextChanged += (object sender, TextChangedEventArgs e) =>
                 {
-                    DataManager.RecordActivity(37, "Events - Search Text Changed - " + e_Search.Text);
+                    DataManager.RecordActivity((int)DataManager.ActivityTypes.Search, "Events - Search Text Changed - " + e_Search.Text);
                     DrawEvents();
                 };
 

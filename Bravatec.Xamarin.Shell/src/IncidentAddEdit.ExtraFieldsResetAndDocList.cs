@@ -423,7 +423,7 @@ namespace Bravatec.Xamarin.Shell
                     Command = new Command(x =>
                     {
                         // Activity code 34 records which document was opened, by its DocumentId.
-                        DataManager.RecordActivity(34, "Incidents - Add Edit - Document Selected - DocumentId:" + d.DocumentId.ToString());
+                        DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Incidents - Add Edit - Document Selected - DocumentId:" + d.DocumentId.ToString());
                         ContentPage p_Image = new ContentPage { Title = "View Image", BackgroundColor = DataManager.Options.PageBackground };
 
                         MyWebViewFullScreen wv_image = new Bravatec.Xamarin.Forms.MyWebViewFullScreen { BackgroundColor = DataManager.Options.PageBackground };

@@ -26,7 +26,7 @@ namespace Bravatec.Xamarin.Shell
         {
             // Logged on every press, before the sheet opens, so a cancelled upload is still
             // recorded.
-            DataManager.RecordActivity(34, "Incidents - Add Edit - Upload Image Button");
+            DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Incidents - Add Edit - Upload Image Button");
             var availableActions = new string[] { "Camera", "Gallery" };
 
             if ((Device.OS == TargetPlatform.WinPhone) || (Device.OS == TargetPlatform.Windows))

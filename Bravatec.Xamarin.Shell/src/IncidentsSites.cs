@@ -63,7 +63,7 @@ namespace Bravatec.Xamarin.Shell
             e_Search.TextChanged += (object sender, TextChangedEventArgs e) =>
             {
                 // Logs and redraws on every keystroke, including the final text after clearing.
-                DataManager.RecordActivity(37, "Incidents - Sites - Search Text Changed - " + e_Search.Text);
+                DataManager.RecordActivity((int)DataManager.ActivityTypes.Search, "Incidents - Sites - Search Text Changed - " + e_Search.Text);
                 DrawSiteList();
             };
            
@@ -182,7 +182,7 @@ namespace Bravatec.Xamarin.Shell
         {
             var item = e.Item as Site_View;
             ((ListView)sender).SelectedItem = null;
-            DataManager.RecordActivity(34, "Incidents - Sites - Selected SiteId:" + item.SiteId.Value.ToString());
+            DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Incidents - Sites - Selected SiteId:" + item.SiteId.Value.ToString());
             Navigation.PushAsync(new IncidentsList(DataManager, item));
         }
     } 

@@ -68,7 +68,7 @@ namespace Bravatec.Xamarin.Shell
 
             e_Search.TextChanged += (sender, e) =>
             {
-                DataManager.RecordActivity(37, "Courses - Search Text Changed - " + e_Search.Text);
+                DataManager.RecordActivity((int)DataManager.ActivityTypes.Search, "Courses - Search Text Changed - " + e_Search.Text);
                 DrawCourses();
             };
 
@@ -558,7 +558,7 @@ namespace Bravatec.Xamarin.Shell
                                         }
                                         else
                                         {
-                                            DataManager.RecordActivity(34, "Courses - Attempted Launch ProductId:" + productUsed.ProductId);
+                                            DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Courses - Attempted Launch ProductId:" + productUsed.ProductId);
                                             DisplayAlert("This course is not yet available on this platform.", "You need to take this course on a Silverlight enabled computer.", "OK");
                                         }
                                     })
@@ -639,7 +639,7 @@ namespace Bravatec.Xamarin.Shell
             }
             else
             {
-                DataManager.RecordActivity(34, ("Courses - Launch ProductId:" + ProductId));
+                DataManager.RecordActivity((int)DataManager.eActivities.Courses_Launch_1, ("Courses - Launch ProductId:" + ProductId));
 
                 String SingleId = DataManager.SingleUser != null ? DataManager.SingleUser.SingleId.ToString() : "0";
                 String MultiId = DataManager.MultiUser != null ? DataManager.MultiUser.MultiUserId.ToString() : "0";
@@ -713,7 +713,7 @@ namespace Bravatec.Xamarin.Shell
         /// </summary>
         void SearchTextChanged(object sender, TextChangedEventArgs e)
         {
-            DataManager.RecordActivity(37, "Courses - Search Text Changed - " + e_Search.Text);
+            DataManager.RecordActivity((int)DataManager.ActivityTypes.Search, "Courses - Search Text Changed - " + e_Search.Text);
             DrawCourses();
         }
     }

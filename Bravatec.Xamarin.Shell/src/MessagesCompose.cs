@@ -154,7 +154,7 @@ namespace Bravatec.Xamarin.Shell
                 return;
             }
 
-            DataManager.RecordActivity(34, "Messages - Send Message Button");
+            DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Messages - Send Message Button");
             btn_Send.IsEnabled = false;
 
             string s_Body = (e_Body.Text ?? "") + (s_QuotedContent != null ? "\n\n" + s_QuotedContent : "");

@@ -46,7 +46,7 @@ namespace Bravatec.Xamarin.Shell
                 Button btn_NewsType = new BackgroundButton { Text = s_NewsType, FontFamily = DataManager.Options.TextFamily, BackgroundColor = DataManager.Options.AddNewsBackground, TextColor = DataManager.Options.ButtonText, FontSize = DataManager.Options.LargeTextSize, FontAttributes = FontAttributes.Bold, BorderRadius = DataManager.Options.MainButtonBorders };
                 btn_NewsType.Clicked += (sender, e) =>
                 {
-                    DataManager.RecordActivity(34, "News - Add " + s_NewsType + " Item Button");
+                    DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "News - Add " + s_NewsType + " Item Button");
                     Navigation.PushAsync(new NewsCreateItem(DataManager, np_ParentNewsPage, this, s_NewsType));
                 };
                 sl_Main.Children.Add(btn_NewsType);

@@ -100,7 +100,7 @@ namespace Bravatec.Xamarin.Shell
                 };
                 btn_Like.Clicked += (sender, e) =>
                 {
-                    DataManager.RecordActivity(34, "News - Likes Page - Like Button");
+                    DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "News - Likes Page - Like Button");
 
                     // Hiding the button right away stops a second tap from sending another
                     // AddNewsLike call. The row added below shows the like before the server

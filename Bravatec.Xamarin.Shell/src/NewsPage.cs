@@ -90,7 +90,7 @@ namespace Bravatec.Xamarin.Shell
 
             // Every keystroke logs the search text and rebuilds the whole list, including the
             // MarkNewsRead calls in DrawNewsList.
-            this.e_Search.TextChanged += new EventHandler<TextChangedEventArgs>((sender, e) => { this.DataManager.RecordActivity(37, "News - Search Text Changed - " + e_Search.Text); DrawNewsList(); });
+            this.e_Search.TextChanged += new EventHandler<TextChangedEventArgs>((sender, e) => { this.DataManager.RecordActivity((int)DataManager.ActivityTypes.Search, "News - Search Text Changed - " + e_Search.Text); DrawNewsList(); });
 
 
             var f = new Frame { HasShadow = false, BackgroundColor = this.DataManager.Options.SearchBackground, Padding = 5, Content = this.e_Search };
@@ -111,7 +111,7 @@ namespace Bravatec.Xamarin.Shell
                 this.btn_AddNews = new BackgroundButton { FontFamily = this.DataManager.Options.TextFamily, FontSize = this.DataManager.Options.LargeTextSize, Text = "Add News Item", BackgroundColor = this.DataManager.Options.AddNewsBackground, TextColor = this.DataManager.Options.ButtonText, FontAttributes = FontAttributes.Bold, BorderRadius = this.DataManager.Options.MainButtonBorders };
                 this.btn_AddNews.Clicked += new EventHandler((sender, e) =>
                 {
-                    this.DataManager.RecordActivity(34, "News - Add News Item Button");
+                    this.DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "News - Add News Item Button");
                     this.Navigation.PushAsync(new NewsCreate(this.DataManager, this));
                 });
                 var b = this.f_AddNewsBorder = new Frame { HasShadow = false, BackgroundColor = this.DataManager.Options.Transparent, Padding = 3, Content = this.btn_AddNews };
@@ -218,7 +218,7 @@ namespace Bravatec.Xamarin.Shell
                         this.btn_AddNews = new BackgroundButton { FontFamily = this.DataManager.Options.TextFamily, FontSize = this.DataManager.Options.LargeTextSize, Text = "Add News Item", BackgroundColor = this.DataManager.Options.AddNewsBackground, TextColor = this.DataManager.Options.ButtonText, FontAttributes = FontAttributes.Bold, BorderRadius = this.DataManager.Options.MainButtonBorders };
                         this.btn_AddNews.Clicked += new EventHandler((sender, e) =>
                         {
-                            this.DataManager.RecordActivity(34, "News - Add News Item Button");
+                            this.DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "News - Add News Item Button");
                             this.Navigation.PushAsync(new NewsCreate(this.DataManager, this));
                         });
                         this.f_AddNewsBorder = new Frame { HasShadow = false, BackgroundColor = this.DataManager.Options.Transparent, Padding = 3, Content = this.btn_AddNews };
@@ -560,7 +560,7 @@ namespace Bravatec.Xamarin.Shell
 
             NewsListViewItem nlvi = e.Item as NewsListViewItem;
 
-            this.DataManager.RecordActivity(34, "News - Item Selected - NewsId:" + nlvi.NewsId.ToString());
+            this.DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "News - Item Selected - NewsId:" + nlvi.NewsId.ToString());
 
 
             // In full-view mode only items of type "Text" open full screen. Other types do nothing

@@ -453,7 +453,7 @@ namespace Bravatec.Xamarin.Shell
 				});
 			}
 
-			DataManager.RecordActivity(34, "News - View Item - Download Button");
+			DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "News - View Item - Download Button");
 
 			// Download Section
 			downloadManager = new DownloadManager();
@@ -615,13 +615,13 @@ namespace Bravatec.Xamarin.Shell
 
 		private void likeHandler(object sender, EventArgs e)
 		{
-			DataManager.RecordActivity(34, "News - View Item - Likes Button");
+			DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "News - View Item - Likes Button");
 			Navigation.PushAsync(new NewsLikesPage(DataManager, this, n_ParentPage, n_News));
 		}
 
 		private void commentHandler(object sender, EventArgs e)
 		{
-			DataManager.RecordActivity(34, "News - View Item - Comments Button");
+			DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "News - View Item - Comments Button");
 			Navigation.PushAsync(new NewsCommentsPage(DataManager, this, n_ParentPage, n_News));
 		}
 

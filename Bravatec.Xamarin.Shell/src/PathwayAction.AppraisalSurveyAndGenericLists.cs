@@ -334,7 +334,7 @@ namespace Bravatec.Xamarin.Shell
                 {
                     // No page is pushed on this path, so _isNavigating is cleared.
                     // Product-specific disabled texts override the default alert texts.
-                    DataManager.RecordActivity(34, "Courses - Attempted Launch ProductId:" + product.ProductId.ToString());
+                    DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Courses - Attempted Launch ProductId:" + product.ProductId.ToString());
                     _isNavigating = false;
                     DisplayAlert(string.IsNullOrWhiteSpace(product.DisabledTitle) ? "This course is not available on this platform." : product.DisabledTitle, string.IsNullOrWhiteSpace(product.DisabledReason) ? "You need to take this course on a Silverlight enabled computer." : product.DisabledReason, "OK");
                 }

@@ -625,7 +625,7 @@ namespace Bravatec.Xamarin.Shell
 			}
 			else
 			{
-				DataManager.RecordActivity(34, "Courses - Attempted Launch ProductId:" + pu.ProductId.ToString());
+				DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Courses - Attempted Launch ProductId:" + pu.ProductId.ToString());
 
 				// This path also clears the guard, because no launch happens here and the page
 				// stays in use.

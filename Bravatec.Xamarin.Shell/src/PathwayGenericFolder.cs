@@ -489,7 +489,7 @@ namespace Bravatec.Xamarin.Shell
                             }
 
                             pg_ClickedGroup = l_Groups.FirstOrDefault(f => f.Pathway_Group_Id == tileName.Pathway_Group_Id);
-                            dm.RecordActivity(34, "Menu Button - " + tileName.Description);
+                            dm.RecordActivity((int)Enums.Activities.Menu, "Menu Button - " + tileName.Description);
 
                             // The page is dimmed and disabled here. GetActionsAndNavigate
                             // re-enables it once it has navigated, so that path has to keep
@@ -537,7 +537,7 @@ namespace Bravatec.Xamarin.Shell
             else
             {
                 pg_ClickedGroup = l_Groups.FirstOrDefault(f => f.Pathway_Group_Id == tileName.Pathway_Group_Id);
-                dm.RecordActivity(34, "Menu Button - " + tileName.Description);
+                dm.RecordActivity((int)Enums.Activities.Menu, "Menu Button - " + tileName.Description);
 
                 CurrentPage.IsEnabled = false;
                 CurrentPage.Opacity = 0.7;

@@ -123,7 +123,7 @@ namespace Bravatec.Xamarin.Shell
 
             IsEnabled = false;
             Opacity = 0.7;
-            DataManager.RecordActivity(34, "Menu Button - " + gpr.Description);
+            DataManager.RecordActivity((int)Enums.Activities.Menu, "Menu Button - " + gpr.Description);
             DataManager.p_CurrentPathway = gpr;
 
             DataManager.DataAccess.CallProcedure(DataManager.SessionId, "Get_Pathway_Group", new List<Param>

@@ -170,7 +170,7 @@ namespace Bravatec.Xamarin.Shell
             }
 
 
-            DataManager.RecordActivity(34, "Videos - Playlist Selected - PlaylistId:" + Playlist.Id);
+            DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Videos - Playlist Selected - PlaylistId:" + Playlist.Id);
             DataAccess.CallProcedure(DataManager.SessionId, "GetPlaylistItems", new List<Param>
             {
                 new Param("PlaylistId", Playlist.Id)

@@ -298,7 +298,7 @@ namespace Bravatec.Xamarin.Shell
                 }
 
                 ListViewItemUser u = (ListViewItemUser)e.Item;
-                DataManager.RecordActivity(34, "Recipient Picker - Profile Selected - MultiUserId:" + u.MultiUserId);
+                DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Recipient Picker - Profile Selected - MultiUserId:" + u.MultiUserId);
                 if (p_ParentPage is PointProfile)
                     await Navigation.PushAsync(new PointProfile(DataManager, DataManager.Options, ph_Home, u));
                 else

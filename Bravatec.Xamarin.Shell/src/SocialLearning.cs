@@ -72,7 +72,7 @@ namespace Bravatec.Xamarin.Shell
             e_Search = new Entry { PlaceholderColor = DataManager.Options.PlaceholderTextColour, BackgroundColor = DataManager.Options.SearchBar, TextColor = DataManager.Options.DarkText, Placeholder = "Search", VerticalOptions = LayoutOptions.Center, Keyboard = Keyboard.Create(KeyboardFlags.None) };
             e_Search.TextChanged += (sender, e) =>
             {
-                DataManager.RecordActivity(37, "Social Learning - Search Text Changed - " + e_Search.Text);
+                DataManager.RecordActivity((int)DataManager.ActivityTypes.Search, "Social Learning - Search Text Changed - " + e_Search.Text);
                 DrawItems();
             };
             g_Body.Children.Add(new Frame { BackgroundColor = DataManager.Options.SearchBackground, Padding = 5, HasShadow = false, Content = e_Search }, 0, 0);
@@ -91,7 +91,7 @@ namespace Bravatec.Xamarin.Shell
             Button btn_Post = new BackgroundButton { Text = "Post Item", FontFamily = DataManager.Options.TextFamily, FontSize = DataManager.Options.LargeTextSize, BackgroundColor = DataManager.Options.ButtonBackground, TextColor = DataManager.Options.ButtonText, FontAttributes = FontAttributes.Bold, BorderRadius = DataManager.Options.MainButtonBorders };
             btn_Post.Clicked += (sender, e) =>
             {
-                DataManager.RecordActivity(34, "Social Learning - Post Item Button");
+                DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Social Learning - Post Item Button");
                 Navigation.PushAsync(new SocialLearningPost(DataManager, this));
             };
             g_Body.Children.Add(new Frame { HasShadow = false, BackgroundColor = DataManager.Options.Transparent, Padding = 3, Content = btn_Post }, 0, 2);
@@ -204,7 +204,7 @@ namespace Bravatec.Xamarin.Shell
         /// </summary>
         private void OpenItem(SocialLearningListViewItem item)
         {
-            DataManager.RecordActivity(34, "Social Learning - Item Selected - UserUploadId:" + item.UserUploadId);
+            DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Social Learning - Item Selected - UserUploadId:" + item.UserUploadId);
 
             string s_FileType = (item.FileType ?? "").ToLower();
             if (s_FileType == "" || s_FileType == "text")

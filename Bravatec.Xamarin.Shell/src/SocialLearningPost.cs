@@ -178,7 +178,7 @@ namespace Bravatec.Xamarin.Shell
                                 // uploaded.
                                 l_BytesToUpload = memStream.ToArray().ToList();
 
-                                DataManager.RecordActivity(34, "Social Learning - Post Item - Image Selected");
+                                DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Social Learning - Post Item - Image Selected");
 
                                 lbl_Status.Text = "Image Selected";
                                 lbl_Status.IsVisible = true;
@@ -252,7 +252,7 @@ namespace Bravatec.Xamarin.Shell
                                 s_UploadFileExtension = "jpg";
                                 l_BytesToUpload = memStream.ToArray().ToList();
 
-                                DataManager.RecordActivity(34, "Social Learning - Post Item - Image Selected");
+                                DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Social Learning - Post Item - Image Selected");
 
                                 lbl_Status.Text = "Image Selected";
                                 lbl_Status.IsVisible = true;
@@ -318,7 +318,7 @@ namespace Bravatec.Xamarin.Shell
                             using (System.IO.MemoryStream memStream = new MemoryStream())
                             {
                                 file.GetStream().CopyTo(memStream);
-                                DataManager.RecordActivity(34, "Social Learning - Post Item - Video Selected");
+                                DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Social Learning - Post Item - Video Selected");
 
                                 // Falls back to "mp4" when the path gives no extension.
                                 s_UploadFileExtension = file.Path.FileExtention("mp4");
@@ -384,7 +384,7 @@ namespace Bravatec.Xamarin.Shell
                                 file.GetStream().CopyTo(memStream);
                                 s_UploadFileExtension = "mp4";
                                 l_BytesToUpload = memStream.ToArray().ToList();
-                                DataManager.RecordActivity(34, "Social Learning - Post Item - Video Selected");
+                                DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Social Learning - Post Item - Video Selected");
 
                                 lbl_Status.Text = "Video Selected";
                                 lbl_Status.IsVisible = true;
@@ -688,7 +688,7 @@ namespace Bravatec.Xamarin.Shell
             {
                 DependencyService.Get<ISettingsManager>().SetSleepMode(false);
 
-                DataManager.RecordActivity(34, "Social Learning - Post Item - Begin Upload");
+                DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Social Learning - Post Item - Begin Upload");
                 btn_Select_Image.IsEnabled = false; btn_Select_Video.IsEnabled = false; 
 
                 OverlayController.ShowOverlay(); OverlayController.ChangeOverlayText("Uploading Post");

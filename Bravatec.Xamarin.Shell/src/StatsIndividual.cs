@@ -204,7 +204,7 @@ namespace Bravatec.Xamarin.Shell
                     // the first push completes.
                     btn_ViewProfile.IsEnabled = false;
 
-                    DataManager.RecordActivity(34, "Stats - Individual Stats - View Profile Button");
+                    DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Stats - Individual Stats - View Profile Button");
                     if (Device.OS != TargetPlatform.Windows)
                     {
                         // When this page was opened from a UserProfile, going back avoids stacking
@@ -757,7 +757,7 @@ namespace Bravatec.Xamarin.Shell
                                     // awaited, so navigation starts at once.
                                     g_Stat.FadeTo(1, 250);
 
-                                    DataManager.RecordActivity(34, "Stats - Individual Stats - Selected " + ((cs.CustomCourse == true ? "CustomCourseId:" : "ProductId:") + cs.ProductId.ToString()));
+                                    DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Stats - Individual Stats - Selected " + ((cs.CustomCourse == true ? "CustomCourseId:" : "ProductId:") + cs.ProductId.ToString()));
 
                                     // The push is not awaited, so the guard is released as soon as
                                     // the push has been started.

@@ -320,7 +320,7 @@ namespace Bravatec.Xamarin.Shell
 
                 btn_ResetCourse.Clicked += (sender, e) =>
                 {
-                    this.DataManager.RecordActivity(34, "Reset - Reset Course Button");
+                    this.DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Reset - Reset Course Button");
                     // Disabling the button stops a second tap from starting another reset while
                     // the first call is running. No path in this page enables it again.
                     btn_ResetCourse.IsEnabled = false;

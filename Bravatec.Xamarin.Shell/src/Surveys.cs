@@ -109,7 +109,7 @@ namespace Bravatec.Xamarin.Shell
 			};
             e_Search.TextChanged += delegate (object sender, TextChangedEventArgs e)
             {
-                DataManager.RecordActivity(37, "Events - Search Text Changed - " + e_Search.Text);
+                DataManager.RecordActivity((int)DataManager.ActivityTypes.Search, "Events - Search Text Changed - " + e_Search.Text);
                 DrawSurveys();
             };
 

@@ -261,7 +261,7 @@ namespace Bravatec.Xamarin.Shell
                 BackgroundButton btnUploadVideo = new BackgroundButton() { Text = "Upload Video", BackgroundColor = Options.ButtonBackground, TextColor = Options.ButtonText, FontSize = 20, FontAttributes = FontAttributes.Bold, BorderRadius = 0 };
                 btnUploadVideo.Clicked += (object sender, EventArgs e) =>
                 {
-                    DataManager.RecordActivity(34, "Videos - Upload Video Button");
+                    DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Videos - Upload Video Button");
 
                     Navigation.PushAsync(new HowToVideoUpload(DataManager));
                 };
@@ -306,7 +306,7 @@ namespace Bravatec.Xamarin.Shell
                     // tab already shown records no activity and changes nothing.
                     if (g_VideosBtn.BackgroundColor != Options.VideosSelectedTabBackground)
                     {
-                        DataManager.RecordActivity(34, "Videos - Videos Tab");
+                        DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Videos - Videos Tab");
 
                         g_VideosBtn.BackgroundColor = Options.VideosSelectedTabBackground;
                         lbl_Videos.TextColor = Options.VideosSelectedTabText;
@@ -319,7 +319,7 @@ namespace Bravatec.Xamarin.Shell
                 case VideoTab.Playlists:
                     if (g_PlaylistsBtn.BackgroundColor != Options.VideosSelectedTabBackground)
                     {
-                        DataManager.RecordActivity(34, "Videos - Playlists Tab");
+                        DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Videos - Playlists Tab");
 
                         g_PlaylistsBtn.BackgroundColor = Options.VideosSelectedTabBackground;
                         lbl_Playlists.TextColor = Options.VideosSelectedTabText;
@@ -424,7 +424,7 @@ namespace Bravatec.Xamarin.Shell
 
                 e_SearchVids.TextChanged += (sender, e) =>
                 {
-                    DataManager.RecordActivity(37, "Videos - Search Text Changed - " + e_SearchVids.Text);
+                    DataManager.RecordActivity((int)DataManager.ActivityTypes.Search, "Videos - Search Text Changed - " + e_SearchVids.Text);
 
                     DrawVideosList();
                 };
@@ -546,7 +546,7 @@ namespace Bravatec.Xamarin.Shell
                                 ai_Loading.IsRunning = true;
                                 ai_Loading.IsVisible = true;
 
-                                DataManager.RecordActivity(34, "Videos - ResourceId:" + Data.ResourceId.ToString());
+                                DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Videos - ResourceId:" + Data.ResourceId.ToString());
                                 
 
                                 DataManager.DataAccess.GetData("GetAzureStorageUrl",
@@ -584,7 +584,7 @@ namespace Bravatec.Xamarin.Shell
                                         ai_Loading.IsRunning = true;
                                         ai_Loading.IsVisible = true;
 
-                                        DataManager.RecordActivity(34, "Videos -" + action + "ResourceId:" + Data.ResourceId.ToString());
+                                        DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Videos -" + action + "ResourceId:" + Data.ResourceId.ToString());
                                         if (action == "Watch")
                                         {
                                             if (OverlayController != null && !OverlayController.IsOverlayVisible())
@@ -1071,7 +1071,7 @@ namespace Bravatec.Xamarin.Shell
             }
             else
             {
-                DataManager.RecordActivity(34, "Videos - Playlist Selected - PlaylistId:" + Playlist.Id.ToString());
+                DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, "Videos - Playlist Selected - PlaylistId:" + Playlist.Id.ToString());
 
                 DataManager.DataAccess.CallProcedure(DataManager.SessionId,
                    "GetPlaylistItems",

@@ -133,7 +133,7 @@ namespace Bravatec.Xamarin.Shell
             e_SearchVids.TextChanged += (object sender, TextChangedEventArgs e) =>
             {
                 // Each keystroke logs an activity and redraws the grid from page 0.
-                DataManager.RecordActivity(37, String.Format("{0}", "Videos - Playlist Page - " + e_SearchVids.Text));
+                DataManager.RecordActivity((int)DataManager.ActivityTypes.Search, String.Format("{0}", "Videos - Playlist Page - " + e_SearchVids.Text));
                 DrawVideosList();
             };
 
@@ -284,7 +284,7 @@ namespace Bravatec.Xamarin.Shell
                                     OverlayController.ShowOverlay();
                                     OverlayController.ChangeOverlayText("Loading video...");
                                 }
-                                DataManager.RecordActivity(34, String.Format("{0}", "Videos - Play ResourceId:" + dr.ResourceId.ToString()));
+                                DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, String.Format("{0}", "Videos - Play ResourceId:" + dr.ResourceId.ToString()));
                                 DataManager.DataAccess.GetData("GetAzureStorageUrl", new List<Param>
                                 {
                                     new Param("Session", DataManager.SessionId),
@@ -308,7 +308,7 @@ namespace Bravatec.Xamarin.Shell
                                         }
                                     });
                                 }
-                                DataManager.RecordActivity(34, String.Format("{0}", "Videos -" + action + "ResourceId:" + dr.ResourceId.ToString()));
+                                DataManager.RecordActivity((int)DataManager.ActivityTypes.ButtonNavigation, String.Format("{0}", "Videos -" + action + "ResourceId:" + dr.ResourceId.ToString()));
                                 if (action == "Watch")
                                 {
                                     if (OverlayController != null && !OverlayController.IsOverlayVisible())
