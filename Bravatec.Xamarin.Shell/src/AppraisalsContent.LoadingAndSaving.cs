@@ -245,7 +245,7 @@ namespace Bravatec.Xamarin.Shell
                     SubmitButtonText();
                     // With no introduction, or for MultiId 692 with a "Job Chat" title, the first
                     // section is opened at once. Its tab is styled as selected.
-                    if ((this.DataManager.MultiUser.MultiId == 692 && aav_Assign.Title.StartsWith("Job Chat")) || String.IsNullOrWhiteSpace(aav_Assign.Introduction))
+                    if ((this.DataManager.MultiUser.MultiId == (int)Enums.Multi.OMS && aav_Assign.Title.StartsWith("Job Chat")) || String.IsNullOrWhiteSpace(aav_Assign.Introduction))
                     {
                         // This assumes the first child of the section list is a Grid holding a
                         // Label, as DrawAppraisalSections built it. It also needs at least one

@@ -351,7 +351,7 @@ namespace Bravatec.Xamarin.Shell
 				lbl_IntroTitle.Text = "Introduction";
 				g_Intro.Children.Add(lbl_IntroTitle);
 				if(!aav_Assign.Title.StartsWith("LIVE - Half Year 2015") && !b_SpiritFullYearAppraisal){
-					if(!(DataManager.MultiUser.MultiId == 692 && aav_Assign.Title.StartsWith("Job Chat"))){
+					if(!(DataManager.MultiUser.MultiId == (int)Enums.Multi.OMS && aav_Assign.Title.StartsWith("Job Chat"))){
 						if(!String.IsNullOrWhiteSpace(aav_Assign.Introduction)){
 							sl_AppraisalSections.Children.Add(g_Intro);
 							DrawIntroMethod();

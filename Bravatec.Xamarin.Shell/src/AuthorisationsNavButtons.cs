@@ -40,7 +40,7 @@ namespace Bravatec.Xamarin.Shell
             Orientation = ScrollOrientation.Horizontal;
 
             // Set up the columns
-            var bHideUserAuthorisation = dataManager.MultiUser.MultiId == 692;
+            var bHideUserAuthorisation = dataManager.MultiUser.MultiId == (int)Enums.Multi.OMS;
 
             g_Container = new Grid {HorizontalOptions = LayoutOptions.FillAndExpand, ColumnSpacing = 0};
             // Both columns are 1 star, so with two tabs each takes half the width.

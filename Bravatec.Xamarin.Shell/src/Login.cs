@@ -479,7 +479,7 @@ namespace Bravatec.Xamarin.Shell
             {
 				// Application 32 uses its own layout, with a nav bar row of 55 on iOS with a
 				// status bar and 44 otherwise.
-				if (o_Options.ApplicationId != 32) {
+				if (o_Options.ApplicationId != (int)Enums.AppId.PROD_OMS) {
 					Grid temp = new Grid ();
 					temp.RowDefinitions.Add (new RowDefinition (){ Height = new GridLength (1, GridUnitType.Auto) });
 					temp.RowDefinitions.Add (new RowDefinition (){ Height = new GridLength (1, GridUnitType.Star) });

@@ -383,7 +383,7 @@ namespace Bravatec.Xamarin.Shell
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     // Hard code to only use folder rows for one specific organisation
-                    if (DataManager.MultiUser.MultiId == 692)
+                    if (DataManager.MultiUser.MultiId == (int)Enums.Multi.OMS)
                     {
                         // Multi id 692 redraws with the second argument set to true. Every other
                         // id passes false.

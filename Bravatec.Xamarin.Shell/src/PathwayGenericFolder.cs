@@ -52,9 +52,9 @@ namespace Bravatec.Xamarin.Shell
             l_ActionTypes = l_Actions.ToList();
             l_RootFolders = l_Root_Folders.ToList();
             Title = "";
-            if (dm.MultiUser.MultiId == 692)
+            if (dm.MultiUser.MultiId == (int)Enums.Multi.OMS)
                 AddPercentage = true;
-            HasNavigationBar = dataManager.Options.ApplicationId == 32;
+            HasNavigationBar = dataManager.Options.ApplicationId == (int)Enums.AppId.PROD_OMS;
             HasFooter = false;
             BackgroundColor = dm.Options.PathwayBackgroundColor;
             // This is the number of two-column rows, rounded up. For example, 5 folders gives 5/2
@@ -92,7 +92,7 @@ namespace Bravatec.Xamarin.Shell
             var gesture = new TapGestureRecognizer();
             // Application 32 gets no back arrow and uses the navigation bar instead, as set by
             // HasNavigationBar above.
-            if (dataManager.Options.ApplicationId != 32)
+            if (dataManager.Options.ApplicationId != (int)Enums.AppId.PROD_OMS)
             {
                 g_BackNav.Children.Add(new Image { Source = dataManager.Options.PathwayBackArrow, HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Start, Margin = new Thickness(5, 5) }, 0, iRow);
                 g_BackNav.Children.Add(new Label { Text = "Pathways", Margin=new Thickness(25,10), FontSize = dataManager.Options.SmallTextSize, TextColor = dataManager.Options.PathwayBackNavColour, HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Start}, 0, iRow);
@@ -241,7 +241,7 @@ namespace Bravatec.Xamarin.Shell
                         // progress tile was at 100 percent or had nothing to count. It only runs
                         // if at least one tile is shown. The resource opens only when the user has
                         // not viewed it before.
-                        if (dm.MultiUser.MultiId == 692 && !b_PrilevioOutroVideoHidden && l_Tiles.Count > 0)
+                        if (dm.MultiUser.MultiId == (int)Enums.Multi.OMS && !b_PrilevioOutroVideoHidden && l_Tiles.Count > 0)
                             dm.DataAccess.CallProcedure(dm.SessionId, "GetMultiUserResourcesViewed",
                                new List<Param> { new Param("MultiUserId", dm.MultiUser.MultiUserId) }, res3 =>
                                {

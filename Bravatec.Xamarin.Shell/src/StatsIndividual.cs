@@ -184,7 +184,7 @@ namespace Bravatec.Xamarin.Shell
             // Application 32 gets a tappable image in the right column instead of a View Profile
             // button. This leaves btn_ViewProfile null in that case, so every use of it checks the
             // same id.
-            if (DataManager.Options.ApplicationId != 32)
+            if (DataManager.Options.ApplicationId != (int)Enums.AppId.PROD_OMS)
             {
                 btn_ViewProfile = new BackgroundButton
                 {
@@ -421,7 +421,7 @@ namespace Bravatec.Xamarin.Shell
             }
             else if(MultiUserId > 0)
             {
-                if (DataManager.Options.ApplicationId != 32)
+                if (DataManager.Options.ApplicationId != (int)Enums.AppId.PROD_OMS)
                 {
                     btn_ViewProfile.IsVisible = true;
                 }
