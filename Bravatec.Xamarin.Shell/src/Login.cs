@@ -1063,9 +1063,9 @@ namespace Bravatec.Xamarin.Shell
                             // The appraisals feature adds config key 415 with value "1" only when
                             // no entry with that key exists, so an existing server value is kept
                             // as it is.
-                            if (mu_MultiUser.GenericConfigMultiLevel.Count(c => c.Generic_Configuration_Key_Id == 415) == 0)
+                            if (mu_MultiUser.GenericConfigMultiLevel.Count(c => c.Generic_Configuration_Key_Id == (int)GenericKeys.Appraisals) == 0)
                             {
-                                mu_MultiUser.GenericConfigMultiLevel.Add(new Generic_Configuration { Generic_Configuration_Key_Id = 415, Generic_Configuration_Table_Id = 1, Value = "1", Parent_Id = mu_MultiUser.MultiId });
+                                mu_MultiUser.GenericConfigMultiLevel.Add(new Generic_Configuration { Generic_Configuration_Key_Id = (int)GenericKeys.Appraisals, Generic_Configuration_Table_Id = 1, Value = "1", Parent_Id = mu_MultiUser.MultiId });
                             }
                         }
                     }

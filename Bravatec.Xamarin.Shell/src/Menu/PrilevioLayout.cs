@@ -54,34 +54,34 @@ namespace Bravatec.Xamarin.Shell.Menu
                 List<MenuTile> tiles = new List<MenuTile>();
 
                 // Define the tiles that will appear in the menu
-                tiles.Add(CreatePrilevioLayoutTile(this, "Courses", Options.MenuCourses, Options.RegularGenericConfig ? null : (int?)427, null, null));
+                tiles.Add(CreatePrilevioLayoutTile(this, "Courses", Options.MenuCourses, Options.RegularGenericConfig ? null : (int?)GenericKeys.MyCourses, null, null));
                 // IsMulitUser is passed as a method group, so visibility is checked each time the
                 // delegate runs, not once at construction.
-                tiles.Add(CreatePrilevioLayoutTile(this, "Messages", Options.MenuMessages, Options.RegularGenericConfig ? null : (int?)428, IsMulitUser, null));
-                tiles.Add(CreatePrilevioLayoutTile(this, "Stats", Options.MenuStats, Options.RegularGenericConfig ? null : (int?)429, null, null));
-                tiles.Add(CreatePrilevioLayoutTile(this, "Events", Options.MenuEvents, 215, IsMulitUser, null));
+                tiles.Add(CreatePrilevioLayoutTile(this, "Messages", Options.MenuMessages, Options.RegularGenericConfig ? null : (int?)GenericKeys.Messages, IsMulitUser, null));
+                tiles.Add(CreatePrilevioLayoutTile(this, "Stats", Options.MenuStats, Options.RegularGenericConfig ? null : (int?)GenericKeys.Statistics, null, null));
+                tiles.Add(CreatePrilevioLayoutTile(this, "Events", Options.MenuEvents, (int?)GenericKeys.Events, IsMulitUser, null));
                 // The same check is used for both visibility and config override, so the tile
                 // shows only for a multi-user account that has site descendants.
-                tiles.Add(CreatePrilevioLayoutTile(this, "Site Stats", Options.MenuSites, 430, () => { return IsMulitUser() && DataManager.MultiUser.HasSiteDescendants; }, () => { return IsMulitUser() && DataManager.MultiUser.HasSiteDescendants; }));
-                tiles.Add(CreatePrilevioLayoutTile(this, "Bookshelf", Options.MenuBookshelf, Options.RegularGenericConfig ? null : (int?)431, IsMulitUser, null));
-                tiles.Add(CreatePrilevioLayoutTile(this, "News", Options.MenuNews, Options.RegularGenericConfig ? null : (int?)432, IsMulitUser, null));
-                tiles.Add(CreatePrilevioLayoutTile(this, "Training Record", Options.MenuTraining, Options.RegularGenericConfig ? null : (int?)433, IsMulitUser, null));
-                tiles.Add(CreatePrilevioLayoutTile(this, "Videos", Options.MenuVideos, Options.RegularGenericConfig ? null : (int?)434, IsMulitUser, null));
-                tiles.Add(CreatePrilevioLayoutTile(this, "Social Learning", Options.MenuSocial, 179, IsMulitUser, null));
-                tiles.Add(CreatePrilevioLayoutTile(this, "Incidents", Options.MenuIncidents, 435, () => { return IsMulitUser() && DataManager.MultiUser.ShowIncidentsButton; }, () => { return IsMulitUser() && DataManager.MultiUser.ShowIncidentsButton; }));
-                tiles.Add(CreatePrilevioLayoutTile(this, "Authorisations", Options.MenuAuthorisations, 436, () => { return IsMulitUser() && DataManager.MultiUser.ShowAuthorisationsButton; }, () => { return IsMulitUser() && DataManager.MultiUser.ShowAuthorisationsButton; }));
-                tiles.Add(CreatePrilevioLayoutTile(this, "Certificates", Options.MenuCerts, Options.RegularGenericConfig ? null : (int?)437, IsMulitUser, null));
+                tiles.Add(CreatePrilevioLayoutTile(this, "Site Stats", Options.MenuSites, (int?)GenericKeys.SiteStatistics, () => { return IsMulitUser() && DataManager.MultiUser.HasSiteDescendants; }, () => { return IsMulitUser() && DataManager.MultiUser.HasSiteDescendants; }));
+                tiles.Add(CreatePrilevioLayoutTile(this, "Bookshelf", Options.MenuBookshelf, Options.RegularGenericConfig ? null : (int?)GenericKeys.MyBookshelf, IsMulitUser, null));
+                tiles.Add(CreatePrilevioLayoutTile(this, "News", Options.MenuNews, Options.RegularGenericConfig ? null : (int?)GenericKeys.News, IsMulitUser, null));
+                tiles.Add(CreatePrilevioLayoutTile(this, "Training Record", Options.MenuTraining, Options.RegularGenericConfig ? null : (int?)GenericKeys.TrainingRecord, IsMulitUser, null));
+                tiles.Add(CreatePrilevioLayoutTile(this, "Videos", Options.MenuVideos, Options.RegularGenericConfig ? null : (int?)GenericKeys.Videos, IsMulitUser, null));
+                tiles.Add(CreatePrilevioLayoutTile(this, "Social Learning", Options.MenuSocial, (int?)GenericKeys.SocialLearning, IsMulitUser, null));
+                tiles.Add(CreatePrilevioLayoutTile(this, "Incidents", Options.MenuIncidents, (int?)GenericKeys.Incidents, () => { return IsMulitUser() && DataManager.MultiUser.ShowIncidentsButton; }, () => { return IsMulitUser() && DataManager.MultiUser.ShowIncidentsButton; }));
+                tiles.Add(CreatePrilevioLayoutTile(this, "Authorisations", Options.MenuAuthorisations, (int?)GenericKeys.Authorisations, () => { return IsMulitUser() && DataManager.MultiUser.ShowAuthorisationsButton; }, () => { return IsMulitUser() && DataManager.MultiUser.ShowAuthorisationsButton; }));
+                tiles.Add(CreatePrilevioLayoutTile(this, "Certificates", Options.MenuCerts, Options.RegularGenericConfig ? null : (int?)GenericKeys.Certificates, IsMulitUser, null));
                 // Unlike Incidents or Surveys, Appraisals has a visibility check but no config
                 // override.
-                tiles.Add(CreatePrilevioLayoutTile(this, "Appraisals", Options.MenuAppraisals, 415, () => { return IsMulitUser() && DataManager.MultiUser.ShowAppraisalsButton; }, null));
-                tiles.Add(CreatePrilevioLayoutTile(this, "Dashboard", Options.MenuDashboard, 188, IsMulitUser, null));
-                tiles.Add(CreatePrilevioLayoutTile(this, "Emotions", Options.MenuEmotions, 232, IsMulitUser, null));
-                tiles.Add(CreatePrilevioLayoutTile(this, "Surveys", Options.MenuSurvey, 278, () => { return IsMulitUser() && DataManager.MultiUser.ShowSurveysButton; }, () => { return IsMulitUser() && DataManager.MultiUser.ShowSurveysButton; }));
-                tiles.Add(CreatePrilevioLayoutTile(this, "Rotas", Options.MenuRotas, 230, IsMulitUser, null));
-                tiles.Add(CreatePrilevioLayoutTile(this, "Task Sheet", Options.MenuTaskSheet, 240, IsMulitUser, null));
-                tiles.Add(CreatePrilevioLayoutTile(this, "User Profile", Options.MenuUserProfile, Options.RegularGenericConfig ? null : (int?)438, null, null));
-                tiles.Add(CreatePrilevioLayoutTile(this, "Reward Card", Options.MenuRewardCard, 386, IsMulitUser, null));
-                tiles.Add(CreatePrilevioLayoutTile(this, "Career Pathway", Options.MenuCareerPathway, 445, IsMulitUser, null));
+                tiles.Add(CreatePrilevioLayoutTile(this, "Appraisals", Options.MenuAppraisals, (int?)GenericKeys.Appraisals, () => { return IsMulitUser() && DataManager.MultiUser.ShowAppraisalsButton; }, null));
+                tiles.Add(CreatePrilevioLayoutTile(this, "Dashboard", Options.MenuDashboard, (int?)GenericKeys.Dashboard, IsMulitUser, null));
+                tiles.Add(CreatePrilevioLayoutTile(this, "Emotions", Options.MenuEmotions, (int?)GenericKeys.Emotions, IsMulitUser, null));
+                tiles.Add(CreatePrilevioLayoutTile(this, "Surveys", Options.MenuSurvey, (int?)GenericKeys.Surveys, () => { return IsMulitUser() && DataManager.MultiUser.ShowSurveysButton; }, () => { return IsMulitUser() && DataManager.MultiUser.ShowSurveysButton; }));
+                tiles.Add(CreatePrilevioLayoutTile(this, "Rotas", Options.MenuRotas, (int?)GenericKeys.Rota, IsMulitUser, null));
+                tiles.Add(CreatePrilevioLayoutTile(this, "Task Sheet", Options.MenuTaskSheet, (int?)GenericKeys.TaskSheet, IsMulitUser, null));
+                tiles.Add(CreatePrilevioLayoutTile(this, "User Profile", Options.MenuUserProfile, Options.RegularGenericConfig ? null : (int?)GenericKeys.UserProfile, null, null));
+                tiles.Add(CreatePrilevioLayoutTile(this, "Reward Card", Options.MenuRewardCard, (int?)GenericKeys.RewardCard, IsMulitUser, null));
+                tiles.Add(CreatePrilevioLayoutTile(this, "Career Pathway", Options.MenuCareerPathway, (int?)GenericKeys.CareerPathway, IsMulitUser, null));
 
                 Tiles = tiles;
             }

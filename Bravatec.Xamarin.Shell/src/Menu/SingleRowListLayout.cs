@@ -64,34 +64,34 @@ namespace Bravatec.Xamarin.Shell.Menu
 
                 // With RegularGenericConfig set, these tiles get no generic config key and so can
                 // never be moved into the coming soon list.
-                l_tiles.Add(CreateMenuTile(this, "Courses", Options.MenuCourses, genericConfigKey: Options.RegularGenericConfig ? null : (int?)427, visibilityAction: null));
-                l_tiles.Add(CreateMenuTile(this, "Messages", Options.MenuMessages, genericConfigKey: Options.RegularGenericConfig ? null : (int?)428, visibilityAction: () => IsMulitUser()));
-                l_tiles.Add(CreateMenuTile(this, "Stats", Options.MenuStats, genericConfigKey: Options.RegularGenericConfig ? null : (int?)429, visibilityAction: null));
-                l_tiles.Add(CreateMenuTile(this, "Events", Options.MenuEvents, genericConfigKey: 215, visibilityAction: () => IsMulitUser()));
+                l_tiles.Add(CreateMenuTile(this, "Courses", Options.MenuCourses, genericConfigKey: Options.RegularGenericConfig ? null : (int?)GenericKeys.MyCourses, visibilityAction: null));
+                l_tiles.Add(CreateMenuTile(this, "Messages", Options.MenuMessages, genericConfigKey: Options.RegularGenericConfig ? null : (int?)GenericKeys.Messages, visibilityAction: () => IsMulitUser()));
+                l_tiles.Add(CreateMenuTile(this, "Stats", Options.MenuStats, genericConfigKey: Options.RegularGenericConfig ? null : (int?)GenericKeys.Statistics, visibilityAction: null));
+                l_tiles.Add(CreateMenuTile(this, "Events", Options.MenuEvents, genericConfigKey: (int?)GenericKeys.Events, visibilityAction: () => IsMulitUser()));
                 // The configOverride delegate repeats the visibility test so that the site tile
                 // follows the user's rights rather than the config setting alone.
-                l_tiles.Add(CreateMenuTile(this, "Site Stats", Options.MenuSites, genericConfigKey: 430, visibilityAction: () => (IsMulitUser() && DataManager.MultiUser.HasSiteDescendants), configOverrideAction: () => (IsMulitUser() && DataManager.MultiUser.HasSiteDescendants)));
-                l_tiles.Add(CreateMenuTile(this, "Bookshelf", Options.MenuBookshelf, genericConfigKey: Options.RegularGenericConfig ? null : (int?)431, visibilityAction: () => IsMulitUser()));
-                l_tiles.Add(CreateMenuTile(this, "News", Options.MenuNews, genericConfigKey: Options.RegularGenericConfig ? null : (int?)432, visibilityAction: () => IsMulitUser()));
-                l_tiles.Add(CreateMenuTile(this, "Training Record", Options.MenuTraining, genericConfigKey: Options.RegularGenericConfig ? null : (int?)433, visibilityAction: () => IsMulitUser()));
-                l_tiles.Add(CreateMenuTile(this, "Videos", Options.MenuVideos, genericConfigKey: Options.RegularGenericConfig ? null : (int?)434, visibilityAction: () => IsMulitUser()));
-                l_tiles.Add(CreateMenuTile(this, "Social Learning", Options.MenuSocial, genericConfigKey: 179, visibilityAction: () => IsMulitUser()));
-                l_tiles.Add(CreateMenuTile(this, "Incidents", Options.MenuIncidents, genericConfigKey: 435, visibilityAction: () => (IsMulitUser() && DataManager.MultiUser.ShowIncidentsButton), configOverrideAction: () => (IsMulitUser() && DataManager.MultiUser.ShowIncidentsButton)));
-                l_tiles.Add(CreateMenuTile(this, "Authorisations", Options.MenuAuthorisations, genericConfigKey: 436, visibilityAction: () => (IsMulitUser() && DataManager.MultiUser.ShowAuthorisationsButton), configOverrideAction: () => (IsMulitUser() && DataManager.MultiUser.ShowAuthorisationsButton)));
-                l_tiles.Add(CreateMenuTile(this, "Certificates", Options.MenuCerts, genericConfigKey: Options.RegularGenericConfig ? null : (int?)437, visibilityAction: () => IsMulitUser()));
+                l_tiles.Add(CreateMenuTile(this, "Site Stats", Options.MenuSites, genericConfigKey: (int?)GenericKeys.SiteStatistics, visibilityAction: () => (IsMulitUser() && DataManager.MultiUser.HasSiteDescendants), configOverrideAction: () => (IsMulitUser() && DataManager.MultiUser.HasSiteDescendants)));
+                l_tiles.Add(CreateMenuTile(this, "Bookshelf", Options.MenuBookshelf, genericConfigKey: Options.RegularGenericConfig ? null : (int?)GenericKeys.MyBookshelf, visibilityAction: () => IsMulitUser()));
+                l_tiles.Add(CreateMenuTile(this, "News", Options.MenuNews, genericConfigKey: Options.RegularGenericConfig ? null : (int?)GenericKeys.News, visibilityAction: () => IsMulitUser()));
+                l_tiles.Add(CreateMenuTile(this, "Training Record", Options.MenuTraining, genericConfigKey: Options.RegularGenericConfig ? null : (int?)GenericKeys.TrainingRecord, visibilityAction: () => IsMulitUser()));
+                l_tiles.Add(CreateMenuTile(this, "Videos", Options.MenuVideos, genericConfigKey: Options.RegularGenericConfig ? null : (int?)GenericKeys.Videos, visibilityAction: () => IsMulitUser()));
+                l_tiles.Add(CreateMenuTile(this, "Social Learning", Options.MenuSocial, genericConfigKey: (int?)GenericKeys.SocialLearning, visibilityAction: () => IsMulitUser()));
+                l_tiles.Add(CreateMenuTile(this, "Incidents", Options.MenuIncidents, genericConfigKey: (int?)GenericKeys.Incidents, visibilityAction: () => (IsMulitUser() && DataManager.MultiUser.ShowIncidentsButton), configOverrideAction: () => (IsMulitUser() && DataManager.MultiUser.ShowIncidentsButton)));
+                l_tiles.Add(CreateMenuTile(this, "Authorisations", Options.MenuAuthorisations, genericConfigKey: (int?)GenericKeys.Authorisations, visibilityAction: () => (IsMulitUser() && DataManager.MultiUser.ShowAuthorisationsButton), configOverrideAction: () => (IsMulitUser() && DataManager.MultiUser.ShowAuthorisationsButton)));
+                l_tiles.Add(CreateMenuTile(this, "Certificates", Options.MenuCerts, genericConfigKey: Options.RegularGenericConfig ? null : (int?)GenericKeys.Certificates, visibilityAction: () => IsMulitUser()));
                 // Unlike the tiles with the same kind of check, this one has no configOverride
                 // delegate.
-                l_tiles.Add(CreateMenuTile(this, "Appraisals", Options.MenuAppraisals, genericConfigKey: 415, visibilityAction: () => (IsMulitUser() && DataManager.MultiUser.ShowAppraisalsButton)));
-                l_tiles.Add(CreateMenuTile(this, "Dashboard", Options.MenuDashboard, genericConfigKey: 188, visibilityAction: () => IsMulitUser()));
-                l_tiles.Add(CreateMenuTile(this, "Emotions", Options.MenuEmotions, genericConfigKey: 232, visibilityAction: () => IsMulitUser()));
-                l_tiles.Add(CreateMenuTile(this, "Surveys", Options.MenuSurvey, genericConfigKey: 278, visibilityAction: () => (IsMulitUser() && DataManager.MultiUser.ShowSurveysButton), configOverrideAction: () => (IsMulitUser() && DataManager.MultiUser.ShowSurveysButton)));
-                l_tiles.Add(CreateMenuTile(this, "Rotas", Options.MenuRotas, genericConfigKey: 230, visibilityAction: () => IsMulitUser()));
-                l_tiles.Add(CreateMenuTile(this, "Task Sheet", Options.MenuTaskSheet, genericConfigKey: 240, visibilityAction: () => IsMulitUser()));
-                l_tiles.Add(CreateMenuTile(this, "User Profile", Options.MenuUserProfile, genericConfigKey: Options.RegularGenericConfig ? null : (int?)438, visibilityAction: null));
-                l_tiles.Add(CreateMenuTile(this, "Reward Card", Options.MenuRewardCard, genericConfigKey: 386, visibilityAction: () => IsMulitUser()));
-                l_tiles.Add(CreateMenuTile(this, "Career Pathway", Options.MenuCareerPathway, genericConfigKey: 445, visibilityAction: () => IsMulitUser()));
+                l_tiles.Add(CreateMenuTile(this, "Appraisals", Options.MenuAppraisals, genericConfigKey: (int?)GenericKeys.Appraisals, visibilityAction: () => (IsMulitUser() && DataManager.MultiUser.ShowAppraisalsButton)));
+                l_tiles.Add(CreateMenuTile(this, "Dashboard", Options.MenuDashboard, genericConfigKey: (int?)GenericKeys.Dashboard, visibilityAction: () => IsMulitUser()));
+                l_tiles.Add(CreateMenuTile(this, "Emotions", Options.MenuEmotions, genericConfigKey: (int?)GenericKeys.Emotions, visibilityAction: () => IsMulitUser()));
+                l_tiles.Add(CreateMenuTile(this, "Surveys", Options.MenuSurvey, genericConfigKey: (int?)GenericKeys.Surveys, visibilityAction: () => (IsMulitUser() && DataManager.MultiUser.ShowSurveysButton), configOverrideAction: () => (IsMulitUser() && DataManager.MultiUser.ShowSurveysButton)));
+                l_tiles.Add(CreateMenuTile(this, "Rotas", Options.MenuRotas, genericConfigKey: (int?)GenericKeys.Rota, visibilityAction: () => IsMulitUser()));
+                l_tiles.Add(CreateMenuTile(this, "Task Sheet", Options.MenuTaskSheet, genericConfigKey: (int?)GenericKeys.TaskSheet, visibilityAction: () => IsMulitUser()));
+                l_tiles.Add(CreateMenuTile(this, "User Profile", Options.MenuUserProfile, genericConfigKey: Options.RegularGenericConfig ? null : (int?)GenericKeys.UserProfile, visibilityAction: null));
+                l_tiles.Add(CreateMenuTile(this, "Reward Card", Options.MenuRewardCard, genericConfigKey: (int?)GenericKeys.RewardCard, visibilityAction: () => IsMulitUser()));
+                l_tiles.Add(CreateMenuTile(this, "Career Pathway", Options.MenuCareerPathway, genericConfigKey: (int?)GenericKeys.CareerPathway, visibilityAction: () => IsMulitUser()));
                 // Tiles are rendered in this order, so reordering these lines reorders the menu.
-                l_tiles.Add(CreateMenuTile(this, "Trainer", Options.MenuEventTrainer, genericConfigKey: 769, visibilityAction: () => (IsMulitUser() && DataManager.MultiUser.ShowEventTrainerButton)));
+                l_tiles.Add(CreateMenuTile(this, "Trainer", Options.MenuEventTrainer, genericConfigKey: (int?)GenericKeys.MyEvents, visibilityAction: () => (IsMulitUser() && DataManager.MultiUser.ShowEventTrainerButton)));
 
                 Tiles = l_tiles;
             }

@@ -70,33 +70,33 @@ namespace Bravatec.Xamarin.Shell.Menu
 			// The order of these calls fixes both the grid order and each tile's palette colour.
 			// When RegularGenericConfig is set, the tiles that take the conditional key get null
 			// and so have no generic config key, while the rest always keep their fixed key.
-			tiles.Add (CreateThreeGridMenu (this, "Courses", this.Options.MenuCourses, !this.Options.RegularGenericConfig ? 427 : (int?)null));
-			tiles.Add (CreateThreeGridMenu (this, "Messages", this.Options.MenuMessages, !this.Options.RegularGenericConfig ? 428 : (int?)null, IsMulitUser));
-			tiles.Add (CreateThreeGridMenu (this, "Stats", this.Options.MenuStats, !this.Options.RegularGenericConfig ? 429 : (int?)null));
-			tiles.Add (CreateThreeGridMenu (this, "Events", this.Options.MenuEvents, 215, IsMulitUser));
+			tiles.Add (CreateThreeGridMenu (this, "Courses", this.Options.MenuCourses, !this.Options.RegularGenericConfig ? (int)GenericKeys.MyCourses : (int?)null));
+			tiles.Add (CreateThreeGridMenu (this, "Messages", this.Options.MenuMessages, !this.Options.RegularGenericConfig ? (int)GenericKeys.Messages : (int?)null, IsMulitUser));
+			tiles.Add (CreateThreeGridMenu (this, "Stats", this.Options.MenuStats, !this.Options.RegularGenericConfig ? (int)GenericKeys.Statistics : (int?)null));
+			tiles.Add (CreateThreeGridMenu (this, "Events", this.Options.MenuEvents, (int?)GenericKeys.Events, IsMulitUser));
 			// Visibility delegates are stored on the tile rather than run here, so they can read
 			// the MultiUser data after it has loaded.
-			tiles.Add (CreateThreeGridMenu (this, "Site Stats", this.Options.MenuSites, 430, () => IsMulitUser() &&  DataManager.MultiUser.HasSiteDescendants));
-			tiles.Add (CreateThreeGridMenu (this, "Bookshelf", this.Options.MenuBookshelf, !this.Options.RegularGenericConfig ? 431 : (int?)null, IsMulitUser));
-			tiles.Add (CreateThreeGridMenu (this, "News", this.Options.MenuNews, !this.Options.RegularGenericConfig ? 432 : (int?)null, IsMulitUser));
-			tiles.Add (CreateThreeGridMenu (this, "Training Record", this.Options.MenuTraining, !this.Options.RegularGenericConfig ? 433 : (int?)null, IsMulitUser));
-			tiles.Add (CreateThreeGridMenu (this, "Videos", this.Options.MenuVideos, !this.Options.RegularGenericConfig ? 434 : (int?)null, IsMulitUser));
-			tiles.Add (CreateThreeGridMenu (this, "Social Learning", this.Options.MenuSocial, 179, IsMulitUser));
-			tiles.Add (CreateThreeGridMenu (this, "Incidents", this.Options.MenuIncidents, 435, () => IsMulitUser() && DataManager.MultiUser.ShowIncidentsButton));
-			tiles.Add (CreateThreeGridMenu (this, "Authorisations", this.Options.MenuAuthorisations, !this.Options.RegularGenericConfig ? 436 : (int?)null, () => IsMulitUser() &&  DataManager.MultiUser.ShowAuthorisationsButton));
-			tiles.Add (CreateThreeGridMenu (this, "Certificates", this.Options.MenuCerts, !this.Options.RegularGenericConfig ? 437 : (int?)null, () => IsMulitUser() && (!DataManager.MultiUser.ManagerOnlyCerts || DataManager.MultiUser.HasDescendants)));
-			tiles.Add (CreateThreeGridMenu (this, "Appraisals", this.Options.MenuAppraisals, 415, () => IsMulitUser() &&  DataManager.MultiUser.ShowAppraisalsButton));
-			tiles.Add (CreateThreeGridMenu (this, "Dashboard", this.Options.MenuDashboard, 188, IsMulitUser));
-			tiles.Add (CreateThreeGridMenu (this, "Emotions", this.Options.MenuEmotions, 232, IsMulitUser));
-			tiles.Add (CreateThreeGridMenu (this, "Surveys", this.Options.MenuSurvey, 278, () => IsMulitUser() &&  DataManager.MultiUser.ShowSurveysButton));
-			tiles.Add (CreateThreeGridMenu (this, "Rotas", this.Options.MenuRotas, 230, IsMulitUser));
-			tiles.Add (CreateThreeGridMenu (this, "Task Sheet", this.Options.MenuTaskSheet, 240, IsMulitUser));
-			tiles.Add (CreateThreeGridMenu (this, "User Profile", this.Options.MenuUserProfile, !this.Options.RegularGenericConfig ? 438 : (int?)null));
-			tiles.Add (CreateThreeGridMenu (this, "Reward Card", this.Options.MenuRewardCard, 386, IsMulitUser));
-			tiles.Add (CreateThreeGridMenu (this, "Career Pathway", this.Options.MenuCareerPathway, 445, IsMulitUser));
+			tiles.Add (CreateThreeGridMenu (this, "Site Stats", this.Options.MenuSites, (int?)GenericKeys.SiteStatistics, () => IsMulitUser() &&  DataManager.MultiUser.HasSiteDescendants));
+			tiles.Add (CreateThreeGridMenu (this, "Bookshelf", this.Options.MenuBookshelf, !this.Options.RegularGenericConfig ? (int)GenericKeys.MyBookshelf : (int?)null, IsMulitUser));
+			tiles.Add (CreateThreeGridMenu (this, "News", this.Options.MenuNews, !this.Options.RegularGenericConfig ? (int)GenericKeys.News : (int?)null, IsMulitUser));
+			tiles.Add (CreateThreeGridMenu (this, "Training Record", this.Options.MenuTraining, !this.Options.RegularGenericConfig ? (int)GenericKeys.TrainingRecord : (int?)null, IsMulitUser));
+			tiles.Add (CreateThreeGridMenu (this, "Videos", this.Options.MenuVideos, !this.Options.RegularGenericConfig ? (int)GenericKeys.Videos : (int?)null, IsMulitUser));
+			tiles.Add (CreateThreeGridMenu (this, "Social Learning", this.Options.MenuSocial, (int?)GenericKeys.SocialLearning, IsMulitUser));
+			tiles.Add (CreateThreeGridMenu (this, "Incidents", this.Options.MenuIncidents, (int?)GenericKeys.Incidents, () => IsMulitUser() && DataManager.MultiUser.ShowIncidentsButton));
+			tiles.Add (CreateThreeGridMenu (this, "Authorisations", this.Options.MenuAuthorisations, !this.Options.RegularGenericConfig ? (int)GenericKeys.Authorisations : (int?)null, () => IsMulitUser() &&  DataManager.MultiUser.ShowAuthorisationsButton));
+			tiles.Add (CreateThreeGridMenu (this, "Certificates", this.Options.MenuCerts, !this.Options.RegularGenericConfig ? (int)GenericKeys.Certificates : (int?)null, () => IsMulitUser() && (!DataManager.MultiUser.ManagerOnlyCerts || DataManager.MultiUser.HasDescendants)));
+			tiles.Add (CreateThreeGridMenu (this, "Appraisals", this.Options.MenuAppraisals, (int?)GenericKeys.Appraisals, () => IsMulitUser() &&  DataManager.MultiUser.ShowAppraisalsButton));
+			tiles.Add (CreateThreeGridMenu (this, "Dashboard", this.Options.MenuDashboard, (int?)GenericKeys.Dashboard, IsMulitUser));
+			tiles.Add (CreateThreeGridMenu (this, "Emotions", this.Options.MenuEmotions, (int?)GenericKeys.Emotions, IsMulitUser));
+			tiles.Add (CreateThreeGridMenu (this, "Surveys", this.Options.MenuSurvey, (int?)GenericKeys.Surveys, () => IsMulitUser() &&  DataManager.MultiUser.ShowSurveysButton));
+			tiles.Add (CreateThreeGridMenu (this, "Rotas", this.Options.MenuRotas, (int?)GenericKeys.Rota, IsMulitUser));
+			tiles.Add (CreateThreeGridMenu (this, "Task Sheet", this.Options.MenuTaskSheet, (int?)GenericKeys.TaskSheet, IsMulitUser));
+			tiles.Add (CreateThreeGridMenu (this, "User Profile", this.Options.MenuUserProfile, !this.Options.RegularGenericConfig ? (int)GenericKeys.UserProfile : (int?)null));
+			tiles.Add (CreateThreeGridMenu (this, "Reward Card", this.Options.MenuRewardCard, (int?)GenericKeys.RewardCard, IsMulitUser));
+			tiles.Add (CreateThreeGridMenu (this, "Career Pathway", this.Options.MenuCareerPathway, (int?)GenericKeys.CareerPathway, IsMulitUser));
 			tiles.Add (CreateThreeGridMenu (this, "Landara Coming Soon", this.Options.MenuAuthorisations, 489, IsMulitUser));
 			tiles.Add (CreateThreeGridMenu (this, "Miles", options.MenuAuthorisations, 809, IsMulitUser));
-			tiles.Add (CreateThreeGridMenu (this, "Trainer", this.Options.MenuEventTrainer, 769, () => IsMulitUser() && this.DataManager.MultiUser.ShowEventTrainerButton));
+			tiles.Add (CreateThreeGridMenu (this, "Trainer", this.Options.MenuEventTrainer, (int?)GenericKeys.MyEvents, () => IsMulitUser() && this.DataManager.MultiUser.ShowEventTrainerButton));
 			this.Tiles = tiles;
 
 			// Header.

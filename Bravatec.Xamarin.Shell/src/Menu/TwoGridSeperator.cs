@@ -46,37 +46,37 @@ namespace Bravatec.Xamarin.Shell.Menu
                 customTiles = new List<MenuTile>();
                 // The generic config key is only passed when RegularGenericConfig is off;
                 // otherwise it is null. Tiles such as Events and Site Stats always pass their key.
-                customTiles.Add(CreateNewMenuTile(this, "Courses", Options.MenuCourses, !Options.RegularGenericConfig ? 427 : (int?)null));
+                customTiles.Add(CreateNewMenuTile(this, "Courses", Options.MenuCourses, !Options.RegularGenericConfig ? (int)GenericKeys.MyCourses : (int?)null));
 
                 // Tiles given IsMulitUser as the visibility delegate show only when a multi-user
                 // account is loaded.
-                customTiles.Add(CreateNewMenuTile(this, "Messages", Options.MenuMessages, !Options.RegularGenericConfig ? 428 : (int?)null, IsMulitUser));
-                customTiles.Add(CreateNewMenuTile(this, "Stats", Options.MenuStats, !Options.RegularGenericConfig ? 429 : (int?)null));
-                customTiles.Add(CreateNewMenuTile(this, "Events", Options.MenuEvents, 215, IsMulitUser));
+                customTiles.Add(CreateNewMenuTile(this, "Messages", Options.MenuMessages, !Options.RegularGenericConfig ? (int)GenericKeys.Messages : (int?)null, IsMulitUser));
+                customTiles.Add(CreateNewMenuTile(this, "Stats", Options.MenuStats, !Options.RegularGenericConfig ? (int)GenericKeys.Statistics : (int?)null));
+                customTiles.Add(CreateNewMenuTile(this, "Events", Options.MenuEvents, (int?)GenericKeys.Events, IsMulitUser));
                 // The same check is passed as both the visibility delegate and the config override
                 // delegate, so the tile shows only when the multi-user account has site
                 // descendants.
-                customTiles.Add(CreateNewMenuTile(this, "Site Stats", Options.MenuSites, 430, () => { return IsMulitUser() && DataManager.MultiUser.HasSiteDescendants; }, () => { return IsMulitUser() && DataManager.MultiUser.HasSiteDescendants; }));
-                customTiles.Add(CreateNewMenuTile(this, "Bookshelf", Options.MenuBookshelf, !Options.RegularGenericConfig ? 431 : (int?)null, IsMulitUser));
-                customTiles.Add(CreateNewMenuTile(this, "News", Options.MenuNews, !Options.RegularGenericConfig ? 432 : (int?)null, IsMulitUser));
-                customTiles.Add(CreateNewMenuTile(this, "Training Record", Options.MenuTraining, !Options.RegularGenericConfig ? 433 : (int?)null, IsMulitUser));
-                customTiles.Add(CreateNewMenuTile(this, "Videos", Options.MenuVideos, !Options.RegularGenericConfig ? 434 : (int?)null, IsMulitUser));
-                customTiles.Add(CreateNewMenuTile(this, "Social Learning", Options.MenuSocial, 179, IsMulitUser));
-                customTiles.Add(CreateNewMenuTile(this, "Incidents", Options.MenuIncidents, 435, () => { return IsMulitUser() && DataManager.MultiUser.ShowIncidentsButton; }, () => { return IsMulitUser() && DataManager.MultiUser.ShowIncidentsButton; }));
+                customTiles.Add(CreateNewMenuTile(this, "Site Stats", Options.MenuSites, (int?)GenericKeys.SiteStatistics, () => { return IsMulitUser() && DataManager.MultiUser.HasSiteDescendants; }, () => { return IsMulitUser() && DataManager.MultiUser.HasSiteDescendants; }));
+                customTiles.Add(CreateNewMenuTile(this, "Bookshelf", Options.MenuBookshelf, !Options.RegularGenericConfig ? (int)GenericKeys.MyBookshelf : (int?)null, IsMulitUser));
+                customTiles.Add(CreateNewMenuTile(this, "News", Options.MenuNews, !Options.RegularGenericConfig ? (int)GenericKeys.News : (int?)null, IsMulitUser));
+                customTiles.Add(CreateNewMenuTile(this, "Training Record", Options.MenuTraining, !Options.RegularGenericConfig ? (int)GenericKeys.TrainingRecord : (int?)null, IsMulitUser));
+                customTiles.Add(CreateNewMenuTile(this, "Videos", Options.MenuVideos, !Options.RegularGenericConfig ? (int)GenericKeys.Videos : (int?)null, IsMulitUser));
+                customTiles.Add(CreateNewMenuTile(this, "Social Learning", Options.MenuSocial, (int?)GenericKeys.SocialLearning, IsMulitUser));
+                customTiles.Add(CreateNewMenuTile(this, "Incidents", Options.MenuIncidents, (int?)GenericKeys.Incidents, () => { return IsMulitUser() && DataManager.MultiUser.ShowIncidentsButton; }, () => { return IsMulitUser() && DataManager.MultiUser.ShowIncidentsButton; }));
                 // Authorisations and Trainer pass only a visibility delegate, so their config
                 // override entry is null.
-                customTiles.Add(CreateNewMenuTile(this, "Authorisations", Options.MenuAuthorisations, 436, () => { return IsMulitUser() && DataManager.MultiUser.ShowAuthorisationsButton; }));
-                customTiles.Add(CreateNewMenuTile(this, "Certificates", Options.MenuCerts, !Options.RegularGenericConfig ? 437 : (int?)null, IsMulitUser));
-                customTiles.Add(CreateNewMenuTile(this, "Appraisals", Options.MenuAppraisals, 415, () => { return IsMulitUser() && DataManager.MultiUser.ShowAppraisalsButton; }, () => { return IsMulitUser() && DataManager.MultiUser.ShowAppraisalsButton; }));
-                customTiles.Add(CreateNewMenuTile(this, "Dashboard", Options.MenuDashboard, 188, IsMulitUser));
-                customTiles.Add(CreateNewMenuTile(this, "Emotions", Options.MenuEmotions, 232, IsMulitUser));
-                customTiles.Add(CreateNewMenuTile(this, "Surveys", Options.MenuSurvey, 278, () => { return IsMulitUser() && DataManager.MultiUser.ShowSurveysButton; }, () => { return IsMulitUser() && DataManager.MultiUser.ShowSurveysButton; }));
-                customTiles.Add(CreateNewMenuTile(this, "Rotas", Options.MenuRotas, 230, IsMulitUser));
-                customTiles.Add(CreateNewMenuTile(this, "Task Sheet", Options.MenuTaskSheet, 240, IsMulitUser));
-                customTiles.Add(CreateNewMenuTile(this, "User Profile", Options.MenuUserProfile, !Options.RegularGenericConfig ? 438 : (int?)null));
-                customTiles.Add(CreateNewMenuTile(this, "Reward Card", Options.MenuRewardCard, 386, IsMulitUser));
-                customTiles.Add(CreateNewMenuTile(this, "Career Pathway", Options.MenuCareerPathway, 445, IsMulitUser));
-                customTiles.Add(CreateNewMenuTile(this, "Trainer", Options.MenuEventTrainer, 769, () => { return IsMulitUser() && DataManager.MultiUser.ShowEventTrainerButton; }));                
+                customTiles.Add(CreateNewMenuTile(this, "Authorisations", Options.MenuAuthorisations, (int?)GenericKeys.Authorisations, () => { return IsMulitUser() && DataManager.MultiUser.ShowAuthorisationsButton; }));
+                customTiles.Add(CreateNewMenuTile(this, "Certificates", Options.MenuCerts, !Options.RegularGenericConfig ? (int)GenericKeys.Certificates : (int?)null, IsMulitUser));
+                customTiles.Add(CreateNewMenuTile(this, "Appraisals", Options.MenuAppraisals, (int?)GenericKeys.Appraisals, () => { return IsMulitUser() && DataManager.MultiUser.ShowAppraisalsButton; }, () => { return IsMulitUser() && DataManager.MultiUser.ShowAppraisalsButton; }));
+                customTiles.Add(CreateNewMenuTile(this, "Dashboard", Options.MenuDashboard, (int?)GenericKeys.Dashboard, IsMulitUser));
+                customTiles.Add(CreateNewMenuTile(this, "Emotions", Options.MenuEmotions, (int?)GenericKeys.Emotions, IsMulitUser));
+                customTiles.Add(CreateNewMenuTile(this, "Surveys", Options.MenuSurvey, (int?)GenericKeys.Surveys, () => { return IsMulitUser() && DataManager.MultiUser.ShowSurveysButton; }, () => { return IsMulitUser() && DataManager.MultiUser.ShowSurveysButton; }));
+                customTiles.Add(CreateNewMenuTile(this, "Rotas", Options.MenuRotas, (int?)GenericKeys.Rota, IsMulitUser));
+                customTiles.Add(CreateNewMenuTile(this, "Task Sheet", Options.MenuTaskSheet, (int?)GenericKeys.TaskSheet, IsMulitUser));
+                customTiles.Add(CreateNewMenuTile(this, "User Profile", Options.MenuUserProfile, !Options.RegularGenericConfig ? (int)GenericKeys.UserProfile : (int?)null));
+                customTiles.Add(CreateNewMenuTile(this, "Reward Card", Options.MenuRewardCard, (int?)GenericKeys.RewardCard, IsMulitUser));
+                customTiles.Add(CreateNewMenuTile(this, "Career Pathway", Options.MenuCareerPathway, (int?)GenericKeys.CareerPathway, IsMulitUser));
+                customTiles.Add(CreateNewMenuTile(this, "Trainer", Options.MenuEventTrainer, (int?)GenericKeys.MyEvents, () => { return IsMulitUser() && DataManager.MultiUser.ShowEventTrainerButton; }));                
             }
 
             // Caller-supplied tiles replace the whole default list, so none of the defaults are
