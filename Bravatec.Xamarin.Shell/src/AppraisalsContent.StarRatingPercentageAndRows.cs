@@ -34,8 +34,8 @@ namespace Bravatec.Xamarin.Shell
                     break;
                 }
             }
-            List<double> d_AvgStarsAsPercent = new List<double>();
-            List<double> d_AvgStarsAsPercent_Man = new List<double>();
+            List<double> l_AvgStarsAsPercent = new List<double>();
+            List<double> l_AvgStarsAsPercent_Man = new List<double>();
             int i_avgStars = 0;          
             AppraisalAnswers aa_UpdatedAppraisalAnswers;
 
@@ -88,7 +88,7 @@ namespace Bravatec.Xamarin.Shell
                             // This is the answer as a percentage of that question's own scale. An
                             // answer of 3 on a 5-star scale gives 60.
                             double avgPercent = ((double)answerval / (double)tmpStarRatingCount) * 100;
-                            d_AvgStarsAsPercent.Add(avgPercent);//built a collection for ave.percentages
+                            l_AvgStarsAsPercent.Add(avgPercent);//built a collection for ave.percentages
 
                             //Get updated man answers
                             aa_UpdatedAppraisalAnswers = l_UpdatedAppraisalAnswers.FirstOrDefault(f => f.AppraisalQuestionId == sqa.AppraisalQuestionId && f.MultiUserId == aav_Assign.ManagerAnswerMuid);
@@ -102,7 +102,7 @@ namespace Bravatec.Xamarin.Shell
                                 int.TryParse(aa_UpdatedAppraisalAnswers.AnswerValue, out answerval_Man);
 
                             double avgPercent_Man = ((double)answerval_Man / (double)tmpStarRatingCount) * 100;
-                            d_AvgStarsAsPercent_Man.Add(avgPercent_Man);//built a collection for ave.percentages
+                            l_AvgStarsAsPercent_Man.Add(avgPercent_Man);//built a collection for ave.percentages
 
                             List<string> sa_CheckParams = sqa.QuestionParameters.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                             // With no count found in this question's parameters, the row length is
@@ -244,10 +244,10 @@ namespace Bravatec.Xamarin.Shell
             int intOverRideI_EmpOverridden = 0;
             int intOverRideI_ManOveridden = 0;
 
-            if (d_AvgStarsAsPercent.Count > 0)
-                avgPer = Math.Round(d_AvgStarsAsPercent.Average()) / 100 * i_avgStars;//to get average per answer -special case for career's path
-            if (d_AvgStarsAsPercent_Man.Count > 0)
-                avgPer_Man = Math.Round(Math.Round(d_AvgStarsAsPercent_Man.Average()) / 100 * i_avgStars);
+            if (l_AvgStarsAsPercent.Count > 0)
+                avgPer = Math.Round(l_AvgStarsAsPercent.Average()) / 100 * i_avgStars;//to get average per answer -special case for career's path
+            if (l_AvgStarsAsPercent_Man.Count > 0)
+                avgPer_Man = Math.Round(Math.Round(l_AvgStarsAsPercent_Man.Average()) / 100 * i_avgStars);
 
             //check if any of answer is updated if updated assign it to answers                 
             aa_UpdatedAppraisalAnswers = l_UpdatedAppraisalAnswers.FirstOrDefault(f => f.AppraisalQuestionId == aq.AppraisalQuestionId && f.MultiUserId == aav_Assign.EmployeeMultiUserId);

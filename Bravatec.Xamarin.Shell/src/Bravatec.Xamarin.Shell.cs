@@ -235,8 +235,8 @@ namespace Bravatec.Xamarin.Shell
                     // 100000 bytes it shows 46080/100000, which is 46%. If the total is 0, the
                     // division gives NaN and Convert.ToInt32 throws; the empty catch swallows
                     // that.
-                    double iCurrentUpload = Convert.ToInt32(Math.Round(((Convert.ToDouble(i_TotalBytesToUpload - l_BytesToUpload.Count) / Convert.ToDouble(i_TotalBytesToUpload)) * 100.0), 0));
-                    lbl_MediaStatus.Text = "Uploading... " + iCurrentUpload.ToString() + "%";
+                    double d_CurrentUpload = Convert.ToInt32(Math.Round(((Convert.ToDouble(i_TotalBytesToUpload - l_BytesToUpload.Count) / Convert.ToDouble(i_TotalBytesToUpload)) * 100.0), 0));
+                    lbl_MediaStatus.Text = "Uploading... " + d_CurrentUpload.ToString() + "%";
                 }
                 catch { }
             });

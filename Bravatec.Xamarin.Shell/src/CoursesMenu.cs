@@ -154,8 +154,8 @@ namespace Bravatec.Xamarin.Shell
         {
             try
             {
-                List<Generic_Configuration> i_Configs = DataManager.DataAccess.GetList<Generic_Configuration>(result);
-                foreach(Generic_Configuration Config in i_Configs)
+                List<Generic_Configuration> l_Configs = DataManager.DataAccess.GetList<Generic_Configuration>(result);
+                foreach(Generic_Configuration Config in l_Configs)
                 {
                     // Only the key id, id and value are copied into the shared list.
                     DataManager.l_GenericConfig.Add(new Generic_Configuration
@@ -340,8 +340,8 @@ namespace Bravatec.Xamarin.Shell
                 // includes values with no "-" at all.
                 int i_key = int.Parse(gc.Value.Split(new[] { "-" }, StringSplitOptions.RemoveEmptyEntries)[0]);
 
-                int x = 0;
-                int xx = 20;
+                int i_Attempts = 0;
+                int i_MaxAttempts = 20;
                 // Orders must be unique dictionary keys, so a clash is moved to the next free
                 // number. For example 2, 2, 2 becomes 2, 3, 4. After 20 failed steps a random key
                 // from 300000 to 499999 is used instead, which sorts the category last.
@@ -349,13 +349,13 @@ namespace Bravatec.Xamarin.Shell
                 {
                     i_key = i_key + 1;
 
-                    if (x == xx)
+                    if (i_Attempts == i_MaxAttempts)
                     {
                         i_key = new Random().Next(300000, 500000);
                         break;
                     }
 
-                    x += 1;
+                    i_Attempts += 1;
                 }
 
                 courseRoot.Add(i_key, l_courses);

@@ -255,20 +255,20 @@ namespace Bravatec.Xamarin.Shell
         {
             if (l_IncidentExtraFields.Count > 0)
             {
-                var dvq = l_IncidentExtraFields[0];
+                var ie_Extra = l_IncidentExtraFields[0];
                 // An answer created before the incident had an id still holds 0, so it takes the
                 // id returned by the incident save.
-                if (dvq.IncidentId == 0)
+                if (ie_Extra.IncidentId == 0)
                 {
-                    dvq.IncidentId = i_Incident.IncidentId;
+                    ie_Extra.IncidentId = i_Incident.IncidentId;
                 }
                 DataManager.DataAccess.CallProcedure(DataManager.SessionId, "InsertUpdateIncidentExtra", new List<Param>()
                 {
                     new Param("AmendId", DataManager.MultiUser.MultiUserId),
-                    new Param("Id", dvq.Id),
+                    new Param("Id", ie_Extra.Id),
                     new Param("IncidentId", i_Incident.IncidentId),
-                    new Param("Reference", dvq.Reference),
-                    new Param("Value", dvq.Value)
+                    new Param("Reference", ie_Extra.Reference),
+                    new Param("Value", ie_Extra.Value)
                 }, SaveIncidentExtrasCompleted);
             }
         }

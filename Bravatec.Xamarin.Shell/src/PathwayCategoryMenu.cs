@@ -428,9 +428,9 @@ namespace Bravatec.Xamarin.Shell
                     case "Resource Category":
                         //Get the id
                         var valCat = dm.l_ResourcesFromCategory.Where(w => w.ResourceCategoryId.ToString() == items.Action_Data && w.ResourceType != "Category");
-                        foreach (var gmrv in valCat)
+                        foreach (var r_Resource in valCat)
                         {
-                            if (dm.l_ResourceIdsViewed.Count(c => c.ResourceId == gmrv.ResourceId) > 0)
+                            if (dm.l_ResourceIdsViewed.Count(c => c.ResourceId == r_Resource.ResourceId) > 0)
                             {
                                 continue;
                             }

@@ -146,7 +146,7 @@ namespace Bravatec.Xamarin.Shell
 				return;
 			}
 
-			var list1 = new List<MenuTile> ();
+			var l_Tiles = new List<MenuTile> ();
 
 			foreach (var p in l_Groups) {
 				// When configuration key 509 has value "1", groups the user is not a member of are
@@ -154,15 +154,15 @@ namespace Bravatec.Xamarin.Shell
 				// CreateTileContent.
 				if (!(dm.MultiUser.GenericConfigMultiLevel.Count(t => t.Generic_Configuration_Key_Id == 509 && t.Value == "1") > 0 && !p.Is_Member))
 				{
-					list1.Add(LayoutTile(this, p, p.Is_Member));
+					l_Tiles.Add(LayoutTile(this, p, p.Is_Member));
 				}
 			}
 				
-			Tiles = list1;
+			Tiles = l_Tiles;
 
 			// With no visible tiles the header is made taller and a third row holds the "No groups
 			// have been assigned" message.
-			if (list1.Count == 0) {
+			if (l_Tiles.Count == 0) {
 				HeaderRow = new RowDefinition (){Height = 200};
 
 				g_BackNav.RowDefinitions.Add (new RowDefinition (){ Height = new GridLength (2, GridUnitType.Star) });

@@ -339,7 +339,7 @@ namespace Bravatec.Xamarin.Shell
                 // PointsTotal objects are shared with l_UserPoints, so rewriting RankOrder here
                 // changes the cached entries too. Reselecting the global view recomputes the
                 // global ranks over the full list.
-                List<PointsTotal> dif = l_UserPoints.ToList();
+                List<PointsTotal> l_Ranked = l_UserPoints.ToList();
 
                 if (OwnSiteOnly)
                 {
@@ -348,10 +348,10 @@ namespace Bravatec.Xamarin.Shell
 
                     // Entries keep the global sort order after filtering, so ranks count from 1
                     // within the site.
-                    dif = dif.Where(w => l_SiteMuids.Contains(w.Parent_Id)).ToList();
+                    l_Ranked = l_Ranked.Where(w => l_SiteMuids.Contains(w.Parent_Id)).ToList();
                 }
 
-                foreach (var points in dif)
+                foreach (var points in l_Ranked)
                 {
                     if (points.Total_Points != lastValue)
                     {
@@ -365,7 +365,7 @@ namespace Bravatec.Xamarin.Shell
                     else
                     {
                         if (l_UserPoints.Count(c => c.Total_Points == points.Total_Points) > 1)
-                            points.RankOrder = (dif.FindIndex(c => c.Total_Points == points.Total_Points) + 1).ToString() + "=";
+                            points.RankOrder = (l_Ranked.FindIndex(c => c.Total_Points == points.Total_Points) + 1).ToString() + "=";
                         else
                             points.RankOrder = i.ToString();
 

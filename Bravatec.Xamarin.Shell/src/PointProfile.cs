@@ -99,9 +99,9 @@ namespace Bravatec.Xamarin.Shell
 
             // Gives "My User Profile" for the logged-in user and " User Profile" (leading space)
             // otherwise.
-            string says = (this.ProfileId == this.dataManager.MultiUser.MultiUserId) ? "My" : string.Empty;
+            string s_TitlePrefix = (this.ProfileId == this.dataManager.MultiUser.MultiUserId) ? "My" : string.Empty;
 
-            this.Title = says + " User Profile";
+            this.Title = s_TitlePrefix + " User Profile";
 
 
            

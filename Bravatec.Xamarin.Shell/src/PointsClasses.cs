@@ -26,7 +26,7 @@ namespace Bravatec.Xamarin.Shell
     {
         private int _parentId;
         private int i_TotalPoints;
-        private string i_RankOrder;
+        private string s_RankOrder;
         private string _siteName;
         private string _firstName;
         private string _surname;
@@ -60,10 +60,10 @@ namespace Bravatec.Xamarin.Shell
 
         public string RankOrder
         {
-            get { return i_RankOrder; }
+            get { return s_RankOrder; }
             set
             {
-                i_RankOrder = value;
+                s_RankOrder = value;
                 OnPropertyChanged("RankOrder");
             }
         }

@@ -21,7 +21,7 @@ namespace Bravatec.Xamarin.Shell
             grid.ColumnDefinitions.Add(new ColumnDefinition   {   Width = new GridLength(1, GridUnitType.Star)  });
             grid.ColumnDefinitions.Add(new ColumnDefinition   {   Width = new GridLength(50)  });
 
-            var label1 = new Label
+            var lbl_Rank = new Label
             {
                 FontSize = 17,               
                 VerticalTextAlignment = TextAlignment.Center,
@@ -30,7 +30,7 @@ namespace Bravatec.Xamarin.Shell
                 
             };          
 
-            var label2 = new Label
+            var lbl_Site = new Label
             {
                 FontSize = 12,
                 VerticalTextAlignment = TextAlignment.Center,
@@ -38,7 +38,7 @@ namespace Bravatec.Xamarin.Shell
                 
             };
 
-            var label3 = new Label
+            var lbl_Points = new Label
             {
                 VerticalTextAlignment = TextAlignment.Center,
                 HorizontalTextAlignment = TextAlignment.End,
@@ -46,9 +46,9 @@ namespace Bravatec.Xamarin.Shell
                 FontSize = 17
             };
 
-            grid.Children.Add(label1, 0, 0);
-            grid.Children.Add(label2, 1, 0);
-            grid.Children.Add(label3, 2, 0);
+            grid.Children.Add(lbl_Rank, 0, 0);
+            grid.Children.Add(lbl_Site, 1, 0);
+            grid.Children.Add(lbl_Points, 2, 0);
 
             // Spans columns 0 to 2 and row 0, and sits at the bottom of the cell as a full-width
             // divider.
@@ -63,9 +63,9 @@ namespace Bravatec.Xamarin.Shell
 
             // Binding paths must match the item's property names exactly; a mismatch leaves the
             // label blank without an error.
-            label1.SetBinding(Label.TextProperty, "RankOrder");
-            label2.SetBinding(Label.TextProperty, "Site_Name");
-            label3.SetBinding(Label.TextProperty, "Total_Points");
+            lbl_Rank.SetBinding(Label.TextProperty, "RankOrder");
+            lbl_Site.SetBinding(Label.TextProperty, "Site_Name");
+            lbl_Points.SetBinding(Label.TextProperty, "Total_Points");
 
             View = grid;
         }

@@ -132,14 +132,14 @@ namespace Bravatec.Xamarin.Shell
 
             // The transparent overlays span both the label row and the colour key row, so the
             // whole column is the tap target.
-            var tap1 = new BoxView { BackgroundColor = Color.Transparent };
-            var tap2 = new BoxView { BackgroundColor = Color.Transparent };
-            var tap3 = new BoxView { BackgroundColor = Color.Transparent };
-            var tap4 = new BoxView { BackgroundColor = Color.Transparent };
+            var bv_PassedTap = new BoxView { BackgroundColor = Color.Transparent };
+            var bv_FailedTap = new BoxView { BackgroundColor = Color.Transparent };
+            var bv_IncompleteTap = new BoxView { BackgroundColor = Color.Transparent };
+            var bv_NotStartedTap = new BoxView { BackgroundColor = Color.Transparent };
             // Tapping the selected category turns its sort off and returns to Default. Tapping any
             // other category switches to it. Taps are ignored while a query is running, so the
             // sort cannot change between the paged requests of one load.
-            tap1.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(x =>
+            bv_PassedTap.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(x =>
             {
                 if (!b_QueryRunning)
                 {
@@ -156,7 +156,7 @@ namespace Bravatec.Xamarin.Shell
                     UpdateModeBarsOpacity();
                 }
             }) });
-            tap2.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(x =>
+            bv_FailedTap.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(x =>
             {
                 if (!b_QueryRunning)
                 {
@@ -173,7 +173,7 @@ namespace Bravatec.Xamarin.Shell
                     UpdateModeBarsOpacity();
                 }
             })});
-            tap3.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(x =>
+            bv_IncompleteTap.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(x =>
             {
                 if (!b_QueryRunning)
                 {
@@ -190,7 +190,7 @@ namespace Bravatec.Xamarin.Shell
                     UpdateModeBarsOpacity();
                 }
             }) });
-            tap4.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(x =>
+            bv_NotStartedTap.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(x =>
             {
                 if (!b_QueryRunning)
                 {
@@ -207,18 +207,18 @@ namespace Bravatec.Xamarin.Shell
                     UpdateModeBarsOpacity();
                 }
             })});
-            Grid.SetColumn(tap1, 0);
-            Grid.SetColumn(tap2, 1);
-            Grid.SetColumn(tap3, 2);
-            Grid.SetColumn(tap4, 3);
-            Grid.SetRowSpan(tap1, 2);
-            Grid.SetRowSpan(tap2, 2);
-            Grid.SetRowSpan(tap3, 2);
-            Grid.SetRowSpan(tap4, 2);
-            g.Children.Add(tap1);
-            g.Children.Add(tap2);
-            g.Children.Add(tap3);
-            g.Children.Add(tap4);
+            Grid.SetColumn(bv_PassedTap, 0);
+            Grid.SetColumn(bv_FailedTap, 1);
+            Grid.SetColumn(bv_IncompleteTap, 2);
+            Grid.SetColumn(bv_NotStartedTap, 3);
+            Grid.SetRowSpan(bv_PassedTap, 2);
+            Grid.SetRowSpan(bv_FailedTap, 2);
+            Grid.SetRowSpan(bv_IncompleteTap, 2);
+            Grid.SetRowSpan(bv_NotStartedTap, 2);
+            g.Children.Add(bv_PassedTap);
+            g.Children.Add(bv_FailedTap);
+            g.Children.Add(bv_IncompleteTap);
+            g.Children.Add(bv_NotStartedTap);
 
             gridLayout.Children.Add(g);
 
@@ -605,9 +605,9 @@ namespace Bravatec.Xamarin.Shell
                                 g.Children.Add(bar, 1, 0);
 
                                 // Divider
-                                var bv5 = new BoxView { HeightRequest = 1, VerticalOptions = LayoutOptions.End, BackgroundColor = o.DividerColour };
-                                Grid.SetColumnSpan(bv5, 2);
-                                g.Children.Add(bv5);
+                                var bv_Divider = new BoxView { HeightRequest = 1, VerticalOptions = LayoutOptions.End, BackgroundColor = o.DividerColour };
+                                Grid.SetColumnSpan(bv_Divider, 2);
+                                g.Children.Add(bv_Divider);
 
                                 sl_ItemsList.Children.Add(g);
                             }

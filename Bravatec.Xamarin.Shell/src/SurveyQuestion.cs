@@ -1343,22 +1343,21 @@ namespace Bravatec.Xamarin.Shell
             }
             else
             {
-                Button l_Temp = btn_send;
-                if (l_Temp.BackgroundColor != Color.White)
+                if (btn_send.BackgroundColor != Color.White)
                 {                    
-                    l_Temp.BackgroundColor = Color.White;
-                    l_Temp.TextColor = DataManager.Options.SurveyButtonBackground;
+                    btn_send.BackgroundColor = Color.White;
+                    btn_send.TextColor = DataManager.Options.SurveyButtonBackground;
                     i_MCQ_NumberOfAnswersSelected--;
-                    l_MCQ_Answers.Remove(l_Temp.Text.ToString());
+                    l_MCQ_Answers.Remove(btn_send.Text.ToString());
                 }
                 else
                 {
                     if (i_MCQ_NumberOfAnswersAllowed > i_MCQ_NumberOfAnswersSelected)
                     {                        
-                        l_Temp.BackgroundColor = DataManager.Options.SurveyButtonBackground;
-                        l_Temp.TextColor = Color.White;
+                        btn_send.BackgroundColor = DataManager.Options.SurveyButtonBackground;
+                        btn_send.TextColor = Color.White;
                         i_MCQ_NumberOfAnswersSelected++;
-                        l_MCQ_Answers.Add(l_Temp.Text.ToString());
+                        l_MCQ_Answers.Add(btn_send.Text.ToString());
                     }
                 }
                 
@@ -1393,27 +1392,27 @@ namespace Bravatec.Xamarin.Shell
         {
             // The tap lands on the transparent BoxView laid over the Label, and the Label is then
             // found through the shared parent Grid.
-            Label l_Temp = (Label)((Grid)(sender as BoxView).Parent).Children.First(f => f.GetType().ToString().EndsWith("Label"));
+            Label btn_send = (Label)((Grid)(sender as BoxView).Parent).Children.First(f => f.GetType().ToString().EndsWith("Label"));
             if (!b_MultiSelect)
             {
                 ResetMCQ(); 
                                 
-                l_Temp.BackgroundColor = DataManager.Options.SurveyButtonBackground;
-                l_Temp.TextColor = Color.White;
+                btn_send.BackgroundColor = DataManager.Options.SurveyButtonBackground;
+                btn_send.TextColor = Color.White;
                 AllowSubmit();
-                SingleSelectedAnswer = l_Temp.Text.ToString();
+                SingleSelectedAnswer = btn_send.Text.ToString();
             }
             else
             {
                 
                 // Selection state is read from the Label's background colour: white means
                 // unselected. Any other colour choice for unselected rows would flip this test.
-                if (l_Temp.BackgroundColor != Color.White)
+                if (btn_send.BackgroundColor != Color.White)
                 {
-                    l_Temp.BackgroundColor = Color.White;
-                    l_Temp.TextColor = DataManager.Options.SurveyButtonBackground;
+                    btn_send.BackgroundColor = Color.White;
+                    btn_send.TextColor = DataManager.Options.SurveyButtonBackground;
                     i_MCQ_NumberOfAnswersSelected--;
-                    l_MCQ_Answers.Remove(l_Temp.Text.ToString());
+                    l_MCQ_Answers.Remove(btn_send.Text.ToString());
                 }
                 else
                 {
@@ -1421,10 +1420,10 @@ namespace Bravatec.Xamarin.Shell
                     // Deselecting a row always works.
                     if (i_MCQ_NumberOfAnswersAllowed > i_MCQ_NumberOfAnswersSelected)
                     {                        
-                        l_Temp.BackgroundColor = DataManager.Options.SurveyButtonBackground;
-                        l_Temp.TextColor = Color.White;
+                        btn_send.BackgroundColor = DataManager.Options.SurveyButtonBackground;
+                        btn_send.TextColor = Color.White;
                         i_MCQ_NumberOfAnswersSelected++;
-                        l_MCQ_Answers.Add(l_Temp.Text.ToString());
+                        l_MCQ_Answers.Add(btn_send.Text.ToString());
                     }
                 }
 

@@ -311,10 +311,10 @@ namespace Bravatec.Xamarin.Shell
                     // Surveys with these ids are dropped by id before any other filtering.
                     l_CurrentSurveys = l_CurrentSurveys.Where(w => !l_Eradicate.Contains(w.SurveyId)).ToList();
                     #region Filter Out Surveys that don't belong to pub/stockist
-                    List<int> i_SurveyId = l_SurveyDescriptons.Select(s => s.Id).ToList();
+                    List<int> l_SurveyIds = l_SurveyDescriptons.Select(s => s.Id).ToList();
 					// A status row without a matching description is hidden, so an empty
 					// description list leaves the page with no surveys.
-					l_CurrentSurveys = l_CurrentSurveys.Where(w => i_SurveyId.Contains(w.SurveyId)).ToList();
+					l_CurrentSurveys = l_CurrentSurveys.Where(w => l_SurveyIds.Contains(w.SurveyId)).ToList();
                     #endregion
 					DrawSurveys();
 					ai_Loading.IsRunning = false;

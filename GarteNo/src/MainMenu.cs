@@ -43,7 +43,7 @@ namespace GarteNo
 
 			#region Tiles & Tile Content
 
-			string poartImage = "";
+			string portfolioImage = "";
 			string plansImage = "";
 			string bksbImage = "";
 
@@ -52,27 +52,27 @@ namespace GarteNo
 			switch (MainMenu.BrandName)
 			{
 				case("HIT"):
-					poartImage = "GarteNo.Images.HIT.hit_StarPortfolio.png";
+					portfolioImage = "GarteNo.Images.HIT.hit_StarPortfolio.png";
 					plansImage = "GarteNo.Images.my_plans_red.png";
 					bksbImage = "GarteNo.Images.BKSB_Red.png";
 					break;
 				case("BRADETEC"):
-					poartImage = "GarteNo.Images.BRADETEC.bradetec_StarPortfolio.png";
+					portfolioImage = "GarteNo.Images.BRADETEC.bradetec_StarPortfolio.png";
 					plansImage = "GarteNo.Images.my_plans_blue.png";
 					bksbImage = "GarteNo.Images.BKSB_Blue.png";
 					break;
 				case("ELSANEX"):
-					poartImage = "GarteNo.Images.HIT.hit_StarPortfolio.png";
+					portfolioImage = "GarteNo.Images.HIT.hit_StarPortfolio.png";
 					plansImage = "GarteNo.Images.my_plans_red.png";
 					bksbImage = "GarteNo.Images.BKSB_Red.png";
 					break;
 				case("SeldeRix"):
-					poartImage = "GarteNo.Images.SeldeRix.stars portfolio.png";
+					portfolioImage = "GarteNo.Images.SeldeRix.stars portfolio.png";
 					plansImage = "GarteNo.Images.SeldeRix.my_plans.png";
 					bksbImage = "GarteNo.Images.SeldeRix.BKSB.png";
 					break;
 				default:
-					poartImage = "GarteNo.Images.Star.star_portfolio.png";
+					portfolioImage = "GarteNo.Images.Star.star_portfolio.png";
 					plansImage = "GarteNo.Images.Star.my_plans.png";
 					bksbImage = "GarteNo.Images.Star.BKSB.png";
 					break;
@@ -81,7 +81,7 @@ namespace GarteNo
 			// Tile order sets the grid order, two tiles per row across the two star columns.
 			var tiles = new List<MenuTile>
 			{
-				CreateMenuTile("Star Portfolio", ImageSource.FromResource(poartImage)),
+				CreateMenuTile("Star Portfolio", ImageSource.FromResource(portfolioImage)),
 				CreateMenuTile("Messages", options.MenuMessages),
 				CreateMenuTile("Library", options.MenuBookshelf),
 				CreateMenuTile("News", options.MenuNews),

@@ -41,14 +41,14 @@ namespace Bravatec.Xamarin.Shell.Pages
             };
 
             //inner
-            var label1 = new Label
+            var lbl_UserName = new Label
             {
                 TextColor = Color.FromHex("3ACBB0"),
                 FontSize = 16,
                 FontAttributes = FontAttributes.Bold
             };
 
-            var label2 = new Label
+            var lbl_PointType = new Label
             {
                 FontSize = 12
             };
@@ -58,7 +58,7 @@ namespace Bravatec.Xamarin.Shell.Pages
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.Start,
                 Orientation = StackOrientation.Vertical,
-                Children = {label1, label2}
+                Children = {lbl_UserName, lbl_PointType}
                 
             };
 
@@ -98,8 +98,8 @@ namespace Bravatec.Xamarin.Shell.Pages
 
             //bind
             image.SetBinding(Image.SourceProperty, new Binding("ProfilePic"));
-            label1.SetBinding(Label.TextProperty, "UserName");
-            label2.SetBinding(Label.TextProperty, "PointType");
+            lbl_UserName.SetBinding(Label.TextProperty, "UserName");
+            lbl_PointType.SetBinding(Label.TextProperty, "PointType");
             number.SetBinding(Label.TextProperty, "PointValue");
 
             View = grid;
