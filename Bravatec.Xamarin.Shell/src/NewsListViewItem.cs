@@ -37,77 +37,77 @@ namespace Bravatec.Xamarin.Shell
                 // Relative age only works inside the current calendar year; any earlier year falls
                 // through to the "d MMM yy" format at the end.
                 DateTime createDate = this.CreateDate;
-                int year1 = DateTime.Now.Date.Year;
+                int i_ThisYear = DateTime.Now.Date.Year;
                 DateTime date;
-                if (createDate.Date.Year == year1)
+                if (createDate.Date.Year == i_ThisYear)
                 {
                     createDate = this.CreateDate;
-                    DateTime date1 = createDate.Date;
+                    DateTime dt_CreatedDay = createDate.Date;
                     date = DateTime.Now;
-                    DateTime date2 = date.Date;
-                    if (date1 == date2)
+                    DateTime dt_Today = date.Date;
+                    if (dt_CreatedDay == dt_Today)
                     {
                         date = DateTime.Now;
-                        int hour = date.Hour;
+                        int i_HourNow = date.Hour;
                         createDate = this.CreateDate;
-                        int hour1 = createDate.Hour;
-                        if (hour == hour1)
+                        int i_HourCreated = createDate.Hour;
+                        if (i_HourNow == i_HourCreated)
                         {
                             date = DateTime.Now;
-                            int minute1 = date.Minute;
+                            int i_MinuteNow = date.Minute;
                             date = this.CreateDate;
                             // Compares minute fields only, since the hour already matched. Created
                             // 10:58 gives 58+2 = 60, which wraps to minute 0, so at 10:59 the test
                             // 59 <= 0 fails and this returns "1 minutes ago".
-                            int num = date.AddMinutes(2.0).Minute;
-                            if (minute1 <= num)
+                            int i_JustNowLimit = date.AddMinutes(2.0).Minute;
+                            if (i_MinuteNow <= i_JustNowLimit)
                                 return "Just now";
                             date = DateTime.Now;
-                            int minute2 = date.Minute;
+                            int i_MinuteNowCount = date.Minute;
                             date = this.CreateDate;
-                            int minute3 = date.Minute;
+                            int i_MinuteCreatedCount = date.Minute;
                             // Both values sit in the same hour, so the result runs from 0 to 59.
                             // Created 10:05 and now 10:40 gives "35 minutes ago".
-                            return (minute2 - minute3).ToString() + " minutes ago";
+                            return (i_MinuteNowCount - i_MinuteCreatedCount).ToString() + " minutes ago";
                         }
                         date = DateTime.Now;
-                        int hour2 = date.Hour;
+                        int i_HourNowNext = date.Hour;
                         createDate = this.CreateDate;
-                        // AddHours wraps past midnight, but date1 == date2 already holds, so the
+                        // AddHours wraps past midnight, but dt_CreatedDay == dt_Today already holds, so the
                         // hour can only be one later on the same day.
-                        int hour3 = createDate.AddHours(1.0).Hour;
-                        if (hour2 == hour3)
-                            return "1 hour ago";
+                        int i_HourAfterCreated = createDate.AddHours(1.0).Hour;
+                        if (i_HourNowNext == i_HourAfterCreated)
+                            return "1 i_HourNow ago";
                         date = DateTime.Now;
-                        int hour4 = date.Hour;
+                        int i_HourNowCount = date.Hour;
                         createDate = this.CreateDate;
-                        int hour5 = createDate.Hour;
+                        int i_HourCreatedCount = createDate.Hour;
                         // Compares hour fields only: created 09:59 and now 11:01 gives "2 hours
                         // ago".
-                        return (hour4 - hour5).ToString() + " hours ago";
+                        return (i_HourNowCount - i_HourCreatedCount).ToString() + " hours ago";
                     }
                     date = DateTime.Now;
-                    DateTime date3 = date.Date;
+                    DateTime dt_TodayForWeek = date.Date;
                     createDate = this.CreateDate;
                     date = createDate.Date;
-                    DateTime dateTime = date.AddDays(7.0);
+                    DateTime dt_WeekAfterCreated = date.AddDays(7.0);
                     // Takes the relative-day branch when today is at most seven days after the
                     // creation day, so the count can reach "7 days ago".
-                    if (date3 <= dateTime)
+                    if (dt_TodayForWeek <= dt_WeekAfterCreated)
                     {
                         date = DateTime.Now;
-                        DateTime date4 = date.Date;
+                        DateTime dt_TodayForDay = date.Date;
                         createDate = this.CreateDate;
                         date = createDate.Date.AddDays(1.0);
-                        if (date4 == date)
+                        if (dt_TodayForDay == date)
                             return "1 day ago";
                         date = DateTime.Now;
-                        int dayOfYear1 = date.DayOfYear;
+                        int i_DayNow = date.DayOfYear;
                         createDate = this.CreateDate;
-                        int dayOfYear2 = createDate.DayOfYear;
+                        int i_DayCreated = createDate.DayOfYear;
                         // DayOfYear is safe to subtract here because both dates share the same
                         // year, so this cannot go negative across a year boundary.
-                        return (dayOfYear1 - dayOfYear2).ToString() + " days ago";
+                        return (i_DayNow - i_DayCreated).ToString() + " days ago";
                     }
                     return this.CreateDate.ToString("d MMM");
                 }
@@ -223,7 +223,7 @@ namespace Bravatec.Xamarin.Shell
 		{
 			get
 			{
-				Dictionary<string,string> __toReturn = new Dictionary<string, string> ();
+				Dictionary<string,string> d_Links = new Dictionary<string, string> ();
                 try
                 {
                     HtmlDocument doc = new HtmlDocument();
@@ -243,19 +243,19 @@ namespace Bravatec.Xamarin.Shell
                         // Counts the existing keys that start with this label. A second "Report"
                         // becomes "Report (2)" and a third "Report (3)", which keeps Add from
                         // throwing on a duplicate key.
-                        int _t = __toReturn.Keys.Count(k => k.StartsWith(documentText));
-                        if (_t > 0)
+                        int i_SameLabelCount = d_Links.Keys.Count(k => k.StartsWith(documentText));
+                        if (i_SameLabelCount > 0)
                         {
-                            documentText += string.Format(" ({0})", ++_t);
+                            documentText += string.Format(" ({0})", ++i_SameLabelCount);
                         }
                         // Any exception, including a duplicate key, lands in the catch below, so
                         // the links gathered before it are still returned.
-                        __toReturn.Add(documentText, HelperMethods.GetUrl(node.Attributes["href"].Value));
+                        d_Links.Add(documentText, HelperMethods.GetUrl(node.Attributes["href"].Value));
                     }
                 }catch {
                     //just catch all - something to do with the HTML parsed...
                 }
-				return __toReturn;
+				return d_Links;
 			}
 		}
 
