@@ -18,12 +18,11 @@ namespace Bravatec.Xamarin.Shell
 
             this.Title = "FAQs";
 
-            Grid g_Outer = new Grid { Padding = 50 };
-            Grid g_Content = g_Outer;
+            Grid g_Content = new Grid { Padding = 50 };
             g_Content.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
             g_Content.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
-            StackLayout sl_TC = new StackLayout
+            StackLayout sl_FAQ = new StackLayout
             {
                 Orientation = StackOrientation.Vertical,
                 Spacing = 25
@@ -39,12 +38,12 @@ namespace Bravatec.Xamarin.Shell
                 Text = "Lorem ipsum dolor sit amet, consectetur adipiscing elit. Maecenas mollis odio ac facilisis pellentesque. Duis sed dolor urna. Aenean aliquam egestas ligula, sit amet pellentesque dui elementum sed. Integer sed lobortis dui, sed semper tellus. Fusce ut venenatis justo, id mattis tortor. Nam nec dui lectus. Phasellus placerat ante id volutpat blandit. Donec vel sapien et lectus tincidunt interdum vel id est.Integer pretium justo quis sapien semper, nec rutrum magna mattis.Quisque tincidunt sollicitudin ultricies.Aenean semper accumsan nunc,"
             };
 
-            sl_TC.Children.Add(l_FAQHeading);
-            sl_TC.Children.Add(l_FAQContent);
+            sl_FAQ.Children.Add(l_FAQHeading);
+            sl_FAQ.Children.Add(l_FAQContent);
 
-            g_Content.Children.Add(sl_TC, 0, 0);
+            g_Content.Children.Add(sl_FAQ, 0, 0);
 
-            this.Content = g_Outer;
+            this.Content = g_Content;
         }
     }
 }

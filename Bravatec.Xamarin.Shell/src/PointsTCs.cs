@@ -18,8 +18,7 @@ namespace Bravatec.Xamarin.Shell
 
             this.Title = "T&Cs";
 
-            Grid g_Outer = new Grid { Padding = 50 };
-            Grid g_Content = g_Outer;
+            Grid g_Content = new Grid { Padding = 50 };
             g_Content.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
             g_Content.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
@@ -44,7 +43,7 @@ namespace Bravatec.Xamarin.Shell
 
             g_Content.Children.Add(sl_TC, 0, 0);
 
-            this.Content = g_Outer;
+            this.Content = g_Content;
         }
     }
 }

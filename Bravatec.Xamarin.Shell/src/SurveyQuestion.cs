@@ -696,12 +696,12 @@ namespace Bravatec.Xamarin.Shell
            
 
             // Update Information if answered beforehand
-            SurveyAnswers l_Answers = null;
+            SurveyAnswers sa_Answer = null;
             if (l_ExistingAnswers != null)
             {                
                 // Only free-text types fill in a previous answer. The other controls open empty
                 // even when an earlier answer exists.
-                l_Answers = l_ExistingAnswers.LastOrDefault(l => l.SurveyAssignId == sl_survey.SurveyAssignId && l.SurveyQuestionId == sq.Id);
+                sa_Answer = l_ExistingAnswers.LastOrDefault(l => l.SurveyAssignId == sl_survey.SurveyAssignId && l.SurveyQuestionId == sq.Id);
             }
 
             // Draw the question type
@@ -710,8 +710,8 @@ namespace Bravatec.Xamarin.Shell
                 case 1:
                 case 11:
                     survey_QuestionPage.Children.Add(e_freetype, 0, 4);
-                    if (l_Answers != null)
-                        e_freetype.Text = l_Answers.Answer;
+                    if (sa_Answer != null)
+                        e_freetype.Text = sa_Answer.Answer;
                     break;
 
                 case 2:
