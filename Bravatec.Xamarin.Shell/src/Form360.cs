@@ -64,27 +64,27 @@ namespace Bravatec.Xamarin.Shell
             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 
-            Grid navBar = new Grid();
+            Grid g_AppraisersTile = new Grid();
 
             // Star widths of 0.1, 0.4, 0.4 and 0.1 give the icon and label 40% each, with 10%
             // margins on either side.
-            navBar.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.1, GridUnitType.Star) });
-            navBar.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.4, GridUnitType.Star) });
-            navBar.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.4, GridUnitType.Star) });
-            navBar.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.1, GridUnitType.Star) });
+            g_AppraisersTile.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.1, GridUnitType.Star) });
+            g_AppraisersTile.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.4, GridUnitType.Star) });
+            g_AppraisersTile.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.4, GridUnitType.Star) });
+            g_AppraisersTile.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.1, GridUnitType.Star) });
 
             // Add navbar background
-            navBar.Children.Add(new BoxView { BackgroundColor = this.DataManager.Options.NavBarBackground, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand }, 0, 4, 0, 1);
+            g_AppraisersTile.Children.Add(new BoxView { BackgroundColor = this.DataManager.Options.NavBarBackground, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand }, 0, 4, 0, 1);
 
             // Add the navbar icon.
-            navBar.Children.Add(new Image
+            g_AppraisersTile.Children.Add(new Image
             {
                 Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.ELROREN_appraisers.png"),
                 Aspect = Aspect.AspectFit
             }, 1, 0);
 
             // Add the navbar page label.
-            navBar.Children.Add(new Label
+            g_AppraisersTile.Children.Add(new Label
             {
                 Text = "Appraiser List",
                 TextColor = this.DataManager.Options.TextOnPrimary,
@@ -94,7 +94,7 @@ namespace Bravatec.Xamarin.Shell
             }, 2, 0);
 
             // With no row given, the first tile goes into row 0, column 0.
-            grid.Children.Add(navBar);
+            grid.Children.Add(g_AppraisersTile);
             // The overlay is added after the tile so it sits on top and receives the tap.
             grid.Children.Add(clickBox);
 
@@ -118,28 +118,28 @@ namespace Bravatec.Xamarin.Shell
 
             // The same recognizer sits on the tile and its overlay, so a tap on either behaves the
             // same way.
-            navBar.GestureRecognizers.Add(clickGuesture);
+            g_AppraisersTile.GestureRecognizers.Add(clickGuesture);
             clickBox.GestureRecognizers.Add(clickGuesture);
 
-            Grid grid2 = new Grid();
+            Grid g_FormTile = new Grid();
 
-            grid2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.1, GridUnitType.Star) });
-            grid2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.4, GridUnitType.Star) });
-            grid2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.4, GridUnitType.Star) });
-            grid2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.1, GridUnitType.Star) });
+            g_FormTile.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.1, GridUnitType.Star) });
+            g_FormTile.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.4, GridUnitType.Star) });
+            g_FormTile.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.4, GridUnitType.Star) });
+            g_FormTile.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.1, GridUnitType.Star) });
 
             // Add navbar background
-            grid2.Children.Add(new BoxView { BackgroundColor = this.DataManager.Options.NavBarBackground, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand }, 0, 4, 0, 1);
+            g_FormTile.Children.Add(new BoxView { BackgroundColor = this.DataManager.Options.NavBarBackground, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand }, 0, 4, 0, 1);
 
             // Add the navbar icon.
-            grid2.Children.Add(new Image
+            g_FormTile.Children.Add(new Image
             {
                 Source = ImageSource.FromResource("Bravatec.Xamarin.Shell.Images.ELROREN_form.png"),
                 Aspect = Aspect.AspectFit
             }, 1, 0);
 
             // Add the navbar page label.
-            grid2.Children.Add(new Label
+            g_FormTile.Children.Add(new Label
             {
                 Text = "The Form",
                 TextColor = this.DataManager.Options.TextOnPrimary,
@@ -149,7 +149,7 @@ namespace Bravatec.Xamarin.Shell
             }, 2, 0);
 
             // Row 1 holds the form tile, with its overlay added after it so the overlay is on top.
-            grid.Children.Add(grid2, 0, 1);
+            grid.Children.Add(g_FormTile, 0, 1);
             grid.Children.Add(clickBox2, 0, 1);
 
             // Add a click event on the grid.
@@ -170,20 +170,20 @@ namespace Bravatec.Xamarin.Shell
                 })
             };
 
-            grid2.GestureRecognizers.Add(clickGuesture2);
+            g_FormTile.GestureRecognizers.Add(clickGuesture2);
             clickBox2.GestureRecognizers.Add(clickGuesture2);
 
             // Results grid
 
-            Grid grid3 = new Grid { IsEnabled = false };
+            Grid g_ResultsTile = new Grid { IsEnabled = false };
 
-            grid3.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.1, GridUnitType.Star) });
-            grid3.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.4, GridUnitType.Star) });
-            grid3.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.4, GridUnitType.Star) });
-            grid3.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.1, GridUnitType.Star) });
+            g_ResultsTile.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.1, GridUnitType.Star) });
+            g_ResultsTile.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.4, GridUnitType.Star) });
+            g_ResultsTile.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.4, GridUnitType.Star) });
+            g_ResultsTile.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.1, GridUnitType.Star) });
 
             // Add navbar background
-            grid3.Children.Add(new BoxView { BackgroundColor = this.DataManager.Options.NavBarBackground, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand }, 0, 4, 0, 1);
+            g_ResultsTile.Children.Add(new BoxView { BackgroundColor = this.DataManager.Options.NavBarBackground, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand }, 0, 4, 0, 1);
 
             // Get the page icon.
             var icon = new Image
@@ -193,7 +193,7 @@ namespace Bravatec.Xamarin.Shell
                 Opacity = 0.5
             };
 
-            grid3.Children.Add(icon, 1, 0);
+            g_ResultsTile.Children.Add(icon, 1, 0);
 
             // Get the page label.
             var label = new Label
@@ -206,13 +206,13 @@ namespace Bravatec.Xamarin.Shell
                 Opacity = 0.5
             };
 
-            grid3.Children.Add(label, 2, 0);
+            g_ResultsTile.Children.Add(label, 2, 0);
 
             // Results stay disabled and half transparent unless the status text contains
             // "Manager", and the check is case sensitive; a null status throws here.
             if (this.aav.AppraisalStatus.Contains("Manager"))
             {
-                grid3.IsEnabled = true;
+                g_ResultsTile.IsEnabled = true;
                 clickBox3.IsEnabled = true;
                 label.Opacity = 1;
                 icon.Opacity = 1;
@@ -228,13 +228,13 @@ namespace Bravatec.Xamarin.Shell
                 })
             };
 
-            grid3.GestureRecognizers.Add(clickGuesture3);
+            g_ResultsTile.GestureRecognizers.Add(clickGuesture3);
             // The overlay is disabled along with the tile, so results open only at the manager
             // stage.
             clickBox3.GestureRecognizers.Add(clickGuesture3);
 
             // Row 2 holds the results tile, with its overlay added last so it draws over the tile.
-            grid.Children.Add(grid3, 0, 2);
+            grid.Children.Add(g_ResultsTile, 0, 2);
             grid.Children.Add(clickBox3, 0, 2);
 
             // Set the page.
