@@ -463,7 +463,7 @@ namespace Bravatec.Xamarin.Shell
                     }
                 }
 
-                var page = new Grid
+                var g_ProgressBar = new Grid
                 {
                     Padding = 0,
                     RowSpacing = 0,
@@ -473,57 +473,57 @@ namespace Bravatec.Xamarin.Shell
                     HeightRequest = 10
                 };
 
-                var page1 = new Grid
+                var g_ProgressFill = new Grid
                 {
                     Padding = 0,
                     RowSpacing = 0,
                     ColumnSpacing = 0,
                     BackgroundColor = options.LightGrey
                 };
-                page1.ColumnDefinitions.Add(new ColumnDefinition());
-                page1.ColumnDefinitions.Add(new ColumnDefinition());
+                g_ProgressFill.ColumnDefinitions.Add(new ColumnDefinition());
+                g_ProgressFill.ColumnDefinitions.Add(new ColumnDefinition());
 
 
                 // The completion colour is used only in percentage mode when the value is exactly
                 // 100. Every other case uses the primary colour.
-                page1.Children.Add(
+                g_ProgressFill.Children.Add(
                     new BoxView
                     {
                         BackgroundColor = AddPercentage && percent == 100 ? Color.FromHex("52EAC1") : options.Primary
                     }
                 );
-                page1.Children.Add(
+                g_ProgressFill.Children.Add(
                     new BoxView
                     {
                         BackgroundColor = options.LightGrey
                     }
                     , 1, 0);
 
-                page.Children.Add(page1);
+                g_ProgressBar.Children.Add(g_ProgressFill);
 
-                grid.Children.Add(page, 1, 2, 1, 2);
+                grid.Children.Add(g_ProgressBar, 1, 2, 1, 2);
 
                 // The bar is two star columns sized done : remaining. Example: 2 done of 5 gives
                 // 2* filled and 3* grey. With nothing done, or nothing countable, the filled
                 // column collapses to zero width.
                 if (doneTotal == 0 || total == 0)
                 {
-                    page1.ColumnDefinitions[0].Width = new GridLength(0.00, GridUnitType.Absolute);
+                    g_ProgressFill.ColumnDefinitions[0].Width = new GridLength(0.00, GridUnitType.Absolute);
 
-                    page1.ColumnDefinitions[1].Width = new GridLength(100, GridUnitType.Star);
+                    g_ProgressFill.ColumnDefinitions[1].Width = new GridLength(100, GridUnitType.Star);
                 }
                 else
                 {
-                    page1.ColumnDefinitions[0].Width = new GridLength(doneTotal, GridUnitType.Star);
+                    g_ProgressFill.ColumnDefinitions[0].Width = new GridLength(doneTotal, GridUnitType.Star);
                     // When all items are done, the grey column is set to zero width so the filled
                     // column spans the whole bar.
                     if (total == doneTotal)
                     {
-                        page1.ColumnDefinitions[1].Width = new GridLength(0.00, GridUnitType.Absolute);
+                        g_ProgressFill.ColumnDefinitions[1].Width = new GridLength(0.00, GridUnitType.Absolute);
                     }
                     else
                     {
-                        page1.ColumnDefinitions[1].Width = new GridLength(total - doneTotal, GridUnitType.Star);
+                        g_ProgressFill.ColumnDefinitions[1].Width = new GridLength(total - doneTotal, GridUnitType.Star);
                     }
                 }
 
