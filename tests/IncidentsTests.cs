@@ -122,7 +122,7 @@ namespace GarteNo.Tests
         #region Reporting and editing
         /// <summary>
         /// A new report warns to save first; its tabs and its Save need a type of incident first
-        /// ("Required Field"); once saved it is stored for the site with its number shown and listed, newest
+        /// ("Required Field"); the Guest tab shows each question's picker under it; once saved it is stored for the site with its number shown and listed, newest
         /// first, and reopens entered by its creator today.
         /// </summary>
         [Fact]
@@ -145,6 +145,8 @@ namespace GarteNo.Tests
 
                 app.Run("type " + app.Item("entry \"\"") + " 01947 600100");
                 app.Run("pick " + app.Item("picker") + " Health & Safety Accident/Incident");
+                app.Run("tap " + app.Item("Guest"));
+                Assert.Matches(@"contacted\?\r?\n\[\d+\] picker.*\r?\nNumber of guests fallen ill:[^?]*together\?\r?\n\[\d+\] picker.*\r?\nNumber of guests in the party:", app.Screen);
                 app.Run("tap " + app.Item("Description"));
                 app.Run("pick " + app.Item("picker") + " Other (please specify)");
                 app.Run("type " + app.Item("entry \"Other\"") + " Scald");

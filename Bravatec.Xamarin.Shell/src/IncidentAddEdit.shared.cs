@@ -221,6 +221,8 @@ namespace Bravatec.Xamarin.Shell {
             rb_GuestContacted.Items.Add("-- Please Select --");
             rb_GuestContacted.Items.Add("Yes");
             rb_GuestContacted.Items.Add("No");
+            sl_Guest.Children.Add(rb_GuestContacted);
+            rb_GuestContacted.SelectedIndex = 0;
 
             sl_Guest.Children.Add(new Label{
                 Text = "Number of guests fallen ill:",
@@ -277,8 +279,11 @@ namespace Bravatec.Xamarin.Shell {
             };
 
             rb_Related.Items.Add("-- Please Select --");
-            sl_Guest.Children.Add(rb_GuestContacted);
-            rb_GuestContacted.SelectedIndex = 0;
+            rb_Related.Items.Add("Yes");
+            rb_Related.Items.Add("No");
+
+            sl_Guest.Children.Add(rb_Related);
+            rb_Related.SelectedIndex = 0;
 
             AddSpacer(sl_Guest);
 
@@ -319,13 +324,6 @@ namespace Bravatec.Xamarin.Shell {
             };
 
             sl_Guest.Children.Add(txt_GuestPartyChild);
-            AddSpacer(sl_Guest);
-
-            rb_Related.Items.Add("Yes");
-            rb_Related.Items.Add("No");
-
-            sl_Guest.Children.Add(rb_Related);
-            rb_Related.SelectedIndex = 0;
 
             AddSpacer(sl_Guest);
 
