@@ -76,8 +76,8 @@ namespace Bravatec.Xamarin.Shell
 
 			// Both rows are added, but every child goes into row 1; only the nav buttons sit in
 			// row 0.
-			g_Main.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 			g_Main.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
+			g_Main.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 
 			// Consultant buttons
 			if (DataManager.MultiUser != null)
@@ -93,8 +93,8 @@ namespace Bravatec.Xamarin.Shell
 
 			#region Headings Grid
 			var g_Content = new Grid { RowSpacing = 0 };
-			g_Content.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 			g_Content.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
+			g_Content.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 
 			#region Title Grid
 			var g_Titles = new Grid
