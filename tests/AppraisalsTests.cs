@@ -650,15 +650,16 @@ namespace GarteNo.Tests
             }
         }
 
-        /// <summary>New Mojo picks a Mojo, finds a member of staff and, confirmed, assigns it to them (named, as the Staff Mojo list shows it) and opens it.</summary>
+        /// <summary>New Mojo picks a Mojo, finds a member of staff (their position looked up by its id) and, confirmed, assigns it to them (named, as the Staff Mojo list shows it) and opens it.</summary>
         [Fact]
         public void AssignsANewMojo()
         {
-            using (AppHarness app = Start())
+            using (AppHarness app = Start(Data(o => { o["Hierarchy"][0]["Position"] = null; o["Hierarchy"][0]["PositionId"] = 303; })))
             {
                 OpenMojo(app);
                 Do(app, "tap", "New Mojo");
                 app.Run("answer Service Mojo");
+                app.WaitFor("Nia Cole | Barista");
                 Do(app, "type", "Employee Name", "nia");
                 Do(app, "tap", "Search");
                 Assert.DoesNotContain("Priya Shah", app.Screen);
@@ -668,6 +669,7 @@ namespace GarteNo.Tests
                 app.Run("answer Assign");
 
                 Assert.Contains("New Mojo (MojoQuestion)", app.Screen);
+                Assert.Contains("Barista, York Cafe", app.Screen);
                 JObject o_Assign = app.Service.Tables["AppraisalAssignView"].Last();
                 Assert.Equal(901, (int)o_Assign["AppraisalId"]);
                 Assert.Equal(10005, (int)o_Assign["EmployeeMultiUserId"]);

@@ -282,16 +282,19 @@ namespace Bravatec.Xamarin.Shell
                             }
 
                             // This lookup completes after the employee has already been added with
-                            // PositionEmployee's current value.
+                            // PositionEmployee's current value, so its reply sets the position on the
+                            // added row and puts the row back in its place, which redraws it.
                             if (item_User.PositionId != null)
                             {
-                                this.DataManager.DataAccess.CallProcedure(this.DataManager.SessionId, "GetPosition", new List<Param>() { new Param("PositionId", "") }, result4 =>
+                                this.DataManager.DataAccess.CallProcedure(this.DataManager.SessionId, "GetPosition", new List<Param>() { new Param("PositionId", item_User.PositionId) }, result4 =>
                                 {
                                     List<Position> positions = this.DataManager.DataAccess.GetList<Position>(result4, true);
 
                                     if (positions.Count == 1)
                                     {
-                                        PositionEmployee = positions[0].Description;
+                                        ChunksAttendee ca_Employee = Employees.First(f => f.MultiUserId == item_User.MultiUserId);
+                                        ca_Employee.Position = positions[0].Description;
+                                        Employees[Employees.IndexOf(ca_Employee)] = ca_Employee;
                                     }
                                 });
                             }
@@ -380,9 +383,8 @@ namespace Bravatec.Xamarin.Shell
                             {
                                 List<IdObj> appraisalAssignIds = this.DataManager.DataAccess.GetList<IdObj>(res, true);
 
-                                // An assignment record is built only when exactly one id comes
-                                // back. Otherwise aav_Current keeps whatever it held before, which
-                                // is null until a tap has succeeded.
+                                // An assignment record is built, and the Mojo opened, only when
+                                // exactly one id comes back.
                                 if (appraisalAssignIds.Count == 1)
                                 {
                                     int AppraisalAssignId = appraisalAssignIds[0].Id;
@@ -397,11 +399,10 @@ namespace Bravatec.Xamarin.Shell
                                         Employee = me_User.Firstname + " " + me_User.Surname
                                     };
 
+                                    // ClassId and the label texts are read when the callback runs, so
+                                    // they reflect whatever item the row is bound to at that moment.
+                                    NavigateToNextPage(Convert.ToInt32(gr_Row.ClassId), lbl_Name.Text, lbl_Position.Text, lbl_Site.Text, aav_Current);
                                 }
-
-                                // ClassId and the label texts are read when the callback runs, so
-                                // they reflect whatever item the row is bound to at that moment.
-                                NavigateToNextPage(Convert.ToInt32(gr_Row.ClassId), lbl_Name.Text, lbl_Position.Text, lbl_Site.Text, aav_Current);
                             });
                     }
                 };
