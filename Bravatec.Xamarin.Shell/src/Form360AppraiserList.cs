@@ -3,6 +3,7 @@ using Bravatec.Xamarin.Forms.Menu;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Xamarin.Forms;
 
 namespace Bravatec.Xamarin.Shell
@@ -28,6 +29,7 @@ namespace Bravatec.Xamarin.Shell
         string s_User;
         Label lbl_AppraiserCriteria;
         int i_ApprovedCount;
+        int i_PositionsLoaded;
 
         Color c_AlternatingRowColour;
         /// <summary>
@@ -55,7 +57,7 @@ namespace Bravatec.Xamarin.Shell
         /// <summary>
         /// The lists below are refilled by a chain of service callbacks. They must stay in step:
         /// the load is complete when l_AppraisersPicked holds one user for each entry in
-        /// l_StoredAppraisers.
+        /// l_StoredAppraisers and a position reply has come for each of them.
         /// </summary>
         List<MultiUserExtended> l_AppraisersPicked = new List<MultiUserExtended>();
         List<Generic_Configuration> l_AppraisersGenericConfig = new List<Generic_Configuration>();
@@ -86,6 +88,7 @@ namespace Bravatec.Xamarin.Shell
 
             DataManager.l_MuIds360Form.Clear();
             l_AppraisersPicked.Clear();
+            i_PositionsLoaded = 0;
 
             ai_Loading.IsRunning = true;
             ai_Loading.IsVisible = true;
@@ -402,10 +405,12 @@ namespace Bravatec.Xamarin.Shell
                     // l_StoredAppraisers is a separate copy and keeps every entry.
                     l_AppraisersGenericConfig.RemoveAt(0);
 
-                    // A user with no PositionId is looked up with 0.
+                    // A user with no PositionId is looked up with 0. The reply is given this user,
+                    // as the next user may be fetched before it comes.
+                    MultiUserExtended mu_User = mu_CurrentUser;
                     DataManager.DataAccess.CallProcedure(DataManager.SessionId, "GetPosition",
                         new List<Param>() { new Param("PositionId", mu_CurrentUser.PositionId.HasValue ? mu_CurrentUser.PositionId.Value : 0) },
-                        GetPositionCompleted);
+                        res => GetPositionCompleted(res, mu_User));
                 }
 
                 if (l_AppraisersPicked.Count < l_StoredAppraisers.Count)
@@ -509,10 +514,10 @@ namespace Bravatec.Xamarin.Shell
         }
 
         /// <summary>
-        /// Sets the position text on mu_CurrentUser. Once every stored entry has a user, it
-        /// requests the answer counts that feed the progress gauges.
+        /// Sets the position text on the user it was asked for. Once every stored entry's user has
+        /// had its position reply, it requests the answer counts that feed the progress gauges.
         /// </summary>
-        private void GetPositionCompleted(IAsyncResult result)
+        private void GetPositionCompleted(IAsyncResult result, MultiUserExtended mu_User)
         {
             try
             {
@@ -520,10 +525,10 @@ namespace Bravatec.Xamarin.Shell
 
                 if (l_Position.Count == 1)
                 {
-                    mu_CurrentUser.Position = l_Position[0].Description;
+                    mu_User.Position = l_Position[0].Description;
                 }
 
-                if (l_AppraisersPicked.Count == l_StoredAppraisers.Count)
+                if (Interlocked.Increment(ref i_PositionsLoaded) == l_StoredAppraisers.Count)
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
