@@ -56,6 +56,7 @@ namespace Bravatec.Xamarin.Shell
 		{
 			s_ParentPage = ParentPage;
 			DataManager = dataManager;
+			i_muId = dataManager.MultiUser.MultiUserId;
 
 			c_AlternatingRowColour = dataManager.Options.AlternatingRowBackground2;
 
