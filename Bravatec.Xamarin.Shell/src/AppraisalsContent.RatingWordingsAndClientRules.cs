@@ -530,20 +530,19 @@ namespace Bravatec.Xamarin.Shell
 
         #region Heart rating section
         /// <summary>
-        /// Three-heart questions get wording that depends on the title when the assignment title
-        /// starts with "Colleague PCR", and generic wording otherwise. Five-heart questions use the
-        /// five-level set. Any other heart count returns an empty string.
+        /// Three-heart questions get wording that depends on the question's title when the
+        /// assignment title starts with "Colleague PCR", and generic wording otherwise. Five-heart
+        /// questions use the five-level set. Any other heart count returns an empty string.
         /// </summary>
-        private string GetPriteDexAppraisalStarDescription(int AnswerValue, int NoOfStars)
+        private string GetPriteDexAppraisalStarDescription(int AnswerValue, int NoOfStars, string QuestionTitle)
         {
             if (NoOfStars == 3)
             {
                 if (aav_Assign.Title.StartsWith("Colleague PCR"))
                 {
-                    // The title passed here is the assignment title, which also starts with
-                    // "Colleague PCR". So it has to equal one of the exact case labels below, or
+                    // The question's title has to equal one of the exact case labels below, or
                     // the result is empty.
-                    return GetPriteDexColleague3HeartDesc(aav_Assign.Title, AnswerValue);
+                    return GetPriteDexColleague3HeartDesc(QuestionTitle, AnswerValue);
                 }
                 else
                 {
