@@ -182,6 +182,52 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
+        /// A jump to a question in another section shows that section's introduction first.
+        /// </summary>
+        [Fact]
+        public void AJumpIntoAnotherSectionShowsItsIntroduction()
+        {
+            using (AppHarness app = new AppHarness(s_Data))
+            {
+                lock (app.Service.Tables)
+                {
+                    app.Service.Tables["Generic_SurveyQuestion"].Single(r => (int)r["Id"] == 6203)["SectionId"] = 6102;
+                }
+                OpenSurveys(app);
+                StartWelcome(app);
+                app.Run("tap " + app.Item("button \"Yes\""));
+                app.Run("tap " + app.Item("Submit"));
+
+                Assert.Contains("== Welcome (SurveySectionIntro) ==", app.Screen);
+            }
+        }
+
+        /// <summary>
+        /// A single choice that shows the text after '~' (type 12) submits the chosen text.
+        /// </summary>
+        [Fact]
+        public void AChoiceShowingTheTextAfterItsMarkIsSubmitted()
+        {
+            using (AppHarness app = new AppHarness(s_Data))
+            {
+                lock (app.Service.Tables)
+                {
+                    JObject o_Question = app.Service.Tables["Generic_SurveyQuestion"].Single(r => (int)r["Id"] == 6201);
+                    o_Question["QuestionTypeId"] = 12;
+                    o_Question["QuestionParameters"] = "1~Yes;2~No;";
+                }
+                OpenSurveys(app);
+                StartWelcome(app);
+                app.Run("tap " + Option(app, "No"));
+                app.Run("tap " + app.Item("Submit"));
+
+                Assert.Contains("Which site do you work at?", app.Screen);
+                app.Until(s => app.Rows("Generic_SurveyAnswer", r => (int)r["SurveyAssignId"] == 4001).Count == 1);
+                Assert.Equal("No", (string)app.Rows("Generic_SurveyAnswer", r => (int)r["SurveyAssignId"] == 4001).Single()["Answer"]);
+            }
+        }
+
+        /// <summary>
         /// A survey can't be started without a connection, nor after its end date.
         /// </summary>
         [Theory]

@@ -989,6 +989,7 @@ namespace Bravatec.Xamarin.Shell
                         SubmittedAnswer = e_freetype.Text != null ? e_freetype.Text : "";                        
                         break;
                     case 2:
+                    case 12:
                         SubmittedAnswer = SingleSelectedAnswer != null ? SingleSelectedAnswer : "";
                         break;
                     case 3:
@@ -1079,7 +1080,7 @@ namespace Bravatec.Xamarin.Shell
                         ss_parent.i_questionnumber = sq_SkipNext.DisplayOrder.Value;
                         
                         // Is there a SurveySectionIntro to draw also?
-                        if (ssl_Section != null && !string.IsNullOrWhiteSpace(ssl_Section.Description) && this.sq.SectionId != CurrentSectionId)
+                        if (ssl_Section != null && !string.IsNullOrWhiteSpace(ssl_Section.Description) && sq_SkipNext.SectionId != CurrentSectionId)
                         {
                             this.Navigation.PushAsync(new SurveySectionIntro(this.DataManager, surveys, sl_survey, ssl_Section, sq_SkipNext, ss_parent, false));
                         }
