@@ -302,6 +302,33 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
+        /// A passed course whose order index leaves a gap unlocks the course that depends on it,
+        /// under the built-in status icons and under the brand's own.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void APassedCourseUnlocksItsDependantWhateverItsIndex(bool bespoke)
+        {
+            JObject o_Data = JObject.Parse(s_Data);
+            o_Data["ValidProducts"][0]["CurrentStatus"] = "Pass";
+            o_Data["Pathway_Item"].Single(w => (int)w["Id"] == 61)["Order_Index"] = 5;
+            o_Data["ResourcesViewed"] = JArray.Parse(@"[ { ""MultiUserId"": 10002, ""ResourceId"": 206 }, { ""MultiUserId"": 10002, ""ResourceId"": 207 } ]");
+
+            using (AppHarness app = SignIn(o_Data.ToString()))
+            {
+                app.TapTile("Career Pathway");
+                app.Tap("Front of House Pathway");
+                ((Bravatec.Xamarin.Shell.DataManager)Bravatec.Xamarin.Forms.Menu.Menu.DataManager).Options.BespokeCourseStatusIcons = bespoke;
+                app.TapTile("FRONT OF HOUSE TEAM");
+                app.TapTile("INDUCTION");
+                app.TapTile("Allergen Awareness");
+
+                app.WaitFor("(CourseViewer)");
+            }
+        }
+
+        /// <summary>
         /// A resource category lists its resources.
         /// </summary>
         [Fact]

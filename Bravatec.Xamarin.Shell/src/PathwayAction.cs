@@ -395,7 +395,7 @@ namespace Bravatec.Xamarin.Shell
 							case "Pass":
 								s_Image = "tick2.png";
 								s_Text = "Pass";
-								PathwayItem pi_Item = DataManager.l_PathwayItems.First(f => f.Order_Index == vp.Order);
+								PathwayItem pi_Item = pi;
 								// Marking the item complete here is what lets items that depend on
 								// it unlock in LoopThroughDependencies. That works only for rows
 								// drawn before the dependent item is tapped.
@@ -466,7 +466,7 @@ namespace Bravatec.Xamarin.Shell
 							case "Complete":
 							case "Pass":
 								s_Image = DataManager.Options.CourseCompleteIcon;
-								PathwayItem pi_Item = DataManager.l_PathwayItems.First(f => f.Order_Index == vp.Order);
+								PathwayItem pi_Item = pi;
 								pi_Item.ItemComplete = true;
 								break;
 							case "Fail":
