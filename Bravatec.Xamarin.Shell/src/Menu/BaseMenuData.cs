@@ -680,6 +680,7 @@ namespace Bravatec.Xamarin.Shell.Menu
                                                                                                     if (DataManager.l_PathwayValidProducts == null ||
                                                                                                         (DataManager.l_PathwayValidProducts.Count == 0 && !b_GettingProds))
                                                                                                     {
+                                                                                                        if (DataManager.l_PathwayValidProducts == null) { DataManager.l_PathwayValidProducts = new List<ValidProduct>(); }
                                                                                                         b_GettingProds = true;
                                                                                                         DataManager.DataAccess.CallProcedure(DataManager.SessionId,
                                                                                                             "GetMultiUserValidProducts",
