@@ -311,6 +311,7 @@ namespace Bravatec.Xamarin.Shell
                         // fetch.
                         if (dm.l_PathwayValidProducts == null || dm.l_PathwayValidProducts.Count == 0 && !b_GettingProds)
                         {
+                            if (dm.l_PathwayValidProducts == null) { dm.l_PathwayValidProducts = new List<ValidProduct>(); }
                             b_GettingProds = true;
                             dm.DataAccess.CallProcedure(dm.SessionId, "GetMultiUserValidProducts",
                            new List<Param> { new Param("MultiUserId", dm.MultiUser.MultiUserId), new Param("TreatPreviousGenerationPassesAsCurrentGenerationPasses", true) }, res2 =>
@@ -585,6 +586,7 @@ namespace Bravatec.Xamarin.Shell
                             case "Custom Elearning":
                                 if (dm.l_PathwayValidProducts == null || dm.l_PathwayValidProducts.Count == 0 && !b_GettingProds)
                                 {
+                                    if (dm.l_PathwayValidProducts == null) { dm.l_PathwayValidProducts = new List<ValidProduct>(); }
                                     b_GettingProds = true;
                                     dm.DataAccess.CallProcedure(dm.SessionId, "GetMultiUserValidProducts",
                                         new List<Param> { new Param("MultiUserId", dm.MultiUser.MultiUserId), new Param("TreatPreviousGenerationPassesAsCurrentGenerationPasses", true) }, result2 =>
