@@ -513,7 +513,8 @@ namespace GarteNo.Tests
         #region Chunks
         /// <summary>
         /// A chunk's attendees are picked from the staff of its site and saved as attended bookings;
-        /// Add with nobody selected asks for an employee, and a selected attendee can't be added twice.
+        /// Add with nobody selected asks for an employee, a selected attendee can't be added twice, and
+        /// one already booked can't be removed.
         /// </summary>
         [Fact]
         public void ChunksAddAttendees()
@@ -552,6 +553,14 @@ namespace GarteNo.Tests
                 JObject o_Booking = Booking(app, 30011, 1005);
                 Assert.Equal(1, (int)o_Booking["Attended"]);
                 Assert.Equal("QK1", (string)o_Booking["ExternalReference"]);
+
+                app.Run("answer OK");
+                app.Run("tap " + app.Item("Select Attendees"));
+                app.Until(s => s.Contains("row: Cara Dale"));
+                app.Run("tap 1");
+                app.Run("tap " + app.Item("row: Ben Cole"));
+                app.Run("tap " + app.Item("button \"Remove\""));
+                Assert.Contains("This user is already booked on this chunk and can't be removed here!", app.Screen);
             }
         }
         #endregion

@@ -169,7 +169,14 @@ namespace Bravatec.Xamarin.Shell
 				}
 				else
 				{
-					var mi = c_Parent.l_AttendeesToAdd.First(f => f.MultiUserId == itemSelected.MultiUserId);
+					// Only pending additions can be removed here; an attendee already booked is
+					// listed too, but is not in l_AttendeesToAdd.
+					var mi = c_Parent.l_AttendeesToAdd.FirstOrDefault(f => f.MultiUserId == itemSelected.MultiUserId);
+					if (mi == null)
+					{
+						DisplayAlert("Notice", "This user is already booked on this chunk and can't be removed here!", "Close");
+						return;
+					}
 					c_Parent.l_AttendeesToAdd.Remove(mi);
 					// The remove path decrements the shown count by one, while the add path
 					// recomputes it from both lists.
@@ -267,14 +274,16 @@ namespace Bravatec.Xamarin.Shell
 		}
 
 		/// <summary>
-		/// Completion callback for the staff query. The list and UI work runs on the main thread
-		/// because DrawList changes views. If the result list is null, the previous l_Descs list is
-		/// kept and nothing is redrawn.
+		/// Completion callback for the staff query. The list is read here, so a failed query goes to
+		/// the fault handling; it is stored and drawn on the main thread because DrawList changes
+		/// views. If the result list is null, the previous l_Descs list is kept and nothing is
+		/// redrawn.
 		/// </summary>
 		void GetSiteMultiUsersCompleted(IAsyncResult result)
 		{
 			try
 			{
+				var l_Result = this.DataManager.DataAccess.GetList<MultiUserExtended>(result, true);
 				Device.BeginInvokeOnMainThread(() =>
 				{
 					if (ai_Loading != null)
@@ -282,11 +291,11 @@ namespace Bravatec.Xamarin.Shell
 						ai_Loading.IsVisible = false;
 						ai_Loading.IsRunning = false;
 					}
-					this.l_Descs = this.DataManager.DataAccess.GetList<MultiUserExtended>(result, true);
 
-					if (this.l_Descs == null)
+					if (l_Result == null)
 						return;
 
+					this.l_Descs = l_Result;
 					DrawList();
 				});
 			}
@@ -465,7 +474,12 @@ namespace Bravatec.Xamarin.Shell
 						bool answer = await DisplayAlert("Remove?", "Would you like to remove this user from the Attendee list", "Yes", "No");
 						if(answer)
 						{
-							var booking = c_Parent.l_AttendeesToAdd.First(f => f.MultiUserId.ToString() == menuItem.ClassId);
+							var booking = c_Parent.l_AttendeesToAdd.FirstOrDefault(f => f.MultiUserId.ToString() == menuItem.ClassId);
+							if (booking == null)
+							{
+								await DisplayAlert("Notice", "This user is already booked on this chunk and can't be removed here!", "Close");
+								return;
+							}
 							c_Parent.l_AttendeesToAdd.Remove(booking);
 							lbl_Users.Text = (Convert.ToInt32(lbl_Users.Text) - 1).ToString();
 							c_Parent.e_Attended.Text = lbl_Users.Text;
