@@ -234,8 +234,8 @@ namespace GarteNo.Tests
         #region Requests and bookings
         /// <summary>
         /// In the "pending system only" setting: Request Place lists the managers at the user's site; the
-        /// request is stored for the chosen manager, who gets a message and an e-mail; with no manager the page
-        /// says so and can't be sent.
+        /// request is stored for the chosen manager, who gets a message and an e-mail (after a refused send has
+        /// said so and let it be sent again); with no manager the page says so and can't be sent.
         /// </summary>
         [Fact]
         public void RequestPlaceGoesToTheLineManager()
@@ -249,6 +249,19 @@ namespace GarteNo.Tests
 
                 app.Run("tap " + app.Item("button \"Request Place\""));
                 app.Run("pick " + app.Item("picker") + " Ann Baker");
+                JObject[] oa_Sessions;
+                lock (app.Service.Tables)
+                {
+                    oa_Sessions = app.Service.Tables["Sessions"].ToArray();
+                    app.Service.Tables["Sessions"].Clear();
+                }
+                app.Run("tap " + app.Item("Submit"));
+                app.Until(s => s.Contains("-- alert: Oops --"));
+                app.Run("answer OK");
+                lock (app.Service.Tables)
+                {
+                    app.Service.Tables["Sessions"].AddRange(oa_Sessions);
+                }
                 app.Run("tap " + app.Item("Submit"));
                 app.Until(s => s.Contains("-- alert: Request sent --"));
 
@@ -306,11 +319,12 @@ namespace GarteNo.Tests
 
         /// <summary>
         /// A manager books one of their staff (attendance confirmed) and the staff member gets
-        /// a message; a staff member already booked on the date is "Double Booked", and a full event "Fully
-        /// Booked", with nothing stored.
+        /// a message; a staff member already booked on the date is "Double Booked", a full event "Fully
+        /// Booked", and a booking the service refuses "Oops", with nothing stored.
         /// </summary>
         [Theory]
         [InlineData("Fire Marshal Training", "Sun 14 Apr 2030", "Cara Dale", "Request sent")]
+        [InlineData("Fire Marshal Training", "Sun 14 Apr 2030", "Cara Dale", "Oops")]
         [InlineData("Fire Marshal Training", "Sun 14 Apr 2030", "Ben Cole", "Double Booked")]
         [InlineData("Allergen Awareness", "Fri 1 Feb 2030", "Cara Dale", "Fully Booked")]
         public void BookStaffBooksAStaffMember(string course, string date, string staff, string alert)
@@ -330,6 +344,13 @@ namespace GarteNo.Tests
                 app.Run("type " + app.Item("Search Staff") + " " + staff.Substring(0, 3));
                 app.Until(s => s.Contains("row: " + staff));
                 app.Run("tap " + app.Item("row: " + staff));
+                if (alert == "Oops")
+                {
+                    lock (app.Service.Tables)
+                    {
+                        app.Service.Tables["Sessions"].Clear();
+                    }
+                }
                 app.Run("tap " + app.Item("Submit"));
                 app.Until(s => s.Contains("-- alert: "));
 

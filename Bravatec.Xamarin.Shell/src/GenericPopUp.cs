@@ -531,10 +531,15 @@ namespace Bravatec.Xamarin.Shell
 
         private void SubmitPendingEventCompleted(IAsyncResult result)
         {
-            List<IdObj> l_Result = DataManager.DataAccess.GetList<IdObj>(result);
-            // l_Result is not null-checked here, unlike in SubmitEventCompleted, so a null reply
-            // would throw before the error alert is shown.
-            if (l_Result.Count > 0)
+            List<IdObj> l_Result = null;
+            // An error reply throws; it is handled as no result, so the error alert shows and the
+            // buttons come back.
+            try
+            {
+                l_Result = DataManager.DataAccess.GetList<IdObj>(result);
+            }
+            catch { }
+            if (l_Result != null && l_Result.Count > 0)
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
@@ -609,7 +614,12 @@ namespace Bravatec.Xamarin.Shell
 
         private void SubmitEventCompleted(IAsyncResult result)
         {
-            List<CreateEventBookingResult> l_Result = DataManager.DataAccess.GetList<CreateEventBookingResult>(result);
+            List<CreateEventBookingResult> l_Result = null;
+            try
+            {
+                l_Result = DataManager.DataAccess.GetList<CreateEventBookingResult>(result);
+            }
+            catch { }
             if (l_Result != null && l_Result.Count > 0)
             {
                 Device.BeginInvokeOnMainThread(() =>
