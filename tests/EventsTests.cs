@@ -406,6 +406,30 @@ namespace GarteNo.Tests
                 Assert.Contains("10 of 10 available", app.Screen);
             }
         }
+
+        /// <summary>
+        /// A reason the service refuses (the session has expired) is not reported as submitted.
+        /// </summary>
+        [Fact]
+        public void CancelBookingRefusedIsNotReportedAsDone()
+        {
+            using (AppHarness app = new AppHarness(s_Data))
+            {
+                OpenEvents(app);
+                OpenRow(app, "Fire Marshal Training", "row: Sun 10 Mar 2030");
+                OpenRow(app, "Sun 10 Mar 2030", "Cancel Booking");
+                app.Run("tap " + app.Item("Cancel Booking"));
+                lock (app.Service.Tables)
+                {
+                    app.Service.Tables["Sessions"].Clear();
+                }
+                app.Run("tap " + app.Item("Submit Reason"));
+                app.Until(s => s.Contains("-- alert: Oops... --"));
+
+                Assert.Contains("your session expired", app.Screen);
+                Assert.DoesNotContain("successfully submitted", app.Screen);
+            }
+        }
         #endregion
 
         #region Pending approvals

@@ -88,11 +88,21 @@ namespace Bravatec.Xamarin.Shell
 		}
 
 		/// <summary>
-		/// The outcome in the result is never read, so the success alert shows whenever the call
-		/// completes. The alert and navigation run on the main thread.
+		/// The reply is read first, so a failed call goes to the fault handling in place of the
+		/// success alert. The alert and navigation run on the main thread.
 		/// </summary>
 		private void NotAttendingEventCompleted(IAsyncResult result)
 		{
+			try
+			{
+				DataManager.DataAccess.GetObject<StringResult>(result);
+			}
+			catch (Exception ex)
+			{
+				DataManager.GenericFaultHandling(ex);
+				return;
+			}
+
 			Device.BeginInvokeOnMainThread(async () =>
 			{
 				await DisplayAlert("Notice", "You have successfully submitted a reason for cancelling your "+DataManager.Options.EventLabelText+" booking", "OK");
