@@ -395,11 +395,10 @@ namespace Bravatec.Xamarin.Shell
 							case "Pass":
 								s_Image = "tick2.png";
 								s_Text = "Pass";
-								PathwayItem pi_Item = pi;
 								// Marking the item complete here is what lets items that depend on
 								// it unlock in LoopThroughDependencies. That works only for rows
 								// drawn before the dependent item is tapped.
-								pi_Item.ItemComplete = true;
+								pi.ItemComplete = true;
 								break;
 							case "Fail":
 								s_Image = "FailedCourseIcon.png";
@@ -466,8 +465,7 @@ namespace Bravatec.Xamarin.Shell
 							case "Complete":
 							case "Pass":
 								s_Image = DataManager.Options.CourseCompleteIcon;
-								PathwayItem pi_Item = pi;
-								pi_Item.ItemComplete = true;
+								pi.ItemComplete = true;
 								break;
 							case "Fail":
 								s_Image = DataManager.Options.CourseFailedIcon;
