@@ -228,6 +228,35 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
+        /// Back to a question and Submit again: the site list is looked up again, and a multiple
+        /// choice is stored once.
+        /// </summary>
+        [Fact]
+        public void AQuestionSubmittedAgainAfterBackKeepsItsAnswersAndLookups()
+        {
+            using (AppHarness app = new AppHarness(s_Data))
+            {
+                lock (app.Service.Tables)
+                {
+                    JObject o_Question = app.Service.Tables["Generic_SurveyQuestion"].Single(r => (int)r["Id"] == 6201);
+                    o_Question["QuestionTypeId"] = 3;
+                    o_Question["QuestionParameters"] = "Knives;Ovens;";
+                }
+                OpenSurveys(app);
+                StartWelcome(app);
+                app.Run("tap " + Option(app, "Knives"));
+                app.Run("tap " + app.Item("Submit"));
+                app.Until(s => s.Contains("York Kitchen"));
+                app.Run("tap " + app.Item("button \"Back\""));
+                app.Run("tap " + app.Item("Submit"));
+
+                Assert.Contains("picker \"Select\": York Cafe | York Kitchen", app.Until(s => s.Contains("York Kitchen")));
+                app.Until(s => app.Rows("Generic_SurveyAnswer", r => (int)r["SurveyAssignId"] == 4001).Count == 2);
+                Assert.Equal(new[] { "Knives;", "Knives;" }, app.Rows("Generic_SurveyAnswer", r => (int)r["SurveyAssignId"] == 4001).Select(r => (string)r["Answer"]));
+            }
+        }
+
+        /// <summary>
         /// A survey can't be started without a connection, nor after its end date.
         /// </summary>
         [Theory]

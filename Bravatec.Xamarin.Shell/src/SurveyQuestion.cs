@@ -600,10 +600,13 @@ namespace Bravatec.Xamarin.Shell
             else
             {                
                 // Example: "4:GetSites;" splits to ["4","GetSites"]. The first entry becomes the
-                // real QuestionTypeId and the last names the lookup to run.
+                // real QuestionTypeId of this page's own copy of the question, so the survey's
+                // question stays type 19 and runs its lookup again when asked again. The last
+                // entry names the lookup to run.
                 var l_Params = s_Answer.Split(new char[] { ':', ';' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                 string s_ParamsName = l_Params.Last();
 
+                sq = Newtonsoft.Json.Linq.JObject.FromObject(sq).ToObject<SurveyQuestionList>();
                 sq.QuestionTypeId = Convert.ToInt32((l_Params.First()));
 
                 b_ParamsCalling = true;
@@ -993,6 +996,8 @@ namespace Bravatec.Xamarin.Shell
                         SubmittedAnswer = SingleSelectedAnswer != null ? SingleSelectedAnswer : "";
                         break;
                     case 3:
+                        // Cleared first, as an answer submitted before a Back is still held.
+                        SubmittedAnswer = "";
                         foreach (string s in l_MCQ_Answers)
                         {
                             SubmittedAnswer += s + ";";
