@@ -505,6 +505,20 @@ namespace GarteNo.Tests
             }
         }
 
+        /// <summary>A stored appraiser who is no longer a user is left out, and the list is drawn.</summary>
+        [Fact]
+        public void LeavesOutAStoredAppraiserWhoIsNoLongerAUser()
+        {
+            using (AppHarness app = Start(Data(o => ((JArray)o["Generic_Configuration"]).Add(JObject.Parse(@"{ ""Id"": 8, ""Generic_Configuration_Table_Id"": 31, ""Generic_Configuration_Key_Id"": 214, ""Parent_Id"": 4, ""Value"": ""10099"" }")))))
+            {
+                app.Run("tap " + app.Tile("Appraisals"));
+                Do(app, "tap", "360 Review 2024");
+                Do(app, "tap", "Appraiser List");
+
+                app.WaitFor("Priya Shah");
+            }
+        }
+
         /// <summary>More than five appraisers in all reach the maximum allocation, and none is added.</summary>
         [Fact]
         public void StopsAtTheMostAppraisers()

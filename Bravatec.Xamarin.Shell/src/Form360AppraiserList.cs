@@ -56,8 +56,8 @@ namespace Bravatec.Xamarin.Shell
 
         /// <summary>
         /// The lists below are refilled by a chain of service callbacks. They must stay in step:
-        /// the load is complete when l_AppraisersPicked holds one user for each entry in
-        /// l_StoredAppraisers and a position reply has come for each of them.
+        /// the load is complete when l_AppraisersPicked holds the user of each entry in
+        /// l_StoredAppraisers that still has one, and a position reply has come for each entry.
         /// </summary>
         List<MultiUserExtended> l_AppraisersPicked = new List<MultiUserExtended>();
         List<Generic_Configuration> l_AppraisersGenericConfig = new List<Generic_Configuration>();
@@ -371,8 +371,8 @@ namespace Bravatec.Xamarin.Shell
         }
 
         /// <summary>
-        /// Loads the appraisers one at a time. Each completion adds one user, drops the head of
-        /// l_AppraisersGenericConfig, and asks for the next user until every stored entry has one.
+        /// Loads the appraisers one at a time. Each completion adds the user it found, drops the head
+        /// of l_AppraisersGenericConfig, and asks for the next entry's user until none is left.
         /// </summary>
         private void GetMultiUserCompleted(IAsyncResult result)
         {
@@ -412,8 +412,15 @@ namespace Bravatec.Xamarin.Shell
                         new List<Param>() { new Param("PositionId", mu_CurrentUser.PositionId.HasValue ? mu_CurrentUser.PositionId.Value : 0) },
                         res => GetPositionCompleted(res, mu_User));
                 }
+                else
+                {
+                    // A stored id with no user is dropped from the queue and has no position to
+                    // wait for, so the chain goes on and the list is drawn without it.
+                    l_AppraisersGenericConfig.RemoveAt(0);
+                    GetPositionCompleted(null, null);
+                }
 
-                if (l_AppraisersPicked.Count < l_StoredAppraisers.Count)
+                if (l_AppraisersGenericConfig.Count > 0)
                 {
                     string s_Value = l_AppraisersGenericConfig[0].Value;
                     if (s_Value.Contains("-"))
@@ -514,14 +521,15 @@ namespace Bravatec.Xamarin.Shell
         }
 
         /// <summary>
-        /// Sets the position text on the user it was asked for. Once every stored entry's user has
-        /// had its position reply, it requests the answer counts that feed the progress gauges.
+        /// Sets the position text on the user it was asked for. Once every stored entry has had its
+        /// position reply (a null result for an entry with no user), it requests the answer counts
+        /// that feed the progress gauges.
         /// </summary>
         private void GetPositionCompleted(IAsyncResult result, MultiUserExtended mu_User)
         {
             try
             {
-                List<Position> l_Position = DataManager.DataAccess.GetList<Position>(result);
+                List<Position> l_Position = result != null ? DataManager.DataAccess.GetList<Position>(result) : new List<Position>();
 
                 if (l_Position.Count == 1)
                 {
