@@ -519,6 +519,29 @@ namespace GarteNo.Tests
             }
         }
 
+        /// <summary>A decision the service refuses is not reported as saved.</summary>
+        [Fact]
+        public void ARefusedDecisionIsNotReportedAsSaved()
+        {
+            using (AppHarness app = Start())
+            {
+                app.Run("tap " + app.Tile("Appraisals"));
+                Do(app, "tap", "Staff Appraisals");
+                Do(app, "tap", "Nia Cole");
+                Do(app, "tap", "360 Review 2024");
+                Do(app, "tap", "Appraiser List");
+                app.Run("tap " + ItemAfter(app, "Priya Shah", "Approve"));
+                lock (app.Service.Tables)
+                {
+                    app.Service.Tables["Sessions"].Clear();
+                }
+                Do(app, "tap", "button \"Submit\"");
+
+                Assert.Contains("your session expired", app.Until(s => s.Contains("-- alert:")));
+                Assert.DoesNotContain("Saved", app.Screen);
+            }
+        }
+
         /// <summary>More than five appraisers in all reach the maximum allocation, and none is added.</summary>
         [Fact]
         public void StopsAtTheMostAppraisers()

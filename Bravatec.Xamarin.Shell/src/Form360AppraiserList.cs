@@ -1024,13 +1024,14 @@ namespace Bravatec.Xamarin.Shell
 
         /// <summary>
         /// Called once for each update sent, so a submit with several decisions shows one alert per
-        /// decision.
+        /// decision. A refused update goes to the fault handling in place of the alert.
         /// </summary>
         private void UpdateGenericConfigurationCompleted(IAsyncResult result)
         {
             try
             {
-                DisplayAlert("Success", "Saved", "OK");
+                DataManager.DataAccess.GetObject<StringResult>(result);
+                Device.BeginInvokeOnMainThread(() => DisplayAlert("Success", "Saved", "OK"));
             }
             catch (Exception ex)
             {
