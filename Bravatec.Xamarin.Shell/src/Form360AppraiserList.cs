@@ -473,8 +473,9 @@ namespace Bravatec.Xamarin.Shell
                     }
                     lbl_AppraiserCriteria.Text += i_ApprovedCount;
 
-                    // Hides the add-appraiser bar when exactly 5 entries are on the list.
-                    if (l_AppraisersGenericConfig.Count == 5 && s_User == "Appraisee")
+                    // Hides the add-appraiser bar once 5 entries, the most SearchList adds up to,
+                    // are stored. The stored copy is counted, as the loading chain empties the queue.
+                    if (l_StoredAppraisers.Count >= 5 && s_User == "Appraisee")
                     {
                         g_Container.Children.Remove(bv_Header);
                         g_Container.Children.Remove(sl_AddAppraiser);
