@@ -329,6 +329,25 @@ namespace GarteNo.Tests
         }
 
         /// <summary>
+        /// A passed custom course whose pathway item names it only by its id is listed and opens.
+        /// </summary>
+        [Fact]
+        public void ACustomCourseMatchedByItsIdAloneOpens()
+        {
+            JObject o_Data = JObject.Parse(s_Data);
+            ((JArray)o_Data["Pathway_Item"]).Add(JObject.Parse(@"{ ""Id"": 72, ""Pathway_Id"": 1, ""Parent_Id"": 32, ""Pathway_Group_Id"": 21, ""Description"": ""Till training"", ""Action"": ""Elearning"", ""Action_Data"": ""501"", ""Order_Index"": 4 }"));
+            ((JArray)o_Data["ProductsUsed"]).Add(JObject.Parse(@"{ ""ProductId"": 0, ""CustomCourseId"": 501, ""Title"": ""Till Basics"", ""HTML5Live"": 0, ""Enabled"": false }"));
+            o_Data["ValidCustomCourses"] = JArray.Parse(@"[ { ""MultiUserId"": 10002, ""CustomCoursesId"": 501, ""CurrentStatus"": ""Pass"", ""PercentageComplete"": 100 } ]");
+
+            using (AppHarness app = OpenInduction(o_Data.ToString()))
+            {
+                app.TapTile("Till Basics");
+
+                app.WaitFor("This course is not yet available on this platform.");
+            }
+        }
+
+        /// <summary>
         /// A resource category lists its resources.
         /// </summary>
         [Fact]

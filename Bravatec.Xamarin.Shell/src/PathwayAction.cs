@@ -397,8 +397,10 @@ namespace Bravatec.Xamarin.Shell
 								s_Text = "Pass";
 								// Marking the item complete here is what lets items that depend on
 								// it unlock in LoopThroughDependencies. That works only for rows
-								// drawn before the dependent item is tapped.
-								pi.ItemComplete = true;
+								// drawn before the dependent item is tapped. A row whose product
+								// matched no pathway item has none to mark.
+								if (pi != null)
+									pi.ItemComplete = true;
 								break;
 							case "Fail":
 								s_Image = "FailedCourseIcon.png";
@@ -465,7 +467,8 @@ namespace Bravatec.Xamarin.Shell
 							case "Complete":
 							case "Pass":
 								s_Image = DataManager.Options.CourseCompleteIcon;
-								pi.ItemComplete = true;
+								if (pi != null)
+									pi.ItemComplete = true;
 								break;
 							case "Fail":
 								s_Image = DataManager.Options.CourseFailedIcon;
@@ -535,7 +538,8 @@ namespace Bravatec.Xamarin.Shell
 							if (!_isNavigating)
 							{
 								_isNavigating = true;
-								List<Generic_Dependency> gd = DataManager.l_PathwayDependencies.Where(w => w.Item_Type == "PathwayItem" && w.Item_Id == pi.Id).ToList();
+								// A row whose product matched no pathway item has no dependencies.
+								List<Generic_Dependency> gd = DataManager.l_PathwayDependencies.Where(w => w.Item_Type == "PathwayItem" && pi != null && w.Item_Id == pi.Id).ToList();
 								LoopThroughDependencies(gd, "Course", vp,pu , pi, g);
 							}
 						})
