@@ -247,8 +247,9 @@ namespace Bravatec.Xamarin.Shell
             l_DescendantMultiUsers = this.DataManager.DataAccess.GetList<MultiUserExtended>(result, true);
 
             // Sites are fetched only after the descendants have arrived, so both lists are
-            // available when the rows are built.
-            this.DataManager.DataAccess.CallProcedure(this.DataManager.SessionId, "GetSites", new List<Param>() { new Param("MultiId", this.DataManager.MultiUser.MultiId), new Param("MultiUserId", null) }, result3 =>
+            // available when the rows are built. The rows are built on the main thread, as the
+            // list view is bound to Employees.
+            this.DataManager.DataAccess.CallProcedure(this.DataManager.SessionId, "GetSites", new List<Param>() { new Param("MultiId", this.DataManager.MultiUser.MultiId), new Param("MultiUserId", null) }, result3 => Device.BeginInvokeOnMainThread(() =>
             {
                 try
                 {
@@ -283,10 +284,11 @@ namespace Bravatec.Xamarin.Shell
 
                             // This lookup completes after the employee has already been added with
                             // PositionEmployee's current value, so its reply sets the position on the
-                            // added row and puts the row back in its place, which redraws it.
+                            // added row and puts the row back in its place, on the main thread,
+                            // which redraws it.
                             if (item_User.PositionId != null)
                             {
-                                this.DataManager.DataAccess.CallProcedure(this.DataManager.SessionId, "GetPosition", new List<Param>() { new Param("PositionId", item_User.PositionId) }, result4 =>
+                                this.DataManager.DataAccess.CallProcedure(this.DataManager.SessionId, "GetPosition", new List<Param>() { new Param("PositionId", item_User.PositionId) }, result4 => Device.BeginInvokeOnMainThread(() =>
                                 {
                                     List<Position> positions = this.DataManager.DataAccess.GetList<Position>(result4, true);
 
@@ -296,7 +298,7 @@ namespace Bravatec.Xamarin.Shell
                                         ca_Employee.Position = positions[0].Description;
                                         Employees[Employees.IndexOf(ca_Employee)] = ca_Employee;
                                     }
-                                });
+                                }));
                             }
 
                             Employees.Add(new ChunksAttendee()
@@ -324,7 +326,7 @@ namespace Bravatec.Xamarin.Shell
                     // escaping the callback.
                     this.DataManager.GenericFaultHandling(ex);
                 }
-            });
+            }));
         }
 
         // Binds/defines the 3 labels to the cell
