@@ -565,8 +565,8 @@ namespace Bravatec.Xamarin.Shell
 		/// UserPosition is static, so a fix from an earlier visit is reused. Pins are placed
 		/// straight away from that cached value and the position is then refreshed for next time.
 		/// Without a cached value the page waits up to 10 seconds for a fix before placing pins.
-		/// Any failure, including a timeout, is swallowed, which means pins are never placed in
-		/// that case.
+		/// A failure, including a timeout, is swallowed; without a position the pins are then
+		/// placed without it.
 		/// </summary>
 		async void GetPosition()
 		{
@@ -603,6 +603,10 @@ namespace Bravatec.Xamarin.Shell
 			catch (Exception ex)
 			{
 				ex.ToString();
+				// A first position that times out or is refused leaves the pins to be placed
+				// without it, as when geolocation is off.
+				if (UserPosition == null)
+					PopulatePins();
 			}
 		}
 		#endregion
